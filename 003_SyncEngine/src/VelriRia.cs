@@ -1,0 +1,104 @@
+using System;
+using System.Collections;
+
+using BraraRo;
+using Contacts;
+using Microsoft.Communications.Contacts;
+
+namespace SyncEngine
+{
+    /// <summary>
+    /// Identifies each contact by name, then email, then phone, then ContactID, in that order of
+    /// precedence.
+    /// </summary>
+    public abstract class VelriRia : GenericSyncProvider<BraraRo.BraraRo>
+    {
+        public VelriRia(String uri) : base(uri) { }
+
+        // This is called to generate the uri of the Item
+        protected override String GetItemUri(BraraRo.BraraRo braraRo)
+        {
+            String uri = String.Empty;
+
+            // The value generated must be unique for each item
+            if (braraRo.DefaultName != null)
+            {
+                // A non-null DefaultName always wins, even when FormattedName itself is empty, so
+                // email and phone are not consulted.
+                uri = braraRo.DefaultName.FormattedName;
+            }
+            else if (braraRo.EmailAddresses != null && braraRo.EmailAddresses.Count > 0)
+            {
+                LabelProperty preferred = new LabelProperty("Preferred");
+                LabelProperty personal = new LabelProperty("Personal");
+                LabelProperty business = new LabelProperty("Business");
+
+                ArrayList propEmail = null;
+                // The empty branches are intentional: the chain stops at the first label whose
+                // list is non-empty, and propEmail keeps that list for the check below.
+                if (braraRo.EmailAddresses.TryGetValue(preferred, out propEmail) && propEmail.Count > 0)
+                {
+                }
+                else if (braraRo.EmailAddresses.TryGetValue(personal, out propEmail) && propEmail.Count > 0)
+                {
+                }
+                else if (braraRo.EmailAddresses.TryGetValue(business, out propEmail) && propEmail.Count > 0)
+                {
+                }
+                // If no listed label has an address, uri stays empty; this branch does not fall
+                // back to phone numbers or ContactID.
+                if (propEmail != null && propEmail.Count > 0)
+                    uri = ((EmailAddress)propEmail[0]).Address;
+
+            }
+            else if (braraRo.PhoneNumbers != null && braraRo.PhoneNumbers.Count > 0)
+            {
+                LabelProperty preferred = new LabelProperty("Preferred");
+                LabelProperty cellular = new LabelProperty("Cellular");
+                LabelProperty personal = new LabelProperty("Personal");
+                LabelProperty business = new LabelProperty("Business");
+                LabelProperty pager = new LabelProperty("Pager");
+                LabelProperty car = new LabelProperty("Car");
+                LabelProperty preferred_voice = new LabelProperty("Preferred", "Voice");
+
+                ArrayList propPhoneNumbers = null;
+                // Labels are tried in this order and the first non-empty list wins, so a cellular
+                // number outranks a business one.
+                if (braraRo.PhoneNumbers.TryGetValue(preferred, out propPhoneNumbers) && propPhoneNumbers.Count > 0)
+                {
+                }
+                else if (braraRo.PhoneNumbers.TryGetValue(cellular, out propPhoneNumbers) && propPhoneNumbers.Count > 0)
+                {
+                }
+                else if (braraRo.PhoneNumbers.TryGetValue(personal, out propPhoneNumbers) && propPhoneNumbers.Count > 0)
+                {
+                }
+                else if (braraRo.PhoneNumbers.TryGetValue(business, out propPhoneNumbers) && propPhoneNumbers.Count > 0)
+                {
+                }
+                else if (braraRo.PhoneNumbers.TryGetValue(pager, out propPhoneNumbers) && propPhoneNumbers.Count > 0)
+                {
+                }
+                else if (braraRo.PhoneNumbers.TryGetValue(car, out propPhoneNumbers) && propPhoneNumbers.Count > 0)
+                {
+                }
+                else if (braraRo.PhoneNumbers.TryGetValue(preferred_voice, out propPhoneNumbers) && propPhoneNumbers.Count > 0)
+                {
+                }
+                // If no listed label has a number, uri stays empty rather than falling back to
+                // ContactID.
+                if (propPhoneNumbers != null && propPhoneNumbers.Count > 0)
+                    uri = ((PhoneNumber)propPhoneNumbers[0]).Number;
+
+
+            }
+            else
+            {
+                // Used only when the contact has no DefaultName, no email addresses and no phone
+                // numbers.
+                uri = braraRo.ContactID.ToString();
+            }
+            return uri;
+        }
+    }
+}

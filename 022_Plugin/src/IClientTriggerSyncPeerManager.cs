@@ -1,0 +1,12 @@
+namespace Plugin
+{
+    using System;
+
+    /// <summary>
+    /// Optional capability: raised when a client asks for a sync.
+    /// </summary>
+    public interface IClientTriggerSyncPeerManager
+    {
+        event EventHandler ClientTriggerSync;
+    }
+}

@@ -1,0 +1,12 @@
+namespace Plugin
+{
+    /// <summary>
+    /// NA is 0, so an unset value means not applicable rather than NO.
+    /// </summary>
+    public enum Paired
+    {
+        NA = 0,
+        NO = 1,
+        YES = 2
+    }
+}

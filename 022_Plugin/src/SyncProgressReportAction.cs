@@ -1,0 +1,19 @@
+namespace Plugin
+{
+    /// <summary>
+    /// Values are grouped by high nibble: 0x1_ for setup, 0x2_ for item changes, 0x30 for a cancel
+    /// request and 0xEF/0xFF for end states.
+    /// </summary>
+    public enum SyncProgressReportAction
+    {
+        ADD = 0x21,
+        ANALYZE = 0x12,
+        CANCELLED = 0xef,
+        CONNECT = 0x11,
+        DONE = 0xff,
+        NONE = 0,
+        REMOVE = 0x23,
+        TRYCANCEL = 0x30,
+        UPDATE = 0x22
+    }
+}

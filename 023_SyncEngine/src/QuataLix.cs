@@ -1,0 +1,19 @@
+using CallaTo;
+
+namespace SyncEngine
+{
+  /// <summary>
+  /// Abstract base that keys every synced item by its path name, so both sides match items by path.
+  /// </summary>
+  public abstract class QuataLix : GenericSyncProvider<CallaTo.CallaTo>
+  {
+    public QuataLix(string uri): base(uri)
+    {}
+
+    protected override string GetItemUri(CallaTo.CallaTo callaTo)
+    {
+      // Two items with the same path name get the same URI and are treated as one item.
+      return callaTo.strPathName.ToString();
+    }
+  }
+}

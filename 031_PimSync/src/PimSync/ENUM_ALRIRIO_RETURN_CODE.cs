@@ -1,0 +1,26 @@
+namespace PimSync
+{
+    /// <summary>
+    /// Values are explicit and unordered in source; callers compare numbers, so changing one breaks
+    /// stored or exchanged codes. Zero means success, fifteen is the catch-all.
+    /// </summary>
+    public enum ENUM_ALRIRIO_RETURN_CODE
+    {
+        ACCOUNT_NOT_EXIST = 7,
+        DIR_NOT_EXIST = 13,
+        ENUM_RETURN_IO_ERROR = 4,
+        ENUM_RETURN_LOGIN_FAIL = 1,
+        ENUM_RETURN_MEMORY_ERROR = 6,
+        ENUM_RETURN_NETWORK_ERROR = 3,
+        ENUM_RETURN_OOM_ERROR = 5,
+        ENUM_RETURN_REQUEST_FAIL = 2,
+        ENUM_RETURN_SUCCEED = 0,
+        ENUM_RETURN_UNKNOWN = 15,
+        FILE_NOT_EXIST = 14,
+        NO_LINKED_ACCOUNT = 12,
+        PHOTO_SYNC_FALSE = 8,
+        POWER_LOW = 9,
+        REJECT_BY_SERVER = 10,
+        TIME_SETTING_ERROR = 11
+    }
+}
