@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
 
-namespace ObroLor
+namespace Utilities
 {
     /// <summary>
     /// A class containing static utilities for dealing with DPI-scaling

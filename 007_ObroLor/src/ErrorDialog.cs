@@ -3,8 +3,9 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Resources;
+using Utilities;
 
-namespace ObroLor
+namespace UIControls
 {
     public class ErrorDialog : Form
     {
@@ -87,7 +88,7 @@ namespace ObroLor
         public static void Show(string message,
             string caption,
             ErrorIcon icon,
-            Icon formIcon)
+            Icon formIcon = null)
         {
             ErrorDialog d = new ErrorDialog();
             d.Icon = formIcon;
@@ -105,7 +106,7 @@ namespace ObroLor
         public static void ShowDialog(string message,
             string caption,
             ErrorIcon icon,
-            Icon formIcon)
+            Icon formIcon = null)
         {
             ErrorDialog d = new ErrorDialog();
             d.Icon = formIcon;

@@ -1,4 +1,4 @@
-namespace ObroLor
+namespace UIControls
 {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "2.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
@@ -18,11 +18,11 @@ namespace ObroLor
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("ObroLor.Images_96DPI", typeof(Images_96DPI).Assembly);
-                    if (DPIUtilities.DPIX > 120)
+                    if (Utilities.DPIUtilities.DPIX > 120)
                     {
                         temp = new global::System.Resources.ResourceManager("ObroLor.Images_144DPI", typeof(Images_144DPI).Assembly);
                     }
-                    else if (DPIUtilities.DPIX > 96)
+                    else if (Utilities.DPIUtilities.DPIX > 96)
                     {
                         temp = new global::System.Resources.ResourceManager("ObroLor.Images_120DPI", typeof(Images_120DPI).Assembly);
                     }

@@ -5,7 +5,7 @@ using System.Security.Principal;
 using System.IO;
 using System.Xml;
 
-namespace ObroLor
+namespace Utilities
 {
     /// <summary>
     /// Static helper for diagnostic text logs and the XML sync history. All state is static and
@@ -18,6 +18,14 @@ namespace ObroLor
         /// lines or collide on the file handle.
         /// </summary>
         private static object syncObj = new object();
+
+        /// <summary>
+        /// Error codes that the plug-ins record in the sync history (ErrorCodes holds their texts).
+        /// </summary>
+        public const int Code_NoValidAddressAvailable = 0x0003;
+        public const int Code_NoPIMSynDependency = 0x0017;
+        public const int Code_FotaIsUpgradingWhenDoSyncing = 0x0019;
+        public const int Code_UndefinedError = 0x0FFF;
 
         /// <summary>
         /// Default folder only. WriteLog and the XML writers reassign this on every call, based on
@@ -212,7 +220,7 @@ namespace ObroLor
         /// Because that GUID is not returned, it cannot be linked to a detail file; use the
         /// overload that takes a guid for that.
         /// </summary>
-        public static void WriteXML(String profile_name, DateTime sync_time, ObroLor.Status status, Int32 error_code)
+        public static void WriteXML(String profile_name, DateTime sync_time, Status status, Int32 error_code)
         {
             OperatingSystem os = Environment.OSVersion;
             if (os.Version.Major == 5 && os.Version.Minor == 1)
@@ -277,9 +285,9 @@ namespace ObroLor
                 entry.SetAttribute("name", "Status");
                 // Only error code 14 keeps the Cancelled status. Any other code attached to a
                 // cancel is recorded as Failed.
-                if (status == ObroLor.Status.Cancelled && error_code != 14)
+                if (status == Status.Cancelled && error_code != 14)
                 {
-                    status = ObroLor.Status.Failed;
+                    status = Status.Failed;
                 }
                 text = doc.CreateTextNode(status.ToString());
                 entry.AppendChild(text);
@@ -305,7 +313,7 @@ namespace ObroLor
         /// WriteDetailXML uses that guid as its file name, which ties a history entry to its
         /// per-item details.
         /// </summary>
-        public static void WriteXML(String profile_name, DateTime sync_time, ObroLor.Status status, Int32 error_code, Guid guid)
+        public static void WriteXML(String profile_name, DateTime sync_time, Status status, Int32 error_code, Guid guid)
         {
             OperatingSystem os = Environment.OSVersion;
             if (os.Version.Major == 5 && os.Version.Minor == 1)
@@ -360,9 +368,9 @@ namespace ObroLor
 
                 entry = doc.CreateElement("entry");
                 entry.SetAttribute("name", "Status");
-                if (status == ObroLor.Status.Cancelled && error_code != 14)
+                if (status == Status.Cancelled && error_code != 14)
                 {
-                    status = ObroLor.Status.Failed;
+                    status = Status.Failed;
                 }
                 text = doc.CreateTextNode(status.ToString());
                 entry.AppendChild(text);
