@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Security.Cryptography;
 using System.IO;
 using System.Diagnostics;
+using Utilities;
 
 
 namespace ObroLor

@@ -1,6 +1,7 @@
 namespace TaskScheduler
 {
     using ObroLor;
+    using Utilities;
     using System;
     using System.ComponentModel;
     using System.Reflection;

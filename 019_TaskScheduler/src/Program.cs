@@ -1,6 +1,7 @@
 namespace TaskScheduler
 {
     using ObroLor;
+    using Utilities;
     using Microsoft.Win32.TaskScheduler;
     using System;
     using System.Diagnostics;
