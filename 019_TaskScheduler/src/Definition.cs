@@ -8,7 +8,7 @@ namespace TaskScheduler
     /// </summary>
     public class Definition
     {
-        public const string TASK_ACTION_PATH = "ObroLor.exe";
+        public const string TASK_ACTION_PATH = "EvreLinLiveUpdate.exe";
         public const string TASK_FOTA_ACTION_PATH = "FOTA.exe";
         public const string TASK_NAME_ACERPIM = "AlririoPIM";
         public const string TASK_NAME_EVRELIN = "EvreLin";

@@ -43,7 +43,7 @@ namespace TaskScheduler
                     string defaultTaskArgument = null;
                     string defaultTaskActionPath = null;
                     string firstArg = args[0];
-                    // EvreLin and AlririoPIM launch ObroLor.exe with the task
+                    // EvreLin and AlririoPIM launch the updater (EvreLinLiveUpdate.exe) with the task
                     // name as its argument. FOTA launches FOTA.exe with no argument.
                     if (firstArg == Definition.TASK_NAME_EVRELIN || firstArg == Definition.TASK_NAME_ACERPIM)
                     {

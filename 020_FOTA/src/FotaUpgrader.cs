@@ -355,7 +355,7 @@ namespace FOTA
         /// firstTime is true only when the watcher is created; later calls just re-enable the
         /// existing one.
         /// </summary>
-        public void StartFotaInfoWatcher(out Boolean firstTime)
+        public void StartFotaInfoWatcher(ref Boolean firstTime)
         {
             // A watcher that was stopped by StopFotaInfoWatcher is re-enabled here rather than
             // replaced.

@@ -21,6 +21,13 @@ namespace Utilities
         /// </summary>
         public static string GetSpecialFolderPath(CSIDL csidl)
         {
+            // Mono answers /usr/share for the common application data folder; %ProgramData%,
+            // which Windows sets to that folder, comes first where it is set.
+            string programData = Environment.GetEnvironmentVariable("ProgramData");
+            if (csidl == CSIDL.CSIDL_COMMON_APPDATA && !string.IsNullOrEmpty(programData))
+            {
+                return programData;
+            }
             // Environment.SpecialFolder carries the CSIDL numbers.
             return Environment.GetFolderPath((Environment.SpecialFolder)(int)csidl);
         }
