@@ -24,8 +24,9 @@ public class FotaTests
     [Fact]
     public void ChecksEveryDeviceFolderAndDownloadsOnlyNewerFirmware()
     {
-        TestFolders.Fresh("fota");
-        string cache = FotaConstants.LocalUpdateCachePath.Replace('\\', '/');
+        // The cache path is read once, maybe before the test starts: it is set here.
+        string cache = Path.Combine(TestFolders.Fresh("fota"), "FOTA");
+        FotaConstants.LocalUpdateCachePath = cache;
         using (LocalServer server = new LocalServer())
         {
             server.Files["/new"] = Encoding.UTF8.GetBytes("{\"checkin_interval\": \"7200\", \"new_firmware\": true, \"target_version\": \"V2\", \"image_size\": \"1\", \"url\": \""
