@@ -7,24 +7,6 @@ using System.Runtime.InteropServices;
 
 namespace AddPCAccount
 {
-    public class Win32Calls
-    {
-        [DllImport("coredll.dll", SetLastError = true)]
-        public static extern IntPtr CreateMutex(
-                                            IntPtr lpMutexAttributes,
-                                            bool bInitialOwner,
-                                            string lpName);
-        [DllImport("coredll.dll")]
-        public static extern bool ReleaseMutex(IntPtr hMutex);
-        
-        [DllImport("coredll.dll", SetLastError = true)]
-        public static extern int WaitForSingleObject(IntPtr Handle, int Wait);
-        
-        [DllImport("coredll.dll")]
-        public static extern bool CloseHandle(IntPtr hMutex);
-        
-        public const int ERROR_ALREADY_EXISTS = 183;
-    }
     class Program
     {
         // Mutex name for sync.  All instances of this app synchronize with 

@@ -452,5 +452,7 @@ namespace PicasaUtility
         PUBLIC = 0,
         PRIVATE,
         PROTECTED,
+        // The album dialog's name for protected: seen by those who have the link.
+        UNLISTED = PROTECTED,
     }
 }

@@ -11,6 +11,11 @@ namespace PimSync
         delete,
         query,
         Default,
+        // The calendar provider's names for the batch operations.
+        ENUM_ALRIRIO_OPERATE_CREATE_ENTRY = insert,
+        ENUM_ALRIRIO_OPERATE_UPDATE_ENTRY = update,
+        ENUM_ALRIRIO_OPERATE_DELETE_ENTRY = delete,
+        ENUM_ALRIRIO_OPERATE_INSERT_CANCEL = query,
     };
 
     /// <summary>

@@ -12,7 +12,7 @@ using System.Threading;
 
 namespace PimSync
 {
-    public class CGooglePimSync
+    public partial class CGooglePimSync
     {
         public string Username
         {
@@ -64,7 +64,7 @@ namespace PimSync
             ENUM_GOOGLE_PIM_CALENDAR
         };
 
-        CalendarService m_CalendarService;
+        public CalendarService m_CalendarService;
         ContactsService m_ContactsService;
         RequestSettings requestSettings;
         ContactsRequest contactsRequest;
@@ -557,6 +557,10 @@ namespace PimSync
                 foreach (EventEntry gevent in eventFeed.Entries)
                 {
                     listGCalendarEvents.Add(gevent);
+                }
+                if (null != ProgressReport)
+                {
+                    ProgressReport(this, listGCalendarEvents.Count);
                 }
 
                 if (null != eventFeed.NextChunk)

@@ -18,7 +18,7 @@ namespace YoutubeSyncApp
     /// ENUM_ALRIRIO_RETURN_CODE for the host program, so callers never see exceptions from this
     /// class.
     /// </summary>
-    internal class YoutubeAPI
+    public class YoutubeAPI
     {
         #region init
         /// <summary>
