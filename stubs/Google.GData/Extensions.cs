@@ -112,7 +112,11 @@ namespace Google.GData.Extensions
     public class GroupMembership
     {
         public string HRef { get; set; }
-        public bool Deleted { get; set; }
+
+        /// <summary>
+        /// "true" once the contact has left the group.
+        /// </summary>
+        public string Deleted { get; set; }
     }
 
     [Serializable]

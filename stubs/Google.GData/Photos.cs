@@ -116,6 +116,15 @@ namespace Google.GData.Photos
             set { m_entry.Title.Text = value; }
         }
 
+        /// <summary>
+        /// The album's short name, as in its web address.
+        /// </summary>
+        public string Name
+        {
+            get { return m_entry.GetValue("name"); }
+            set { m_entry.SetValue("name", value); }
+        }
+
         public string AlbumSummary
         {
             get { return m_entry.Summary.Text; }

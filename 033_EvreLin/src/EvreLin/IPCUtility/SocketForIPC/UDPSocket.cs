@@ -10,7 +10,7 @@ namespace EvreLin.IPCUtility.SocketForIPC
     /// Sends "account:syncType:status:count" as ASCII datagrams to one endpoint, which defaults to
     /// port 5678 on the loopback address.
     /// </summary>
-    public class UDPSocket
+    public partial class UDPSocket
     {
         private const int m_nDefaultRecePort = 5678;
         private const string m_strDefaultHost = "127.0.0.1";
