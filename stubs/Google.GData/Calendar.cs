@@ -21,11 +21,6 @@ namespace Google.GData.Calendar
     [Serializable]
     public class CalendarEntry : AtomEntry
     {
-        public string Color { get; set; }
-        public string TimeZone { get; set; }
-        public bool Hidden { get; set; }
-        public bool Selected { get; set; }
-        public string AccessLevel { get; set; }
     }
 
     [Serializable]
@@ -72,7 +67,6 @@ namespace Google.GData.Calendar
         public ExtensionCollection<Where> Locations { get; private set; }
         public ExtensionCollection<Reminder> Reminders { get; private set; }
         public Recurrence Recurrence { get; set; }
-        public RecurrenceException RecurrenceException { get; set; }
         public OriginalEvent OriginalEvent { get; set; }
         public Visibility EventVisibility { get; set; }
         public Transparency EventTransparency { get; set; }
@@ -125,7 +119,6 @@ namespace Google.GData.Calendar
         public DateTime StartTime { get; set; }
         public DateTime EndTime { get; set; }
         public CalendarSortOrder SortOrder { get; set; }
-        public bool SingleEvents { get; set; }
 
         /// <summary>
         /// The zone of the times in the answer; the store keeps times as they were sent.
@@ -173,7 +166,6 @@ namespace Google.GData.Calendar
                 calendar.Id = new AtomId(primary);
                 calendar.SelfUri = new AtomUri(primary);
                 calendar.EditUri = new AtomUri(primary);
-                calendar.Selected = true;
                 LocalStore.Save(account, calendar);
             }
             return Query(feedQuery, new CalendarFeed());

@@ -40,7 +40,6 @@ namespace Google.GData.Client
     {
         public string Content { get; set; }
         public string Type { get; set; }
-        public AtomUri Src { get; set; }
     }
 
     /// <summary>
@@ -113,7 +112,6 @@ namespace Google.GData.Client
         /// </summary>
         public string NextChunk { get; set; }
         public Service Service { get; set; }
-        public int TotalResults { get; set; }
     }
 
     /// <summary>
@@ -175,12 +173,10 @@ namespace Google.GData.Client
     {
         public GDataRequestFactory(string userAgent)
         {
-            UserAgent = userAgent;
             KeepAlive = true;
             Timeout = 100000;
         }
 
-        public string UserAgent { get; set; }
         public IWebProxy Proxy { get; set; }
         public bool KeepAlive { get; set; }
         public int Timeout { get; set; }
@@ -298,7 +294,6 @@ namespace Google.GData.Client
                 found[i].Service = this;
                 feed.Entries.Add(found[i]);
             }
-            feed.TotalResults = found.Count;
             if (start - 1 + feed.Entries.Count < found.Count)
             {
                 feed.NextChunk = uri + "?start-index=" + (start + feed.Entries.Count) + "&max-results=" + feedQuery.NumberToRetrieve;
@@ -450,7 +445,6 @@ namespace Google.GData.Client
         public string Token { get; private set; }
         public bool AutoPaging { get; set; }
         public int Timeout { get; set; }
-        public int PageSize { get; set; }
 
         internal void SignIn(Service service)
         {
@@ -522,7 +516,6 @@ namespace Google.GData.Client
 
         public DateTime Updated { get { return AtomEntry.Updated; } }
         public string Id { get { return AtomEntry.Id.AbsoluteUri; } }
-        public string ETag { get { return AtomEntry.Etag; } }
     }
 
     /// <summary>

@@ -25,14 +25,8 @@ namespace Google.GData.Extensions
         public const string IsMobile = "http://schemas.google.com/g/2005#mobile";
         public const string IsHomeFax = "http://schemas.google.com/g/2005#home_fax";
         public const string IsWorkFax = "http://schemas.google.com/g/2005#work_fax";
-        public const string IsFax = "http://schemas.google.com/g/2005#fax";
         public const string IsPager = "http://schemas.google.com/g/2005#pager";
-        public const string IsMain = "http://schemas.google.com/g/2005#main";
         public const string IsCar = "http://schemas.google.com/g/2005#car";
-        public const string IsAssistant = "http://schemas.google.com/g/2005#assistant";
-        public const string IsCompanyMain = "http://schemas.google.com/g/2005#company_main";
-        public const string IsRadio = "http://schemas.google.com/g/2005#radio";
-        public const string IsVoip = "http://schemas.google.com/g/2005#voip";
     }
 
     /// <summary>
@@ -77,8 +71,6 @@ namespace Google.GData.Extensions
     {
         public string FormattedAddress { get; set; }
         public string Street { get; set; }
-        public string Pobox { get; set; }
-        public string Neighborhood { get; set; }
         public string City { get; set; }
         public string Region { get; set; }
         public string Postcode { get; set; }
@@ -91,7 +83,6 @@ namespace Google.GData.Extensions
         public string Name { get; set; }
         public string Title { get; set; }
         public string Department { get; set; }
-        public string JobDescription { get; set; }
         public string Location { get; set; }
     }
 
@@ -135,7 +126,6 @@ namespace Google.GData.Extensions
         public int Days { get; set; }
         public int Hours { get; set; }
         public int Minutes { get; set; }
-        public DateTime AbsoluteTime { get; set; }
         public ReminderMethod Method { get; set; }
     }
 
@@ -190,11 +180,6 @@ namespace Google.GData.Extensions
         public string Value { get; set; }
     }
 
-    [Serializable]
-    public class RecurrenceException
-    {
-        public bool Specialized { get; set; }
-    }
 
     /// <summary>
     /// Marks an event as one changed occurrence of a recurring event.

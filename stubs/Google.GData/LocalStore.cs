@@ -270,22 +270,63 @@ namespace Google.GData.Client
     }
 
     /// <summary>
-    /// The HTTP response that a refused request carries.
+    /// Answers the requests that the program sends to Google's web host to see whether it is
+    /// online, from the local store: reachable while the store folder is there. A program's
+    /// configuration points the host at it (system.net/webRequestModules: clear, then this type for
+    /// the Google host before the standard http creator).
+    /// </summary>
+    public class GoogleHostRequestCreator : IWebRequestCreate
+    {
+        public WebRequest Create(Uri uri)
+        {
+            return new HostRequest(uri);
+        }
+
+        private class HostRequest : WebRequest
+        {
+            private readonly Uri m_uri;
+
+            internal HostRequest(Uri uri) { m_uri = uri; }
+
+            public override Uri RequestUri { get { return m_uri; } }
+
+            public override WebResponse GetResponse()
+            {
+                try
+                {
+                    string root = LocalStore.Root;
+                }
+                catch (GDataRequestException e)
+                {
+                    throw (WebException)e.InnerException;
+                }
+                return LocalResponse.Create(HttpStatusCode.OK, m_uri);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The HTTP response of the local store: a refused request carries one, and so does the answer
+    /// of the Google host.
     /// </summary>
     internal class LocalResponse : HttpWebResponse
     {
         private int m_statusCode;
         private HttpStatusCode m_status;
+        private Uri m_uri;
 
         private LocalResponse(SerializationInfo info, StreamingContext context) : base(info, context) { }
 
-        internal static LocalResponse Create(HttpStatusCode status)
+        internal static LocalResponse Create(HttpStatusCode status, Uri uri = null)
         {
             LocalResponse response = (LocalResponse)FormatterServices.GetUninitializedObject(typeof(LocalResponse));
             response.m_status = status;
             response.m_statusCode = (int)status;
+            response.m_uri = uri;
             return response;
         }
+
+        public override Uri ResponseUri { get { return m_uri; } }
 
         public override HttpStatusCode StatusCode { get { return m_status; } }
         public override string StatusDescription { get { return m_status.ToString(); } }

@@ -49,7 +49,6 @@ namespace Google.GData.Extensions.MediaRss
     {
         public string Url { get; set; }
         public string Type { get; set; }
-        public string FileSize { get; set; }
     }
 
     [Serializable]

@@ -124,12 +124,6 @@ namespace Google.GData.Photos
             get { return m_entry.GetValue("name"); }
             set { m_entry.SetValue("name", value); }
         }
-
-        public string AlbumSummary
-        {
-            get { return m_entry.Summary.Text; }
-            set { m_entry.Summary.Text = value; }
-        }
     }
 
     /// <summary>

@@ -100,7 +100,8 @@ namespace Google.GData.YouTube
         }
 
         /// <summary>
-        /// Stores the entry in the account's uploads with the file of its MediaSource.
+        /// Stores the entry in the account's uploads with the file of its MediaSource; the video's
+        /// title and description are those of its media group.
         /// </summary>
         public YouTubeEntry Upload(YouTubeEntry entry)
         {
@@ -114,6 +115,14 @@ namespace Google.GData.YouTube
                 LocalStore.Account account = Account;
                 string feed = LocalStore.Canonical(account, YouTubeQuery.CreateUserUri(userName));
                 PrepareInsert(account, feed, entry);
+                if (entry.Media != null && entry.Media.Title != null)
+                {
+                    entry.Title.Text = entry.Media.Title.Text;
+                }
+                if (entry.Media != null && entry.Media.Description != null)
+                {
+                    entry.Summary.Text = entry.Media.Description.Text;
+                }
                 entry.Service = this;
                 LocalStore.SaveMedia(account, MediaUriOf(entry), file);
                 LocalStore.Save(account, entry);
@@ -167,11 +176,6 @@ namespace Google.YouTube
         private YouTubeEntry YouTubeEntry { get { return (YouTubeEntry)AtomEntry; } }
 
         public string VideoId { get { return YouTubeEntry.VideoId; } }
-
-        public string Description
-        {
-            get { return YouTubeEntry.Media == null || YouTubeEntry.Media.Description == null ? null : YouTubeEntry.Media.Description.Text; }
-        }
     }
 
     public class YouTubeRequest : FeedRequest<YouTubeService>

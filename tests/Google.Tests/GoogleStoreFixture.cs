@@ -1,15 +1,13 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 
 namespace Google.Tests
 {
     /// <summary>
     /// A fresh local Google store with two accounts (alice has every service, bob no Picasa or
-    /// YouTube), and a web proxy on this machine that answers every request with 200, so that the
-    /// libraries' checks of www.google.com find a connection.
+    /// YouTube). Google's web host is answered by the stand-in, as the programs' configuration
+    /// sets it, so the libraries' checks of www.google.com find a connection while the store is set.
     /// </summary>
     public sealed class GoogleStoreFixture : IDisposable
     {
@@ -17,8 +15,12 @@ namespace Google.Tests
         public const string Password = "secret";
         public const string UserWithoutMedia = "bob@gmail.com";
 
-        private readonly TcpListener m_proxy;
         public readonly string Root;
+
+        static GoogleStoreFixture()
+        {
+            WebRequest.RegisterPrefix("http://www.google.com", new Google.GData.Client.GoogleHostRequestCreator());
+        }
 
         public GoogleStoreFixture()
         {
@@ -28,37 +30,10 @@ namespace Google.Tests
                 User + " " + Password + "\n" + UserWithoutMedia + " pw contacts,calendar\n");
             Environment.SetEnvironmentVariable("EVRELIN_GOOGLE_STORE", Root);
             Environment.SetEnvironmentVariable("POCKETOUTLOOK_STORE", Path.Combine(Root, "phone"));
-
-            m_proxy = new TcpListener(IPAddress.Loopback, 0);
-            m_proxy.Start();
-            new Thread(Answer) { IsBackground = true }.Start();
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)m_proxy.LocalEndpoint).Port);
-        }
-
-        private void Answer()
-        {
-            try
-            {
-                while (true)
-                {
-                    using (TcpClient client = m_proxy.AcceptTcpClient())
-                    using (NetworkStream stream = client.GetStream())
-                    {
-                        byte[] buffer = new byte[4096];
-                        stream.Read(buffer, 0, buffer.Length);
-                        byte[] reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
-                        stream.Write(reply, 0, reply.Length);
-                    }
-                }
-            }
-            catch (SocketException)
-            {
-            }
         }
 
         public void Dispose()
         {
-            m_proxy.Stop();
             Environment.SetEnvironmentVariable("EVRELIN_GOOGLE_STORE", null);
             Directory.Delete(Root, true);
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using Google.GData.Calendar;
 using Google.GData.Client;
 using Google.GData.Contacts;
@@ -33,16 +32,9 @@ namespace Google.Tests
         [Fact]
         public void SignInWithoutAConnectionReportsTheNetwork()
         {
-            IWebProxy proxy = WebRequest.DefaultWebProxy;
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
-            try
-            {
-                Assert.Equal(3, new CGooglePimSync(GoogleStoreFixture.User, GoogleStoreFixture.Password, 0).nLoginReturnCode);
-            }
-            finally
-            {
-                WebRequest.DefaultWebProxy = proxy;
-            }
+            Environment.SetEnvironmentVariable("EVRELIN_GOOGLE_STORE", null);
+            Assert.Equal(3, new CGooglePimSync(GoogleStoreFixture.User, GoogleStoreFixture.Password, 0).nLoginReturnCode);
+            Environment.SetEnvironmentVariable("EVRELIN_GOOGLE_STORE", m_store.Root);
         }
 
         [Fact]
