@@ -242,9 +242,15 @@ namespace Google.GData.Client
             {
                 File.Delete(PathOf(account, mediaUri) + ".media");
             }
-            if (entry.FeedUri != null && Directory.Exists(PathOf(account, entry.FeedUri)))
+            if (entry.FeedUri != null)
             {
-                Directory.Delete(PathOf(account, entry.FeedUri), true);
+                foreach (string feed in new string[] { entry.FeedUri, entry.FeedUri.Replace("/data/feed/", "/data/media/") })
+                {
+                    if (Directory.Exists(PathOf(account, feed)))
+                    {
+                        Directory.Delete(PathOf(account, feed), true);
+                    }
+                }
             }
         }
 

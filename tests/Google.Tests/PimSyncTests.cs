@@ -30,10 +30,15 @@ namespace Google.Tests
         }
 
         [Fact]
-        public void SignInWithoutAConnectionReportsTheNetwork()
+        public void WithoutAConnectionSignInReportsTheNetworkAndQueriesARequestFailure()
         {
+            CGooglePimSync calendar = new CGooglePimSync(GoogleStoreFixture.User, GoogleStoreFixture.Password, 1);
             Environment.SetEnvironmentVariable("EVRELIN_GOOGLE_STORE", null);
             Assert.Equal(3, new CGooglePimSync(GoogleStoreFixture.User, GoogleStoreFixture.Password, 0).nLoginReturnCode);
+            string message = String.Empty;
+            int code = 0;
+            Assert.Null(calendar.GetCalendars(ref message, ref code));
+            Assert.Equal(2, code);
             Environment.SetEnvironmentVariable("EVRELIN_GOOGLE_STORE", m_store.Root);
         }
 
