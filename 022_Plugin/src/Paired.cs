@@ -7,6 +7,9 @@ namespace Plugin
     {
         NA = 0,
         NO = 1,
-        YES = 2
+        YES = 2,
+        PAIRED = YES,
+        LINKED = YES,
+        CONNECTED = NO
     }
 }

@@ -10,5 +10,6 @@ namespace Plugin
         string GetName();
         PeerManager GetPeerManager();
         PeerType GetPeerType();
+        void SetName(string name);
     }
 }

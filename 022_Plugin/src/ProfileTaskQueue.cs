@@ -119,7 +119,7 @@ namespace Plugin
             {
                 return false;
             }
-            task.Status = ProfileTaskStatus.WAITING;
+            task.Status = ProfileTaskStatus.CANCELED;
             if (this._WaitingTaskCancelled != null)
             {
                 this._WaitingTaskCancelled(this, new ProfileTaskEventArgs(task));

@@ -11,6 +11,11 @@ namespace Plugin
         FAILED = 4,
         SYNCHRONIZING = 1,
         TRYCANCEL = 5,
-        WAITING = 0
+        WAITING = 0,
+        Running = SYNCHRONIZING,
+        Waiting = WAITING,
+        Completed = COMPLETE,
+        Cancelled = CANCELED,
+        Failed = FAILED
     }
 }

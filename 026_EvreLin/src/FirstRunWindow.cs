@@ -6,10 +6,6 @@ using System.Threading;
 using System.Drawing.Drawing2D;
 using Utilities;
 using Plugin;
-using ActiveSync;
-using USBAndroid;
-using USBDrive;
-using ADDP;
 using UIControls;
 
 namespace EvreLin

@@ -5,8 +5,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Reflection;
 using Utilities;
-using ObroLor;
-using Google;
 using EXControls;
 
 namespace EvreLin

@@ -111,7 +111,10 @@ namespace EvreLin
       // Only one process can hold the mutex. A later copy cannot take it and WaitOne(0) fails at
       // once. The static field keeps the mutex referenced for the whole run.
       s_Mutex = new System.Threading.Mutex(true, "EvreLinMutex");
-      if (!s_Mutex.WaitOne(0, false))
+      // Under Mono a named mutex is private to its process, so every copy takes it: there each
+      // copy asks over IPC, and the one that no copy answers goes on as the first.
+      bool isMono = Type.GetType("Mono.Runtime") != null;
+      if (!s_Mutex.WaitOne(0, false) || isMono)
       {
         
         IpcClientChannel clientChannel = new IpcClientChannel();
@@ -125,15 +128,21 @@ namespace EvreLin
           return;
         }
  
-        // A failed connection shows up only here and is ignored. The second copy exits either way.
+        // A failed connection shows up only here and is ignored. The second copy exits either way,
+        // except under Mono, where no answer means that there is no first copy.
         try
         {
           Obj.ShowMainWindow(null, null);
-        }catch(Exception ){}
+        }catch(Exception )
+        {
+          // Mono names the client and the server channel alike: the client leaves first.
+          if (isMono) { ChannelServices.UnregisterChannel(clientChannel); goto FirstCopy; }
+        }
         
         return;
       } 
       
+      FirstCopy:
       try{
       Hashtable channelProperties = new Hashtable();
       channelProperties["portName"] = "EvreLin";
