@@ -883,7 +883,8 @@ namespace EvreLin
 
             _TopPanel = new Panel();
             _TopPanel.Dock = DockStyle.Top;
-            _TopPanel.Height = 74;
+            // The buttons keep to the right edge from this width on.
+            _TopPanel.Size = new Size(796, 74);
             _TopPanel.BackColor = Color.White;
             _LogoPictureBox = new PictureBox();
             _LogoPictureBox.Image = Images.MainWindow_Logo;

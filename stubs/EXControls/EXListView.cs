@@ -31,15 +31,15 @@ namespace EXControls
         }
 
         /// <summary>
-        /// Puts the control into the cell; the cell must already belong to an item of this list.
-        /// The control follows the cell when the list is drawn, and leaves when its item does.
+        /// Puts the control over the cell. The control lies on the list's parent, above the list
+        /// (under Mono, what lies on a list view and was hidden once does not show again), follows
+        /// the cell when the list is drawn, and leaves when its item does.
         /// </summary>
         public void AddControlToSubItem(Control control, EXControlListViewSubItem subItem)
         {
             subItem.MyControl = control;
-            control.Visible = false;
-            Controls.Add(control);
-            control.BringToFront();
+            // Out of sight until its cell is drawn.
+            control.Location = new Point(-10000, -10000);
             _ControlSubItems.Add(subItem);
         }
 
@@ -49,6 +49,29 @@ namespace EXControls
             e.Graphics.DrawRectangle(SystemPens.ControlDark, e.Bounds.X, e.Bounds.Y, e.Bounds.Width - 1, e.Bounds.Height - 1);
             TextRenderer.DrawText(e.Graphics, e.Header.Text, Font, e.Bounds, ForeColor, TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis);
             base.OnDrawColumnHeader(e);
+        }
+
+        /// <summary>The part of the list that shows rows: below the headers.</summary>
+        private Rectangle ItemArea()
+        {
+            int top = (TopItem != null) ? TopItem.Bounds.Top : 0;
+            return Rectangle.FromLTRB(0, top, ClientSize.Width, ClientSize.Height);
+        }
+
+        /// <summary>
+        /// The controls of the rows that have scrolled out of sight leave with them.
+        /// </summary>
+        protected override void OnDrawItem(DrawListViewItemEventArgs e)
+        {
+            Rectangle area = ItemArea();
+            foreach (EXControlListViewSubItem subItem in _ControlSubItems)
+            {
+                if (subItem.Owner != null && subItem.Owner.ListView == this && !area.IntersectsWith(subItem.Owner.Bounds))
+                {
+                    subItem.MyControl.Location = new Point(-10000, -10000);
+                }
+            }
+            base.OnDrawItem(e);
         }
 
         protected override void OnDrawSubItem(DrawListViewSubItemEventArgs e)
@@ -63,12 +86,23 @@ namespace EXControls
             EXControlListViewSubItem controlSubItem = e.SubItem as EXControlListViewSubItem;
             if (controlSubItem != null && controlSubItem.MyControl != null)
             {
+                Control control = controlSubItem.MyControl;
                 Rectangle cell = Rectangle.Inflate(bounds, -ControlPadding, -ControlPadding);
-                if (controlSubItem.MyControl.Bounds != cell)
+                if (control.Parent != Parent)
                 {
-                    controlSubItem.MyControl.Bounds = cell;
+                    Parent.Controls.Add(control);
+                    control.BringToFront();
                 }
-                controlSubItem.MyControl.Visible = true;
+                cell.Intersect(ItemArea());
+                cell.Location = Parent.PointToClient(PointToScreen(cell.Location));
+                if (cell.Height <= 0)
+                {
+                    cell = new Rectangle(-10000, -10000, control.Width, control.Height);
+                }
+                if (control.Bounds != cell)
+                {
+                    control.Bounds = cell;
+                }
             }
             else
             {
@@ -105,7 +139,6 @@ namespace EXControls
                 else if (subItem.Owner.ListView != this)
                 {
                     _ControlSubItems.Remove(subItem);
-                    Controls.Remove(subItem.MyControl);
                     subItem.MyControl.Dispose();
                 }
             }
