@@ -223,7 +223,7 @@ namespace EvreLin
           }
 
           System.Diagnostics.Process oProcess = new System.Diagnostics.Process();
-          oProcess.StartInfo.FileName = Path.GetDirectoryName(sProdPath) + "\\" + sLiveUpdateLauncherName;
+          oProcess.StartInfo.FileName = Path.Combine(Path.GetDirectoryName(sProdPath), sLiveUpdateLauncherName);
           // Arguments: product name, -install, zip path, quoted product path, quoted path of this
           // executable.
           oProcess.StartInfo.Arguments = sProdName + " -install " + sZipPath + " \"" + sProdPath + "\" \"" + Application.ExecutablePath + "\"";
