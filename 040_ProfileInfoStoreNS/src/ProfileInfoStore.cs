@@ -350,6 +350,8 @@ namespace ProfileInfoStoreNS
             if (String.IsNullOrEmpty(pisDataDir))
             {
                 OperatingSystem osInfo = System.Environment.OSVersion;
+                // Under Mono the OS reports Unix: run as the newest Windows supported (7).
+                if (osInfo.Platform == PlatformID.Unix) osInfo = new OperatingSystem(PlatformID.Win32NT, new Version(6, 1));
                 if (osInfo.Platform != PlatformID.Win32NT)
                     throw new Exception("The OS is not Windows NT or later!");
                 else if (osInfo.Version.Major == 5 && osInfo.Version.Minor == 1)

@@ -165,6 +165,8 @@ namespace SyncEngine
             {
                 // Check OS
                 OperatingSystem os = System.Environment.OSVersion;
+                // Under Mono the OS reports Unix: run as the newest Windows supported (7).
+                if (os.Platform == PlatformID.Unix) os = new OperatingSystem(PlatformID.Win32NT, new Version(6, 1));
                 // The data folder depends on the OS version. Version 5.1 uses %APPDATA% and every
                 // 6.x version uses %LOCALAPPDATA%. Any other version throws before the database is
                 // touched.

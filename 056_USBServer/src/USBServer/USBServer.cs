@@ -173,6 +173,7 @@ namespace USBServer
 
                 if (success)
                 {
+                    UsbResponse.Copy(_usbServerMgr.Response(_strComPort));
                     opCode = UsbResponse.OPCode;
                     bytesResponse = UsbResponse.Response;
                     return true;
