@@ -13,7 +13,7 @@ namespace BraraRo
         private string _key;
         private string[] KEY_SEPARATORS = { KEY_SEPARATOR };
 
-        public LabelProperty(string[] labels)
+        public LabelProperty(params string[] labels)
         {
             // A null array leaves the key empty, so the set has no labels.
             this._key = string.Empty;
