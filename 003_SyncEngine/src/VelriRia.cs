@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 
 using BraraRo;
-using Contacts;
 using Microsoft.Communications.Contacts;
 
 namespace SyncEngine

@@ -500,7 +500,7 @@ namespace SyncEngine
                         {
                             // A failed lookup is only reported; oldSavingItem then keeps its
                             // default value and is still filled in and stored below.
-                            if (!metadataStore.TryGetItem(newUid, ref oldSavingItem))
+                            if (!metadataStore.TryGetItem(newUid, out oldSavingItem))
                             {
                                 SendErrorReport(this,
                                     (int)ErrorCode.UnSucceededXtraScheduler2TalvaLinConversion,

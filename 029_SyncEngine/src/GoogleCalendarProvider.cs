@@ -5,7 +5,6 @@ using System.IO;
 using System.Reflection;
 using Microsoft.Synchronization;
 
-using FenroVan;
 using PimSync;
 using Google.GData.Calendar;
 using Google.GData.Client;
@@ -15,7 +14,7 @@ using TelriRen;
 
 namespace SyncEngine
 {
-    public class GoogleCalendarProvider : FenroVan.FenroVan
+    public class GoogleCalendarProvider : FenroVan
     {
         private CGooglePimSync googlePimSync;
         private string _account = string.Empty;
@@ -1012,7 +1011,7 @@ namespace SyncEngine
                         // The event's calendar is found through CalMetadataId, which
                         // UpdateLocalItems or GetLocalItem copied from the calendar's metadata. An
                         // event without it cannot be placed.
-                        if (!metadataStore.TryGetItem((SyncId)tc.CalMetadataId, ref pre))
+                        if (!metadataStore.TryGetItem((SyncId)tc.CalMetadataId, out pre))
                         {
                             SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot find the calendar in MetaData! Dictionary sequence error?"));
                         }
@@ -1296,7 +1295,7 @@ namespace SyncEngine
                         else
                         {
                             ItemMetadata pre = null;
-                            if (!metadataStore.TryGetItem((SyncId)tc.CalMetadataId, ref pre))
+                            if (!metadataStore.TryGetItem((SyncId)tc.CalMetadataId, out pre))
                             {
                                 SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot find the calendar in MetaData! Dictionary sequence error?"));
                             }

@@ -10,7 +10,6 @@ using EvreLin.IPCUtility;
 using EvreLin.PicasaSync;
 using TelriRen;
 using EvreLin.SyncDataProvider;
-using QuataLix;
 using CallaTo;
 
 namespace SyncEngine

@@ -5,17 +5,15 @@ using System.Reflection;
 
 using Microsoft.Synchronization;
 
-using FenroVan;
 using TelriRen;
 using RemotePIMProvider;
 using RemoteSyncCommandManager;
 using QUARARO;
-using SyncErrorCode;
 using ProfileInfoStoreNS;
 
 namespace SyncEngine
 {
-    public class RemoteCalendarProvider : FenroVan.FenroVan, IRemotePIMProvider
+    public class RemoteCalendarProvider : FenroVan, IRemotePIMProvider
     {
         private const PIMCommandManager.SYNC_TYPE _syncType = PIMCommandManager.SYNC_TYPE.SYNC_TYPE_CALENDAR;
         private PIMCommandManager _remoteSyncCmdMgr = null;

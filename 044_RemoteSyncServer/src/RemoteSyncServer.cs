@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using Contacts;
 using BraraRo;
-using TalvaLin;
 using QUARARO;
 using SyncEngine;
 

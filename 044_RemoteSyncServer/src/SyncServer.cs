@@ -13,7 +13,6 @@ using Microsoft.Win32;
 using TelriRen;
 using QUARARO;
 using BraraRo;
-using SyncProvider;
 using SyncEngine;
 
 namespace RemoteSyncServer

@@ -10,6 +10,7 @@ using System.Data.SqlServerCe;
 using SyncEngine.Data.PairTableDataSetTableAdapters;
 
 using Microsoft.Synchronization;
+using SyncProvider = Microsoft.Synchronization.SyncProvider;
 
 // General utilities
 using TelriRen;
@@ -24,28 +25,18 @@ using RemoteSyncCommandManager;
 using RemotePIMProvider;
 
 // for file providers
-using CybeTo;
 
 // for gmail providers
-using GoogleContactsProvider;
-using GoogleCalendarProvider;
 
 // for windows.pim. and Alririo.OutlookPIM providers
-using OutlookContactProvider;
-using OutlookCalendarProvider;
 
 // for Device providers
-using RemoteCalendarProvider;
-using RemoteContactProvider;
 
 // for Alririo Calendar
-using TalvaLin;
 
 // for Youtube
-using YoutubeFileProvider;
 
 // for Picasa
-using GooglePicasaProvider;
 
 using System.Windows.Forms;
 
@@ -1251,7 +1242,7 @@ namespace SyncEngine
                 // DestinationCallbacks_ProgressChanged suppresses per-item progress for the
                 // "Google" side while MaxBatchSyncSize is above 1, so the bar is not updated
                 // twice.
-                if (pp.Remote is GoogleContactsProvider.GoogleContactsProvider || pp.Remote is GoogleCalendarProvider.GoogleCalendarProvider)
+                if (pp.Remote is GoogleContactsProvider || pp.Remote is GoogleCalendarProvider)
                 {
                     ((GenericSyncProvider)pp.Remote).BatchSyncProgressChanged += new GenericSyncProvider.BatchSyncProgressReportHandler(this.SyncEngine_BatchSyncProgressChanged);
                     ((GenericSyncProvider)pp.Remote).MaxBatchSyncSize = 100;
@@ -1270,13 +1261,13 @@ namespace SyncEngine
                 {
                     // SyncStart must be paired with SyncEnd. The failure branch and the success
                     // branch below each call SyncEnd for the same provider types.
-                    if (pp.Local is TalvaLinOperator.SelsaZo)
+                    if (pp.Local is SelsaZo)
                     {
-                        (pp.Local as TalvaLinOperator.SelsaZo).SyncStart();
+                        (pp.Local as SelsaZo).SyncStart();
                     }
-                    if (pp.Remote is TalvaLinOperator.SelsaZo)
+                    if (pp.Remote is SelsaZo)
                     {
-                        (pp.Remote as TalvaLinOperator.SelsaZo).SyncStart();
+                        (pp.Remote as SelsaZo).SyncStart();
                     }
 
                     // A cancel that arrives before Synchronize starts is turned into
@@ -1300,7 +1291,7 @@ namespace SyncEngine
                     ((GenericSyncProvider)pp.Local).UpdateLocalProgressReport -= new GenericSyncProvider.UpdateLocalProgressReportHandler(SyncEngine_UpdateLocalProgressReport);
                     ((GenericSyncProvider)pp.Remote).UpdateLocalProgressReport -= new GenericSyncProvider.UpdateLocalProgressReportHandler(SyncEngine_UpdateLocalProgressReport);
 
-                    if (pp.Remote is GoogleContactsProvider.GoogleContactsProvider)
+                    if (pp.Remote is GoogleContactsProvider)
                     {
                         ((GenericSyncProvider)pp.Remote).BatchSyncProgressChanged -= new GenericSyncProvider.BatchSyncProgressReportHandler(SyncEngine_BatchSyncProgressChanged);
                     }
@@ -1327,7 +1318,7 @@ namespace SyncEngine
                     ((GenericSyncProvider)pp.Local).UpdateLocalProgressReport -= new GenericSyncProvider.UpdateLocalProgressReportHandler(SyncEngine_UpdateLocalProgressReport);
                     ((GenericSyncProvider)pp.Remote).UpdateLocalProgressReport -= new GenericSyncProvider.UpdateLocalProgressReportHandler(SyncEngine_UpdateLocalProgressReport);
 
-                    if (pp.Remote is GoogleContactsProvider.GoogleContactsProvider)
+                    if (pp.Remote is GoogleContactsProvider)
                     {
                         ((GenericSyncProvider)pp.Remote).BatchSyncProgressChanged -= new GenericSyncProvider.BatchSyncProgressReportHandler(SyncEngine_BatchSyncProgressChanged);
                     }
@@ -1358,30 +1349,30 @@ namespace SyncEngine
                         }
                     }
 
-                    if (pp.Local is TalvaLinOperator.SelsaZo)
+                    if (pp.Local is SelsaZo)
                     {
-                        (pp.Local as TalvaLinOperator.SelsaZo).SyncEnd();
+                        (pp.Local as SelsaZo).SyncEnd();
                     }
-                    else if (pp.Local is GoogleContactsProvider.GoogleContactsProvider)
+                    else if (pp.Local is GoogleContactsProvider)
                     {
-                        (pp.Local as GoogleContactsProvider.GoogleContactsProvider).ClearPicTempFiles();
+                        (pp.Local as GoogleContactsProvider).ClearPicTempFiles();
                     }
-                    else if (pp.Local is OutlookContactProvider.OutlookContactProvider)
+                    else if (pp.Local is OutlookContactProvider)
                     {
-                        (pp.Local as OutlookContactProvider.OutlookContactProvider).Dispose();
+                        (pp.Local as OutlookContactProvider).Dispose();
                     }
-                    else if (pp.Local is OutlookCalendarProvider.OutlookCalendarProvider)
+                    else if (pp.Local is OutlookCalendarProvider)
                     {
-                        (pp.Local as OutlookCalendarProvider.OutlookCalendarProvider).Dispose();
+                        (pp.Local as OutlookCalendarProvider).Dispose();
                     }
 
-                    if (pp.Remote is TalvaLinOperator.SelsaZo)
+                    if (pp.Remote is SelsaZo)
                     {
-                        (pp.Remote as TalvaLinOperator.SelsaZo).SyncEnd();
+                        (pp.Remote as SelsaZo).SyncEnd();
                     }
-                    else if (pp.Remote is GoogleContactsProvider.GoogleContactsProvider)
+                    else if (pp.Remote is GoogleContactsProvider)
                     {
-                        (pp.Remote as GoogleContactsProvider.GoogleContactsProvider).ClearPicTempFiles();
+                        (pp.Remote as GoogleContactsProvider).ClearPicTempFiles();
                     }
                     // Metadata is backed up only when neither provider reported a database error.
                     if (!((GenericSyncProvider)pp.Local).DataBaseError && !((GenericSyncProvider)pp.Remote).DataBaseError)
@@ -1455,30 +1446,30 @@ namespace SyncEngine
                     }
                 }
 
-                if (pp.Local is TalvaLinOperator.SelsaZo)
+                if (pp.Local is SelsaZo)
                 {
-                    (pp.Local as TalvaLinOperator.SelsaZo).SyncEnd();
+                    (pp.Local as SelsaZo).SyncEnd();
                 }
-                else if (pp.Local is GoogleContactsProvider.GoogleContactsProvider)
+                else if (pp.Local is GoogleContactsProvider)
                 {
-                    (pp.Local as GoogleContactsProvider.GoogleContactsProvider).ClearPicTempFiles();
+                    (pp.Local as GoogleContactsProvider).ClearPicTempFiles();
                 }
-                else if (pp.Local is OutlookContactProvider.OutlookContactProvider)
+                else if (pp.Local is OutlookContactProvider)
                 {
-                    (pp.Local as OutlookContactProvider.OutlookContactProvider).Dispose();
+                    (pp.Local as OutlookContactProvider).Dispose();
                 }
-                else if (pp.Local is OutlookCalendarProvider.OutlookCalendarProvider)
+                else if (pp.Local is OutlookCalendarProvider)
                 {
-                    (pp.Local as OutlookCalendarProvider.OutlookCalendarProvider).Dispose();
+                    (pp.Local as OutlookCalendarProvider).Dispose();
                 }
 
-                if (pp.Remote is TalvaLinOperator.SelsaZo)
+                if (pp.Remote is SelsaZo)
                 {
-                    (pp.Remote as TalvaLinOperator.SelsaZo).SyncEnd();
+                    (pp.Remote as SelsaZo).SyncEnd();
                 }
-                else if (pp.Remote is GoogleContactsProvider.GoogleContactsProvider)
+                else if (pp.Remote is GoogleContactsProvider)
                 {
-                    (pp.Remote as GoogleContactsProvider.GoogleContactsProvider).ClearPicTempFiles();
+                    (pp.Remote as GoogleContactsProvider).ClearPicTempFiles();
                 }
 
                 // A remote LastSyncTime of DateTime.MinValue is stored as the 1753-01-01 sentinel,
@@ -1569,12 +1560,12 @@ namespace SyncEngine
             // cooperative CancelSync call.
             if (((GenericSyncProvider)syncOrchestrator.LocalProvider).RunInPosition == CodePosition.Local
                 || (((GenericSyncProvider)syncOrchestrator.RemoteProvider).RunInPosition == CodePosition.Local
-                && !(syncOrchestrator.RemoteProvider is RemoteContactProvider.RemoteContactProvider)
-                && !(syncOrchestrator.RemoteProvider is RemoteCalendarProvider.RemoteCalendarProvider)
+                && !(syncOrchestrator.RemoteProvider is RemoteContactProvider)
+                && !(syncOrchestrator.RemoteProvider is RemoteCalendarProvider)
                 )
-                || ((syncOrchestrator.LocalProvider is YoutubeFileProvider.YoutubeFileProvider || syncOrchestrator.LocalProvider is GooglePicasaProvider.GooglePicasaProvider)
+                || ((syncOrchestrator.LocalProvider is YoutubeFileProvider || syncOrchestrator.LocalProvider is GooglePicasaProvider)
                 && ((GenericSyncProvider)syncOrchestrator.LocalProvider).RunInPosition == CodePosition.Any)
-                || ((syncOrchestrator.RemoteProvider is YoutubeFileProvider.YoutubeFileProvider || syncOrchestrator.RemoteProvider is GooglePicasaProvider.GooglePicasaProvider)
+                || ((syncOrchestrator.RemoteProvider is YoutubeFileProvider || syncOrchestrator.RemoteProvider is GooglePicasaProvider)
                 && ((GenericSyncProvider)syncOrchestrator.RemoteProvider).RunInPosition == CodePosition.Any)
                 )
             {
@@ -2085,43 +2076,43 @@ namespace SyncEngine
             switch (provider)
             {
                 case "File-Youtube":
-                    typeUI = typeof(CybeTo.CybeTo);
+                    typeUI = typeof(CybeTo);
                     break;
                 case "File-Picasa":
-                    typeUI = typeof(CybeTo.CybeTo);
+                    typeUI = typeof(CybeTo);
                     break;
                 case "Outlook-Contacts":
-                    typeUI = typeof(OutlookContactProvider.OutlookContactProvider);
+                    typeUI = typeof(OutlookContactProvider);
                     break;
                 case "Outlook-Calendar":
-                    typeUI = typeof(OutlookCalendarProvider.OutlookCalendarConverter);
+                    typeUI = typeof(OutlookCalendarConverter);
                     break;
                 case "AlririoPIM-Contacts":
-                    typeUI = typeof(BraraRoOperator.WindowsContactsProvider);
+                    typeUI = typeof(WindowsContactsProvider);
                     break;
                 // For AlririoPIM Calendar Provider
                 case "AlririoPIM-Calendar":
-                    typeUI = typeof(TalvaLinOperator.SelsaZo);
+                    typeUI = typeof(SelsaZo);
                     break;
                 // For Gmail Contacts Provider
                 case "Google-Contacts":
-                    typeUI = typeof(GoogleContactsProvider.GoogleContactsProvider);
+                    typeUI = typeof(GoogleContactsProvider);
                     break;
                 // For Gmail Calendar Provider
                 case "Google-Calendar":
-                    typeUI = typeof(GoogleCalendarProvider.GoogleCalendarProvider);
+                    typeUI = typeof(GoogleCalendarProvider);
                     break;
                 case "Google-Picasa":
-                    typeUI = typeof(GooglePicasaProvider.GooglePicasaProvider);
+                    typeUI = typeof(GooglePicasaProvider);
                     break;
                 case "Google-Youtube":
-                    typeUI = typeof(YoutubeFileProvider.YoutubeFileProvider);
+                    typeUI = typeof(YoutubeFileProvider);
                     break;
                 case "Device-Contacts":
-                    typeUI = typeof(RemoteContactProvider.RemoteContactProvider);
+                    typeUI = typeof(RemoteContactProvider);
                     break;
                 case "Device-Calendar":
-                    typeUI = typeof(RemoteCalendarProvider.RemoteCalendarProvider);
+                    typeUI = typeof(RemoteCalendarProvider);
                     break;
                 case "File-Contacts":
                 case "Outlook-Tasks":
@@ -2143,52 +2134,52 @@ namespace SyncEngine
                 {
                     case "File-Picasa":
                         {
-                            me = new CybeTo.CybeTo(uri);
+                            me = new CybeTo(uri);
                         }
                         break;
                     case "File-Youtube":
                         {
-                            me = new CybeTo.CybeTo(uri);
+                            me = new CybeTo(uri);
                         }
                         break;
                     case "Outlook-Contacts":
                         {
-                            me = new OutlookContactProvider.OutlookContactProvider(uri);
+                            me = new OutlookContactProvider(uri);
                         }
                         break;
                     case "Outlook-Calendar":
                         {
-                            me = new OutlookCalendarProvider.OutlookCalendarProvider(uri);
+                            me = new OutlookCalendarProvider(uri);
                         }
                         break;
                     case "AlririoPIM-Contacts":
                         {
-                            me = new BraraRoOperator.WindowsContactsProvider(uri);
+                            me = new WindowsContactsProvider(uri);
                         }
                         break;
                     case "AlririoPIM-Calendar":
                         {
-                            me = new TalvaLinOperator.SelsaZo(uri);
+                            me = new SelsaZo(uri);
                         }
                         break;
                     case "Google-Contacts":
                         {
-                            me = new GoogleContactsProvider.GoogleContactsProvider(uri);
+                            me = new GoogleContactsProvider(uri);
                         }
                         break;
                     case "Google-Calendar":
                         {
-                            me = new GoogleCalendarProvider.GoogleCalendarProvider(uri);
+                            me = new GoogleCalendarProvider(uri);
                         }
                         break;
                     case "Google-Picasa":
                         {
-                            me = new GooglePicasaProvider.GooglePicasaProvider(uri);
+                            me = new GooglePicasaProvider(uri);
                         }
                         break;
                     case "Google-Youtube":
                         {
-                            me = new YoutubeFileProvider.YoutubeFileProvider(uri);
+                            me = new YoutubeFileProvider(uri);
                         }
                         break;
                     case "Device-Contacts":
@@ -2198,11 +2189,11 @@ namespace SyncEngine
                             // password field for every pair.
                             if ("Device-Contacts" == provider)
                             {
-                                me = new RemoteContactProvider.RemoteContactProvider(uri, password);
+                                me = new RemoteContactProvider(uri, password);
                             }
                             else
                             {
-                                me = new RemoteCalendarProvider.RemoteCalendarProvider(uri, password);
+                                me = new RemoteCalendarProvider(uri, password);
                             }
                         }
                         break;
@@ -2228,30 +2219,30 @@ namespace SyncEngine
                     {
                         case "Google-Contacts":
                             {
-                                (me as GoogleContactsProvider.GoogleContactsProvider).SetAccountPassword(account, password);
+                                (me as GoogleContactsProvider).SetAccountPassword(account, password);
                             }
                             break;
                         case "Google-Calendar":
                             {
-                                (me as GoogleCalendarProvider.GoogleCalendarProvider).SetAccountPassword(account, password);
+                                (me as GoogleCalendarProvider).SetAccountPassword(account, password);
                             }
                             break;
                         case "Google-Picasa":
                             {
-                                (me as GooglePicasaProvider.GooglePicasaProvider).SetAccountPassword(account, password);
+                                (me as GooglePicasaProvider).SetAccountPassword(account, password);
                             }
                             break;
                         case "File-Picasa":
-                            CybeTo.CybeTo alririoProvider = (me as CybeTo.CybeTo);
+                            CybeTo alririoProvider = (me as CybeTo);
                             alririoProvider.strRootPath = account;
                             break;
                         case "Google-Youtube":
                             {
-                                (me as YoutubeFileProvider.YoutubeFileProvider).SetAccountPassword(account, password);
+                                (me as YoutubeFileProvider).SetAccountPassword(account, password);
                             }
                             break;
                         case "File-Youtube":
-                            CybeTo.CybeTo cacerProvider = (me as CybeTo.CybeTo);
+                            CybeTo cacerProvider = (me as CybeTo);
                             cacerProvider.strRootPath = account;
                             cacerProvider.isVideoProvider = true;
                             break;
@@ -2288,10 +2279,10 @@ namespace SyncEngine
                             switch (provider)
                             {
                                 case "Google-Contacts":
-                                    (me as GoogleContactsProvider.GoogleContactsProvider).SetLastSyncTime(pair.LastSyncTimeD);
+                                    (me as GoogleContactsProvider).SetLastSyncTime(pair.LastSyncTimeD);
                                     break;
                                 case "Google-Calendar":
-                                    (me as GoogleCalendarProvider.GoogleCalendarProvider).SetLastSyncTime(pair.LastSyncTimeD);
+                                    (me as GoogleCalendarProvider).SetLastSyncTime(pair.LastSyncTimeD);
                                     break;
                             }
                         }
@@ -2567,7 +2558,7 @@ namespace SyncEngine
                         }
                         Log.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name, Level.DEBUG, MethodBase.GetCurrentMethod().Name + ", Sync Engine doesn't support this type of conflict items(Both update: remote is not the outlook) in DEBUG mode");
                     }
-                    else if (syncOrchestrator.LocalProvider is GoogleContactsProvider.GoogleContactsProvider)
+                    else if (syncOrchestrator.LocalProvider is GoogleContactsProvider)
                     {
                         // If the converter reports no real difference, the handler is not asked
                         // and the source wins.
@@ -2576,37 +2567,37 @@ namespace SyncEngine
                             isResolveConflictAsDetecting = false;
                         }
                     }
-                    else if (syncOrchestrator.LocalProvider is OutlookContactProvider.OutlookContactProvider)
+                    else if (syncOrchestrator.LocalProvider is OutlookContactProvider)
                     {
                         if (BraraRo.ConvertOutlookContact.IsDirty(localConflictObject as BraraRo.BraraRo, remoteConflictObject as BraraRo.BraraRo) == false)
                         {
                             isResolveConflictAsDetecting = false;
                         }
                     }
-                    else if (syncOrchestrator.LocalProvider is BraraRoOperator.WindowsContactsProvider)
+                    else if (syncOrchestrator.LocalProvider is WindowsContactsProvider)
                     {
                         if (BraraRo.ConvertWindowContact.IsDirty(localConflictObject as BraraRo.BraraRo, remoteConflictObject as BraraRo.BraraRo) == false)
                         {
                             isResolveConflictAsDetecting = false;
                         }
                     }
-                    else if (syncOrchestrator.LocalProvider is GoogleCalendarProvider.GoogleCalendarProvider)
+                    else if (syncOrchestrator.LocalProvider is GoogleCalendarProvider)
                     {
-                        if (TalvaLin.GoogleCalendarConverter.IsDirty(localConflictObject as TalvaLin.TalvaLin, remoteConflictObject as TalvaLin.TalvaLin) == false)
+                        if (GoogleCalendarConverter.IsDirty(localConflictObject as TalvaLin, remoteConflictObject as TalvaLin) == false)
                         {
                             isResolveConflictAsDetecting = false;
                         }
                     }
-                    else if (syncOrchestrator.LocalProvider is OutlookCalendarProvider.OutlookCalendarProvider)
+                    else if (syncOrchestrator.LocalProvider is OutlookCalendarProvider)
                     {
-                        if (TalvaLin.OutlookCalendarConverter.IsDirty(localConflictObject as TalvaLin.TalvaLin, remoteConflictObject as TalvaLin.TalvaLin) == false)
+                        if (OutlookCalendarConverter.IsDirty(localConflictObject as TalvaLin, remoteConflictObject as TalvaLin) == false)
                         {
                             isResolveConflictAsDetecting = false;
                         }
                     }
-                    else if (syncOrchestrator.LocalProvider is TalvaLinOperator.SelsaZo)
+                    else if (syncOrchestrator.LocalProvider is SelsaZo)
                     {
-                        if (TalvaLin.XtraSchedulerConverter.IsDirty(localConflictObject as TalvaLin.TalvaLin, remoteConflictObject as TalvaLin.TalvaLin) == false)
+                        if (XtraSchedulerConverter.IsDirty(localConflictObject as TalvaLin, remoteConflictObject as TalvaLin) == false)
                         {
                             isResolveConflictAsDetecting = false;
                         }
@@ -2726,12 +2717,12 @@ namespace SyncEngine
                             side = AlririoPIMString;
                             // At each report point, the Alririo PIM calendar session is closed and
                             // reopened so the changes made so far are saved in steps.
-                            if (this.syncingProviderPair.Local is TalvaLinOperator.SelsaZo)
+                            if (this.syncingProviderPair.Local is SelsaZo)
                             {
                                 if (beyondReportPoint)
                                 {
-                                    (this.syncingProviderPair.Local as TalvaLinOperator.SelsaZo).SyncEnd();
-                                    (this.syncingProviderPair.Local as TalvaLinOperator.SelsaZo).SyncStart();
+                                    (this.syncingProviderPair.Local as SelsaZo).SyncEnd();
+                                    (this.syncingProviderPair.Local as SelsaZo).SyncStart();
                                 }
                             }
                         }
@@ -2928,12 +2919,12 @@ namespace SyncEngine
                         if (syncingProviderPair.pairInfo.localApp == "AlririoPIM")
                         {
                             side = AlririoPIMString;
-                            if (this.syncingProviderPair.Local is TalvaLinOperator.SelsaZo)
+                            if (this.syncingProviderPair.Local is SelsaZo)
                             {
                                 if (beyondReportPoint)
                                 {
-                                    (this.syncingProviderPair.Local as TalvaLinOperator.SelsaZo).SyncEnd();
-                                    (this.syncingProviderPair.Local as TalvaLinOperator.SelsaZo).SyncStart();
+                                    (this.syncingProviderPair.Local as SelsaZo).SyncEnd();
+                                    (this.syncingProviderPair.Local as SelsaZo).SyncStart();
                                 }
                             }
                         }
@@ -3312,19 +3303,19 @@ namespace SyncEngine
                     {
                         bool newLocalCalender = false;
                         bool newRemoteCalender = false;
-                        TalvaLin.TalvaLin localCalender = LocalObject as TalvaLin.TalvaLin;
-                        TalvaLin.TalvaLin remoteCalender = RemoteObject as TalvaLin.TalvaLin;
+                        TalvaLin localCalender = LocalObject as TalvaLin;
+                        TalvaLin remoteCalender = RemoteObject as TalvaLin;
                         if (localCalender == null)
                         {
-                            localCalender = new TalvaLin.TalvaLin();
+                            localCalender = new TalvaLin();
                             newLocalCalender = true;
                         }
                         if (remoteCalender == null)
                         {
-                            remoteCalender = new TalvaLin.TalvaLin();
+                            remoteCalender = new TalvaLin();
                             newRemoteCalender = true;
                         }
-                        TalvaLin.TalvaLin.GetTalvaLinDifferenceInfo(localCalender, remoteCalender, ref LocalItemInfoList, ref RemoteItemInfoList);
+                        TalvaLin.GetTalvaLinDifferenceInfo(localCalender, remoteCalender, ref LocalItemInfoList, ref RemoteItemInfoList);
                         if (newLocalCalender)
                         {
                             LocalItemInfoList.Clear();

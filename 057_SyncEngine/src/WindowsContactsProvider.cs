@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 
 using TelriRen;
-using GenericSyncProvider;
 using Microsoft.Synchronization;
 
 using contactLib = Microsoft.Communications.Contacts;
@@ -266,7 +265,7 @@ namespace SyncEngine
                 if (oldUri != savingItem.Uri)
                 {
                     ItemMetadata metaData = new ItemMetadata();
-                    if (!metadataStore.TryGetItem(oldUri, ref metaData))
+                    if (!metadataStore.TryGetItem(oldUri, out metaData))
                     {
                         SendErrorReport(this, (int)GenericSyncProvider.Message.ERROR_GETITEM_FAIL, new Exception("Dictionary and MetaData are mismatching! It is impossible!"));
                     }
