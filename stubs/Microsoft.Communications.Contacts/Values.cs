@@ -31,7 +31,7 @@ namespace Microsoft.Communications.Contacts
 
         public override bool Equals(object obj)
         {
-            if (obj == null || obj.GetType() != GetType())
+            if (obj == null || Family(obj.GetType()) != Family(GetType()))
             {
                 return false;
             }
@@ -48,6 +48,16 @@ namespace Microsoft.Communications.Contacts
         public override int GetHashCode()
         {
             return Fields.Aggregate(17, (hash, field) => hash * 31 + (Text(field.GetValue(this, null)) ?? string.Empty).GetHashCode());
+        }
+
+        /// <summary>A builder is the same kind of value as what it builds.</summary>
+        private static Type Family(Type type)
+        {
+            while (type.BaseType != typeof(ContactValue))
+            {
+                type = type.BaseType;
+            }
+            return type;
         }
 
         internal static string Text(object value)
