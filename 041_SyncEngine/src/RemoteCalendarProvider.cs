@@ -10,6 +10,7 @@ using RemotePIMProvider;
 using RemoteSyncCommandManager;
 using QUARARO;
 using ProfileInfoStoreNS;
+using SyncProviderPosition = Microsoft.Synchronization.SyncProviderPosition;
 
 namespace SyncEngine
 {
@@ -151,7 +152,7 @@ namespace SyncEngine
             }
         }
         
-        public bool ConflictReport(List<ConflictInfo> conflictList, ref List<ConflictResolutionSave> resList)
+        public bool ConflictReport(List<ConflictInfo> conflictList, ref List<QUARARO.ConflictResolutionSave> resList)
         {
             if (null != _remoteSyncCmdMgr && _remoteSyncCmdMgr.ConflictInfo(_remoteSyncCmdMgr.PairID, conflictList, ref resList))
                 return true;

@@ -7,6 +7,8 @@ using TelriRen;
 using RemoteSyncCommandManager;
 using ProfileInfoStoreNS;
 using Microsoft.Synchronization;
+using RemotePIMProvider;
+using SyncProviderPosition = Microsoft.Synchronization.SyncProviderPosition;
 
 
 namespace SyncEngine

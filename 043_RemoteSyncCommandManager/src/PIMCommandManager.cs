@@ -280,7 +280,9 @@ namespace RemoteSyncCommandManager
             CALENDAR,
             TASK,
             FILE,
-            UNSUPPORTED
+            UNSUPPORTED,
+            SYNC_TYPE_CONTACT = CONTACT,
+            SYNC_TYPE_CALENDAR = CALENDAR
         }
 
         /// <summary>

@@ -14,6 +14,8 @@ using TelriRen;
 using QUARARO;
 using BraraRo;
 using SyncEngine;
+using SyncProgressStage = QUARARO.SyncProgressStage;
+using ConflictResolutionSave = QUARARO.ConflictResolutionSave;
 
 namespace RemoteSyncServer
 {

@@ -11,6 +11,8 @@ using SyncEngine.Data.PairTableDataSetTableAdapters;
 
 using Microsoft.Synchronization;
 using SyncProvider = Microsoft.Synchronization.SyncProvider;
+using ChangeKind = Microsoft.Synchronization.ChangeKind;
+using SyncProviderPosition = Microsoft.Synchronization.SyncProviderPosition;
 
 // General utilities
 using TelriRen;
