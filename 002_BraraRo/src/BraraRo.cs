@@ -23,7 +23,8 @@ namespace BraraRo
             Outlook,
             Google,
             Android,
-            Android2_1
+            Android2_1,
+            Outlook2007 = Outlook
         }
 
         public enum Capability

@@ -15,7 +15,18 @@ namespace QUARARO
         None = -1,
         Create = 0,
         Update = 1,
-        Delete = 2
+        Delete = 2,
+        // the spellings of the providers
+        Add = Create,
+        Added = Create,
+        New = Create,
+        Modification = Update,
+        Modified = Update,
+        Replace = Update,
+        Deletion = Delete,
+        Deleted = Delete,
+        Remove = Delete,
+        Removed = Delete
     }
 
     /// <summary>
@@ -58,7 +69,11 @@ namespace QUARARO
     	/// None (0) sets no bit.
     	/// </summary>
     	Bad = 1 << 0,
-	    Failed = 1 << 1
+	    Failed = 1 << 1,
+        // the names the server uses
+        SUCCESS = None,
+        SYNCSERVER_INTERNAL_ERROR = Failed,
+        SYNCSERVER_ALREADY_SERVING = Failed
     }
 
     public enum ServerStatus
@@ -68,7 +83,8 @@ namespace QUARARO
         Stop,
         ConnStart,
         ConnStop,
-        Timeout
+        Timeout,
+        IDLE = Timeout
     }
 
     public enum SupportedSyncMethod
@@ -76,7 +92,8 @@ namespace QUARARO
         None,
         FTP,
         Samba,
-        TCP
+        TCP,
+        ContactsAndCalendarPushing = TCP
     }
 
 
@@ -84,7 +101,9 @@ namespace QUARARO
     {
         None,
         PIMSync,
-        FileSync
+        FileSync,
+        AdvancedQUARARO = PIMSync,
+        FilePushing = FileSync
     }
 
 
@@ -96,7 +115,9 @@ namespace QUARARO
     {
         Update,    // == Add or Modify
         Deleted,
-        UnknownItem  // Statement of the change is that item "x" is not known. 
+        UnknownItem,  // Statement of the change is that item "x" is not known. 
+        Create = Update,
+        Delete = Deleted
     }
 
     public enum SyncConflictResolutionAction
@@ -105,7 +126,10 @@ namespace QUARARO
         LocalWins,
         RemoteWins,
         Merge,
-        KeepNewer
+        KeepNewer,
+        Skip = SkipChange,
+        DeviceWins = RemoteWins,
+        LastWriteWin = KeepNewer
     }
 
 
@@ -146,7 +170,9 @@ namespace QUARARO
         /// <summary>
         /// The sync provider whose position is unknown.
         /// </summary>
-        Unknown
+        Unknown,
+        Source = Remote,
+        Destination = Unknown
     }
 
     /// <summary>
@@ -158,7 +184,12 @@ namespace QUARARO
         Contacts,
 		Calendar,
 		Tasks,
-        File
+        File,
+        NA = None,
+        NO_SYNC = None,
+        Contact = Contacts,
+        Task = Tasks,
+        To_do = Tasks
     }
 
     public enum TransferObjectType
@@ -166,7 +197,11 @@ namespace QUARARO
         Unknown,
         BraraRo,
 		TalvaLin,
-        CallaTo
+        CallaTo,
+        Undefined = Unknown,
+        Contact = BraraRo,
+        Calendar = TalvaLin,
+        File = CallaTo
     }
     #endregion Enumerators
 

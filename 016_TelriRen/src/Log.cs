@@ -15,6 +15,17 @@ namespace TelriRen
         Warning=3,
         Error=4,
         Critical=5,
+        // the names the engine's files use
+        DEBUG = Debug,
+        Verbose = Debug,
+        Level1 = Debug,
+        All = Debug,
+        INFO = Info,
+        Status = Info,
+        E_WARNING = Warning,
+        ERROR = Error,
+        EXCEPTION = Error,
+        FatalError = Critical,
     } 
 
     public enum Status

@@ -557,11 +557,11 @@ namespace SyncEngine
             }
             if (bConvertFailed)
             {
-                errorCode = (int)TelriRen.RemoteDeviceError.E_DEVICE_ERROR_CONVERT_FAILED;
+                errorCode = (int)RemoteDeviceError.E_DEVICE_ERROR_CONVERT_FAILED;
             }
             else
             {
-                errorCode = (int)TelriRen.RemoteDeviceError.E_DEVICE_ERROR_GET_ITEM_FAILED;
+                errorCode = (int)RemoteDeviceError.E_DEVICE_ERROR_GET_ITEM_FAILED;
             }
             return null;
         }
@@ -683,7 +683,7 @@ namespace SyncEngine
                 {
                     Log.WriteLog("RemoteContactProvider", Level.INFO, System.Reflection.MethodBase.GetCurrentMethod().Name +
                                     ", BraraRo2AndroidContact failed! " + strEventID);
-                    errorCode = (int)TelriRen.RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
+                    errorCode = (int)RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
                     return false;
                 }
                 localItems[strEventID] = braraRo;
@@ -706,7 +706,7 @@ namespace SyncEngine
                 {
                     if (!SetGlobalError(ref error))
                     {
-                        error = TelriRen.RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
+                        error = RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
                     }
                     errorCode = (int)error;
                     return false;
@@ -744,7 +744,7 @@ namespace SyncEngine
                 {
                     if (!SetGlobalError(ref error))
                     {
-                        error = TelriRen.RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
+                        error = RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
                     }
 
                     if (_errorGlobal != RemoteDeviceError.E_DEVICE_ERROR_NONE)
@@ -772,7 +772,7 @@ namespace SyncEngine
                     }
                     else
                     {
-                        errorCode = (int)TelriRen.RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
+                        errorCode = (int)RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
                     }
 
                     Log.WriteLog("RemoteContactProvider", Level.INFO, System.Reflection.MethodBase.GetCurrentMethod().Name +
@@ -789,7 +789,7 @@ namespace SyncEngine
                     {
                         if (!SetGlobalError(ref error))
                         {
-                            error = TelriRen.RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
+                            error = RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
                         }
 
                         if (_errorGlobal != RemoteDeviceError.E_DEVICE_ERROR_NONE)
@@ -808,7 +808,7 @@ namespace SyncEngine
                     {
                         if (!SetGlobalError(ref error))
                         {
-                            error = TelriRen.RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
+                            error = RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
                         }
 
                         if (_errorGlobal != RemoteDeviceError.E_DEVICE_ERROR_NONE)
@@ -1017,7 +1017,7 @@ namespace SyncEngine
                                 {
                                     Log.WriteLog("RemoteContactProvider", Level.INFO, System.Reflection.MethodBase.GetCurrentMethod().Name +
                                                     ", BraraRo2AndroidContact merge failed! " + lstUpdateIDs[batchProcessedIndex - BatchCounter_Count + i]);
-                                    IDRemap[lstUpdateIDs[batchProcessedIndex - BatchCounter_Count + i]].ErrorCode = (int)TelriRen.RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
+                                    IDRemap[lstUpdateIDs[batchProcessedIndex - BatchCounter_Count + i]].ErrorCode = (int)RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
                                 }
 
                                 braraRo.ContactID = batchIDs[i];
@@ -1082,7 +1082,7 @@ namespace SyncEngine
                         {
                             Log.WriteLog("RemoteContactProvider", Level.INFO,
                                 System.Reflection.MethodBase.GetCurrentMethod().Name + ", Cannot recognize the information got from local pc! " + lstCreateIDs[batchProcessedIndex]);
-                            IDRemap[lstCreateIDs[batchProcessedIndex]].ErrorCode = (int)TelriRen.RemoteDeviceError.E_DEVICE_ERROR_CONVERT_UNRECOGNIZED_FORMAT;
+                            IDRemap[lstCreateIDs[batchProcessedIndex]].ErrorCode = (int)RemoteDeviceError.E_DEVICE_ERROR_CONVERT_UNRECOGNIZED_FORMAT;
                         }
                     }
                     Log.WriteLog("RemoteContactProvider", Level.INFO, "Prepare CreateItemDataBatch " + (batchProcessedIndex - BatchCounter_Count) + "->" + batchProcessedIndex + " / " + lstCreateIDs.Count + " ; BatchCounter_Count=" + BatchCounter_Count + " , BatchCounter_Size=" + BatchCounter_Size);
@@ -1155,7 +1155,7 @@ namespace SyncEngine
                         {
                             Log.WriteLog("RemoteContactProvider", Level.INFO,
                                 System.Reflection.MethodBase.GetCurrentMethod().Name + ", Cannot recognize the information got from local pc! " + lstInvalidIDs[batchProcessedIndex]);
-                            IDRemap[lstInvalidIDs[batchProcessedIndex]].ErrorCode = (int)TelriRen.RemoteDeviceError.E_DEVICE_ERROR_CONVERT_UNRECOGNIZED_FORMAT;
+                            IDRemap[lstInvalidIDs[batchProcessedIndex]].ErrorCode = (int)RemoteDeviceError.E_DEVICE_ERROR_CONVERT_UNRECOGNIZED_FORMAT;
                         }
                     }
                     Log.WriteLog("RemoteContactProvider", Level.INFO, "Prepare UpdateItemDataBatch " + (batchProcessedIndex - BatchCounter_Count) + "->" + batchProcessedIndex + " / " + lstInvalidIDs.Count + " ; BatchCounter_Count=" + BatchCounter_Count + " , BatchCounter_Size=" + BatchCounter_Size);

@@ -247,6 +247,7 @@ namespace RemoteSyncCommandManager
             /// application must come before it or move it.
             /// </summary>
             LAST_VALID_PIM = Outlook,
+            PIM_APPLICATION_NONE = UNDEFINED,
         }
 
         /// <summary>
@@ -257,6 +258,10 @@ namespace RemoteSyncCommandManager
             Local,
             Remote,
             Unknown,
+            SYNC_PROVIDER_POSITION_LOCAL = Local,
+            SYNC_PROVIDER_POSITION_REMOTE = Remote,
+            SYNC_PROVIDER_POSITION_NONE = Unknown,
+            SYNC_PROVIDER_POSITION_OTHER = Unknown,
         }
 
         /// <summary>
@@ -266,7 +271,14 @@ namespace RemoteSyncCommandManager
         {
             ChangeDetection,
             ChangeEnumeration,
-            ChangeApplication
+            ChangeApplication,
+            PROGRESS_ROUND0 = ChangeDetection,
+            PROGRESS_READING = ChangeDetection,
+            PROGRESS_WIRTING = ChangeEnumeration,
+            PROGRESS_UPDATING = ChangeApplication,
+            SYNC_PROGRESS_STAGE_PRE_PROCESSING = ChangeDetection,
+            SYNC_PROGRESS_STAGE_PROCESSING = ChangeEnumeration,
+            SYNC_PROGRESS_STAGE_POST_PROCESSING = ChangeApplication
         }
 
         // synchronize object type
@@ -282,6 +294,7 @@ namespace RemoteSyncCommandManager
             FILE,
             UNSUPPORTED,
             SYNC_TYPE_CONTACT = CONTACT,
+            CONTACTS = CONTACT,
             SYNC_TYPE_CALENDAR = CALENDAR
         }
 
@@ -297,7 +310,12 @@ namespace RemoteSyncCommandManager
             CREATE = 0,
             EDIT, 
             DELETE,
-            NON_MODIFIED
+            NON_MODIFIED,
+            ITEM_ADDED = CREATE,
+            ITEM_STATUS_ADDED = CREATE,
+            ITEM_STATUS_MODIFIED = EDIT,
+            ITEM_STATUS_DELETED = DELETE,
+            ITEM_STATUS_EXISTED = NON_MODIFIED
         }
 
         //====================================================

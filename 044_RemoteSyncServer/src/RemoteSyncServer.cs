@@ -18,6 +18,7 @@ namespace RemoteSyncServer
         UpdateItem,
         DeleteItem,
         Finish,
+        Initial = Init,
     }
 
     public enum ApplicationType
@@ -25,6 +26,13 @@ namespace RemoteSyncServer
         None,
         AlririoPIM,
         Outlook,
+        NA = None,
+    }
+
+    /// <summary>The level at which the server logs (cast to TelriRen.Level).</summary>
+    public enum Verbose
+    {
+        NORMAL = 2
     }
 
     public enum SyncProviderType

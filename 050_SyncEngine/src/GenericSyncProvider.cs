@@ -86,7 +86,13 @@ namespace SyncEngine
         public string TickCountFilePath { get; protected set; }
         public uint RequestedBatchSize { get; set; }
         public virtual bool IsProviderAvailable { get; protected set; }
-        public bool IsConflictHandling { get; set; }
+        protected bool isConflictHandling;
+        /// <summary>True while a sync applies saved conflict resolutions.</summary>
+        public bool IsConflictHandling
+        {
+            get { return isConflictHandling; }
+            set { isConflictHandling = value; }
+        }
         public bool DataBaseError { get; protected set; }
         public bool EnableAutoMerge { get; set; }
         public bool EnableAutoRemoveDuplicated { get; set; }

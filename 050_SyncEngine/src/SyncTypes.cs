@@ -88,6 +88,16 @@ namespace SyncEngine
         Any
     }
 
+    /// <summary>Why a provider could not hand over or save one item.</summary>
+    public enum SyncErrorCodes
+    {
+        SyncErrorCodes_Success = 0,
+        SyncErrorCodes_ConvertDataFail = 0x5001,
+        SyncErrorCodes_ConvertLocalDataFail = 0x5002,
+        SyncErrorCodes_MissingItem = 0x5003,
+        SyncErrorCodes_UpdateFail = 0x5004
+    }
+
     public class SyncData
     {
         public enum TransferObjectType

@@ -540,5 +540,28 @@ namespace SyncEngine
         [DescriptionAttribute("Unknown error.")]
         Unknown = (int)GeneralError.Unknown,
 
+        // the names the remote providers and command managers use
+        ERROR_WCMM_SUCCESS = Success,
+        E_DEVICE_ERROR_NONE = Success,
+        RemoteDeviceError_Success = Success,
+        ERROR_WCMM_INVALID_RESPONSE = DataRequestTimeout,
+        RemoteDeviceError_NonDLNA_Common_ConnectionPause = DataRequestTimeout,
+        ERROR_WCMM_UNKNOWN = Unknown,
+        E_DEVICE_ERROR_UNKNOWN = Unknown,
+        E_DEVICE_ERROR_DISCONNECTED = ConnectError,
+        RemoteDeviceError_DLNA_Common_ConnectionLost = ConnectError,
+        RemoteDeviceError_NonDLNA_Common_ConnectionLost = ConnectError,
+        RemoteDeviceError_DLNA_Pair_Unknown = UnPairedError,
+        RemoteDeviceError_DLNA_x07_MBRBusy = InterruptOnRemoteDevice,
+        E_DEVICE_ERROR_SYNC_CANCEL = InterruptOnRemoteDevice,
+        E_DEVICE_ERROR_GENERAL_OPERATION_FAILED = UpdateItemError,
+        E_DEVICE_ERROR_INSERT_PIM_DB = UpdateItemError,
+        E_DEVICE_ERROR_ITEM_NOT_FOUND = UnrecognizeRemoteItemError,
+        E_DEVICE_ERROR_TARGET_NOT_FOUND = UnrecognizeRemoteItemError,
+        E_DEVICE_ERROR_INVALID_DATA = UnrecognizeRemoteItemError,
+        E_DEVICE_ERROR_CONVERT_UNRECOGNIZED_FORMAT = UnrecognizeRemoteItemError,
+        RemoteDeviceError_ConvertDataToErrorCodeFail = UnrecognizeRemoteItemError,
+        E_DEVICE_ERROR_CONVERT_FAILED = UnrecognizeLocalItemError,
+        E_DEVICE_ERROR_GET_ITEM_FAILED = AccessRemoteFileError,
     };
 }

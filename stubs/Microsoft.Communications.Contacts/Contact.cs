@@ -165,7 +165,7 @@ namespace Microsoft.Communications.Contacts
             Addresses = new LabeledPropertyCollection<PhysicalAddress>();
             Positions = new LabeledPropertyCollection<Position>();
             Photos = new LabeledPropertyCollection<Photo>();
-            Dates = new LabeledPropertyCollection<DateTime>();
+            Dates = new LabeledPropertyCollection<DateTime?>();
             Urls = new LabeledPropertyCollection<Uri>();
             IMAddresses = new LabeledPropertyCollection<IMAddress>();
             People = new LabeledPropertyCollection<Person>();
@@ -180,7 +180,7 @@ namespace Microsoft.Communications.Contacts
         public LabeledPropertyCollection<PhysicalAddress> Addresses { get; private set; }
         public LabeledPropertyCollection<Position> Positions { get; private set; }
         public LabeledPropertyCollection<Photo> Photos { get; private set; }
-        public LabeledPropertyCollection<DateTime> Dates { get; private set; }
+        public LabeledPropertyCollection<DateTime?> Dates { get; private set; }
         public LabeledPropertyCollection<Uri> Urls { get; private set; }
         public LabeledPropertyCollection<IMAddress> IMAddresses { get; private set; }
         public LabeledPropertyCollection<Person> People { get; private set; }
@@ -238,7 +238,7 @@ namespace Microsoft.Communications.Contacts
                 }
                 else if (item is DateTime)
                 {
-                    entry.Value = ((DateTime)item).ToString("o");
+                    entry.Value = ((DateTime)item).ToString("o", System.Globalization.CultureInfo.InvariantCulture);
                 }
                 else
                 {
@@ -281,7 +281,7 @@ namespace Microsoft.Communications.Contacts
 
         private static object ReadValue(Type type, XElement entry, XNamespace c)
         {
-            if (type == typeof(DateTime))
+            if (type == typeof(DateTime?))
             {
                 return DateTime.Parse(entry.Value, null, System.Globalization.DateTimeStyles.RoundtripKind);
             }

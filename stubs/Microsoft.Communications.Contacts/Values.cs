@@ -7,7 +7,13 @@ using System.Reflection;
 
 namespace Microsoft.Communications.Contacts
 {
-    public enum Gender { Unspecified = 0, Female = 1, Male = 2 }
+    public enum Gender { Unspecified = 0, Female = 1, Male = 2, Unknown = Unspecified }
+
+    /// <summary>A property that does not fit the contact schema.</summary>
+    public class SchemaException : Exception
+    {
+        public SchemaException(string message) : base(message) { }
+    }
 
     /// <summary>Base of the property values: equal when all their public properties are.</summary>
     public abstract class ContactValue
@@ -43,6 +49,13 @@ namespace Microsoft.Communications.Contacts
                 }
             }
             return true;
+        }
+
+        /// <summary>Equal when all their text fields are, compared as given.</summary>
+        public bool Equals(ContactValue other, StringComparison comparison)
+        {
+            return other != null && Family(other.GetType()) == Family(GetType())
+                && Fields.All(field => string.Equals(Text(field.GetValue(this, null)), Text(field.GetValue(other, null)), comparison));
         }
 
         public override int GetHashCode()
