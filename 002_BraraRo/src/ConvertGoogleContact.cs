@@ -9,7 +9,7 @@ using Google.GData.Client;
 using Google.GData.Extensions;
 using Google.GData.Contacts;
 using Microsoft.Communications.Contacts;
-using ContactsRelationships = TelriRen.ContactsRelationships;
+using ContactsRelationships = Google.GData.Extensions.ContactsRelationships;
 using PhoneNumber = Google.GData.Extensions.PhoneNumber;
 using IMAddress = Google.GData.Extensions.IMAddress;
 using Capability = BraraRo.BraraRo.Capability;
@@ -26,6 +26,8 @@ namespace BraraRo
     public class ConvertGoogleContact
     {
         #region const string
+        // The rel of a general phone number, which the Google Data stand-in's ContactsRelationships does not list.
+        private const string GeneralRel = "http://schemas.google.com/g/2005#general";
         // the prefix for google IM protocol
         const string GOOGLE_IM_PROTOCOL_PREFIX = "http://schemas.google.com/g/2005#";
         #endregion
@@ -59,7 +61,7 @@ namespace BraraRo
                 if (!string.IsNullOrEmpty(em.Address) && !string.IsNullOrEmpty(em.Rel))
                 {
                     isExsit = true;
-                    if (em.Rel.Equals(TelriRen.ContactsRelationships.IsHome))
+                    if (em.Rel.Equals(ContactsRelationships.IsHome))
                     {
                         string[] sLabel = { Microsoft.Communications.Contacts.Labels.Email.Personal };
                         LabelProperty labelKey = new LabelProperty(sLabel);
@@ -74,7 +76,7 @@ namespace BraraRo
                             strEmail = em.Address;
                         }
                     }
-                    else if (em.Rel.Equals(TelriRen.ContactsRelationships.IsWork))
+                    else if (em.Rel.Equals(ContactsRelationships.IsWork))
                     {
                         string[] sLabel = { Microsoft.Communications.Contacts.Labels.Email.Business };
                         LabelProperty labelKey = new LabelProperty(sLabel);
@@ -89,7 +91,7 @@ namespace BraraRo
                             strEmail = em.Address;
                         }
                     }
-                    else if (em.Rel.Equals(TelriRen.ContactsRelationships.IsOther))
+                    else if (em.Rel.Equals(ContactsRelationships.IsOther))
                     {
                         string[] sLabel = { Microsoft.Communications.Contacts.Labels.Email.Preferred };
                         LabelProperty labelKey = new LabelProperty(sLabel);
@@ -156,7 +158,7 @@ namespace BraraRo
                     if (!string.IsNullOrEmpty(address.FormattedAddress) && !string.IsNullOrEmpty(address.Rel))
                     {
                         isExsit = true;
-                        if (address.Rel.Equals(TelriRen.ContactsRelationships.IsHome))
+                        if (address.Rel.Equals(ContactsRelationships.IsHome))
                         {
                             string[] sLabel = { Microsoft.Communications.Contacts.Labels.Address.Personal };
                             LabelProperty labelKey = new LabelProperty(sLabel);
@@ -164,7 +166,7 @@ namespace BraraRo
                             phyAddr.Street = address.FormattedAddress;
                             acontact.AddPhysicalAddress(labelKey, phyAddr.ToPhysicalAddress());
                         }
-                        else if (address.Rel.Equals(TelriRen.ContactsRelationships.IsWork))
+                        else if (address.Rel.Equals(ContactsRelationships.IsWork))
                         {
                             string[] sLabel = { Microsoft.Communications.Contacts.Labels.Address.Business };
                             LabelProperty labelKey = new LabelProperty(sLabel);
@@ -172,7 +174,7 @@ namespace BraraRo
                             phyAddr.Street = address.FormattedAddress;
                             acontact.AddPhysicalAddress(labelKey, phyAddr.ToPhysicalAddress());
                         }
-                        else if (address.Rel.Equals(TelriRen.ContactsRelationships.IsOther))
+                        else if (address.Rel.Equals(ContactsRelationships.IsOther))
                         {
                             string[] sLabel = { Microsoft.Communications.Contacts.Labels.Address.Postal };
                             LabelProperty labelKey = new LabelProperty(sLabel);
@@ -196,12 +198,12 @@ namespace BraraRo
                 {
                     LabelProperty labelKey = null;
 
-                    if (gcontact.m_ContactEntry.PrimaryPostalAddress.Rel.Equals(TelriRen.ContactsRelationships.IsHome))
+                    if (gcontact.m_ContactEntry.PrimaryPostalAddress.Rel.Equals(ContactsRelationships.IsHome))
                     {
                         string[] sLabel = { Microsoft.Communications.Contacts.Labels.Address.Personal };
                         labelKey = new LabelProperty(sLabel);
                     }
-                    else if (gcontact.m_ContactEntry.PrimaryPostalAddress.Rel.Equals(TelriRen.ContactsRelationships.IsWork))
+                    else if (gcontact.m_ContactEntry.PrimaryPostalAddress.Rel.Equals(ContactsRelationships.IsWork))
                     {
                         string[] sLabel = { Microsoft.Communications.Contacts.Labels.Address.Business };
                         labelKey = new LabelProperty(sLabel);
@@ -229,7 +231,7 @@ namespace BraraRo
 
             if (null != gcontact.m_ContactEntry.IMs)
             {
-                string[] sLabel = { IMAddressLabel.DefaultIMAddressLabel };
+                string[] sLabel = { BraraRo.DefaultIMAddressLabel };
                 LabelProperty labelKey = new LabelProperty(sLabel);
 
                 foreach (IMAddress ia in gcontact.m_ContactEntry.IMs)
@@ -352,7 +354,7 @@ namespace BraraRo
                     if (!string.IsNullOrEmpty(phone.Value) && !string.IsNullOrEmpty(phone.Rel))
                     {
                         isExsit = true;
-                        if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsHome))
+                        if (phone.Rel.Equals(ContactsRelationships.IsHome))
                         {
                             string[] sLabel = { Microsoft.Communications.Contacts.Labels.PhoneNumber.Personal,
                                                                 Microsoft.Communications.Contacts.Labels.PhoneNumber.Voice};
@@ -361,7 +363,7 @@ namespace BraraRo
                             pn.Number = phone.Value;
                             acontact.AddPhoneNumber(labelKey, pn.ToPhoneNumber());
                         }
-                        else if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsHomeFax))
+                        else if (phone.Rel.Equals(ContactsRelationships.IsHomeFax))
                         {
                             string[] sLabel = { Microsoft.Communications.Contacts.Labels.PhoneNumber.Personal,
                                                                 Microsoft.Communications.Contacts.Labels.PhoneNumber.Fax};
@@ -370,7 +372,7 @@ namespace BraraRo
                             pn.Number = phone.Value;
                             acontact.AddPhoneNumber(labelKey, pn.ToPhoneNumber());
                         }
-                        else if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsMobile))
+                        else if (phone.Rel.Equals(ContactsRelationships.IsMobile))
                         {
                             string[] sLabel = { Microsoft.Communications.Contacts.Labels.PhoneNumber.Cellular };
                             LabelProperty labelKey = new LabelProperty(sLabel);
@@ -378,7 +380,7 @@ namespace BraraRo
                             pn.Number = phone.Value;
                             acontact.AddPhoneNumber(labelKey, pn.ToPhoneNumber());
                         }
-                        else if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsWork))
+                        else if (phone.Rel.Equals(ContactsRelationships.IsWork))
                         {
                             string[] sLabel = { Microsoft.Communications.Contacts.Labels.PhoneNumber.Business,
                                                                 Microsoft.Communications.Contacts.Labels.PhoneNumber.Voice};
@@ -387,7 +389,7 @@ namespace BraraRo
                             pn.Number = phone.Value;
                             acontact.AddPhoneNumber(labelKey, pn.ToPhoneNumber());
                         }
-                        else if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsWorkFax))
+                        else if (phone.Rel.Equals(ContactsRelationships.IsWorkFax))
                         {
                             string[] sLabel = { Microsoft.Communications.Contacts.Labels.PhoneNumber.Business,
                                                                 Microsoft.Communications.Contacts.Labels.PhoneNumber.Fax};
@@ -396,7 +398,7 @@ namespace BraraRo
                             pn.Number = phone.Value;
                             acontact.AddPhoneNumber(labelKey, pn.ToPhoneNumber());
                         }
-                        else if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsPager))
+                        else if (phone.Rel.Equals(ContactsRelationships.IsPager))
                         {
                             string[] sLabel = { Microsoft.Communications.Contacts.Labels.PhoneNumber.Pager };
                             LabelProperty labelKey = new LabelProperty(sLabel);
@@ -404,7 +406,7 @@ namespace BraraRo
                             pn.Number = phone.Value;
                             acontact.AddPhoneNumber(labelKey, pn.ToPhoneNumber());
                         }
-                        else if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsOther))
+                        else if (phone.Rel.Equals(ContactsRelationships.IsOther))
                         {
                             string[] sLabel = { Microsoft.Communications.Contacts.Labels.PhoneNumber.Voice };
                             LabelProperty labelKey = new LabelProperty(sLabel);
@@ -633,21 +635,21 @@ namespace BraraRo
                                     break;
                                 }
 
-                                if ((em.Rel == TelriRen.ContactsRelationships.IsHome) && (nMaxPersonal - nPersonal > 0))
+                                if ((em.Rel == ContactsRelationships.IsHome) && (nMaxPersonal - nPersonal > 0))
                                 {
                                     SetSame(false, ref same, "em.Rel == ContactsRelationships.IsHome && nMaxHome - nHome > 0");
 
                                     gcontact.m_ContactEntry.Emails.RemoveAt(i);
                                     nPersonal++;
                                 }
-                                else if ((em.Rel == TelriRen.ContactsRelationships.IsWork) && (nMaxBusiness - nBusiness > 0))
+                                else if ((em.Rel == ContactsRelationships.IsWork) && (nMaxBusiness - nBusiness > 0))
                                 {
                                     SetSame(false, ref same, "em.Rel == ContactsRelationships.IsWork && nMaxWork - nWork > 0");
 
                                     gcontact.m_ContactEntry.Emails.RemoveAt(i);
                                     nBusiness++;
                                 }
-                                else if ((em.Rel == TelriRen.ContactsRelationships.IsOther) && (nMaxPrefer - nPrefer > 0))
+                                else if ((em.Rel == ContactsRelationships.IsOther) && (nMaxPrefer - nPrefer > 0))
                                 {
                                     SetSame(false, ref same, "em.Rel == ContactsRelationships.IsOther && nMaxPrefer - nPrefer > 0");
 
@@ -695,7 +697,7 @@ namespace BraraRo
                                         {
                                             for (; j < gcontact.m_ContactEntry.Emails.Count; ++j)
                                             {
-                                                if (gcontact.m_ContactEntry.Emails[j].Rel == TelriRen.ContactsRelationships.IsHome)
+                                                if (gcontact.m_ContactEntry.Emails[j].Rel == ContactsRelationships.IsHome)
                                                 {
                                                     SetSame(false, ref same, "remove the IsHome email in google contact");
 
@@ -707,7 +709,7 @@ namespace BraraRo
                                             continue;
                                         }
                                         EMail email = new EMail(value.Address,
-                                            TelriRen.ContactsRelationships.IsHome);
+                                            ContactsRelationships.IsHome);
 
                                         // The match is on both Rel and Address anywhere in the
                                         // list, not only at the cursor. An identical entry
@@ -721,7 +723,7 @@ namespace BraraRo
 
                                         for (; j < gcontact.m_ContactEntry.Emails.Count; ++j)
                                         {
-                                            if (gcontact.m_ContactEntry.Emails[j].Rel == TelriRen.ContactsRelationships.IsHome)
+                                            if (gcontact.m_ContactEntry.Emails[j].Rel == ContactsRelationships.IsHome)
                                             {
                                                 SetSame(false, ref same, "home email not exist, overwrite the email");
 
@@ -765,7 +767,7 @@ namespace BraraRo
                                         {
                                             for (; j < gcontact.m_ContactEntry.Emails.Count; ++j)
                                             {
-                                                if (gcontact.m_ContactEntry.Emails[j].Rel == TelriRen.ContactsRelationships.IsWork)
+                                                if (gcontact.m_ContactEntry.Emails[j].Rel == ContactsRelationships.IsWork)
                                                 {
                                                     SetSame(false, ref same, "remove the IsWork email in google contact");
 
@@ -778,7 +780,7 @@ namespace BraraRo
                                         }
 
                                         EMail email = new EMail(value.Address,
-                                            TelriRen.ContactsRelationships.IsWork);
+                                            ContactsRelationships.IsWork);
 
                                         if (EMailAlreadyExist(gcontact.m_ContactEntry.Emails, email))
                                         {
@@ -789,7 +791,7 @@ namespace BraraRo
 
                                         for (; j < gcontact.m_ContactEntry.Emails.Count; ++j)
                                         {
-                                            if (gcontact.m_ContactEntry.Emails[j].Rel == TelriRen.ContactsRelationships.IsWork)
+                                            if (gcontact.m_ContactEntry.Emails[j].Rel == ContactsRelationships.IsWork)
                                             {
                                                 SetSame(false, ref same, "work email not exist, overwrite the email");
 
@@ -831,7 +833,7 @@ namespace BraraRo
                                         {
                                             for (; j < gcontact.m_ContactEntry.Emails.Count; ++j)
                                             {
-                                                if (gcontact.m_ContactEntry.Emails[j].Rel == TelriRen.ContactsRelationships.IsOther)
+                                                if (gcontact.m_ContactEntry.Emails[j].Rel == ContactsRelationships.IsOther)
                                                 {
                                                     SetSame(false, ref same, "remove the IsOther email in google contact");
 
@@ -844,7 +846,7 @@ namespace BraraRo
                                         }
 
                                         EMail email = new EMail(value.Address,
-                                        TelriRen.ContactsRelationships.IsOther);
+                                        ContactsRelationships.IsOther);
 
                                         if (EMailAlreadyExist(gcontact.m_ContactEntry.Emails, email))
                                         {
@@ -855,7 +857,7 @@ namespace BraraRo
 
                                         for (; j < gcontact.m_ContactEntry.Emails.Count; ++j)
                                         {
-                                            if (gcontact.m_ContactEntry.Emails[j].Rel == TelriRen.ContactsRelationships.IsOther)
+                                            if (gcontact.m_ContactEntry.Emails[j].Rel == ContactsRelationships.IsOther)
                                             {
                                                 SetSame(false, ref same, "Other email not exist, overwrite the email");
 
@@ -902,21 +904,21 @@ namespace BraraRo
                                 break;
                             }
 
-                            if ((em.Rel == TelriRen.ContactsRelationships.IsHome) && (nMaxPersonal - nPersonal > 0))
+                            if ((em.Rel == ContactsRelationships.IsHome) && (nMaxPersonal - nPersonal > 0))
                             {
                                 SetSame(false, ref same, "Twice check em.Rel == ContactsRelationships.IsHome && nMaxHome - nHome > 0");
 
                                 gcontact.m_ContactEntry.Emails.RemoveAt(i);
                                 nPersonal++;
                             }
-                            else if ((em.Rel == TelriRen.ContactsRelationships.IsWork) && (nMaxBusiness - nBusiness > 0))
+                            else if ((em.Rel == ContactsRelationships.IsWork) && (nMaxBusiness - nBusiness > 0))
                             {
                                 SetSame(false, ref same, "Twice check em.Rel == ContactsRelationships.IsWork && nMaxWork - nWork > 0");
 
                                 gcontact.m_ContactEntry.Emails.RemoveAt(i);
                                 nBusiness++;
                             }
-                            else if ((em.Rel == TelriRen.ContactsRelationships.IsOther) && (nMaxPrefer - nPrefer > 0))
+                            else if ((em.Rel == ContactsRelationships.IsOther) && (nMaxPrefer - nPrefer > 0))
                             {
                                 SetSame(false, ref same, "Twice check em.Rel == ContactsRelationships.IsOther && nMaxPrefer - nPrefer > 0");
 
@@ -1065,21 +1067,21 @@ namespace BraraRo
                                     break;
                                 }
 
-                                if ((address.Rel == TelriRen.ContactsRelationships.IsHome) && (nMaxHome - nHome > 0))
+                                if ((address.Rel == ContactsRelationships.IsHome) && (nMaxHome - nHome > 0))
                                 {
                                     SetSame(false, ref same, "address.Rel == ContactsRelationships.IsHome && nMaxHome - nHome > 0");
 
                                     gcontact.m_ContactEntry.PostalAddresses.RemoveAt(i);
                                     nHome++;
                                 }
-                                else if ((address.Rel == TelriRen.ContactsRelationships.IsWork) && (nMaxWork - nWork > 0))
+                                else if ((address.Rel == ContactsRelationships.IsWork) && (nMaxWork - nWork > 0))
                                 {
                                     SetSame(false, ref same, "address.Rel == ContactsRelationships.IsWork && nMaxWork - nWork > 0");
 
                                     gcontact.m_ContactEntry.PostalAddresses.RemoveAt(i);
                                     nWork++;
                                 }
-                                else if ((address.Rel == TelriRen.ContactsRelationships.IsOther) && (nMaxOther - nOther > 0))
+                                else if ((address.Rel == ContactsRelationships.IsOther) && (nMaxOther - nOther > 0))
                                 {
                                     SetSame(false, ref same, "address.Rel == ContactsRelationships.IsOther && nMaxOther - nOther > 0");
 
@@ -1119,7 +1121,7 @@ namespace BraraRo
                                         {
                                             for (; j < gcontact.m_ContactEntry.PostalAddresses.Count; ++j)
                                             {
-                                                if (gcontact.m_ContactEntry.PostalAddresses[j].Rel == TelriRen.ContactsRelationships.IsHome)
+                                                if (gcontact.m_ContactEntry.PostalAddresses[j].Rel == ContactsRelationships.IsHome)
                                                 {
                                                     SetSame(false, ref same, "remove the IsHome address in google contact");
 
@@ -1131,7 +1133,7 @@ namespace BraraRo
                                             continue;
                                         }
                                         StructuredPostalAddress address = new StructuredPostalAddress();
-                                        address.Rel = TelriRen.ContactsRelationships.IsHome;
+                                        address.Rel = ContactsRelationships.IsHome;
                                         address.FormattedAddress = strValue;
 
                                         if (PostalAddressAlreadyExist(gcontact.m_ContactEntry.PostalAddresses, address))
@@ -1143,7 +1145,7 @@ namespace BraraRo
 
                                         for (; j < gcontact.m_ContactEntry.PostalAddresses.Count; ++j)
                                         {
-                                            if (gcontact.m_ContactEntry.PostalAddresses[j].Rel == TelriRen.ContactsRelationships.IsHome)
+                                            if (gcontact.m_ContactEntry.PostalAddresses[j].Rel == ContactsRelationships.IsHome)
                                             {
                                                 SetSame(false, ref same, "home address not exist, overwrite the address");
 
@@ -1196,7 +1198,7 @@ namespace BraraRo
                                         {
                                             for (; j < gcontact.m_ContactEntry.PostalAddresses.Count; ++j)
                                             {
-                                                if (gcontact.m_ContactEntry.PostalAddresses[j].Rel == TelriRen.ContactsRelationships.IsWork)
+                                                if (gcontact.m_ContactEntry.PostalAddresses[j].Rel == ContactsRelationships.IsWork)
                                                 {
                                                     SetSame(false, ref same, "remove the IsWork address in google contact");
 
@@ -1208,7 +1210,7 @@ namespace BraraRo
                                             continue;
                                         }
                                         StructuredPostalAddress address = new StructuredPostalAddress();
-                                        address.Rel = TelriRen.ContactsRelationships.IsWork;
+                                        address.Rel = ContactsRelationships.IsWork;
                                         address.FormattedAddress = strValue;
 
                                         if (PostalAddressAlreadyExist(gcontact.m_ContactEntry.PostalAddresses, address))
@@ -1220,7 +1222,7 @@ namespace BraraRo
 
                                         for (; j < gcontact.m_ContactEntry.PostalAddresses.Count; ++j)
                                         {
-                                            if (gcontact.m_ContactEntry.PostalAddresses[j].Rel == TelriRen.ContactsRelationships.IsWork)
+                                            if (gcontact.m_ContactEntry.PostalAddresses[j].Rel == ContactsRelationships.IsWork)
                                             {
                                                 SetSame(false, ref same, "work address not exist, overwrite the address");
 
@@ -1267,7 +1269,7 @@ namespace BraraRo
                                         {
                                             for (; j < gcontact.m_ContactEntry.PostalAddresses.Count; ++j)
                                             {
-                                                if (gcontact.m_ContactEntry.PostalAddresses[j].Rel == TelriRen.ContactsRelationships.IsOther)
+                                                if (gcontact.m_ContactEntry.PostalAddresses[j].Rel == ContactsRelationships.IsOther)
                                                 {
                                                     SetSame(false, ref same, "remove the IsOther address in google contact");
 
@@ -1279,7 +1281,7 @@ namespace BraraRo
                                             continue;
                                         }
                                         StructuredPostalAddress address = new StructuredPostalAddress();
-                                        address.Rel = TelriRen.ContactsRelationships.IsOther;
+                                        address.Rel = ContactsRelationships.IsOther;
                                         address.FormattedAddress = strValue;
 
                                         if (PostalAddressAlreadyExist(gcontact.m_ContactEntry.PostalAddresses, address))
@@ -1291,7 +1293,7 @@ namespace BraraRo
 
                                         for (; j < gcontact.m_ContactEntry.PostalAddresses.Count; ++j)
                                         {
-                                            if (gcontact.m_ContactEntry.PostalAddresses[j].Rel == TelriRen.ContactsRelationships.IsOther)
+                                            if (gcontact.m_ContactEntry.PostalAddresses[j].Rel == ContactsRelationships.IsOther)
                                             {
                                                 SetSame(false, ref same, "other address not exist, overwrite the address");
 
@@ -1337,21 +1339,21 @@ namespace BraraRo
                                 break;
                             }
 
-                            if ((address.Rel == TelriRen.ContactsRelationships.IsHome) && (nMaxHome - nHome > 0))
+                            if ((address.Rel == ContactsRelationships.IsHome) && (nMaxHome - nHome > 0))
                             {
                                 SetSame(false, ref same, "Twice check address.Rel == ContactsRelationships.IsHome && nMaxHome - nHome > 0");
 
                                 gcontact.m_ContactEntry.PostalAddresses.RemoveAt(i);
                                 nHome++;
                             }
-                            else if ((address.Rel == TelriRen.ContactsRelationships.IsWork) && (nMaxWork - nWork > 0))
+                            else if ((address.Rel == ContactsRelationships.IsWork) && (nMaxWork - nWork > 0))
                             {
                                 SetSame(false, ref same, "Twice check address.Rel == ContactsRelationships.IsWork && nMaxWork - nWork > 0");
 
                                 gcontact.m_ContactEntry.PostalAddresses.RemoveAt(i);
                                 nWork++;
                             }
-                            else if ((address.Rel == TelriRen.ContactsRelationships.IsOther) && (nMaxOther - nOther > 0))
+                            else if ((address.Rel == ContactsRelationships.IsOther) && (nMaxOther - nOther > 0))
                             {
                                 SetSame(false, ref same, "Twice check address.Rel == ContactsRelationships.IsOther && nMaxOther - nOther > 0");
 
@@ -1383,7 +1385,7 @@ namespace BraraRo
                         {
                             // The alririo write the default type "DefaultIMAddressLabel"
                             if (key.Equals(new LabelProperty(
-                                new string[] { IMAddressLabel.DefaultIMAddressLabel })))
+                                new string[] { BraraRo.DefaultIMAddressLabel })))
                             {
                                 if (acontact.IMAddresses.ContainsKey(key) &&
                                     acontact.IMAddresses.TryGetValue(key, out ArrayList values))
@@ -1410,7 +1412,7 @@ namespace BraraRo
                                             }
 
                                             IMAddress im = new IMAddress(value.Handle);
-                                            im.Rel = TelriRen.ContactsRelationships.IsOther;
+                                            im.Rel = ContactsRelationships.IsOther;
                                             im.Protocol = strType.ToString();
 
                                             // IM addresses are only ever added here, never
@@ -1826,14 +1828,14 @@ namespace BraraRo
                                     break;
                                 }
 
-                                if ((p.Rel == TelriRen.ContactsRelationships.IsHome) && (nMaxHomePhone - nHomePhones > 0))
+                                if ((p.Rel == ContactsRelationships.IsHome) && (nMaxHomePhone - nHomePhones > 0))
                                 {
                                     SetSame(false, ref same, "phoneNumber.Rel == ContactsRelationships.IsHome && nMaxHome - nHome > 0");
 
                                     gcontact.m_ContactEntry.Phonenumbers.RemoveAt(i);
                                     nHomePhones++;
                                 }
-                                else if ((p.Rel == TelriRen.ContactsRelationships.IsWork) &&
+                                else if ((p.Rel == ContactsRelationships.IsWork) &&
                                             (nMaxWorkPhone - nWorkPhones > 0))
                                 {
                                     SetSame(false, ref same, "phoneNumber.Rel == ContactsRelationships.IsWork && nMaxWork - nWork > 0");
@@ -1841,7 +1843,7 @@ namespace BraraRo
                                     gcontact.m_ContactEntry.Phonenumbers.RemoveAt(i);
                                     nWorkPhones++;
                                 }
-                                else if ((p.Rel == TelriRen.ContactsRelationships.IsHomeFax) &&
+                                else if ((p.Rel == ContactsRelationships.IsHomeFax) &&
                                             (nMaxHomeFax - nHomeFax > 0))
                                 {
                                     SetSame(false, ref same, "phoneNumber.Rel == ContactsRelationships.IsHomeFax && nMaxHomeFax - nHomeFax > 0");
@@ -1849,7 +1851,7 @@ namespace BraraRo
                                     gcontact.m_ContactEntry.Phonenumbers.RemoveAt(i);
                                     nHomeFax++;
                                 }
-                                else if ((p.Rel == TelriRen.ContactsRelationships.IsWorkFax) &&
+                                else if ((p.Rel == ContactsRelationships.IsWorkFax) &&
                                             (nMaxWorkFax - nWorkFax > 0))
                                 {
                                     SetSame(false, ref same, "phoneNumber.Rel == ContactsRelationships.IsWorkFax && nMaxWorkFax - nWorkFax > 0");
@@ -1857,7 +1859,7 @@ namespace BraraRo
                                     gcontact.m_ContactEntry.Phonenumbers.RemoveAt(i);
                                     nWorkFax++;
                                 }
-                                else if ((p.Rel == TelriRen.ContactsRelationships.IsMobile) &&
+                                else if ((p.Rel == ContactsRelationships.IsMobile) &&
                                             (nMaxMobile - nMobile > 0))
                                 {
                                     SetSame(false, ref same, "phoneNumber.Rel == ContactsRelationships.IsMobile && nMaxMobile - nMobile > 0");
@@ -1865,7 +1867,7 @@ namespace BraraRo
                                     gcontact.m_ContactEntry.Phonenumbers.RemoveAt(i);
                                     nMobile++;
                                 }
-                                else if ((p.Rel == TelriRen.ContactsRelationships.IsPager) &&
+                                else if ((p.Rel == ContactsRelationships.IsPager) &&
                                             (nMaxPager - nPager > 0))
                                 {
                                     SetSame(false, ref same, "phoneNumber.Rel == ContactsRelationships.IsPager && nMaxPager - nPager > 0");
@@ -1873,7 +1875,7 @@ namespace BraraRo
                                     gcontact.m_ContactEntry.Phonenumbers.RemoveAt(i);
                                     nPager++;
                                 }
-                                else if ((p.Rel == TelriRen.ContactsRelationships.IsOther) &&
+                                else if ((p.Rel == ContactsRelationships.IsOther) &&
                                             (nMaxOth - nOtherPhones > 0))
                                 {
                                     SetSame(false, ref same, "phoneNumber.Rel == ContactsRelationships.IsOther && nMaxOther - nOther > 0");
@@ -1922,7 +1924,7 @@ namespace BraraRo
                                             continue;
                                         }
                                         PhoneNumber phone = new PhoneNumber(value.Number);
-                                        phone.Rel = TelriRen.ContactsRelationships.IsHome;
+                                        phone.Rel = ContactsRelationships.IsHome;
 
                                         if (PhoneNumberAlreadyExist(gcontact.m_ContactEntry.Phonenumbers,
                                                                     phone,
@@ -1939,7 +1941,7 @@ namespace BraraRo
                                             // not already be bound to another local number.
                                             // Without the itemMappedList check, two local numbers
                                             // could write into the same Google entry.
-                                            if (gcontact.m_ContactEntry.Phonenumbers[j].Rel == TelriRen.ContactsRelationships.IsHome &&
+                                            if (gcontact.m_ContactEntry.Phonenumbers[j].Rel == ContactsRelationships.IsHome &&
                                                 itemMappedList.IndexOf(j) == -1)
                                             {
                                                 SetSame(false, ref same, "home phone number not exist, overwrite the phone number");
@@ -1995,7 +1997,7 @@ namespace BraraRo
                                         }
 
                                         PhoneNumber phone = new PhoneNumber(value.Number);
-                                        phone.Rel = TelriRen.ContactsRelationships.IsHomeFax;
+                                        phone.Rel = ContactsRelationships.IsHomeFax;
 
                                         if (PhoneNumberAlreadyExist(gcontact.m_ContactEntry.Phonenumbers,
                                                                     phone,
@@ -2008,7 +2010,7 @@ namespace BraraRo
 
                                         for (; j < gcontact.m_ContactEntry.Phonenumbers.Count; ++j)
                                         {
-                                            if (gcontact.m_ContactEntry.Phonenumbers[j].Rel == TelriRen.ContactsRelationships.IsHomeFax &&
+                                            if (gcontact.m_ContactEntry.Phonenumbers[j].Rel == ContactsRelationships.IsHomeFax &&
                                                 itemMappedList.IndexOf(j) == -1)
                                             {
                                                 SetSame(false, ref same, "HomeFax phone number not exist, overwrite the phone number");
@@ -2058,7 +2060,7 @@ namespace BraraRo
                                         }
 
                                         PhoneNumber phone = new PhoneNumber(value.Number);
-                                        phone.Rel = TelriRen.ContactsRelationships.IsMobile;
+                                        phone.Rel = ContactsRelationships.IsMobile;
 
                                         if (PhoneNumberAlreadyExist(gcontact.m_ContactEntry.Phonenumbers,
                                                                     phone,
@@ -2071,7 +2073,7 @@ namespace BraraRo
 
                                         for (; j < gcontact.m_ContactEntry.Phonenumbers.Count; ++j)
                                         {
-                                            if (gcontact.m_ContactEntry.Phonenumbers[j].Rel == TelriRen.ContactsRelationships.IsMobile &&
+                                            if (gcontact.m_ContactEntry.Phonenumbers[j].Rel == ContactsRelationships.IsMobile &&
                                                 itemMappedList.IndexOf(j) == -1)
                                             {
                                                 SetSame(false, ref same, "Mobile phone number not exist, overwrite the phone number");
@@ -2122,7 +2124,7 @@ namespace BraraRo
                                             continue;
                                         }
                                         PhoneNumber phone = new PhoneNumber(value.Number);
-                                        phone.Rel = TelriRen.ContactsRelationships.IsWork;
+                                        phone.Rel = ContactsRelationships.IsWork;
 
                                         if (PhoneNumberAlreadyExist(gcontact.m_ContactEntry.Phonenumbers,
                                                                     phone,
@@ -2135,7 +2137,7 @@ namespace BraraRo
 
                                         for (; j < gcontact.m_ContactEntry.Phonenumbers.Count; ++j)
                                         {
-                                            if (gcontact.m_ContactEntry.Phonenumbers[j].Rel == TelriRen.ContactsRelationships.IsWork &&
+                                            if (gcontact.m_ContactEntry.Phonenumbers[j].Rel == ContactsRelationships.IsWork &&
                                                 itemMappedList.IndexOf(j) == -1)
                                             {
                                                 SetSame(false, ref same, "Work phone number not exist, overwrite the phone number");
@@ -2187,7 +2189,7 @@ namespace BraraRo
                                             continue;
                                         }
                                         PhoneNumber phone = new PhoneNumber(value.Number);
-                                        phone.Rel = TelriRen.ContactsRelationships.IsWorkFax;
+                                        phone.Rel = ContactsRelationships.IsWorkFax;
 
                                         if (PhoneNumberAlreadyExist(gcontact.m_ContactEntry.Phonenumbers,
                                                                     phone,
@@ -2200,7 +2202,7 @@ namespace BraraRo
 
                                         for (; j < gcontact.m_ContactEntry.Phonenumbers.Count; ++j)
                                         {
-                                            if (gcontact.m_ContactEntry.Phonenumbers[j].Rel == TelriRen.ContactsRelationships.IsWorkFax &&
+                                            if (gcontact.m_ContactEntry.Phonenumbers[j].Rel == ContactsRelationships.IsWorkFax &&
                                                 itemMappedList.IndexOf(j) == -1)
                                             {
                                                 SetSame(false, ref same, "WorkFax phone number not exist, overwrite the phone number");
@@ -2245,7 +2247,7 @@ namespace BraraRo
                                         }
 
                                         PhoneNumber phone = new PhoneNumber(value.Number);
-                                        phone.Rel = TelriRen.ContactsRelationships.IsPager;
+                                        phone.Rel = ContactsRelationships.IsPager;
 
                                         if (!PhoneNumberAlreadyExist(gcontact.m_ContactEntry.Phonenumbers,
                                                                         phone,
@@ -2293,7 +2295,7 @@ namespace BraraRo
                                         }
 
                                         PhoneNumber phone = new PhoneNumber(value.Number);
-                                        phone.Rel = TelriRen.ContactsRelationships.IsOther;
+                                        phone.Rel = ContactsRelationships.IsOther;
 
                                         if (PhoneNumberAlreadyExist(gcontact.m_ContactEntry.Phonenumbers,
                                                                     phone,
@@ -2306,7 +2308,7 @@ namespace BraraRo
 
                                         for (; j < gcontact.m_ContactEntry.Phonenumbers.Count; ++j)
                                         {
-                                            if (gcontact.m_ContactEntry.Phonenumbers[j].Rel == TelriRen.ContactsRelationships.IsOther &&
+                                            if (gcontact.m_ContactEntry.Phonenumbers[j].Rel == ContactsRelationships.IsOther &&
                                                 itemMappedList.IndexOf(j) == -1)
                                             {
                                                 SetSame(false, ref same, "other phone number not exist, overwrite the phone number");
@@ -2369,7 +2371,7 @@ namespace BraraRo
                             // SetSame runs before the mapped-index check, so the contact is marked
                             // changed whenever a Rel still has quota left, even if the entry is
                             // then kept.
-                            if ((p.Rel == TelriRen.ContactsRelationships.IsHome) && (nMaxHomePhone - nHomePhones > 0))
+                            if ((p.Rel == ContactsRelationships.IsHome) && (nMaxHomePhone - nHomePhones > 0))
                             {
                                 SetSame(false, ref same, "current home phone remove");
 
@@ -2379,7 +2381,7 @@ namespace BraraRo
                                     nHomePhones++;
                                 };
                             }
-                            else if ((p.Rel == TelriRen.ContactsRelationships.IsWork) &&
+                            else if ((p.Rel == ContactsRelationships.IsWork) &&
                                         (nMaxWorkPhone - nWorkPhones > 0))
                             {
                                 SetSame(false, ref same, "current work phone remove");
@@ -2390,7 +2392,7 @@ namespace BraraRo
                                     nWorkPhones++;
                                 }
                             }
-                            else if ((p.Rel == TelriRen.ContactsRelationships.IsHomeFax) &&
+                            else if ((p.Rel == ContactsRelationships.IsHomeFax) &&
                                         (nMaxHomeFax - nHomeFax > 0))
                             {
                                 SetSame(false, ref same, "current home fax phone remove");
@@ -2401,7 +2403,7 @@ namespace BraraRo
                                     nHomeFax++;
                                 }
                             }
-                            else if ((p.Rel == TelriRen.ContactsRelationships.IsWorkFax) &&
+                            else if ((p.Rel == ContactsRelationships.IsWorkFax) &&
                                         (nMaxWorkFax - nWorkFax > 0))
                             {
                                 SetSame(false, ref same, "current work fax phone remove");
@@ -2412,7 +2414,7 @@ namespace BraraRo
                                     nWorkFax++;
                                 }
                             }
-                            else if ((p.Rel == TelriRen.ContactsRelationships.IsMobile) &&
+                            else if ((p.Rel == ContactsRelationships.IsMobile) &&
                                         (nMaxMobile - nMobile > 0))
                             {
                                 SetSame(false, ref same, "current mobile phone remove");
@@ -2423,7 +2425,7 @@ namespace BraraRo
                                     nMobile++;
                                 }
                             }
-                            else if ((p.Rel == TelriRen.ContactsRelationships.IsPager) &&
+                            else if ((p.Rel == ContactsRelationships.IsPager) &&
                                         (nMaxPager - nPager > 0))
                             {
                                 SetSame(false, ref same, "current pager phone remove");
@@ -2434,7 +2436,7 @@ namespace BraraRo
                                     nPager++;
                                 }
                             }
-                            else if ((p.Rel == TelriRen.ContactsRelationships.IsOther) &&
+                            else if ((p.Rel == ContactsRelationships.IsOther) &&
                                         (nMaxOth - nOtherPhones > 0))
                             {
                                 SetSame(false, ref same, "current other phone remove");
@@ -2637,7 +2639,7 @@ namespace BraraRo
                         Organization org = new Organization();
                         org.Title = position.JobTitle;
                         org.Name = position.Company;
-                        org.Rel = TelriRen.ContactsRelationships.IsOther;
+                        org.Rel = ContactsRelationships.IsOther;
 
                         gcontact.m_ContactEntry.Organizations.Clear();
                         gcontact.m_ContactEntry.Organizations.Add(org);
@@ -3974,15 +3976,15 @@ namespace BraraRo
                     {
                         Console.WriteLine("<EMail, address is null");
                     }
-                    else if (email.Rel.Equals(TelriRen.ContactsRelationships.IsHome))
+                    else if (email.Rel.Equals(ContactsRelationships.IsHome))
                     {
                         Console.WriteLine("EMail, IsHome: {0}", email.Address);
                     }
-                    else if (email.Rel.Equals(TelriRen.ContactsRelationships.IsWork))
+                    else if (email.Rel.Equals(ContactsRelationships.IsWork))
                     {
                         Console.WriteLine("EMail, IsWork: {0}", email.Address);
                     }
-                    else if (email.Rel.Equals(TelriRen.ContactsRelationships.IsOther))
+                    else if (email.Rel.Equals(ContactsRelationships.IsOther))
                     {
                         Console.WriteLine("EMail, IsOther: {0}", email.Address);
                     }
@@ -4013,15 +4015,15 @@ namespace BraraRo
                 Console.WriteLine("PhysicalAddresss, size:{0}", gcontact.m_ContactEntry.PostalAddresses.Count);
                 foreach (StructuredPostalAddress address in gcontact.m_ContactEntry.PostalAddresses)
                 {
-                    if (address.Rel.Equals(TelriRen.ContactsRelationships.IsHome))
+                    if (address.Rel.Equals(ContactsRelationships.IsHome))
                     {
                         Console.WriteLine("PostalAddress, IsHome: {0}", address.FormattedAddress);
                     }
-                    else if (address.Rel.Equals(TelriRen.ContactsRelationships.IsWork))
+                    else if (address.Rel.Equals(ContactsRelationships.IsWork))
                     {
                         Console.WriteLine("PostalAddress, IsWork: {0}", address.FormattedAddress);
                     }
-                    else if (address.Rel.Equals(TelriRen.ContactsRelationships.IsOther))
+                    else if (address.Rel.Equals(ContactsRelationships.IsOther))
                     {
                         Console.WriteLine("PostalAddress, IsOther: {0}", address.FormattedAddress);
                     }
@@ -4065,35 +4067,35 @@ namespace BraraRo
                 {
                     if (!string.IsNullOrEmpty(phone.Value))
                     {
-                        if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsHome))
+                        if (phone.Rel.Equals(ContactsRelationships.IsHome))
                         {
                             Console.WriteLine("PhoneNumber, IsHome: {0}", phone.Value);
                         }
-                        else if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsHomeFax))
+                        else if (phone.Rel.Equals(ContactsRelationships.IsHomeFax))
                         {
                             Console.WriteLine("PhoneNumber, IsHomeFax: {0}", phone.Value);
                         }
-                        else if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsMobile))
+                        else if (phone.Rel.Equals(ContactsRelationships.IsMobile))
                         {
                             Console.WriteLine("PhoneNumber, IsMobile: {0}", phone.Value);
                         }
-                        else if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsWork))
+                        else if (phone.Rel.Equals(ContactsRelationships.IsWork))
                         {
                             Console.WriteLine("PhoneNumber, IsWork: {0}", phone.Value);
                         }
-                        else if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsWorkFax))
+                        else if (phone.Rel.Equals(ContactsRelationships.IsWorkFax))
                         {
                             Console.WriteLine("PhoneNumber, IsWorkFax: {0}", phone.Value);
                         }
-                        else if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsPager))
+                        else if (phone.Rel.Equals(ContactsRelationships.IsPager))
                         {
                             Console.WriteLine("PhoneNumber, IsPager: {0}", phone.Value);
                         }
-                        else if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsCar))
+                        else if (phone.Rel.Equals(ContactsRelationships.IsCar))
                         {
                             Console.WriteLine("PhoneNumber, IsCar: {0}", phone.Value);
                         }
-                        else if (phone.Rel.Equals(TelriRen.ContactsRelationships.IsGeneral))
+                        else if (phone.Rel.Equals(GeneralRel))
                         {
                             Console.WriteLine("PhoneNumber, IsGeneral: {0}", phone.Value);
                         }

@@ -20,7 +20,9 @@ namespace BraraRo
         {
             Unknown = 0,
             Outlook2003 = 1,
-            Outlook2007 = 2
+            Outlook2007 = 2,
+            v11 = Outlook2003,
+            v12 = Outlook2007
         }
                 
         #region "constructor"

@@ -26,6 +26,7 @@ namespace TelriRen
         ERROR = Error,
         EXCEPTION = Error,
         FatalError = Critical,
+        high = Error,
     } 
 
     public enum Status

@@ -9,7 +9,6 @@ using Google.GData.Photos;
 using EvreLin.IPCUtility;
 using EvreLin.PicasaSync;
 using TelriRen;
-using EvreLin.SyncDataProvider;
 using CallaTo;
 
 namespace SyncEngine

@@ -101,7 +101,10 @@ namespace SyncEngine
         public int MaxBatchSyncSize { get; set; }
         public int BatchSyncTimes { get; set; }
         public virtual List<SkipItemInfo> SkippedItems { get { return skippedItems; } }
-        public virtual DateTime LastSyncTime { get { return DateTime.MinValue; } }
+        protected const int ERR_SUCCESS = 0;
+        /// <summary>When the other side last changed, as the remote provider reports it.</summary>
+        protected DateTime lastSyncTime = DateTime.MinValue;
+        public virtual DateTime LastSyncTime { get { return lastSyncTime; } }
 
         public virtual bool AutoSyncEnabled
         {
@@ -663,6 +666,23 @@ namespace SyncEngine
                 update.LastWriteTimeUtc = written;
             }
             return true;
+        }
+
+        /// <summary>Lists the item under its key field, for duplicate checks and auto merge.</summary>
+        protected void IndexKeyField(string id, T item)
+        {
+            ITransferClass transfer = item as ITransferClass;
+            string keyField = (transfer == null ? null : transfer.KeyField()) ?? string.Empty;
+            List<string> ids;
+            if (!localKeyFieldItems.TryGetValue(keyField, out ids))
+            {
+                ids = new List<string>();
+                localKeyFieldItems.Add(keyField, ids);
+            }
+            if (!ids.Contains(id))
+            {
+                ids.Add(id);
+            }
         }
 
         protected override void ClearLocalItems()

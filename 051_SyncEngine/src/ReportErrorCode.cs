@@ -8,6 +8,14 @@ namespace SyncEngine
     /// </summary>
     public class SyncErrorCode
     {
+        // What a provider's item operation came to, as the Google providers report it.
+        public const int Success = 0;
+        public const int NoError = 0;
+        public const int OperationFailure = 0x5101;
+        public const int OperationRescheduled = 0x5102;
+        public const int UnsupportedDataOperation = 0x5103;
+        public const int ItemModifiedOutsideSync = 0x5104;
+
         /// <summary>
         /// Get the description by target enum
         /// </summary>
