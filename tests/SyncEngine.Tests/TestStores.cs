@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+
+/// <summary>
+/// Points the program's data folder and the stand-in stores (Outlook, Windows Contacts, the PIM
+/// application's calendar) at one fresh folder for the test run.
+/// </summary>
+public static class TestStores
+{
+    public static readonly string Root = Path.Combine(Path.GetTempPath(), "evrelin-sync-" + Guid.NewGuid().ToString("N"));
+
+    static TestStores()
+    {
+        Environment.SetEnvironmentVariable("LOCALAPPDATA", Path.Combine(Root, "LocalAppData"));
+        Environment.SetEnvironmentVariable("APPDATA", Path.Combine(Root, "AppData"));
+        // The engine copies its template from the program's folder; the test host runs from
+        // elsewhere, so the template that ships beside SyncEngine.dll is put in place first.
+        string template = Path.Combine(Path.GetDirectoryName(typeof(SyncEngine.SyncEngine).Assembly.Location), "Data", "PairTable.sdf");
+        Directory.CreateDirectory(DataFolder);
+        File.Copy(template, Path.Combine(DataFolder, "PairTable.sdf"), true);
+    }
+
+    public static string DataFolder
+    {
+        get { return Path.Combine(Root, "LocalAppData", "Alririo", "EvreLin", "Data", "SyncManager"); }
+    }
+
+    /// <summary>Empties the stores, so each test starts with no items.</summary>
+    public static void Reset()
+    {
+        string run = Path.Combine(Root, Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("OUTLOOK_STORE", Path.Combine(run, "Outlook"));
+        Environment.SetEnvironmentVariable("CONTACTS_STORE", Path.Combine(run, "Contacts"));
+        Environment.SetEnvironmentVariable("ALRIRIO_PIM_STORE", Path.Combine(run, "AlririoPIM"));
+    }
+}
