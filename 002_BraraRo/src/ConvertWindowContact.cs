@@ -1118,6 +1118,11 @@ namespace BraraRo
                                                 foreach (String url in valueUrlList)
                                                 {
                                                     Console.WriteLine("<Urls> url:{0}", url);
+                                                    // The mail client's converter adds "" for a page it does not have.
+                                                    if (string.IsNullOrEmpty(url))
+                                                    {
+                                                        continue;
+                                                    }
                                                     String strUrl;
                                                     if (!url.Contains("://"))
                                                     {

@@ -267,7 +267,7 @@ namespace BraraRo
                     {
                         LabelProperty label = new LabelProperty(BraraRo.DefaultPositionLabel);
                         ArrayList positions;
-                        PositionBuilder position = new PositionBuilder(contact.Positions.TryGetValue(label, out positions) && positions.Count > 0 ? (Position)positions[0] : null);
+                        PositionBuilder position = new PositionBuilder(contact.Positions.TryGetValue(label, out positions) && positions.Count > 0 ? (Position)positions[0] : default(Position));
                         if (property.Name == "ORG")
                         {
                             string[] org = Parts(value, 3);
@@ -408,7 +408,7 @@ namespace BraraRo
                 }
                 foreach (Photo photo in contact.Photos.Values)
                 {
-                    if (photo != null && photo.Value != null)
+                    if (photo.Value != null)
                     {
                         MemoryStream copy = new MemoryStream();
                         photo.Value.Position = 0;

@@ -2348,9 +2348,11 @@ namespace SyncEngine
             DateTime RemoteModifiedTime = DateTime.MinValue;
             SyncChangeKind LocalChange = SyncChangeKind.DestinationChangeDominates;
             SyncChangeKind RemoteChange = SyncChangeKind.DestinationChangeDominates;
-            // Stays UploadAndDownload while the default action is mapped below, so "LocalWin" maps
-            // to DestinationWins and "DeviceWin" to SourceWins.
-            SyncDirectionOrder syncDirection = SyncDirectionOrder.UploadAndDownload;
+            // The default action is mapped by which side is the destination: while uploading the
+            // local provider is the source, so "LocalWin" maps to SourceWins (the Download case
+            // below); otherwise the local provider is the destination and "LocalWin" maps to
+            // DestinationWins.
+            SyncDirectionOrder syncDirection = syncOrchestrator.State == SyncOrchestratorState.Uploading ? SyncDirectionOrder.Download : SyncDirectionOrder.UploadAndDownload;
             ConflictResolutionAction action = ConflictResolutionAction.SkipChange; // Skip these conflict items
             SyncData.TransferObjectType ObjectType = SyncData.TransferObjectType.Undefined;
             object localConflictObject = null;

@@ -36,13 +36,18 @@ namespace Microsoft.Communications.Contacts
 
         public int Count { get { return Values.Count; } }
 
-        /// <summary>Setting null removes the entry.</summary>
+        private static bool IsEmpty(T value)
+        {
+            return EqualityComparer<T>.Default.Equals(value, default(T));
+        }
+
+        /// <summary>Setting the empty value removes the entry.</summary>
         public T this[int index]
         {
             get { return Values[index]; }
             set
             {
-                if (value == null)
+                if (IsEmpty(value))
                 {
                     RemoveAt(index);
                 }
@@ -68,7 +73,7 @@ namespace Microsoft.Communications.Contacts
                 {
                     this[index] = value;
                 }
-                else if (value != null)
+                else if (!IsEmpty(value))
                 {
                     Add(value, labels);
                 }
@@ -225,11 +230,11 @@ namespace Microsoft.Communications.Contacts
             {
                 XElement entry = new XElement(c + "Entry", new XAttribute(c + "Labels", string.Join(" ", (IEnumerable<string>)labels[i])));
                 object item = items[i];
-                if (item is ContactValue)
+                if (IsContactValue(item.GetType()))
                 {
-                    foreach (PropertyInfo field in ((ContactValue)item).Fields)
+                    foreach (PropertyInfo field in Fields(item.GetType()))
                     {
-                        string text = ContactValue.Text(field.GetValue(item, null));
+                        string text = ValueText.Of(field.GetValue(item, null));
                         if (text != null)
                         {
                             entry.Add(new XElement(c + field.Name, text));
@@ -246,6 +251,17 @@ namespace Microsoft.Communications.Contacts
                 }
                 list.Add(entry);
             }
+        }
+
+        /// <summary>The property values (Name, PhoneNumber, ...) are kept field by field.</summary>
+        private static bool IsContactValue(Type type)
+        {
+            return type.Namespace == typeof(Contact).Namespace;
+        }
+
+        private static PropertyInfo[] Fields(Type type)
+        {
+            return type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanWrite).ToArray();
         }
 
         internal static Contact Load(string path)
@@ -289,8 +305,8 @@ namespace Microsoft.Communications.Contacts
             {
                 return new Uri(entry.Value, UriKind.RelativeOrAbsolute);
             }
-            ContactValue value = (ContactValue)Activator.CreateInstance(type);
-            foreach (PropertyInfo field in value.Fields)
+            object value = Activator.CreateInstance(type);
+            foreach (PropertyInfo field in Fields(type))
             {
                 XElement element = entry.Element(c + field.Name);
                 if (element == null)

@@ -1,9 +1,9 @@
 // Stand-in for the Windows Contacts library (Microsoft.Communications.Contacts): the property
-// values of a contact (names, numbers, addresses, ...) and their builders, and the labels.
+// values of a contact (names, numbers, addresses, ...), which are value types compared field by
+// field, their builders, and the labels.
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 
 namespace Microsoft.Communications.Contacts
 {
@@ -15,87 +15,37 @@ namespace Microsoft.Communications.Contacts
         public SchemaException(string message) : base(message) { }
     }
 
-    /// <summary>Base of the property values: equal when all their public properties are.</summary>
-    public abstract class ContactValue
+    internal static class ValueText
     {
-        internal PropertyInfo[] Fields
+        /// <summary>A value as text: a stream by its bytes, anything else by ToString.</summary>
+        public static string Of(object value)
         {
-            get { return GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.CanWrite).ToArray(); }
-        }
-
-        internal void CopyFrom(object source)
-        {
-            foreach (PropertyInfo field in Fields)
+            Stream stream = value as Stream;
+            if (stream == null)
             {
-                PropertyInfo from = source.GetType().GetProperty(field.Name);
-                if (from != null)
-                {
-                    field.SetValue(this, from.GetValue(source, null), null);
-                }
+                return value == null ? null : value.ToString();
             }
-        }
-
-        public override bool Equals(object obj)
-        {
-            if (obj == null || Family(obj.GetType()) != Family(GetType()))
+            long position = stream.CanSeek ? stream.Position : 0;
+            MemoryStream copy = new MemoryStream();
+            if (stream.CanSeek)
             {
-                return false;
+                stream.Position = 0;
             }
-            foreach (PropertyInfo field in Fields)
+            stream.CopyTo(copy);
+            if (stream.CanSeek)
             {
-                if (!Equals(Text(field.GetValue(this, null)), Text(field.GetValue(obj, null))))
-                {
-                    return false;
-                }
+                stream.Position = position;
             }
-            return true;
+            return Convert.ToBase64String(copy.ToArray());
         }
 
-        /// <summary>Equal when all their text fields are, compared as given.</summary>
-        public bool Equals(ContactValue other, StringComparison comparison)
+        public static bool Same(object[] a, object[] b, StringComparison comparison)
         {
-            return other != null && Family(other.GetType()) == Family(GetType())
-                && Fields.All(field => string.Equals(Text(field.GetValue(this, null)), Text(field.GetValue(other, null)), comparison));
-        }
-
-        public override int GetHashCode()
-        {
-            return Fields.Aggregate(17, (hash, field) => hash * 31 + (Text(field.GetValue(this, null)) ?? string.Empty).GetHashCode());
-        }
-
-        /// <summary>A builder is the same kind of value as what it builds.</summary>
-        private static Type Family(Type type)
-        {
-            while (type.BaseType != typeof(ContactValue))
-            {
-                type = type.BaseType;
-            }
-            return type;
-        }
-
-        internal static string Text(object value)
-        {
-            if (value is Stream)
-            {
-                Stream stream = (Stream)value;
-                long position = stream.CanSeek ? stream.Position : 0;
-                MemoryStream copy = new MemoryStream();
-                if (stream.CanSeek)
-                {
-                    stream.Position = 0;
-                }
-                stream.CopyTo(copy);
-                if (stream.CanSeek)
-                {
-                    stream.Position = position;
-                }
-                return Convert.ToBase64String(copy.ToArray());
-            }
-            return value == null ? null : value.ToString();
+            return a.Zip(b, (x, y) => string.Equals(Of(x) ?? string.Empty, Of(y) ?? string.Empty, comparison)).All(s => s);
         }
     }
 
-    public class Name : ContactValue
+    public class Name
     {
         public Name() { }
 
@@ -123,7 +73,33 @@ namespace Microsoft.Communications.Contacts
         public string Suffix { get; set; }
         public string Nickname { get; set; }
 
-        /// <summary>The formatted name, else the parts that are set, joined by spaces.</summary>
+        internal object[] Values { get { return new object[] { FormattedName, Phonetic, Prefix, PersonalTitle, FamilyName, MiddleName, GivenName, Generation, Suffix, Nickname }; } }
+
+        public bool Equals(Name other, StringComparison comparison)
+        {
+            return !ReferenceEquals(other, null) && ValueText.Same(Values, other.Values, comparison);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Name && Equals((Name)obj, StringComparison.Ordinal);
+        }
+
+        public override int GetHashCode()
+        {
+            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
+        }
+
+        public static bool operator ==(Name a, Name b)
+        {
+            return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
+        }
+
+        public static bool operator !=(Name a, Name b)
+        {
+            return !(a == b);
+        }
+
         public override string ToString()
         {
             if (!string.IsNullOrEmpty(FormattedName))
@@ -134,33 +110,69 @@ namespace Microsoft.Communications.Contacts
         }
     }
 
-    public class NameBuilder : Name
+    public class NameBuilder
     {
         public NameBuilder() { }
 
-        public NameBuilder(string formattedName) : base(formattedName) { }
-
-        public NameBuilder(Name name)
+        public NameBuilder(Name value)
         {
-            if (name != null)
-            {
-                CopyFrom(name);
-            }
+            FormattedName = value.FormattedName;
+            Phonetic = value.Phonetic;
+            Prefix = value.Prefix;
+            PersonalTitle = value.PersonalTitle;
+            FamilyName = value.FamilyName;
+            MiddleName = value.MiddleName;
+            GivenName = value.GivenName;
+            Generation = value.Generation;
+            Suffix = value.Suffix;
+            Nickname = value.Nickname;
+        }
+
+        public NameBuilder(string formattedName)
+        {
+            FormattedName = formattedName;
         }
 
         public NameBuilder(string formattedName, string phonetic, string prefix, string personalTitle, string familyName,
             string middleName, string givenName, string generation, string suffix, string nickname)
-            : base(formattedName, phonetic, prefix, personalTitle, familyName, middleName, givenName, generation, suffix, nickname) { }
+            : this(new Name(formattedName, phonetic, prefix, personalTitle, familyName, middleName, givenName, generation, suffix, nickname))
+        {
+        }
+
+        public string FormattedName { get; set; }
+        public string Phonetic { get; set; }
+        public string Prefix { get; set; }
+        public string PersonalTitle { get; set; }
+        public string FamilyName { get; set; }
+        public string MiddleName { get; set; }
+        public string GivenName { get; set; }
+        public string Generation { get; set; }
+        public string Suffix { get; set; }
+        public string Nickname { get; set; }
 
         public Name ToName()
         {
-            Name name = new Name();
-            name.CopyFrom(this);
-            return name;
+            Name value = new Name();
+            value.FormattedName = FormattedName;
+            value.Phonetic = Phonetic;
+            value.Prefix = Prefix;
+            value.PersonalTitle = PersonalTitle;
+            value.FamilyName = FamilyName;
+            value.MiddleName = MiddleName;
+            value.GivenName = GivenName;
+            value.Generation = Generation;
+            value.Suffix = Suffix;
+            value.Nickname = Nickname;
+            return value;
+        }
+
+        public static implicit operator Name(NameBuilder builder)
+        {
+            return builder.ToName();
         }
     }
 
-    public class PhoneNumber : ContactValue
+    public class PhoneNumber
     {
         public PhoneNumber() { }
 
@@ -178,31 +190,67 @@ namespace Microsoft.Communications.Contacts
         public string Number { get; set; }
         public string Alternate { get; set; }
 
+        internal object[] Values { get { return new object[] { Number, Alternate }; } }
+
+        public bool Equals(PhoneNumber other, StringComparison comparison)
+        {
+            return !ReferenceEquals(other, null) && ValueText.Same(Values, other.Values, comparison);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is PhoneNumber && Equals((PhoneNumber)obj, StringComparison.Ordinal);
+        }
+
+        public override int GetHashCode()
+        {
+            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
+        }
+
+        public static bool operator ==(PhoneNumber a, PhoneNumber b)
+        {
+            return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
+        }
+
+        public static bool operator !=(PhoneNumber a, PhoneNumber b)
+        {
+            return !(a == b);
+        }
+
         public override string ToString()
         {
             return Number;
         }
     }
 
-    public class PhoneNumberBuilder : PhoneNumber
+    public class PhoneNumberBuilder
     {
         public PhoneNumberBuilder() { }
 
-        public PhoneNumberBuilder(PhoneNumber number)
+        public PhoneNumberBuilder(PhoneNumber value)
         {
-            if (number != null)
-            {
-                CopyFrom(number);
-            }
+            Number = value.Number;
+            Alternate = value.Alternate;
         }
+
+        public string Number { get; set; }
+        public string Alternate { get; set; }
 
         public PhoneNumber ToPhoneNumber()
         {
-            return new PhoneNumber(Number, Alternate);
+            PhoneNumber value = new PhoneNumber();
+            value.Number = Number;
+            value.Alternate = Alternate;
+            return value;
+        }
+
+        public static implicit operator PhoneNumber(PhoneNumberBuilder builder)
+        {
+            return builder.ToPhoneNumber();
         }
     }
 
-    public class EmailAddress : ContactValue
+    public class EmailAddress
     {
         public EmailAddress() { }
 
@@ -220,31 +268,67 @@ namespace Microsoft.Communications.Contacts
         public string Address { get; set; }
         public string AddressType { get; set; }
 
+        internal object[] Values { get { return new object[] { Address, AddressType }; } }
+
+        public bool Equals(EmailAddress other, StringComparison comparison)
+        {
+            return !ReferenceEquals(other, null) && ValueText.Same(Values, other.Values, comparison);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is EmailAddress && Equals((EmailAddress)obj, StringComparison.Ordinal);
+        }
+
+        public override int GetHashCode()
+        {
+            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
+        }
+
+        public static bool operator ==(EmailAddress a, EmailAddress b)
+        {
+            return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
+        }
+
+        public static bool operator !=(EmailAddress a, EmailAddress b)
+        {
+            return !(a == b);
+        }
+
         public override string ToString()
         {
             return Address;
         }
     }
 
-    public class EmailAddressBuilder : EmailAddress
+    public class EmailAddressBuilder
     {
         public EmailAddressBuilder() { }
 
-        public EmailAddressBuilder(EmailAddress address)
+        public EmailAddressBuilder(EmailAddress value)
         {
-            if (address != null)
-            {
-                CopyFrom(address);
-            }
+            Address = value.Address;
+            AddressType = value.AddressType;
         }
+
+        public string Address { get; set; }
+        public string AddressType { get; set; }
 
         public EmailAddress ToEmailAddress()
         {
-            return new EmailAddress(Address, AddressType);
+            EmailAddress value = new EmailAddress();
+            value.Address = Address;
+            value.AddressType = AddressType;
+            return value;
+        }
+
+        public static implicit operator EmailAddress(EmailAddressBuilder builder)
+        {
+            return builder.ToEmailAddress();
         }
     }
 
-    public class IMAddress : ContactValue
+    public class IMAddress
     {
         public IMAddress() { }
 
@@ -262,32 +346,70 @@ namespace Microsoft.Communications.Contacts
         public string Handle { get; set; }
         public string Protocol { get; set; }
 
+        internal object[] Values { get { return new object[] { Handle, Protocol }; } }
+
+        public bool Equals(IMAddress other, StringComparison comparison)
+        {
+            return !ReferenceEquals(other, null) && ValueText.Same(Values, other.Values, comparison);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is IMAddress && Equals((IMAddress)obj, StringComparison.Ordinal);
+        }
+
+        public override int GetHashCode()
+        {
+            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
+        }
+
+        public static bool operator ==(IMAddress a, IMAddress b)
+        {
+            return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
+        }
+
+        public static bool operator !=(IMAddress a, IMAddress b)
+        {
+            return !(a == b);
+        }
+
         public override string ToString()
         {
             return Handle;
         }
     }
 
-    public class IMAddressBuilder : IMAddress
+    public class IMAddressBuilder
     {
         public IMAddressBuilder() { }
 
-        public IMAddressBuilder(IMAddress address)
+        public IMAddressBuilder(IMAddress value)
         {
-            if (address != null)
-            {
-                CopyFrom(address);
-            }
+            Handle = value.Handle;
+            Protocol = value.Protocol;
         }
+
+        public string Handle { get; set; }
+        public string Protocol { get; set; }
 
         public IMAddress ToIMAddress()
         {
-            return new IMAddress(Handle, Protocol);
+            IMAddress value = new IMAddress();
+            value.Handle = Handle;
+            value.Protocol = Protocol;
+            return value;
+        }
+
+        public static implicit operator IMAddress(IMAddressBuilder builder)
+        {
+            return builder.ToIMAddress();
         }
     }
 
-    public class PhysicalAddress : ContactValue
+    public struct PhysicalAddress
     {
+
+
         public string AddressLabel { get; set; }
         public string Street { get; set; }
         public string City { get; set; }
@@ -297,36 +419,86 @@ namespace Microsoft.Communications.Contacts
         public string POBox { get; set; }
         public string ExtendedAddress { get; set; }
 
+        internal object[] Values { get { return new object[] { AddressLabel, Street, City, State, ZipCode, Country, POBox, ExtendedAddress }; } }
+
+        public bool Equals(PhysicalAddress other, StringComparison comparison)
+        {
+            return ValueText.Same(Values, other.Values, comparison);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is PhysicalAddress && Equals((PhysicalAddress)obj, StringComparison.Ordinal);
+        }
+
+        public override int GetHashCode()
+        {
+            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
+        }
+
+        public static bool operator ==(PhysicalAddress a, PhysicalAddress b)
+        {
+            return a.Equals(b);
+        }
+
+        public static bool operator !=(PhysicalAddress a, PhysicalAddress b)
+        {
+            return !a.Equals(b);
+        }
+
         public override string ToString()
         {
             return string.Join(" ", new[] { POBox, ExtendedAddress, Street, City, State, ZipCode, Country }.Where(s => !string.IsNullOrEmpty(s)));
         }
     }
 
-    public class PhysicalAddressBuilder : PhysicalAddress
+    public class PhysicalAddressBuilder
     {
         public PhysicalAddressBuilder() { }
 
-        public PhysicalAddressBuilder(PhysicalAddress address)
+        public PhysicalAddressBuilder(PhysicalAddress value)
         {
-            if (address != null)
-            {
-                CopyFrom(address);
-            }
+            AddressLabel = value.AddressLabel;
+            Street = value.Street;
+            City = value.City;
+            State = value.State;
+            ZipCode = value.ZipCode;
+            Country = value.Country;
+            POBox = value.POBox;
+            ExtendedAddress = value.ExtendedAddress;
         }
+
+        public string AddressLabel { get; set; }
+        public string Street { get; set; }
+        public string City { get; set; }
+        public string State { get; set; }
+        public string ZipCode { get; set; }
+        public string Country { get; set; }
+        public string POBox { get; set; }
+        public string ExtendedAddress { get; set; }
 
         public PhysicalAddress ToPhysicalAddress()
         {
-            PhysicalAddress address = new PhysicalAddress();
-            address.CopyFrom(this);
-            return address;
+            PhysicalAddress value = new PhysicalAddress();
+            value.AddressLabel = AddressLabel;
+            value.Street = Street;
+            value.City = City;
+            value.State = State;
+            value.ZipCode = ZipCode;
+            value.Country = Country;
+            value.POBox = POBox;
+            value.ExtendedAddress = ExtendedAddress;
+            return value;
+        }
+
+        public static implicit operator PhysicalAddress(PhysicalAddressBuilder builder)
+        {
+            return builder.ToPhysicalAddress();
         }
     }
 
-    public class Position : ContactValue
+    public struct Position
     {
-        public Position() { }
-
         public Position(string organization, string role, string company, string department, string office, string jobTitle, string profession)
         {
             Organization = organization; Role = role; Company = company; Department = department;
@@ -340,76 +512,226 @@ namespace Microsoft.Communications.Contacts
         public string Office { get; set; }
         public string JobTitle { get; set; }
         public string Profession { get; set; }
+
+        internal object[] Values { get { return new object[] { Organization, Role, Company, Department, Office, JobTitle, Profession }; } }
+
+        public bool Equals(Position other, StringComparison comparison)
+        {
+            return ValueText.Same(Values, other.Values, comparison);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Position && Equals((Position)obj, StringComparison.Ordinal);
+        }
+
+        public override int GetHashCode()
+        {
+            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
+        }
+
+        public static bool operator ==(Position a, Position b)
+        {
+            return a.Equals(b);
+        }
+
+        public static bool operator !=(Position a, Position b)
+        {
+            return !a.Equals(b);
+        }
     }
 
-    public class PositionBuilder : Position
+    public class PositionBuilder
     {
         public PositionBuilder() { }
 
-        public PositionBuilder(Position position)
+        public PositionBuilder(Position value)
         {
-            if (position != null)
-            {
-                CopyFrom(position);
-            }
+            Organization = value.Organization;
+            Role = value.Role;
+            Company = value.Company;
+            Department = value.Department;
+            Office = value.Office;
+            JobTitle = value.JobTitle;
+            Profession = value.Profession;
         }
 
         public PositionBuilder(string organization, string role, string company, string department, string office, string jobTitle, string profession)
-            : base(organization, role, company, department, office, jobTitle, profession) { }
+            : this(new Position(organization, role, company, department, office, jobTitle, profession))
+        {
+        }
+
+        public string Organization { get; set; }
+        public string Role { get; set; }
+        public string Company { get; set; }
+        public string Department { get; set; }
+        public string Office { get; set; }
+        public string JobTitle { get; set; }
+        public string Profession { get; set; }
 
         public Position ToPosition()
         {
-            Position position = new Position();
-            position.CopyFrom(this);
-            return position;
+            Position value = new Position();
+            value.Organization = Organization;
+            value.Role = Role;
+            value.Company = Company;
+            value.Department = Department;
+            value.Office = Office;
+            value.JobTitle = JobTitle;
+            value.Profession = Profession;
+            return value;
+        }
+
+        public static implicit operator Position(PositionBuilder builder)
+        {
+            return builder.ToPosition();
         }
     }
 
-    public class Photo : ContactValue
+    public struct Photo
     {
+
+
         public Stream Value { get; set; }
         public string ValueType { get; set; }
         public Uri Url { get; set; }
+
+        internal object[] Values { get { return new object[] { Value, ValueType, Url }; } }
+
+        public bool Equals(Photo other, StringComparison comparison)
+        {
+            return ValueText.Same(Values, other.Values, comparison);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Photo && Equals((Photo)obj, StringComparison.Ordinal);
+        }
+
+        public override int GetHashCode()
+        {
+            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
+        }
+
+        public static bool operator ==(Photo a, Photo b)
+        {
+            return a.Equals(b);
+        }
+
+        public static bool operator !=(Photo a, Photo b)
+        {
+            return !a.Equals(b);
+        }
     }
 
-    public class PhotoBuilder : Photo
+    public class PhotoBuilder
     {
         public PhotoBuilder() { }
 
-        public PhotoBuilder(Photo photo)
+        public PhotoBuilder(Photo value)
         {
-            if (photo != null)
-            {
-                CopyFrom(photo);
-            }
+            Value = value.Value;
+            ValueType = value.ValueType;
+            Url = value.Url;
         }
+
+        public Stream Value { get; set; }
+        public string ValueType { get; set; }
+        public Uri Url { get; set; }
 
         public Photo ToPhoto()
         {
-            Photo photo = new Photo();
-            photo.CopyFrom(this);
-            return photo;
+            Photo value = new Photo();
+            value.Value = Value;
+            value.ValueType = ValueType;
+            value.Url = Url;
+            return value;
+        }
+
+        public static implicit operator Photo(PhotoBuilder builder)
+        {
+            return builder.ToPhoto();
         }
     }
 
-    public class Person : ContactValue
+    public struct Person
     {
-        public Person() { }
-
         public Person(string name)
         {
             Name = name;
         }
 
+        public Person(string name, string personId)
+        {
+            Name = name;
+            PersonId = personId;
+        }
+
         public string Name { get; set; }
         public string PersonId { get; set; }
+
+        internal object[] Values { get { return new object[] { Name, PersonId }; } }
+
+        public bool Equals(Person other, StringComparison comparison)
+        {
+            return ValueText.Same(Values, other.Values, comparison);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Person && Equals((Person)obj, StringComparison.Ordinal);
+        }
+
+        public override int GetHashCode()
+        {
+            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
+        }
+
+        public static bool operator ==(Person a, Person b)
+        {
+            return a.Equals(b);
+        }
+
+        public static bool operator !=(Person a, Person b)
+        {
+            return !(a == b);
+        }
     }
 
-    public class Certificate : ContactValue
+    public struct Certificate
     {
+
+
         public Stream Value { get; set; }
         public string ValueType { get; set; }
         public Stream Thumbprint { get; set; }
+
+        internal object[] Values { get { return new object[] { Value, ValueType, Thumbprint }; } }
+
+        public bool Equals(Certificate other, StringComparison comparison)
+        {
+            return ValueText.Same(Values, other.Values, comparison);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is Certificate && Equals((Certificate)obj, StringComparison.Ordinal);
+        }
+
+        public override int GetHashCode()
+        {
+            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
+        }
+
+        public static bool operator ==(Certificate a, Certificate b)
+        {
+            return a.Equals(b);
+        }
+
+        public static bool operator !=(Certificate a, Certificate b)
+        {
+            return !(a == b);
+        }
     }
 
     /// <summary>The standard labels of the Windows Contacts schema.</summary>
