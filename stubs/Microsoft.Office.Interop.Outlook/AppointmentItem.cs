@@ -151,7 +151,7 @@ namespace Microsoft.Office.Interop.Outlook
             MonthOfYear = owner.Start.Month;
             Instance = 1;
             PatternStartDate = owner.Start.Date;
-            PatternEndDate = new DateTime(4501, 1, 1);
+            patternEndDate = new DateTime(4501, 1, 1);
             NoEndDate = true;
         }
 
@@ -162,9 +162,35 @@ namespace Microsoft.Office.Interop.Outlook
         public int MonthOfYear { get; set; }
         public int Instance { get; set; }
         public DateTime PatternStartDate { get; set; }
-        public DateTime PatternEndDate { get; set; }
+
+        /// <summary>The series ends on this date; DateTime.MinValue when it ends by a count instead.</summary>
+        public DateTime PatternEndDate
+        {
+            get { return patternEndDate; }
+            set
+            {
+                patternEndDate = value;
+                NoEndDate = false;
+                occurrences = 0;
+            }
+        }
+
         public bool NoEndDate { get; set; }
-        public int Occurrences { get; set; }
+
+        /// <summary>The series ends after this many occurrences.</summary>
+        public int Occurrences
+        {
+            get { return occurrences; }
+            set
+            {
+                occurrences = value;
+                NoEndDate = false;
+                patternEndDate = DateTime.MinValue;
+            }
+        }
+
+        private DateTime patternEndDate;
+        private int occurrences;
         public Exceptions Exceptions { get { return exceptions; } }
 
         /// <summary>The occurrence that starts at the given local time, to change or delete.</summary>

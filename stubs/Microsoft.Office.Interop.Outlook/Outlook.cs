@@ -146,9 +146,10 @@ namespace Microsoft.Office.Interop.Outlook
                 EntryID = Guid.NewGuid().ToString("N").ToUpperInvariant();
                 CreationTime = DateTime.Now;
             }
-            // Outlook keeps modification times to the second.
+            // Outlook keeps modification times to the second; each save moves it on.
             DateTime now = DateTime.Now;
-            LastModificationTime = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second, DateTimeKind.Local);
+            DateTime stamp = new DateTime(now.Year, now.Month, now.Day, now.Hour, now.Minute, now.Second, DateTimeKind.Local);
+            LastModificationTime = stamp > LastModificationTime ? stamp : LastModificationTime.AddSeconds(1);
             using (FileStream stream = File.Create(FilePath))
             {
                 new BinaryFormatter().Serialize(stream, this);

@@ -85,3 +85,69 @@ public class PairSyncTests
         Assert.Equal(new[] { "Ann Lee", "Bob Wu" }, PimContacts().Keys.OrderBy(k => k));
     }
 }
+
+public class CalendarPairTests
+{
+    public CalendarPairTests()
+    {
+        TestStores.Reset();
+    }
+
+    private static Outlook.Items OutlookCalendar()
+    {
+        return new Outlook.Application().GetNamespace("MAPI").GetDefaultFolder(Outlook.OlDefaultFolders.olFolderCalendar).Items;
+    }
+
+    private static List<DevExpress.XtraScheduler.Appointment> PimAppointments()
+    {
+        return new AlririoPIM.CalendarAccess.AlririoPIMCalendarAccess().GetAppointmentsWithLabelId(0);
+    }
+
+    [Fact]
+    public void OutlookAppointmentsWithARecurringSeriesReachThePimCalendar()
+    {
+        Engine engine = Engine.Instance;
+        Outlook.AppointmentItem meeting = (Outlook.AppointmentItem)OutlookCalendar().Add(Outlook.OlItemType.olAppointmentItem);
+        meeting.Subject = "Review";
+        meeting.Location = "Room 1";
+        meeting.Start = new DateTime(2026, 3, 2, 10, 0, 0);
+        meeting.Duration = 60;
+        meeting.Save();
+        Outlook.AppointmentItem weekly = (Outlook.AppointmentItem)OutlookCalendar().Add(Outlook.OlItemType.olAppointmentItem);
+        weekly.Subject = "Standup";
+        weekly.Start = new DateTime(2026, 3, 3, 9, 0, 0);
+        weekly.Duration = 15;
+        Outlook.RecurrencePattern pattern = weekly.GetRecurrencePattern();
+        pattern.RecurrenceType = Outlook.OlRecurrenceType.olRecursWeekly;
+        pattern.DayOfWeekMask = Outlook.OlDaysOfWeek.olTuesday | Outlook.OlDaysOfWeek.olThursday;
+        pattern.Interval = 1;
+        pattern.NoEndDate = false;
+        pattern.Occurrences = 6;
+        weekly.Save();
+
+        string pid = engine.CreatePair("Outlook", "AlririoPIM", string.Empty, "Calendar");
+        Assert.True(engine.EditPair(pid, string.Empty, "LocalWin", SyncEngine.ScheduleSync.Never));
+        Assert.True(engine.SyncPair(pid, false));
+
+        List<DevExpress.XtraScheduler.Appointment> pim = PimAppointments();
+        Assert.Equal(new[] { "Review", "Standup" }, pim.Select(a => a.Subject).OrderBy(s => s));
+        DevExpress.XtraScheduler.Appointment review = pim.Single(a => a.Subject == "Review");
+        Assert.Equal("Room 1", review.Location);
+        Assert.Equal(new DateTime(2026, 3, 2, 10, 0, 0), review.Start);
+        Assert.Equal(TimeSpan.FromMinutes(60), review.Duration);
+        DevExpress.XtraScheduler.Appointment standup = pim.Single(a => a.Subject == "Standup");
+        Assert.True(standup.IsRecurring);
+        Assert.Equal(DevExpress.XtraScheduler.RecurrenceType.Weekly, standup.RecurrenceInfo.Type);
+        Assert.Equal(DevExpress.XtraScheduler.WeekDays.Tuesday | DevExpress.XtraScheduler.WeekDays.Thursday, standup.RecurrenceInfo.WeekDays);
+        Assert.Equal(6, standup.RecurrenceInfo.OccurrenceCount);
+
+        // A moved meeting and a deleted series reach the PIM calendar; nothing else is rewritten.
+        Outlook.AppointmentItem moved = OutlookCalendar().Cast<Outlook.AppointmentItem>().Single(a => a.Subject == "Review");
+        moved.Start = new DateTime(2026, 3, 2, 14, 0, 0);
+        moved.Save();
+        OutlookCalendar().Cast<Outlook.AppointmentItem>().Single(a => a.Subject == "Standup").Delete();
+        Assert.True(engine.SyncPair(pid, false));
+        pim = PimAppointments();
+        Assert.Equal(new DateTime(2026, 3, 2, 14, 0, 0), pim.Single().Start);
+    }
+}
