@@ -145,7 +145,7 @@ namespace SyncEngine
 
                                 CallaTo.CallaTo afs_item = new CallaTo.CallaTo();
                                 afs_item.bIsDir = false;
-                                afs_item.strPathName = fi.FullName.Substring(strRootPath.Length + 1);
+                                afs_item.strPathName = fi.FullName.Substring(strRootPath.Length + 1).Replace('/', '\\'); // keys use "\\" under Mono too
                                 afs_item.strFullPath = fi.FullName;
                                 // Dictionary.Add throws on a duplicate key, and the outer catch
                                 // ends the walk of this folder.
@@ -237,7 +237,7 @@ namespace SyncEngine
                                 // Root-level files get a leading backslash in their key, but files
                                 // found by WalkDirectoryTree and folders do not. Other code
                                 // depends on this key form.
-                                afs_item.strPathName = @"\" + fi.FullName.Substring(strRootPath.Length + 1);
+                                afs_item.strPathName = @"\" + fi.FullName.Substring(strRootPath.Length + 1).Replace('/', '\\');
                                 afs_item.strFullPath = fi.FullName;
                                 localItems.Add(afs_item.strPathName, afs_item);
                                 localLastModificationTimesUtc.Add(afs_item.strPathName, fi.LastWriteTimeUtc);
@@ -251,7 +251,7 @@ namespace SyncEngine
                             {
                                 CallaTo.CallaTo afs_item = new CallaTo.CallaTo();
                                 afs_item.bIsDir = true;
-                                afs_item.strPathName = fi.FullName.Substring(strRootPath.Length + 1);
+                                afs_item.strPathName = fi.FullName.Substring(strRootPath.Length + 1).Replace('/', '\\');
                                 // Folder keys have no leading or trailing backslash.
                                 afs_item.strPathName = afs_item.strPathName.Trim('\\');
                                 afs_item.strFullPath = fi.FullName;

@@ -151,3 +151,32 @@ public class CalendarPairTests
         Assert.Equal(new DateTime(2026, 3, 2, 14, 0, 0), pim.Single().Start);
     }
 }
+
+public class PhotoFolderPairTests
+{
+    [Fact]
+    public void APhotoFolderIsUploadedToAlbumsAndOnlyNewPhotosGoTheSecondTime()
+    {
+        TestStores.Reset();
+        string google = System.IO.Path.Combine(TestStores.Root, "Google" + Guid.NewGuid().ToString("N"));
+        System.IO.Directory.CreateDirectory(google);
+        System.IO.File.WriteAllText(System.IO.Path.Combine(google, "accounts.txt"), "photos@example.com secret\n");
+        Environment.SetEnvironmentVariable("EVRELIN_GOOGLE_STORE", google);
+        string folder = System.IO.Path.Combine(TestStores.Root, "Pictures" + Guid.NewGuid().ToString("N"));
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder, "Trip"));
+        System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "Trip", "beach.jpg"), new byte[] { 0xFF, 0xD8, 1, 2, 3 });
+        System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "Trip", "notes.txt"), new byte[] { 1 });
+
+        Engine engine = Engine.Instance;
+        string pid = engine.CreatePair(folder, "photos@example.com", "secret", "Picasa");
+        Assert.True(engine.SyncPair(pid, false));
+        string[] media = System.IO.Directory.GetFiles(google, "*.media", System.IO.SearchOption.AllDirectories);
+        Assert.Single(media);
+
+        System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "Trip", "sunset.png"), new byte[] { 0x89, 0x50, 4, 5 });
+        Assert.True(engine.SyncPair(pid, false));
+        Assert.Equal(2, System.IO.Directory.GetFiles(google, "*.media", System.IO.SearchOption.AllDirectories).Length);
+        // The photos stay in the folder.
+        Assert.True(System.IO.File.Exists(System.IO.Path.Combine(folder, "Trip", "beach.jpg")));
+    }
+}
