@@ -1,0 +1,128 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using BraraRo;
+using Microsoft.Communications.Contacts;
+using SyncEngine;
+using Xunit;
+using Contact = BraraRo.BraraRo;
+
+public class ConverterTests
+{
+    private static Contact Ann()
+    {
+        Contact contact = new Contact();
+        contact.DefaultName = new NameBuilder("Ann Lee") { GivenName = "Ann", FamilyName = "Lee", Prefix = "Dr." }.ToName();
+        contact.AddPhoneNumber(new LabelProperty("Cellular"), new PhoneNumber("0911 000 111"));
+        contact.AddPhoneNumber(new LabelProperty("Business", "Voice"), new PhoneNumber("02 2700 1234"));
+        contact.AddPhoneNumber(new LabelProperty("Personal", "Fax"), new PhoneNumber("02 2700 9999"));
+        contact.AddPhoneNumber(new LabelProperty("TTY"), new PhoneNumber("02 2700 0000"));
+        contact.AddEmailAddress(new LabelProperty("Business"), new EmailAddress("ann@example.com", "SMTP"));
+        contact.AddPhysicalAddress(new LabelProperty("Personal"), new PhysicalAddressBuilder { Street = "1 Main St; Apt 2", City = "Taipei", ZipCode = "100", Country = "Taiwan" }.ToPhysicalAddress());
+        contact.AddPhysicalAddress(new LabelProperty("Business"), new PhysicalAddressBuilder { Street = "9 Work Rd", City = "Hsinchu", State = "HC" }.ToPhysicalAddress());
+        contact.AddNotes(null, "Met at the fair\nsecond line, ünïcode");
+        contact.AddDate(new LabelProperty("wab:Birthday"), new DateTime(1990, 5, 17));
+        return contact;
+    }
+
+    private static string[] Numbers(Contact contact, params string[] labels)
+    {
+        ArrayList list;
+        return contact.PhoneNumbers.TryGetValue(new LabelProperty(labels), out list) ? list.Cast<PhoneNumber>().Select(p => p.Number).ToArray() : new string[0];
+    }
+
+    [Fact]
+    public void AContactWithSeveralPhonesAndAddressesSurvivesAVCardRoundTrip()
+    {
+        List<string> lines = new List<string>();
+        Assert.True(VCard21.BraraRo2VCard(Ann(), ref lines));
+        Assert.Contains("TEL;CELL:0911 000 111", lines);
+        Assert.Contains("TEL;WORK;VOICE:02 2700 1234", lines);
+        Assert.Contains(lines, l => l.StartsWith("NOTE;CHARSET=UTF-8;ENCODING=QUOTED-PRINTABLE:"));
+
+        Contact back = new Contact();
+        Assert.True(VCard21.VCard2BraraRo(lines.ToArray(), ref back));
+        Assert.Equal("Ann Lee", back.DefaultName.FormattedName);
+        Assert.Equal("Lee", back.DefaultName.FamilyName);
+        Assert.Equal("Dr.", back.DefaultName.Prefix);
+        Assert.Equal(new[] { "0911 000 111" }, Numbers(back, "Cellular"));
+        Assert.Equal(new[] { "02 2700 1234" }, Numbers(back, "Business", "Voice"));
+        Assert.Equal(new[] { "02 2700 9999" }, Numbers(back, "Personal", "Fax"));
+        Assert.Equal(new[] { "02 2700 0000" }, Numbers(back, "TTY"));
+        PhysicalAddress home = (PhysicalAddress)back.Addresses[new LabelProperty("Personal")][0];
+        Assert.Equal("1 Main St; Apt 2", home.Street);
+        Assert.Equal("Taiwan", home.Country);
+        Assert.Equal("Hsinchu", ((PhysicalAddress)back.Addresses[new LabelProperty("Business")][0]).City);
+        Assert.Equal("ann@example.com", ((EmailAddress)back.EmailAddresses[new LabelProperty("Business")][0]).Address);
+        Assert.Equal("Met at the fair\nsecond line, ünïcode", back.Notes[new LabelProperty(Contact.DefaultNotesLabel)][0]);
+        Assert.Equal(new DateTime(1990, 5, 17), back.Dates[new LabelProperty("wab:Birthday")]);
+    }
+
+    [Fact]
+    public void AnUnknownVCardPropertyIsKeptAndWrittenBack()
+    {
+        Contact contact = new Contact();
+        Assert.True(VCard21.VCard2BraraRo(new[] { "BEGIN:VCARD", "VERSION:2.1", "N:Wu;Bob;;;", "X-CUSTOM;TYPE=A:kept", "END:VCARD" }, ref contact));
+        List<string> lines = new List<string>();
+        VCard21.BraraRo2VCard(contact, ref lines);
+        Assert.Contains("X-CUSTOM;TYPE=A:kept", lines);
+        Assert.False(VCard21.VCard2BraraRo(new[] { "N:no card" }, ref contact));
+    }
+
+    [Fact]
+    public void AWeeklySeriesWithADeletedOccurrenceSurvivesAnICalendarRoundTrip()
+    {
+        TalvaLin series = new TalvaLin();
+        series.UID = "series-1";
+        series.Summary = "Standup";
+        series.StartTimeUTC = new DateTime(2026, 3, 3, 1, 0, 0, DateTimeKind.Utc);
+        series.EndTimeUTC = new DateTime(2026, 3, 3, 1, 15, 0, DateTimeKind.Utc);
+        series.IsRecurring = true;
+        series.RecurrenceType = "WEEKLY";
+        series.Interval = 2;
+        series.DayOfWeekMask = (int)(TalvaLin.acDaysOfWeek.acTuesday | TalvaLin.acDaysOfWeek.acThursday);
+        series.PatternStartDate = series.StartTimeUTC;
+        series.Occurrences = 8;
+        series.RecurrenceExceptions.Add(new TalvaLin.RecurrenceException { Deleted = true, OriginalDateTime = new DateTime(2026, 3, 5, 1, 0, 0, DateTimeKind.Utc) });
+
+        List<string> lines = new List<string>();
+        Assert.True(iCalendarConverter.TalvaLin2iCalendar(series, ref lines));
+        Assert.Contains(lines, l => l.StartsWith("RRULE:") && l.Contains("FREQ=WEEKLY") && l.Contains("INTERVAL=2") && l.Contains("COUNT=8"));
+
+        TalvaLin back = new TalvaLin();
+        Assert.True(iCalendarConverter.iCalendar2TalvaLin(lines.ToArray(), ref back));
+        Assert.True(back.IsRecurring);
+        Assert.Equal("Standup", back.Summary);
+        Assert.Equal("WEEKLY", back.RecurrenceType);
+        Assert.Equal(2, back.Interval);
+        Assert.Equal(8, back.Occurrences);
+        Assert.Equal(series.DayOfWeekMask, back.DayOfWeekMask);
+        Assert.Equal(series.StartTimeUTC, back.StartTimeUTC);
+        TalvaLin.RecurrenceException deleted = back.RecurrenceExceptions.Single();
+        Assert.True(deleted.Deleted);
+        Assert.Equal(new DateTime(2026, 3, 5, 1, 0, 0), deleted.OriginalDateTime);
+    }
+
+    [Fact]
+    public void MergeKeepsTheTargetsFieldsAndAddsTheSourcesAndTheKeyFieldIsTheName()
+    {
+        Contact target = new Contact();
+        target.DefaultName = new NameBuilder("Ann Lee").ToName();
+        target.AddPhoneNumber(new LabelProperty("Cellular"), new PhoneNumber("0911 000 111"));
+        Contact source = new Contact();
+        source.DefaultName = new NameBuilder("Ann Lee").ToName();
+        source.AddEmailAddress(new LabelProperty("Business"), new EmailAddress("ann@example.com", "SMTP"));
+        Assert.Equal(target.KeyField(), source.KeyField());
+
+        Contact merged = (Contact)source.Merge(target);
+        Assert.Equal(new[] { "0911 000 111" }, Numbers(merged, "Cellular"));
+        Assert.Equal("ann@example.com", ((EmailAddress)merged.EmailAddresses[new LabelProperty("Business")][0]).Address);
+
+        TalvaLin a = new TalvaLin { Summary = "Lunch  with Bob", StartTimeUTC = new DateTime(2026, 1, 1, 4, 0, 0), EndTimeUTC = new DateTime(2026, 1, 1, 5, 0, 0) };
+        TalvaLin b = new TalvaLin { Summary = "Lunch with Bob", StartTimeUTC = a.StartTimeUTC, EndTimeUTC = a.EndTimeUTC };
+        Assert.Equal(a.KeyField(), b.KeyField());
+        b.StartTimeUTC = b.StartTimeUTC.AddHours(1);
+        Assert.NotEqual(a.KeyField(), b.KeyField());
+    }
+}
