@@ -13,12 +13,12 @@ public class PairSyncTests
         TestStores.Reset();
     }
 
-    private static Outlook.MAPIFolder OutlookFolder(Outlook.OlDefaultFolders kind)
+    internal static Outlook.MAPIFolder OutlookFolder(Outlook.OlDefaultFolders kind)
     {
         return new Outlook.Application().GetNamespace("MAPI").GetDefaultFolder(kind);
     }
 
-    private static Outlook.ContactItem AddOutlookContact(string first, string last, string mobile)
+    internal static Outlook.ContactItem AddOutlookContact(string first, string last, string mobile)
     {
         Outlook.ContactItem contact = (Outlook.ContactItem)OutlookFolder(Outlook.OlDefaultFolders.olFolderContacts).Items.Add(Outlook.OlItemType.olContactItem);
         contact.FirstName = first;
@@ -29,12 +29,12 @@ public class PairSyncTests
         return contact;
     }
 
-    private static Outlook.ContactItem OutlookContact(string fullName)
+    internal static Outlook.ContactItem OutlookContact(string fullName)
     {
         return OutlookFolder(Outlook.OlDefaultFolders.olFolderContacts).Items.Cast<Outlook.ContactItem>().Single(c => c.FullName == fullName);
     }
 
-    private static Dictionary<string, Contact> PimContacts()
+    internal static Dictionary<string, Contact> PimContacts()
     {
         return new ContactManager().GetContactCollection().ToDictionary(c => c.Names.Default.FormattedName);
     }
@@ -45,8 +45,7 @@ public class PairSyncTests
         Engine engine = Engine.Instance;
         AddOutlookContact("Ann", "Lee", "0911 000 111");
         AddOutlookContact("Bob", "Wu", "0922 000 222");
-        string pid = engine.CreatePair("Outlook", "AlririoPIM", string.Empty, "Contacts");
-        Assert.True(engine.EditPair(pid, string.Empty, "LocalWin", SyncEngine.ScheduleSync.Never));
+        string pid = TestStores.NewPair("Outlook", "AlririoPIM", string.Empty, "Contacts", "LocalWin");
 
         Assert.True(engine.SyncPair(pid, false));
         Dictionary<string, Contact> pim = PimContacts();
@@ -125,8 +124,7 @@ public class CalendarPairTests
         pattern.Occurrences = 6;
         weekly.Save();
 
-        string pid = engine.CreatePair("Outlook", "AlririoPIM", string.Empty, "Calendar");
-        Assert.True(engine.EditPair(pid, string.Empty, "LocalWin", SyncEngine.ScheduleSync.Never));
+        string pid = TestStores.NewPair("Outlook", "AlririoPIM", string.Empty, "Calendar", "LocalWin");
         Assert.True(engine.SyncPair(pid, false));
 
         List<DevExpress.XtraScheduler.Appointment> pim = PimAppointments();

@@ -25,6 +25,16 @@ public static class TestStores
         get { return Path.Combine(Root, "LocalAppData", "Alririo", "EvreLin", "Data", "SyncManager"); }
     }
 
+    /// <summary>A new pair, with no metadata left from an earlier test's pair of the same kind.</summary>
+    public static string NewPair(string localApp, string device, string password, string syncType, string defaultAction)
+    {
+        SyncEngine.SyncEngine engine = SyncEngine.SyncEngine.Instance;
+        engine.DeletePair(localApp, device, syncType);
+        string pid = engine.CreatePair(localApp, device, password, syncType);
+        engine.EditPair(pid, password, defaultAction, SyncEngine.ScheduleSync.Never);
+        return pid;
+    }
+
     /// <summary>Empties the stores, so each test starts with no items.</summary>
     public static void Reset()
     {
