@@ -115,3 +115,28 @@ public class EngineRuleTests
         Assert.Equal(5, PairSyncTests.PimContacts().Count);
     }
 }
+
+public class DuplicateTests
+{
+    [Fact]
+    public void TheSecondCopyOfAContactInTheLocalStoreIsBackedUpAndRemovedBeforeTheSync()
+    {
+        TestStores.Reset();
+        ContactManager store = new ContactManager();
+        for (int i = 0; i < 2; i++)
+        {
+            Contact copy = new Contact();
+            copy.Names.Default = new NameBuilder("Hal Ko").ToName();
+            copy.PhoneNumbers.Add(new PhoneNumber("0988 000 888"), "Cellular");
+            store.AddContactByRef(ref copy);
+        }
+        string pid = TestStores.NewPair("AlririoPIM", "Outlook", string.Empty, "Contacts", "LocalWin");
+        Assert.True(Engine.Instance.SyncPair(pid, false));
+
+        Assert.Single(store.GetContactCollection());
+        Assert.Equal("0988 000 888", PairSyncTests.OutlookContact("Hal Ko").MobileTelephoneNumber);
+        string backup = System.IO.Path.Combine(GenericSyncProvider.MetadataDir, "Backup");
+        string vcf = System.IO.Directory.GetFiles(backup, "*.vcf", System.IO.SearchOption.AllDirectories).Single();
+        Assert.Contains("TEL;CELL:0988 000 888", System.IO.File.ReadAllLines(vcf));
+    }
+}
