@@ -116,10 +116,13 @@ namespace Google.GData.Photos
             set { m_entry.Title.Text = value; }
         }
 
-        public string AlbumSummary
+        /// <summary>
+        /// The album's short name, as in its web address.
+        /// </summary>
+        public string Name
         {
-            get { return m_entry.Summary.Text; }
-            set { m_entry.Summary.Text = value; }
+            get { return m_entry.GetValue("name"); }
+            set { m_entry.SetValue("name", value); }
         }
     }
 
