@@ -9,8 +9,6 @@ using Google.GData.Photos;
 using EvreLin.IPCUtility;
 using EvreLin.PicasaSync;
 using TelriRen;
-using EvreLin.SyncDataProvider;
-using QuataLix;
 using CallaTo;
 
 namespace SyncEngine

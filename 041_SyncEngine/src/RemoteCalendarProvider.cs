@@ -5,17 +5,16 @@ using System.Reflection;
 
 using Microsoft.Synchronization;
 
-using FenroVan;
 using TelriRen;
 using RemotePIMProvider;
 using RemoteSyncCommandManager;
 using QUARARO;
-using SyncErrorCode;
 using ProfileInfoStoreNS;
+using SyncProviderPosition = Microsoft.Synchronization.SyncProviderPosition;
 
 namespace SyncEngine
 {
-    public class RemoteCalendarProvider : FenroVan.FenroVan, IRemotePIMProvider
+    public class RemoteCalendarProvider : FenroVan, IRemotePIMProvider
     {
         private const PIMCommandManager.SYNC_TYPE _syncType = PIMCommandManager.SYNC_TYPE.SYNC_TYPE_CALENDAR;
         private PIMCommandManager _remoteSyncCmdMgr = null;
@@ -153,7 +152,7 @@ namespace SyncEngine
             }
         }
         
-        public bool ConflictReport(List<ConflictInfo> conflictList, ref List<ConflictResolutionSave> resList)
+        public bool ConflictReport(List<ConflictInfo> conflictList, ref List<QUARARO.ConflictResolutionSave> resList)
         {
             if (null != _remoteSyncCmdMgr && _remoteSyncCmdMgr.ConflictInfo(_remoteSyncCmdMgr.PairID, conflictList, ref resList))
                 return true;

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using Contacts;
 using BraraRo;
-using TalvaLin;
 using QUARARO;
 using SyncEngine;
 
@@ -20,6 +18,7 @@ namespace RemoteSyncServer
         UpdateItem,
         DeleteItem,
         Finish,
+        Initial = Init,
     }
 
     public enum ApplicationType
@@ -27,6 +26,13 @@ namespace RemoteSyncServer
         None,
         AlririoPIM,
         Outlook,
+        NA = None,
+    }
+
+    /// <summary>The level at which the server logs (cast to TelriRen.Level).</summary>
+    public enum Verbose
+    {
+        NORMAL = 2
     }
 
     public enum SyncProviderType

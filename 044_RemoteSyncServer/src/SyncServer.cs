@@ -13,8 +13,9 @@ using Microsoft.Win32;
 using TelriRen;
 using QUARARO;
 using BraraRo;
-using SyncProvider;
 using SyncEngine;
+using SyncProgressStage = QUARARO.SyncProgressStage;
+using ConflictResolutionSave = QUARARO.ConflictResolutionSave;
 
 namespace RemoteSyncServer
 {

@@ -92,6 +92,34 @@ namespace USBServer
             MountSD = 70,
             UnmountSD = 71,
             UploadFirmwareFail = 72,
+
+            // the names the PIM command managers use
+            INVALID = UNDEFINED,
+            TRAN_INIT = Init,
+            TRAN_SUPPORT_TIMESTAMP = IsSupportTimeStamp,
+            TRAN_GET_CHANGE_LIST = GetChangeList,
+            TRAN_GET_CHANGE_LIST_BY_TIMESTAMP = GetChangeListByTimeStamp,
+            TRAN_GET_ITEM_DATA = GetItemData,
+            TRAN_CREATE_ITEM = CreateItemData,
+            TRAN_UPDATE_ITEM = UpdateItemData,
+            TRAN_DELETE_ITEM = DeleteItem,
+            TRAN_RESET_SYNC_STATUS = ResetStatus,
+            TRAN_FINISH = Finish,
+            TRAN_RESET_SERVER_STATUS = ResetServerStatus,
+            TRAN_GET_SERVER_MAIL_ADDRESS = GMS,
+            TRAN_PROGRESS_REPORT = ProgressReport,
+            TRAN_CONFLICT_INFO = ConflictInfo,
+            TRAN_SUPPORT_WORKING_THREAD = IsSupportWorkingThread,
+            TRAN_GET_SUCCESS_LIST = GetSuccessList,
+            TRAN_GET_ERROR_LIST = GetErrorList,
+            TRAN_ERROR_REPORT = ErrorReport,
+            TRAN_SKIPPED_ITEMS = SkippedItemsReport,
+            TRAN_SUPPORT_KEEP_ALIVE = IsSupportKeepAlive,
+            TRAN_SUPPORT_BATCH = IsSupportBatch,
+            TRAN_GET_ITEM_BATCH = GetItemDataBatch,
+            TRAN_CREATE_ITEM_BATCH = CreateItemDataBatch,
+            TRAN_UPDATE_ITEM_BATCH = UpdateItemDataBatch,
+            TRAN_DELETE_ITEM_BATCH = DeleteItemBatch,
         };
 
         public class USBResponse
@@ -173,6 +201,7 @@ namespace USBServer
 
                 if (success)
                 {
+                    UsbResponse.Copy(_usbServerMgr.Response(_strComPort));
                     opCode = UsbResponse.OPCode;
                     bytesResponse = UsbResponse.Response;
                     return true;
