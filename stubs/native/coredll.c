@@ -1,13 +1,17 @@
 /* Stand-in for the Windows CE coredll.dll functions that the device programs' libraries call
    through P/Invoke. Built as libcoredll.so beside the assemblies.
    Named mutexes are POSIX named semaphores, so they lock across processes as on the phone;
-   there are no phone windows here, so FindWindow finds none. */
+   there are no phone windows here, so FindWindow finds none and SetCursor changes nothing.
+   GlobalMemoryStatus reports this machine's memory in the phone's 32-bit fields, each at most
+   2 GB - 1, the most that the programs' signed reading of them holds. */
 #include <fcntl.h>
 #include <semaphore.h>
 #include <stdio.h>
 #include <string.h>
 #include <time.h>
 #include <errno.h>
+#include <stdint.h>
+#include <sys/sysinfo.h>
 
 #define WAIT_OBJECT_0 0
 #define WAIT_TIMEOUT 0x102
@@ -72,4 +76,34 @@ int PostMessageW(void *window, int message, int wParam, int lParam)
     (void)wParam;
     (void)lParam;
     return 0;
+}
+
+void *SetCursor(void *cursor)
+{
+    (void)cursor;
+    return NULL;
+}
+
+typedef struct {
+    uint32_t length, memoryLoad, totalPhys, availPhys, totalPageFile, availPageFile, totalVirtual, availVirtual;
+} MEMORYSTATUS;
+
+static uint32_t Capped(unsigned long long bytes)
+{
+    return bytes > INT32_MAX ? INT32_MAX : (uint32_t)bytes;
+}
+
+void GlobalMemoryStatus(MEMORYSTATUS *status)
+{
+    struct sysinfo info;
+    if (status == NULL || sysinfo(&info) != 0)
+        return;
+    status->length = sizeof *status;
+    status->memoryLoad = info.totalram ? (uint32_t)(100 - 100ULL * info.freeram / info.totalram) : 0;
+    status->totalPhys = Capped((unsigned long long)info.totalram * info.mem_unit);
+    status->availPhys = Capped((unsigned long long)(info.freeram + info.bufferram) * info.mem_unit);
+    status->totalPageFile = Capped((unsigned long long)info.totalswap * info.mem_unit);
+    status->availPageFile = Capped((unsigned long long)info.freeswap * info.mem_unit);
+    status->totalVirtual = Capped((unsigned long long)(info.totalram + info.totalswap) * info.mem_unit);
+    status->availVirtual = Capped((unsigned long long)(info.freeram + info.freeswap) * info.mem_unit);
 }

@@ -7,6 +7,7 @@ namespace googlepimsync
     /// Field order and sizes must match the native memory status structure, because it is
     /// marshalled positionally.
     /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
     public class MemoryStatus
     {
         public int Length;

@@ -9,7 +9,6 @@ using log4Alririo;
 using System.Data;
 using System.Data.SqlServerCe;
 using Google.GData.Client;
-using Google.GData.Extensions.TransferExtension;
 using Google.GData.Extensions;
 
 using EvreLin.IPCUtility;
@@ -213,7 +212,7 @@ namespace YoutubeSyncApp
             catch { }
 
             string pathVideoDir = syncPartnership.m_strSyncVideoPath;
-            string dbPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + @"\" + args[0] + YOUTUBE_SYNC_DB_NAME;
+            string dbPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\" + args[0] + YOUTUBE_SYNC_DB_NAME;
 
             SqlCeConnection conn = null;
             try

@@ -7,7 +7,6 @@ using Google.GData.Client;
 using Google.GData.Photos;
 using Google.GData.Extensions;
 using log4Alririo;
-using Google.GData.AccessControl;
 using EvreLin.IPCUtility;
 
 namespace EvreLin.PicasaSync

@@ -196,7 +196,7 @@ namespace EvreLin.PicasaSync
             Logger.WriteLog(LogLevel.TRACE, "Main", string.Format("token: {0}", strToken == null ? "" : "***"));
 
             // open DB
-            string dbPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\" + args[0] + PICASA_SYN_DB_NAME;
+            string dbPath = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\" + args[0] + PICASA_SYN_DB_NAME;
             if (!string.IsNullOrEmpty(strToken))
             {
                 SqlCeConnection myConnection = null;
