@@ -7,16 +7,19 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Xml.Serialization;
 
 namespace QUARARO
 {
     /// <summary>
     /// The QUARARO server that a partner device drives. A request is one line,
-    /// "Command arg1 arg2 ...", UTF-8, ended by CRLF; a command that carries an item or a list
-    /// gives its size in bytes as the last argument, and that many bytes follow the line. The
-    /// reply is the result lines (an item is sent as its size on one line, then its bytes), then
-    /// "OK", "NO &lt;hex code&gt;" (the handler failed) or "BAD" (the request is not understood).
-    /// One partner is served at a time; each request raises the event of its CommandType.
+    /// "Command partner [type] [id]", UTF-8, ended by CRLF; a command that carries an item or a
+    /// list follows it with a block: the size in bytes on a line, that many bytes, then an "OK"
+    /// line (as the PIM command managers send them). The reply is the result lines, then "OK",
+    /// "NO &lt;hex code&gt;" (the handler failed) or "BAD" (the request is not understood); a
+    /// change list starts with its count, an item or a list comes back as a block. Lists of
+    /// conflicts, resolutions and skipped items travel as XML. One partner is served at a time;
+    /// each request raises the event of its CommandType.
     /// </summary>
     public class TcpServer
     {
@@ -49,7 +52,6 @@ namespace QUARARO
 
         private TcpListener listener;
         private Thread thread;
-        private volatile bool running;
         private Timer idleTimer;
         private TcpClient current;
 
@@ -65,22 +67,19 @@ namespace QUARARO
             listener = new TcpListener(IPAddress.Any, Port);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            running = true;
             thread = new Thread(Serve);
             thread.IsBackground = true;
             thread.Start();
             OnStatus(ServerStatus.Start);
         }
 
+        /// <summary>
+        /// Ends the partner's session: its connection is dropped and the server goes on listening
+        /// for the next one.
+        /// </summary>
         public void Stop()
         {
-            running = false;
             ResetTimeout();
-            if (listener != null)
-            {
-                listener.Stop();
-                listener = null;
-            }
             TcpClient client = current;
             if (client != null)
             {
@@ -124,7 +123,7 @@ namespace QUARARO
 
         private void Serve()
         {
-            while (running)
+            while (true)
             {
                 TcpClient client;
                 try
@@ -142,7 +141,7 @@ namespace QUARARO
                     using (NetworkStream stream = client.GetStream())
                     {
                         string line;
-                        while (running && (line = ReadLine(stream)) != null)
+                        while ((line = ReadLine(stream)) != null)
                         {
                             if (idleTimer != null)
                             {
@@ -153,12 +152,9 @@ namespace QUARARO
                         }
                     }
                 }
-                catch (IOException)
+                catch (Exception)
                 {
-                    // The partner went away: the next one may connect.
-                }
-                catch (ObjectDisposedException)
-                {
+                    // The partner went away or its session was stopped: the next one may connect.
                 }
                 finally
                 {
@@ -169,7 +165,8 @@ namespace QUARARO
             }
         }
 
-        private static string ReadLine(Stream stream)
+        /// <summary>One line without its CRLF; null when the stream ends first.</summary>
+        public static string ReadLine(Stream stream)
         {
             List<byte> bytes = new List<byte>();
             int b;
@@ -184,8 +181,10 @@ namespace QUARARO
             return bytes.Count > 0 ? Encoding.UTF8.GetString(bytes.ToArray()) : null;
         }
 
-        private static string ReadPayload(Stream stream, int size)
+        /// <summary>A block: the size line, the bytes, then the "OK" line.</summary>
+        public static string ReadBlock(Stream stream)
         {
+            int size = int.Parse(ReadLine(stream) ?? string.Empty, CultureInfo.InvariantCulture);
             byte[] buffer = new byte[size];
             int read = 0;
             while (read < size)
@@ -197,7 +196,46 @@ namespace QUARARO
                 }
                 read += n;
             }
+            if (ReadLine(stream) != "OK")
+            {
+                throw new FormatException("A block must end with an OK line.");
+            }
             return Encoding.UTF8.GetString(buffer);
+        }
+
+        /// <summary>The size line and the data, which ends with CRLF; the caller adds the "OK" line.</summary>
+        public static string Block(string data)
+        {
+            data = data ?? string.Empty;
+            if (!data.EndsWith(Crlf))
+            {
+                data += Crlf;
+            }
+            return Encoding.UTF8.GetByteCount(data).ToString(CultureInfo.InvariantCulture) + Crlf + data;
+        }
+
+        public static string ToXml(object value)
+        {
+            using (StringWriter writer = new StringWriter(CultureInfo.InvariantCulture))
+            {
+                new XmlSerializer(value.GetType()).Serialize(writer, value);
+                return writer.ToString();
+            }
+        }
+
+        public static T FromXml<T>(string xml)
+        {
+            using (StringReader reader = new StringReader(xml))
+            {
+                return (T)new XmlSerializer(typeof(T)).Deserialize(reader);
+            }
+        }
+
+        /// <summary>The port in the environment variable, else the QUARARO port, 30147.</summary>
+        public static int PortSetting(string variable)
+        {
+            int port;
+            return int.TryParse(Environment.GetEnvironmentVariable(variable), out port) && port > 0 ? port : 30147;
         }
 
         /// <summary>Runs one request and gives the whole reply.</summary>
@@ -252,6 +290,7 @@ namespace QUARARO
                             List<ChangeInfo> changes = new List<ChangeInfo>();
                             QUARAROArgs args = Args(words);
                             Raise(command == CommandType.GetChangeList ? GetChangeList : GetChangeListByTimeStamp, h => h(this, args, ref changes, ref error));
+                            result.Append(changes.Count).Append(Crlf);
                             foreach (ChangeInfo change in changes)
                             {
                                 result.Append(change.ID).Append(' ').Append((int)change.Kind).Append(Crlf);
@@ -265,14 +304,14 @@ namespace QUARARO
                             QUARAROArgs args = Args(words);
                             args.ItemID = Arg(words, 3);
                             Raise(GetItem, h => h(this, args, ref size, ref data, ref error));
-                            AppendPayload(result, data);
+                            result.Append(Block(data));
                         }
                         break;
                     case CommandType.CreateItemData:
                         {
                             string id = string.Empty;
                             QUARAROArgs args = Args(words);
-                            args.ItemData = ReadPayload(stream, Size(words, 3));
+                            args.ItemData = ReadBlock(stream);
                             Raise(CreateItem, h => h(this, args, ref id, ref error));
                             result.Append(id).Append(Crlf);
                         }
@@ -281,7 +320,7 @@ namespace QUARARO
                         {
                             QUARAROArgs args = Args(words);
                             args.ItemID = Arg(words, 3);
-                            args.ItemData = ReadPayload(stream, Size(words, 4));
+                            args.ItemData = ReadBlock(stream);
                             string id = args.ItemID;
                             Raise(UpdateItem, h => h(this, args, ref id, ref error));
                             result.Append(id).Append(Crlf);
@@ -311,7 +350,8 @@ namespace QUARARO
                         }
                         break;
                     case CommandType.ResetServerStatus:
-                        RaiseOk(ResetServerStatus, new QUARAROArgs(partner ?? string.Empty, SyncType.None), ref error);
+                        RaiseOk(ResetServerStatus, new QUARAROArgs(partner, SyncType.None), ref error);
+                        result.Append("YES").Append(Crlf);
                         break;
                     case CommandType.TriggerRemoteSync:
                         {
@@ -321,25 +361,21 @@ namespace QUARARO
                         break;
                     case CommandType.ConflictInfo:
                         {
-                            List<ConflictInfo> conflicts = Lines(ReadPayload(stream, Size(words, 2))).Select(ParseConflict).ToList();
+                            List<ConflictInfo> conflicts = FromXml<List<ConflictInfo>>(ReadBlock(stream));
                             List<ConflictResolutionSave> resolutions = new List<ConflictResolutionSave>();
                             Raise(Conflict, h => h(this, partner, conflicts, ref resolutions, ref error));
-                            foreach (ConflictResolutionSave resolution in resolutions)
-                            {
-                                result.Append(resolution.LocalId).Append('\t').Append(resolution.RemoteId).Append('\t').Append((int)resolution.Action).Append(Crlf);
-                            }
+                            result.Append(Block(ToXml(resolutions)));
                         }
                         break;
                     case CommandType.ErrorReport:
                         {
-                            int code = int.Parse(Arg(words, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+                            int code = int.Parse(Arg(words, 2), CultureInfo.InvariantCulture);
                             Raise(MErrorReport, h => h(this, partner, code, ref error));
                         }
                         break;
                     case CommandType.SkippedItemsReport:
                         {
-                            List<SkippedItem> skipped = Lines(ReadPayload(stream, Size(words, 2))).Select(l => l.Split('\t'))
-                                .Select(f => new SkippedItem(f[0], f.Length > 1 ? f[1] : string.Empty, f.Length > 2 ? int.Parse(f[2], CultureInfo.InvariantCulture) : 0)).ToList();
+                            List<SkippedItem> skipped = FromXml<List<SkippedItem>>(ReadBlock(stream));
                             Raise(SkippedItemsReport, h => h(this, partner, skipped, ref error));
                         }
                         break;
@@ -393,11 +429,6 @@ namespace QUARARO
             return words[index];
         }
 
-        private static int Size(string[] words, int index)
-        {
-            return int.Parse(Arg(words, index), CultureInfo.InvariantCulture);
-        }
-
         private static SyncType Type(string[] words)
         {
             return (SyncType)Enum.Parse(typeof(SyncType), Arg(words, 2), true);
@@ -408,40 +439,12 @@ namespace QUARARO
             return new QUARAROArgs(Arg(words, 1), words.Length > 2 ? Type(words) : SyncType.None);
         }
 
-        private static IEnumerable<string> Lines(string payload)
-        {
-            return payload.Split(SEPARATOR, StringSplitOptions.RemoveEmptyEntries);
-        }
-
-        private static void AppendPayload(StringBuilder result, string data)
-        {
-            data = data ?? string.Empty;
-            result.Append(Encoding.UTF8.GetByteCount(data)).Append(Crlf).Append(data);
-        }
-
         private static void AppendInfos(StringBuilder result, List<ServerInfo> infos)
         {
             foreach (ServerInfo info in infos)
             {
                 result.Append(info.SyncType).Append(' ').Append(info.SyncMethod).Append(' ').Append(info.IP).Append(' ').Append(info.Port).Append(Crlf);
             }
-        }
-
-        /// <summary>LocalId, RemoteId, LocalChange, RemoteChange, ObjectType, the two change times (UTC ticks), LocalUri and RemoteUri, tab-separated.</summary>
-        private static ConflictInfo ParseConflict(string line)
-        {
-            string[] f = line.Split('\t');
-            ConflictInfo info = new ConflictInfo();
-            info.LocalId = f[0];
-            info.RemoteId = f[1];
-            info.LocalChange = (SyncChangeKind)int.Parse(f[2], CultureInfo.InvariantCulture);
-            info.RemoteChange = (SyncChangeKind)int.Parse(f[3], CultureInfo.InvariantCulture);
-            info.ObjectType = (TransferObjectType)int.Parse(f[4], CultureInfo.InvariantCulture);
-            info.LocalChangeTime = new DateTime(long.Parse(f[5], CultureInfo.InvariantCulture), DateTimeKind.Utc);
-            info.RemoteChangeTime = new DateTime(long.Parse(f[6], CultureInfo.InvariantCulture), DateTimeKind.Utc);
-            info.LocalUri = f.Length > 7 ? f[7] : string.Empty;
-            info.RemoteUri = f.Length > 8 ? f[8] : string.Empty;
-            return info;
         }
     }
 }

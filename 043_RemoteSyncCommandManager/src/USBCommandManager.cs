@@ -19,17 +19,23 @@ namespace RemoteSyncCommandManager
             enumErrorCode = RemoteDeviceError.ERROR_WCMM_SUCCESS;
             if (_usbServer == null || !_usbServer.SendData(opCode, bytesRequest ?? new byte[0]))
             {
-                enumErrorCode = RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
+                enumErrorCode = RemoteDeviceError.E_DEVICE_ERROR_DISCONNECTED;
                 return null;
             }
             USBServer.USBServer.OPCode replyCode = USBServer.USBServer.OPCode.UNDEFINED;
             byte[] response = null;
             if (!_usbServer.ReceiveData(ref replyCode, ref response))
             {
-                enumErrorCode = RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
+                enumErrorCode = RemoteDeviceError.E_DEVICE_ERROR_DISCONNECTED;
                 return null;
             }
             return response;
+        }
+
+        protected override byte[] HandleCommand(USBServer.USBServer.OPCode opCode, string strRequest, ref RemoteDeviceError enumErrorCode, ref object objData)
+        {
+            enumErrorCode = RemoteDeviceError.ERROR_WCMM_SUCCESS;
+            return ListPayload.Reply(HandleCommand(opCode, ListPayload.Request(strRequest, objData), ref enumErrorCode), ref objData);
         }
 
         public override void CleanUpResources()

@@ -8,11 +8,10 @@ namespace RemoteSyncCommandManager
     /// <summary>
     /// Sends the PIM commands to a device over TCP. A frame is the opcode and the payload length
     /// (two 32-bit big-endian numbers) followed by the payload; the device answers with a frame
-    /// of the same form.
+    /// of the same form. With no port given, the device listens on QUARARO_PHONE_PORT (30147).
     /// </summary>
     public class WiFiCommandManager : PIMCommandManager
     {
-        public const int DefaultPort = 30147;
         private const int TimeoutMs = 60000;
         private readonly string _strIP;
         private readonly int _nPort;
@@ -21,7 +20,7 @@ namespace RemoteSyncCommandManager
         public WiFiCommandManager(string strIP, int nPort)
         {
             _strIP = strIP;
-            _nPort = nPort > 0 ? nPort : DefaultPort;
+            _nPort = nPort > 0 ? nPort : QUARARO.TcpServer.PortSetting("QUARARO_PHONE_PORT");
         }
 
         private NetworkStream Stream
@@ -67,9 +66,15 @@ namespace RemoteSyncCommandManager
             {
                 TelriRen.Log.WriteLog("WiFiCommandManager", TelriRen.Level.INFO, "HandleCommand " + opCode + ", Exception: " + ex.Message);
                 CloseClient();
-                enumErrorCode = RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
+                enumErrorCode = RemoteDeviceError.E_DEVICE_ERROR_DISCONNECTED;
                 return null;
             }
+        }
+
+        protected override byte[] HandleCommand(USBServer.USBServer.OPCode opCode, string strRequest, ref RemoteDeviceError enumErrorCode, ref object objData)
+        {
+            enumErrorCode = RemoteDeviceError.ERROR_WCMM_SUCCESS;
+            return ListPayload.Reply(HandleCommand(opCode, ListPayload.Request(strRequest, objData), ref enumErrorCode), ref objData);
         }
 
         private static void WriteInt(Stream stream, int value)

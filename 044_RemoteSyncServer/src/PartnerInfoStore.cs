@@ -373,6 +373,8 @@ namespace RemoteSyncServer
             if (string.IsNullOrEmpty(pisDataDir))
             {
                 OperatingSystem os = Environment.OSVersion;
+                // Under Mono the OS reports Unix: run as the newest Windows supported (7).
+                if (os.Platform == PlatformID.Unix) os = new OperatingSystem(PlatformID.Win32NT, new Version(6, 1));
                 // Only Windows NT versions 5.1 and 6.x get a folder. Every other version throws
                 // before any file is touched.
                 if (os.Platform != PlatformID.Win32NT)

@@ -42,7 +42,6 @@ namespace RemoteSyncServer
         public event SkippedItemsHandler SkippedItemsReport;
 
         //variables
-        private int defaultPort = 30147;
         private TcpServer tcpServer = null;
         private PartnerInfoStore _partnerStore = PartnerInfoStore.Instance;
         private SupportedSyncType syncingType = SupportedSyncType.None;
@@ -130,7 +129,8 @@ namespace RemoteSyncServer
             string sOutlookVer = string.Empty;
 
             //method 1
-            Type type = Type.GetTypeFromProgID("Outlook.Application", false);
+            // Mono has no COM activation: there the registry (method 2) tells.
+            Type type = Environment.OSVersion.Platform == PlatformID.Unix ? null : Type.GetTypeFromProgID("Outlook.Application", false);
             if (null != type)
             {
                 string fullName = type.Assembly.FullName;
@@ -334,7 +334,7 @@ namespace RemoteSyncServer
             }
             if (port <= 0)
             {
-                port = this.defaultPort;
+                port = TcpServer.PortSetting("QUARARO_SERVER_PORT");
             }
 
             tcpServer = new TcpServer(port);
@@ -437,7 +437,7 @@ namespace RemoteSyncServer
         {
             if (port <= 0)
             {
-                port = defaultPort;
+                port = TcpServer.PortSetting("QUARARO_PHONE_PORT");
             }
 
             Socket socket = null;

@@ -552,7 +552,7 @@ namespace SyncEngine
         ERROR_WCMM_SUCCESS = Success,
         E_DEVICE_ERROR_NONE = Success,
         RemoteDeviceError_Success = Success,
-        ERROR_WCMM_INVALID_RESPONSE = DataRequestTimeout,
+        ERROR_WCMM_INVALID_RESPONSE = UnrecognizeRemoteItemError,
         RemoteDeviceError_NonDLNA_Common_ConnectionPause = DataRequestTimeout,
         ERROR_WCMM_UNKNOWN = Unknown,
         E_DEVICE_ERROR_UNKNOWN = Unknown,

@@ -33,6 +33,12 @@ namespace Microsoft.Office.Interop.Outlook
             return new NameSpace();
         }
 
+        /// <summary>A new item of the type, in the default folder that holds that type.</summary>
+        public object CreateItem(OlItemType type)
+        {
+            return new MAPIFolder(type == OlItemType.olContactItem ? OlDefaultFolders.olFolderContacts : OlDefaultFolders.olFolderCalendar).Items.Add(type);
+        }
+
         /// <summary>The store's root folder: OUTLOOK_STORE, else LOCALAPPDATA\Outlook.</summary>
         public static string StorePath
         {

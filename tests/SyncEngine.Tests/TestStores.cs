@@ -13,11 +13,23 @@ public static class TestStores
     {
         Environment.SetEnvironmentVariable("LOCALAPPDATA", Path.Combine(Root, "LocalAppData"));
         Environment.SetEnvironmentVariable("APPDATA", Path.Combine(Root, "AppData"));
+        // The engine's phone sync server and the phone stand-in each get a port of their own.
+        Environment.SetEnvironmentVariable("QUARARO_SERVER_PORT", FreePort().ToString());
+        Environment.SetEnvironmentVariable("QUARARO_PHONE_PORT", FreePort().ToString());
         // The engine copies its template from the program's folder; the test host runs from
         // elsewhere, so the template that ships beside SyncEngine.dll is put in place first.
         string template = Path.Combine(Path.GetDirectoryName(typeof(SyncEngine.SyncEngine).Assembly.Location), "Data", "PairTable.sdf");
         Directory.CreateDirectory(DataFolder);
         File.Copy(template, Path.Combine(DataFolder, "PairTable.sdf"), true);
+    }
+
+    private static int FreePort()
+    {
+        System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
     }
 
     public static string DataFolder
