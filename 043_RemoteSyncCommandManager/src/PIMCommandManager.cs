@@ -397,14 +397,14 @@ namespace RemoteSyncCommandManager
                 }
 
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);
             if (null == lines || lines.Length == 0)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
             }
             else if (2 <= lines.Length)
             {
@@ -456,7 +456,7 @@ namespace RemoteSyncCommandManager
                 }
                 else
                 {
-                    throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Failed to parse error code: " + lines[0]);
+                    throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Failed to parse error code: " + lines[0]);
                 }
             }
             else if ("BAD" == lines[0])
@@ -466,7 +466,7 @@ namespace RemoteSyncCommandManager
             else
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Failed to analyze the first line of the response: " + lines[0]);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Failed to analyze the first line of the response: " + lines[0]);
             }
         }
 
@@ -504,14 +504,14 @@ namespace RemoteSyncCommandManager
                 }
 
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null");
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null");
             }
             
             String[] lines = ParseResponse(strRet);
             if (null == lines || lines.Length == 0)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
             }
 
             if ("YES" == lines[0])
@@ -541,7 +541,7 @@ namespace RemoteSyncCommandManager
                 }
                 else
                 {
-                    throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", error line: " + lines[0]);
+                    throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", error line: " + lines[0]);
                 }
             }
             else if ("BAD" == lines[0])
@@ -551,7 +551,7 @@ namespace RemoteSyncCommandManager
             else
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Failed to analyze the first line of the response: " + lines[0]);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Failed to analyze the first line of the response: " + lines[0]);
             }
         }
 
@@ -736,11 +736,11 @@ namespace RemoteSyncCommandManager
 
                 if (dtQuery.HasValue)
                 {
-                    throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                    throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
                 }
                 else
                 {
-                    throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + "(no timestamp), response is null"); ;
+                    throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + "(no timestamp), response is null"); ;
                 }
             }
 
@@ -749,7 +749,7 @@ namespace RemoteSyncCommandManager
             if (null == lines || lines.Length == 0)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
             }
 
             // ParseResponse guarantees at least two elements, so lines.Length - 2 always indexes
@@ -759,7 +759,7 @@ namespace RemoteSyncCommandManager
                 if (lines[lines.Length - 2].StartsWith("NO "))
                 {
                     ParseErrorCode(lines[lines.Length - 2], ref enumErrorCode);
-                    throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", error line: " + lines[lines.Length - 2]);
+                    throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", error line: " + lines[lines.Length - 2]);
                 }
                 else
                 {
@@ -767,11 +767,11 @@ namespace RemoteSyncCommandManager
 
                     if (dtQuery.HasValue)
                     {
-                        throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is not ok:" + lines[lines.Length - 2]);
+                        throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is not ok:" + lines[lines.Length - 2]);
                     }
                     else
                     {
-                        throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + "(no timestamp), response is not ok:" + lines[lines.Length - 2]);
+                        throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + "(no timestamp), response is not ok:" + lines[lines.Length - 2]);
                     }
                 }
             }
@@ -785,7 +785,7 @@ namespace RemoteSyncCommandManager
             catch (Exception e)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " [" + e.Message + "]" + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Failed to convert string to int32:" + lines[0], e);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " [" + e.Message + "]" + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Failed to convert string to int32:" + lines[0], e);
             }
 
             // The list must fit between the count line and the status line: for nSize 2 the lines
@@ -795,11 +795,11 @@ namespace RemoteSyncCommandManager
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
                 if (dtQuery.HasValue)
                 {
-                    throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response has invalid size:" + nSize + ", array length:" + lines.Length);
+                    throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response has invalid size:" + nSize + ", array length:" + lines.Length);
                 }
                 else
                 {
-                    throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + "(no timestamp), response has invalid size:" + nSize + ", array length:" + lines.Length);
+                    throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + "(no timestamp), response has invalid size:" + nSize + ", array length:" + lines.Length);
                 }
             }
 
@@ -866,11 +866,11 @@ namespace RemoteSyncCommandManager
                     enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
                     if (dtQuery.HasValue)
                     {
-                        throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " [" + e.Message + "] " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Failed to split response with ' ', response:" + lines[i]);
+                        throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " [" + e.Message + "] " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Failed to split response with ' ', response:" + lines[i]);
                     }
                     else
                     {
-                        throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " [" + e.Message + "] " + System.Reflection.MethodBase.GetCurrentMethod().Name + "(no timestamp), Failed to split response with ' ', response:" + lines[i]);
+                        throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " [" + e.Message + "] " + System.Reflection.MethodBase.GetCurrentMethod().Name + "(no timestamp), Failed to split response with ' ', response:" + lines[i]);
                     }
                 }
                 catch (Exception e)
@@ -878,11 +878,11 @@ namespace RemoteSyncCommandManager
                     enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
                     if (dtQuery.HasValue)
                     {
-                        throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " [" + e.Message + "] " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Failed to convert status string to enum ' ', response:" + lines[i]);
+                        throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " [" + e.Message + "] " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Failed to convert status string to enum ' ', response:" + lines[i]);
                     }
                     else
                     {
-                        throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " [" + e.Message + "] " + System.Reflection.MethodBase.GetCurrentMethod().Name + "(no timestamp), Failed to convert status string to enum ' ', response:" + lines[i]);
+                        throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " [" + e.Message + "] " + System.Reflection.MethodBase.GetCurrentMethod().Name + "(no timestamp), Failed to convert status string to enum ' ', response:" + lines[i]);
                     }
                 }
             }
@@ -915,7 +915,7 @@ namespace RemoteSyncCommandManager
                 }
 
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);
@@ -923,7 +923,7 @@ namespace RemoteSyncCommandManager
             if (null == lines || lines.Length == 0)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
             }
 
             // A status other than OK returns null with the error code set, instead of throwing as
@@ -997,7 +997,7 @@ namespace RemoteSyncCommandManager
                     return false;
                 }
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
             int nStartpos = 0;
             byte[] bnum = new byte[4];
@@ -1103,7 +1103,7 @@ namespace RemoteSyncCommandManager
             if (null == szItemData || 0 == szItemData.Length)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Invalid item data, NULL or Empty");
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Invalid item data, NULL or Empty");
             }
 
             if (SYNC_TYPE.CONTACT == syncType)
@@ -1123,7 +1123,7 @@ namespace RemoteSyncCommandManager
             if (nTransferSize == 0)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Invalid transfer size:" + nTransferSize);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Invalid transfer size:" + nTransferSize);
             }
 
             StringBuilder sbRequest2 = new StringBuilder();
@@ -1155,7 +1155,7 @@ namespace RemoteSyncCommandManager
                 }
 
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);
@@ -1163,7 +1163,7 @@ namespace RemoteSyncCommandManager
             if (null == lines || lines.Length == 0)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
             }
             else if ("BAD" == lines[0])
             {
@@ -1178,12 +1178,12 @@ namespace RemoteSyncCommandManager
                 }
                 
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is not valid: " + strRet);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is not valid: " + strRet);
             }
             else if ("OK" != lines[1])
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is not ok: " + strRet);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is not ok: " + strRet);
             }
 
             // The first line is the id the device assigned to the new item.
@@ -1241,7 +1241,7 @@ namespace RemoteSyncCommandManager
                     return false;
                 }
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             int nStartpos = 0;
@@ -1325,7 +1325,7 @@ namespace RemoteSyncCommandManager
             if (null == szItemData || 0 == szItemData.Length)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Invalid item data, NULL or Empty, id:" + strEventID);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Invalid item data, NULL or Empty, id:" + strEventID);
             }
 
             if (SYNC_TYPE.CONTACT == syncType)
@@ -1346,7 +1346,7 @@ namespace RemoteSyncCommandManager
             if (nTransferSize == 0)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Invalid transfer size:" + nTransferSize + ", id:" + strEventID);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Invalid transfer size:" + nTransferSize + ", id:" + strEventID);
             }
 
             StringBuilder sbRequest2 = new StringBuilder();
@@ -1373,7 +1373,7 @@ namespace RemoteSyncCommandManager
                 }
 
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);
@@ -1381,7 +1381,7 @@ namespace RemoteSyncCommandManager
             if (null == lines || lines.Length == 0)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
             }
 
             // "OK" on the first line means the item kept the id that was sent.
@@ -1458,7 +1458,7 @@ namespace RemoteSyncCommandManager
                 }
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
                 
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             int nStartpos = 0;
@@ -1539,7 +1539,7 @@ namespace RemoteSyncCommandManager
                 }
 
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);
@@ -1547,7 +1547,7 @@ namespace RemoteSyncCommandManager
             if (null == lines || lines.Length == 0)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
             }
 
             if ("OK" == lines[0])
@@ -1596,7 +1596,7 @@ namespace RemoteSyncCommandManager
                 }
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
 
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
             int nStartpos = 0;
             byte[] bnum = new byte[4];
@@ -1676,7 +1676,7 @@ namespace RemoteSyncCommandManager
                 }
 
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);
@@ -1684,7 +1684,7 @@ namespace RemoteSyncCommandManager
             if (null == lines || lines.Length == 0)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
             }
 
             if ("OK" == lines[0])
@@ -1732,7 +1732,7 @@ namespace RemoteSyncCommandManager
                 }
 
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);
@@ -1740,7 +1740,7 @@ namespace RemoteSyncCommandManager
             if (null == lines || lines.Length == 0)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
             }
 
             if ("OK" == lines[0])
@@ -1793,7 +1793,7 @@ namespace RemoteSyncCommandManager
                     enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
                 }
 
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);
@@ -1808,7 +1808,7 @@ namespace RemoteSyncCommandManager
                     ParseErrorCode(lines[0], ref enumErrorCode);
                 }
 
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
             }
 
             if ("YES" == lines[0])
@@ -1837,7 +1837,7 @@ namespace RemoteSyncCommandManager
                     enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
                 }
 
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);
@@ -1845,7 +1845,7 @@ namespace RemoteSyncCommandManager
             if (null == lines || lines.Length == 0)
             {
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to parse the response: " + strRet);
             }
 
             // The account is the line before OK; lines[1] is read only when it exists.
@@ -1867,7 +1867,7 @@ namespace RemoteSyncCommandManager
                 enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
             }
 
-            throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Failed to analyze the first line of the response: " + lines[0]);
+            throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", Failed to analyze the first line of the response: " + lines[0]);
         }
 
         public bool ProgressReport(string strPairID, SYNC_TYPE syncType, SYNC_PROVIDER_POSITION syncProviderPosition, SYNC_PROGRESS_STAGE syncProgressStage, UInt32 completedWork, UInt32 totalWork)
@@ -1896,7 +1896,7 @@ namespace RemoteSyncCommandManager
                 {
                     enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
                 }
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);
@@ -1934,7 +1934,7 @@ namespace RemoteSyncCommandManager
                 {
                     enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
                 }
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             // The reply is compared as a whole, so only the exact text "OK\r\n" counts as success.
@@ -1983,7 +1983,7 @@ namespace RemoteSyncCommandManager
                 {
                     enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
                 }
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             // As with conflicts, only the exact reply "OK\r\n" is success.
@@ -2014,7 +2014,7 @@ namespace RemoteSyncCommandManager
                 {
                     enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
                 }
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);
@@ -2052,7 +2052,7 @@ namespace RemoteSyncCommandManager
                 {
                     enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
                 }
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);
@@ -2112,7 +2112,7 @@ namespace RemoteSyncCommandManager
                     enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
                 }
 
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);
@@ -2197,7 +2197,7 @@ namespace RemoteSyncCommandManager
                     enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
                 }
 
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);
@@ -2287,7 +2287,7 @@ namespace RemoteSyncCommandManager
                     enumErrorCode = SyncEngine.RemoteDeviceError.ERROR_WCMM_INVALID_RESPONSE;
                 }
 
-                throw new System.IO.IOException(String.Format("0x{0:X4}", enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
+                throw new System.IO.IOException(String.Format("0x{0:X4}", (int)enumErrorCode) + " " + System.Reflection.MethodBase.GetCurrentMethod().Name + ", response is null"); ;
             }
 
             String[] lines = ParseResponse(strRet);

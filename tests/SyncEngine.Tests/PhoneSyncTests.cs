@@ -148,6 +148,158 @@ public class PhoneSyncTests : IDisposable
         Assert.Equal("0911 333 333", PairSyncTests.OutlookContact("Ann Lee").MobileTelephoneNumber);
     }
 
+    [Fact]
+    public void ADeviceContactsPairSendsThePcsContactsToThePhoneThroughTheRemoteContactProvider()
+    {
+        Engine engine = Engine.Instance;
+        PairSyncTests.AddOutlookContact("Ann", "Lee", "0911 000 111");
+        PairSyncTests.AddOutlookContact("Bob", "Wu", "0922 000 222");
+        PairSyncTests.AddOutlookContact("Dan", "Ma", "0944 000 444");
+        PhoneItem("Contacts", "cat.vcf", Card("Cat", "Ho", "0933 000 333"));
+        ServePhone("phone2", "Skip");
+        string pid = TestStores.NewPair("Outlook", "Device-Client:phone2", "1;pair2;127.0.0.1", "Contacts", "DeviceWin");
+
+        Assert.True(engine.SyncPair(pid, false));
+        Assert.Equal(new[] { "Ann Lee", "Bob Wu", "Cat Ho", "Dan Ma" }, PhoneNames());
+
+        // Ann changes on the PC, Bob is deleted there, and Dan changes on both sides: the pair's
+        // DeviceWin keeps the phone's Dan.
+        Outlook.ContactItem ann = PairSyncTests.OutlookContact("Ann Lee");
+        ann.MobileTelephoneNumber = "0911 999 999";
+        ann.Save();
+        PairSyncTests.OutlookContact("Bob Wu").Delete();
+        Outlook.ContactItem dan = PairSyncTests.OutlookContact("Dan Ma");
+        dan.MobileTelephoneNumber = "0944 111 111";
+        dan.Save();
+        KeyValuePair<string, string> phoneDan = PhoneItems("Contacts").Single(i => i.Value.Contains("Dan"));
+        PhoneItem("Contacts", phoneDan.Key, phoneDan.Value.Replace("0944 000 444", "0944 222 222"));
+        Assert.True(engine.SyncPair(pid, false));
+
+        Assert.Equal(new[] { "Ann Lee", "Cat Ho", "Dan Ma" }, PhoneNames());
+        Assert.Contains("0911 999 999", PhoneItems("Contacts").Values.Single(v => v.Contains("Ann")));
+        Assert.Contains("0944 222 222", PhoneItems("Contacts")[phoneDan.Key]);
+    }
+
+    [Fact]
+    public void ADeviceCalendarPairSendsAppointmentsAndAsksThePhoneToSettleAConflict()
+    {
+        Engine engine = Engine.Instance;
+        Outlook.Items calendar = PairSyncTests.OutlookFolder(Outlook.OlDefaultFolders.olFolderCalendar).Items;
+        Outlook.AppointmentItem review = (Outlook.AppointmentItem)calendar.Add(Outlook.OlItemType.olAppointmentItem);
+        review.Subject = "Review";
+        review.Start = new DateTime(2026, 3, 2, 10, 0, 0);
+        review.Duration = 60;
+        review.Save();
+        ServePhone("phone3", "LocalWins");
+        string pid = TestStores.NewPair("Outlook", "Device-Client:phone3", "1;pair3;127.0.0.1", "Calendar", "None");
+
+        Assert.True(engine.SyncPair(pid, false));
+        KeyValuePair<string, string> onPhone = PhoneItems("Calendar").Single();
+        Assert.Contains(":Review", onPhone.Value);
+
+        // The meeting changes on both sides: with no default the conflict is sent to the phone,
+        // whose answer (the PC's version) settles it on the next sync.
+        review.Location = "Room 2";
+        review.Save();
+        PhoneItem("Calendar", onPhone.Key, onPhone.Value.Replace(":Review", ":Phone review"));
+        List<SyncEngine.ConflictDetectedEventArgs> conflicts = new List<SyncEngine.ConflictDetectedEventArgs>();
+        List<SyncEngine.ConflictResolutionSave> answers = new List<SyncEngine.ConflictResolutionSave>();
+        Assert.True(engine.SyncPair(pid, false, ref conflicts, ref answers));
+        Assert.Equal(SyncEngine.SyncConflictResolutionAction.LocalWins, answers.Single().Action);
+        Assert.Contains("Phone review", PhoneItems("Calendar")[onPhone.Key]);
+
+        Assert.True(engine.SyncPair(pid, false, answers));
+        Assert.Contains(":Review", PhoneItems("Calendar")[onPhone.Key]);
+        Assert.Contains("Room 2", PhoneItems("Calendar")[onPhone.Key]);
+    }
+
+    [Fact]
+    public void TheServerRefusesUnknownPartnersStrangeRequestsAndASecondPartnerAndOutlivesADroppedConnection()
+    {
+        Engine engine = Engine.Instance;
+        TestStores.NewPair("AlririoPIM", "Device-Server:other", "1;127.0.0.1;127.0.0.1", "Contacts", "None");
+        TestStores.NewPair("AlririoPIM", "Device-Server:known", "1;127.0.0.1;127.0.0.1", "Contacts", "None");
+        using (Server server = new Server())
+        {
+            Assert.Equal(new[] { "NO 0002" }, server.Ask("PIMSyncInit stranger 0"));
+            Assert.Equal(new[] { "BAD" }, server.Ask("Nonsense known 0"));
+            Assert.Equal(new[] { "AlririoPIM", "OK" }, server.Ask("PIMSyncInit known 0"));
+            // The phone goes away inside an item.
+            server.Send("CreateItemData known 0\r\n500\r\nBEGIN:VCARD\r\n");
+        }
+        using (Server server = new Server())
+        {
+            // known's session is still open: another partner is turned away until it ends.
+            Assert.Equal(new[] { "NO 0002" }, server.Ask("PIMSyncInit other 0"));
+            Assert.Equal(new[] { "YES", "OK" }, server.Ask("ResetServerStatus known"));
+            Assert.Equal(new[] { "AlririoPIM", "OK" }, server.Ask("PIMSyncInit other 0"));
+            Assert.Equal(new[] { "OK" }, server.Ask("Finish other"));
+        }
+    }
+
+    [Fact]
+    public void ThePcsCommandsSeeTheRefusalsOfThePhoneAndAPhoneThatDropsTheConnection()
+    {
+        Engine engine = Engine.Instance;
+        ServePhone("phone4", "DeviceWins");
+        RemoteSyncCommandManager.WiFiCommandManager phone = new RemoteSyncCommandManager.WiFiCommandManager("127.0.0.1", 0);
+        SyncEngine.RemoteDeviceError error = SyncEngine.RemoteDeviceError.Success;
+        Assert.True(phone.Init("pair4"));
+        Assert.Null(phone.GetItemData("pair4", RemoteSyncCommandManager.PIMCommandManager.SYNC_TYPE.CONTACT, "missing", ref error));
+        Assert.Equal(SyncEngine.RemoteDeviceError.E_DEVICE_ERROR_ITEM_NOT_FOUND, error);
+        string account = null;
+        Assert.False(phone.GetGmsAccount(ref account, ref error));
+        phone.CleanUpResources();
+
+        // A phone that takes the connection and drops it fails the Device pair's sync.
+        serving.Kill();
+        serving.WaitForExit();
+        System.Net.Sockets.TcpListener dropping = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, QUARARO.TcpServer.PortSetting("QUARARO_PHONE_PORT"));
+        dropping.Start();
+        new Thread(() => { while (true) dropping.AcceptTcpClient().Close(); }) { IsBackground = true }.Start();
+        string pid = TestStores.NewPair("Outlook", "Device-Client:phone4", "1;pair4;127.0.0.1", "Contacts", "None");
+        IOException failed = Assert.Throws<IOException>(() => engine.SyncPair(pid, false));
+        Assert.StartsWith(string.Format("0x{0:X4}", (int)SyncEngine.RemoteDeviceError.E_DEVICE_ERROR_DISCONNECTED), failed.Message);
+        dropping.Stop();
+    }
+
+    /// <summary>A connection to the engine's sync server, as a phone opens it.</summary>
+    private class Server : IDisposable
+    {
+        private readonly System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient("127.0.0.1", QUARARO.TcpServer.PortSetting("QUARARO_SERVER_PORT"));
+
+        public void Send(string text)
+        {
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(text);
+            client.GetStream().Write(bytes, 0, bytes.Length);
+        }
+
+        /// <summary>The reply's lines up to its status line.</summary>
+        public List<string> Ask(string request)
+        {
+            Send(request + "\r\n");
+            List<string> lines = new List<string>();
+            string line;
+            do
+            {
+                line = QUARARO.TcpServer.ReadLine(client.GetStream());
+                lines.Add(line);
+            }
+            while (line != "OK" && line != "BAD" && !line.StartsWith("NO "));
+            return lines;
+        }
+
+        public void Dispose()
+        {
+            client.Close();
+        }
+    }
+
+    private IEnumerable<string> PhoneNames()
+    {
+        return PhoneItems("Contacts").Values.Select(v => v.Split('\n').Single(l => l.StartsWith("FN")).Split(':')[1].Trim()).OrderBy(n => n);
+    }
+
     private static IEnumerable<string> OutlookNames()
     {
         return PairSyncTests.OutlookFolder(Outlook.OlDefaultFolders.olFolderContacts).Items.Cast<Outlook.ContactItem>().Select(c => c.FirstName + " " + c.LastName).OrderBy(n => n);
