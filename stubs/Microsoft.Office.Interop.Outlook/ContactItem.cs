@@ -3,6 +3,7 @@
 // date, 4501-01-01. The picture is kept as an attachment named ContactPicture.jpg.
 using System;
 using System.IO;
+using System.Linq;
 
 namespace Microsoft.Office.Interop.Outlook
 {
@@ -18,6 +19,17 @@ namespace Microsoft.Office.Interop.Outlook
         {
             Anniversary = NoDate;
             Birthday = NoDate;
+        }
+
+        /// <summary>As Outlook does, a contact with name parts is saved with the full name they make.</summary>
+        public override void Save()
+        {
+            string parts = string.Join(" ", new[] { FirstName, MiddleName, LastName, Suffix }.Where(p => !string.IsNullOrEmpty(p)));
+            if (parts.Length > 0)
+            {
+                FullName = parts;
+            }
+            base.Save();
         }
 
         public DateTime Anniversary { get; set; }

@@ -9,7 +9,8 @@
 //   list  prints the items.
 // The setting settles a conflict (an item changed on both sides) that the PC leaves open:
 // DeviceWins (the default), LocalWins (the PC's version) or Skip. What each partner last synced
-// (the phone's id, the PC's id and a hash of the item) is kept in $PHONE_STORE/<partner>.sync.
+// (the phone's id, the PC's id and a hash of the item) is kept in $PHONE_STORE/<partner>.sync, for
+// the PC's server in <partner>-<application>.sync.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -98,7 +99,9 @@ namespace PhoneStandIn
             Dictionary<string, ChangeKind> pcChanges = Request(pc, "GetChangeList " + args, null).Skip(1)
                 .Select(l => l.Split(' ')).ToDictionary(w => w[0], w => (ChangeKind)int.Parse(w[1]));
             HashSet<string> pcDeleted = new HashSet<string>(pcChanges.Where(c => c.Value == ChangeKind.Delete).Select(c => c.Key));
-            List<Entry> state = Store.State(partner).Where(e => e.Type == type).ToList();
+            // As the PC does, the phone keeps what it synced with each of the PC's applications apart.
+            string key = partner + "-" + app;
+            List<Entry> state = Store.State(key).Where(e => e.Type == type).ToList();
             Dictionary<string, ChangeKind> mine = Store.Changes(state, type);
 
             // An item that changed on both sides is a conflict: the PC may settle it, else the setting does.
@@ -191,7 +194,7 @@ namespace PhoneStandIn
 
             Request(pc, "ProgressReport " + args + " " + (int)SyncProviderPosition.Source + " " + (int)SyncProgressStage.ChangeApplication + " 1 1", null);
             Request(pc, "Finish " + partner, null);
-            Store.SaveState(partner, type, state);
+            Store.SaveState(key, type, state);
             Console.WriteLine(Store.Name(type) + ": synced with " + app + ", " + pcChanges.Count + " from the PC, " + mine.Count + " to the PC");
         }
 

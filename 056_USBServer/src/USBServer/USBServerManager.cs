@@ -49,10 +49,12 @@ namespace USBServer
 
         public bool Write(string comPort, USBServer.OPCode opCode, byte[] bytesRequest)
         {
+            // The header that the port's reader expects: the opcode, then the size, big-endian.
             byte[] request = bytesRequest ?? new byte[0];
-            byte[] payload = new byte[request.Length + 1];
+            byte[] payload = new byte[request.Length + 5];
             payload[0] = (byte)opCode;
-            request.CopyTo(payload, 1);
+            BitConverter.GetBytes(System.Net.IPAddress.HostToNetworkOrder(request.Length)).CopyTo(payload, 1);
+            request.CopyTo(payload, 5);
             int sizeToRead = 0;
             return GetPort(comPort).Write(payload, payload.Length, ref sizeToRead);
         }
