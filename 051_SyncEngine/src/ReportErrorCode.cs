@@ -560,7 +560,7 @@ namespace SyncEngine
         RemoteDeviceError_DLNA_Common_ConnectionLost = ConnectError,
         RemoteDeviceError_NonDLNA_Common_ConnectionLost = ConnectError,
         RemoteDeviceError_DLNA_Pair_Unknown = UnPairedError,
-        RemoteDeviceError_DLNA_x07_MBRBusy = InterruptOnRemoteDevice,
+        RemoteDeviceError_DLNA_x07_MBRBusy = InterruptOnRemoteDevice_tempMUI,
         E_DEVICE_ERROR_SYNC_CANCEL = InterruptOnRemoteDevice,
         E_DEVICE_ERROR_GENERAL_OPERATION_FAILED = UpdateItemError,
         E_DEVICE_ERROR_INSERT_PIM_DB = UpdateItemError,

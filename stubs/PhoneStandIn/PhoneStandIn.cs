@@ -8,9 +8,9 @@
 //       and, on a "TriggerRemoteSync <pc> <type>" line, runs that sync with the PC.
 //   list  prints the items.
 // The setting settles a conflict (an item changed on both sides) that the PC leaves open:
-// DeviceWins (the default), LocalWins (the PC's version) or Skip. What each partner last synced
-// (the phone's id, the PC's id and a hash of the item) is kept in $PHONE_STORE/<partner>.sync, for
-// the PC's server in <partner>-<application>.sync.
+// DeviceWins (the default), LocalWins (the PC's version) or Skip. What was last synced (the
+// phone's id, the PC's id and a hash of each item) is kept in $PHONE_STORE: <pair id>.sync for a
+// pair whose commands the phone answers, <partner>-<PC application>.sync for the PC's server.
 using System;
 using System.Collections.Generic;
 using System.IO;
