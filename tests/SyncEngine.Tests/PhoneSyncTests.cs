@@ -32,7 +32,7 @@ public class PhoneSyncTests : IDisposable
         }
     }
 
-    /// <summary>Runs the stand-in with the test's stores and ports, and gives its output.</summary>
+    /// <summary>Runs the stand-in with the test's phone store and ports.</summary>
     private Process Phone(params string[] args)
     {
         ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(Bin, "PhoneStandIn.exe") + "\" " + string.Join(" ", args));
@@ -40,14 +40,6 @@ public class PhoneSyncTests : IDisposable
         start.RedirectStandardOutput = true;
         start.EnvironmentVariables["PHONE_STORE"] = phoneStore;
         return Process.Start(start);
-    }
-
-    private string RunPhone(params string[] args)
-    {
-        Process phone = Phone(args);
-        string output = phone.StandardOutput.ReadToEnd();
-        phone.WaitForExit();
-        return output;
     }
 
     /// <summary>Starts the stand-in's listener and waits until it takes connections.</summary>
@@ -256,7 +248,7 @@ public class PhoneSyncTests : IDisposable
         serving.WaitForExit();
         System.Net.Sockets.TcpListener dropping = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, QUARARO.TcpServer.PortSetting("QUARARO_PHONE_PORT"));
         dropping.Start();
-        new Thread(() => { while (true) dropping.AcceptTcpClient().Close(); }) { IsBackground = true }.Start();
+        new Thread(() => { try { while (true) dropping.AcceptTcpClient().Close(); } catch (Exception) { } }) { IsBackground = true }.Start();
         string pid = TestStores.NewPair("Outlook", "Device-Client:phone4", "1;pair4;127.0.0.1", "Contacts", "None");
         IOException failed = Assert.Throws<IOException>(() => engine.SyncPair(pid, false));
         Assert.StartsWith(string.Format("0x{0:X4}", (int)SyncEngine.RemoteDeviceError.E_DEVICE_ERROR_DISCONNECTED), failed.Message);
