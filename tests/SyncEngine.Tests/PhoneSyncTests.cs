@@ -123,7 +123,9 @@ public class PhoneSyncTests : IDisposable
         Assert.Contains(PhoneItems("Calendar").Values, v => v.Contains("SUMMARY") && v.Contains(":Review"));
 
         // Ann changes on both sides: the PC hears of the conflict and leaves it to the phone,
-        // whose setting keeps its own version; Bob is deleted on the phone.
+        // whose setting keeps its own version; Bob is deleted on the phone. (Outlook's times are
+        // to the second.)
+        Thread.Sleep(1100);
         Outlook.ContactItem pcAnn = PairSyncTests.OutlookContact("Ann Lee");
         pcAnn.MobileTelephoneNumber = "0911 222 222";
         pcAnn.Save();
@@ -156,6 +158,7 @@ public class PhoneSyncTests : IDisposable
 
         // Ann changes on the PC, Bob is deleted there, and Dan changes on both sides: the pair's
         // DeviceWin keeps the phone's Dan.
+        Thread.Sleep(1100);
         Outlook.ContactItem ann = PairSyncTests.OutlookContact("Ann Lee");
         ann.MobileTelephoneNumber = "0911 999 999";
         ann.Save();
@@ -191,6 +194,7 @@ public class PhoneSyncTests : IDisposable
 
         // The meeting changes on both sides: with no default the conflict is sent to the phone,
         // whose answer (the PC's version) settles it on the next sync.
+        Thread.Sleep(1100);
         review.Location = "Room 2";
         review.Save();
         PhoneItem("Calendar", onPhone.Key, onPhone.Value.Replace(":Review", ":Phone review"));
