@@ -35,5 +35,12 @@ namespace Plugin
         }
 
         public abstract bool Save();
+
+        /// <summary>
+        /// Turns the panel's controls on or off; a panel that has nothing to turn off keeps this.
+        /// </summary>
+        public virtual void SetPanelEnable(bool panelEnable)
+        {
+        }
     }
 }

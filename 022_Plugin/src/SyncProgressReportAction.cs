@@ -14,6 +14,11 @@ namespace Plugin
         NONE = 0,
         REMOVE = 0x23,
         TRYCANCEL = 0x30,
-        UPDATE = 0x22
+        UPDATE = 0x22,
+        None = NONE,
+        CopyingFile = UPDATE,
+        USBDrive_USBDriveProfileManager_SyncPreparing = CONNECT,
+        USBDrive_USBDriveProfileManager_SyncSuccess = DONE,
+        USBDrive_USBDriveProfileManager_SyncFinished = DONE
     }
 }

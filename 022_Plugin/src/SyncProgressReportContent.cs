@@ -12,6 +12,8 @@ namespace Plugin
         NONE = 0,
         PHOTO = 4,
         TASK = 3,
-        VIDEO = 6
+        VIDEO = 6,
+        CONTENT_DATA = DATA,
+        CONTENT_NONE = NONE
     }
 }

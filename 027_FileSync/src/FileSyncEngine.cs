@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using ManagedNTFSProvider;
 using Microsoft.Synchronization;
-using Microsoft.Synchronization.Files;
 using System.IO;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -248,12 +247,12 @@ namespace FileSync
                         if (conflict.LocalModifiedTime >= conflict.RemoteModifiedTime)
                         {
                             this.RemoteProvider.CopyItem(conflict.RemoteUri, null);
-                            save.Action = SyncConflictResolutionAction.ResolveAsRemoteWins;
+                            save.Action = SyncConflictResolutionAction.ResolveAsLocalWins;
                         }
                         else
                         {
                             this.LocalProvider.CopyItem(conflict.LocalUri, null);
-                            save.Action = SyncConflictResolutionAction.ResolveAsLocalWins;
+                            save.Action = SyncConflictResolutionAction.ResolveAsRemoteWins;
                         }
                     }
                 }

@@ -534,7 +534,15 @@ namespace ProfileInfoStoreNS
             RemoteWins,
             Merge,
             UserChoose,
-            KeepBoth
+            KeepBoth,
+            Source_Prevails_All,
+            Destination_Prevails_All,
+            KeepOriginal = LocalWins,
+            Source_Prevails = LocalWins,
+            UseRemote = RemoteWins,
+            Destination_Prevails = RemoteWins,
+            Ask = UserChoose,
+            Skip = SkipChange
         };
         public ConflictAction DefaultAction = ConflictAction.UserChoose;
         public ConflictAction BackupDefaultAction = ConflictAction.UserChoose;

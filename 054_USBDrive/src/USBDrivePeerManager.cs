@@ -12,7 +12,6 @@ using System.Reflection;
 using UsbEject.Library;
 using Plugin;
 using Utilities;
-using ProfileInfoStore;
 using SyncCapability;
 using Dolinay;
 

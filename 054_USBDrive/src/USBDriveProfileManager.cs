@@ -1,5 +1,4 @@
 using Plugin;
-using USBDriveUI;
 using System;
 using System.IO;
 using System.Xml;
@@ -191,6 +190,12 @@ namespace USBDrive
                 USBDriveProfile p = profile as USBDriveProfile;
                 p.SetIsDeleted(true);
                 return;
+            }
+
+            // Nothing to remove: the window still learns that the deletion has ended.
+            if (_profileRemovedHandler != null)
+            {
+                _profileRemovedHandler(this, new ProfileUIEventArgs(null));
             }
         }
 
@@ -684,6 +689,10 @@ namespace USBDrive
                     {
                         return SyncConflictResolutionAction.ConflictResolutionSkip;
                     }
+                case ProfileInfo.ConflictAction.KeepBoth:
+                    {
+                        return SyncConflictResolutionAction.KeepBothFilesBidirectional;
+                    }
                 case ProfileInfo.ConflictAction.Source_Prevails_All:
                     {
                         return SyncConflictResolutionAction.ConflictResolutionOverwriteAllBySource;
@@ -761,9 +770,9 @@ namespace USBDrive
 
             _Profiles.Add(profile);
 
-            // Drops the last 6 characters of the peer name, for example "ABCDEFGHIJ" becomes
-            // "ABCD". If exactly 6 remain to be cut, the full name is kept instead.
-            string fileName = peer.GetName().Substring(0, peer.GetName().Length - 6);
+            // Drops " (E:\)", the drive's root in brackets, from the peer name, for example
+            // "KINGSTON (E:\)" becomes "KINGSTON". If nothing else remains, the full name is kept.
+            string fileName = peer.GetName().Substring(0, peer.GetName().Length - (peer.Drive.Length + 3));
             if (fileName == "")
                 fileName = peer.GetName();
 

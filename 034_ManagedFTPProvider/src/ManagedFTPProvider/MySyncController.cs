@@ -2,6 +2,7 @@ using System;
 using Microsoft.Synchronization;
 using FileSyncUtil;
 using FTPLibraryNS;
+using ManagedNTFSProvider;
 
 namespace ManagedFTPProvider {
     public class MySyncController {

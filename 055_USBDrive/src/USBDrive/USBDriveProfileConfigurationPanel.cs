@@ -543,10 +543,9 @@ namespace USBDrive
                                 folderName = sp[sp.Length - 2];
                             FolderSelectionListViewItem newItem;
                             newItem = new FolderSelectionListViewItem(false, 0, folderName);
-                            // Substring(3) drops the three-character drive root, so the
-                            // destination is kept relative to the drive: "E:\Backup\Docs" is
-                            // stored as "Backup\Docs".
-                            newItem.Tag = Add.PCDir + "|" + Add.DeviceDir.Substring(3);
+                            // Dropping the drive root keeps the destination relative to the
+                            // drive: "E:\Backup\Docs" is stored as "Backup\Docs".
+                            newItem.Tag = Add.PCDir + "|" + Add.DeviceDir.Substring(DeviceDrive.Length);
                             newItem.ImageIndex = 5;
                             newItem.Checked = true;
                             newItem.ToolTipText = Add.PCDir;
@@ -624,7 +623,7 @@ namespace USBDrive
                             folderName = sp[sp.Length - 2];
 
                         tempitem.Text = folderName;
-                        tempitem.Tag = Add.PCDir + "|" + Add.DeviceDir.Substring(3);
+                        tempitem.Tag = Add.PCDir + "|" + Add.DeviceDir.Substring(DeviceDrive.Length);
                         tempitem.ImageIndex = 5;
                         // Checking an item that was unchecked also raises ItemChecked, which
                         // writes the profile before the call below.

@@ -27,7 +27,9 @@ namespace USBServer
         public enum ADBForwardAction
         {
             Create,
-            Kill
+            Kill,
+            FORWARD = Create,
+            REMOVE = Kill
         }        
 
         private const string LOG_FILE_NAME = "ADBParser";
