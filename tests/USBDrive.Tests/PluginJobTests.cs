@@ -70,10 +70,13 @@ public class PluginJobTests
         File.SetLastWriteTimeUtc(unchanged, written);
         USBDriveFixture.Write(Path.Combine(pc, "letter.txt"), "changed on the PC");
         File.SetLastWriteTimeUtc(Path.Combine(pc, "letter.txt"), DateTime.UtcNow.AddMinutes(1));
+        File.Delete(Path.Combine(drive, "Backup", "from-drive.txt"));
 
         Assert.Equal("DONE 0x0000", _Fixture.Sync(profile));
         Assert.Equal("changed on the PC", File.ReadAllText(Path.Combine(drive, "Backup", "letter.txt")));
         Assert.Equal("not copied again", File.ReadAllText(unchanged));
+        Assert.False(File.Exists(Path.Combine(pc, "from-drive.txt")));
+        Assert.True(File.Exists(Path.Combine(_Fixture.Root, "Trash", "files", "from-drive.txt")));
     }
 
     /// <summary>A drive with a profile for the PC folder, after a first sync of one file.</summary>

@@ -30,6 +30,8 @@ public sealed class USBDriveFixture : IDisposable
     {
         Environment.SetEnvironmentVariable("LOCALAPPDATA", Path.Combine(Root, "local"));
         Environment.SetEnvironmentVariable("EVRELIN_USB_DRIVES", null);
+        // Files that a sync deletes go to the trash in here.
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
         string plugin = typeof(USBDrivePeerManager).Assembly.Location;
         ManualResetEvent ready = new ManualResetEvent(false);
         Thread ui = new Thread(delegate ()
