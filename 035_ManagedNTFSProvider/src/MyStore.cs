@@ -130,15 +130,18 @@ namespace ManagedNTFSProvider
                 if (idFormats == null)
                 {
                     idFormats = new SyncIdFormatGroup();
-                    idFormats.ChangeUnitIdFormat.IsVariableLength = false;
-                    idFormats.ChangeUnitIdFormat.Length = 1;
-                    idFormats.ReplicaIdFormat.IsVariableLength = false;
-                    idFormats.ReplicaIdFormat.Length = 16;
-                    idFormats.ItemIdFormat.IsVariableLength = false;
-                    idFormats.ItemIdFormat.Length = 24;
+                    SetFixedLength(idFormats.ChangeUnitIdFormat, 1);
+                    SetFixedLength(idFormats.ReplicaIdFormat, 16);
+                    SetFixedLength(idFormats.ItemIdFormat, 24);
                 }
                 return idFormats;
             }
+        }
+
+        private static void SetFixedLength(SyncIdFormat format, ushort length)
+        {
+            format.IsVariableLength = false;
+            format.Length = length;
         }
 
         public ulong GetNextTickCount()

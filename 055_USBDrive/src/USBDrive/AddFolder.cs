@@ -16,13 +16,8 @@ namespace USBDrive
     {
         private readonly string _DeviceDrive;
         private Label _TitleLabel;
-        private PictureBox _PCPicture;
         private TextBox _PCDirBox;
-        private Button _PCBrowseButton;
-        private PictureBox _SyncPicture;
-        private PictureBox _DrivePicture;
         private TextBox _DeviceDirBox;
-        private Button _DeviceBrowseButton;
         private Button _OKButton;
         private Button _CancelButton;
 
@@ -90,36 +85,37 @@ namespace USBDrive
             DialogResult = DialogResult.OK;
         }
 
+        private static PictureBox Picture(Image image, int x, int y, int width, int height)
+        {
+            PictureBox picture = new PictureBox();
+            picture.SetBounds(x, y, width, height);
+            picture.Image = image;
+            return picture;
+        }
+
+        /// <summary>A folder's box and its browse button, on one line.</summary>
+        private TextBox FolderRow(string name, int y, EventHandler browse)
+        {
+            TextBox box = new TextBox();
+            box.Name = name;
+            box.SetBounds(70, y, 290, 23);
+            Button button = new Button();
+            button.SetBounds(366, y - 1, 82, 25);
+            button.Image = Images_96DPI.AddFolderDialog_AddButton;
+            button.Text = "...";
+            button.Click += browse;
+            Controls.Add(box);
+            Controls.Add(button);
+            return box;
+        }
+
         private void InitializeComponent()
         {
             SuspendLayout();
             _TitleLabel = new Label();
             _TitleLabel.SetBounds(12, 12, 436, 20);
-            _PCPicture = new PictureBox();
-            _PCPicture.SetBounds(12, 44, 48, 48);
-            _PCPicture.Image = Images_96DPI.AddFolderDialog_PC;
-            _PCDirBox = new TextBox();
-            _PCDirBox.Name = "_PCDirBox";
-            _PCDirBox.SetBounds(70, 56, 290, 23);
-            _PCBrowseButton = new Button();
-            _PCBrowseButton.SetBounds(366, 55, 82, 25);
-            _PCBrowseButton.Image = Images_96DPI.AddFolderDialog_AddButton;
-            _PCBrowseButton.Text = "...";
-            _PCBrowseButton.Click += new EventHandler(_PCBrowseButton_Click);
-            _SyncPicture = new PictureBox();
-            _SyncPicture.SetBounds(24, 96, 24, 30);
-            _SyncPicture.Image = Images_96DPI.AddFolderDialog_SyncIcon_N;
-            _DrivePicture = new PictureBox();
-            _DrivePicture.SetBounds(12, 130, 48, 48);
-            _DrivePicture.Image = Images_96DPI.AddFolderDialog_USB;
-            _DeviceDirBox = new TextBox();
-            _DeviceDirBox.Name = "_DeviceDirBox";
-            _DeviceDirBox.SetBounds(70, 142, 290, 23);
-            _DeviceBrowseButton = new Button();
-            _DeviceBrowseButton.SetBounds(366, 141, 82, 25);
-            _DeviceBrowseButton.Image = Images_96DPI.AddFolderDialog_AddButton;
-            _DeviceBrowseButton.Text = "...";
-            _DeviceBrowseButton.Click += new EventHandler(_DeviceBrowseButton_Click);
+            _PCDirBox = FolderRow("_PCDirBox", 56, new EventHandler(_PCBrowseButton_Click));
+            _DeviceDirBox = FolderRow("_DeviceDirBox", 142, new EventHandler(_DeviceBrowseButton_Click));
             _OKButton = new Button();
             _OKButton.Name = "_OKButton";
             _OKButton.SetBounds(292, 194, 75, 26);
@@ -129,8 +125,9 @@ namespace USBDrive
             _CancelButton.SetBounds(373, 194, 75, 26);
             _CancelButton.Text = StringTable.USBDrive_USBDriveProfileManager_Cancel;
             _CancelButton.DialogResult = DialogResult.Cancel;
-            Controls.AddRange(new Control[] { _TitleLabel, _PCPicture, _PCDirBox, _PCBrowseButton, _SyncPicture, _DrivePicture,
-                _DeviceDirBox, _DeviceBrowseButton, _OKButton, _CancelButton });
+            Controls.AddRange(new Control[] { _TitleLabel, Picture(Images_96DPI.AddFolderDialog_PC, 12, 44, 48, 48),
+                Picture(Images_96DPI.AddFolderDialog_SyncIcon_N, 24, 96, 24, 30), Picture(Images_96DPI.AddFolderDialog_USB, 12, 130, 48, 48),
+                _OKButton, _CancelButton });
             AcceptButton = _OKButton;
             CancelButton = _CancelButton;
             BackgroundImage = Images_96DPI.AddFolderDialog_BackgroundSymbol;
