@@ -18,6 +18,7 @@ namespace Plugin
         string GetShortContentDescription();
         ProfileType GetProfileType();
         bool IsConnected();
+        bool GetSyncing();
         /// <summary>
         /// Lets a cancelled sync still record a last-sync time.
         /// </summary>

@@ -494,7 +494,10 @@ namespace ProfileInfoStoreNS
             Linux,
             Android,
             Google,
-            USBDrive
+            USBDrive,
+            ACTIVESYNC = WindowsMobile,
+            WM = WindowsMobile,
+            WM_POCKETPC = WindowsMobile
         };
         public TargetType OSType;
         public string ProfileName = String.Empty;

@@ -145,5 +145,10 @@ namespace USBDrive
         {
             return Connected;
         }
+
+        public bool GetSyncing()
+        {
+            return ProfileUI.GetSyncing();
+        }
     }
 }

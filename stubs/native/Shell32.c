@@ -162,3 +162,20 @@ int SHFileOperation(SHFILEOPSTRUCTW *op)
 {
     return SHFileOperationW(op);
 }
+
+/* SHGetFolderPath, with which the ActiveSync plug-in finds the common application data folder
+   (CSIDL_COMMON_APPDATA) that holds WiFiSync.state: %ProgramData% where it is set, else
+   /usr/share, as Mono answers for that folder. The plug-in calls it as "shell32.dll", mapped to
+   this library in its .dll.config. Other folders are not asked for and fail with E_INVALIDARG. */
+#define CSIDL_COMMON_APPDATA 0x23
+#define MAX_PATH 260
+
+int32_t SHGetFolderPath(void *hwnd, int folder, void *token, uint32_t flags, char *path)
+{
+    (void)hwnd; (void)token; (void)flags;
+    const char *programData = getenv("ProgramData");
+    if ((folder & 0xff) != CSIDL_COMMON_APPDATA)
+        return (int32_t)0x80070057;
+    snprintf(path, MAX_PATH, "%s", programData != NULL && *programData ? programData : "/usr/share");
+    return 0;
+}

@@ -49,6 +49,7 @@ namespace TestPlugin
         public string GetShortContentDescription() { return "Contacts"; }
         public ProfileType GetProfileType() { return ProfileType.PHONE; }
         public bool IsConnected() { return true; }
+        public bool GetSyncing() { return false; }
         public void SetLastSyncTimeByCancel(DateTime dateTime) { _LastSync = dateTime; }
         public void SetName(string name) { _Name = name; }
         public void Synced() { _LastSync = DateTime.UtcNow; }

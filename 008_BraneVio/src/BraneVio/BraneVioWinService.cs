@@ -48,6 +48,23 @@ namespace BraneVio
 		}
 
 		/// <summary>
+		/// Publishes the SharedFolderFirewall object on the IPC port that EvreLinInterfaceWrapper
+		/// calls; each call gets a fresh object.
+		/// </summary>
+		protected override void OnStart( string[] args )
+		{
+			m_IpcChan = new IpcChannel( EvreLinInterface.EvreLinInterfaceWrapper.PortName );
+			ChannelServices.RegisterChannel( m_IpcChan, false );
+			RemotingConfiguration.RegisterWellKnownServiceType( typeof( SharedFolderFirewall ), EvreLinInterface.EvreLinInterfaceWrapper.ObjectUri, WellKnownObjectMode.SingleCall );
+		}
+
+		protected void UninitService()
+		{
+			OnStop();
+			m_IpcChan = null;
+		}
+
+		/// <summary>
 		/// Call the uninitializer.
 		/// </summary>
 		protected override void OnShutdown()

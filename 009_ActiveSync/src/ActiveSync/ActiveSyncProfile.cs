@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using Plugin;
 using ADDP;
 using ProfileInfoStoreNS;
@@ -36,6 +37,7 @@ namespace ActiveSync
         private DateTime _LastSyncTime = DateTime.MaxValue;
         private Plugin.Peer _Peer;
         private ProfileConfigurationPanel _Panel;
+        private ActiveSyncProfileUI _ProfileUI;
         private bool _Connected;
         private string _ConnectionInterface;
         private ProfileType _ProfileType = ProfileType.ACTIVESYNC;
@@ -142,6 +144,36 @@ namespace ActiveSync
             // The singleton manager's event holds a reference to this profile for as long as the
             // manager lives.
             profileManager.WiFiStateChanged += new EventHandler(asProfileManager_WiFiStateChanged);
+
+            // The profile's entry in the main window is its UI in the UI manager's list: the one
+            // read from the store for a saved profile, a new one for a new profile.
+            ArrayList profileUIs = ActiveSyncProfileUIManager.GetInstance().GetProfileUIs();
+            foreach (ActiveSyncProfileUI profileUI in profileUIs)
+            {
+                if (profileUI.DeviceID == id)
+                    _ProfileUI = profileUI;
+            }
+            if (_ProfileUI == null)
+            {
+                _ProfileUI = new ActiveSyncProfileUI(name, id, type, connected, connectionInterface);
+                profileUIs.Add(_ProfileUI);
+            }
+            _ProfileUI.SetProfile(this);
+        }
+
+        public ActiveSyncProfileUI ProfileUI
+        {
+            get { return _ProfileUI; }
+        }
+
+        /// <summary>
+        /// Takes the Wi-Fi panel that the profile's UI has just made, whose Disconnect button this
+        /// profile's status drives from now on.
+        /// </summary>
+        internal void SetPanel(ProfileConfigurationPanel panel)
+        {
+            _Panel = panel;
+            _SetDisconnectButton(_Status == ConnectionStatus.CONNECTED);
         }
 
         #region override functions
@@ -181,20 +213,13 @@ namespace ActiveSync
         }
 
         /// <summary>
-        /// The panel is built once, on first request. Only the exact string "WiFi" gets the panel
-        /// with a Disconnect button. Enabled is read from IsActiveSyncInstalled only at creation.
+        /// The panel of the profile's UI, built once, on first request. Only the exact string
+        /// "WiFi" gets the panel with a Disconnect button. Enabled is read from
+        /// IsActiveSyncInstalled only at creation.
         /// </summary>
         public ProfileConfigurationPanel GetConfigurationUI()
         {
-            if (_Panel == null)
-            {
-                if (_ConnectionInterface == "WiFi")
-                    _Panel = new ActiveSyncProfileConfigurationPanel(this);
-                else
-                    _Panel = new ActiveSyncBTProfileConfigurationPanel();
-                _Panel.Enabled = ActiveSyncProfileManager.IsActiveSyncInstalled;
-            }
-            return _Panel;
+            return _ProfileUI.GetProfileConfigurationPanel();
         }
 
         public ProfileManager GetProfileManager()
@@ -213,6 +238,14 @@ namespace ActiveSync
         }
 
         public bool IsHardKeyProfile()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// ActiveSync syncs the phone itself; the plug-in only links it.
+        /// </summary>
+        public bool GetSyncing()
         {
             return false;
         }

@@ -99,6 +99,8 @@ namespace ActiveSync
             {
                 _Instance = this;
             }
+            // The UI manager lists the profiles' UIs; the Wi-Fi panels that they make come back here.
+            ActiveSyncProfileUIManager.GetInstance().NotifyConfigurationPanelCreated += new EventHandler(_ConfigurationPanelCreated);
             // Load profiles from DB.
             // So far the ActiveSyncProfile only stored in DB, 
             // not scan from OS, not like BT.
@@ -166,9 +168,9 @@ namespace ActiveSync
             ReadFile();
             // The watcher is held only by a local variable.
             FileSystemWatcher fsw = new FileSystemWatcher();
-            fsw.Path = _WiFiSyncStatePath + "\\Alririo\\EvreLin";
+            fsw.Path = Path.Combine(_WiFiSyncStatePath.ToString(), "Alririo", "EvreLin");
             fsw.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite | NotifyFilters.LastAccess;
-            fsw.Filter = "WiFiSync.State";
+            fsw.Filter = "WiFiSync.state";
             fsw.Changed += new FileSystemEventHandler(fsw_Changed);
             fsw.Deleted += new FileSystemEventHandler(fsw_Deleted);
             fsw.Renamed += new RenamedEventHandler(fsw_Renamed);
@@ -227,32 +229,13 @@ namespace ActiveSync
                     ADDPPeerManager pepm = ADDPPeerManager.GetInstance();
                     pepm.DeletePairing(profile.GetGUID());
                     _Profiles.Remove(profile);
+                    ActiveSyncProfileUIManager.GetInstance().GetProfileUIs().Remove(_profile.ProfileUI);
                     return;
                 }
 
                 if (_profile.Status != ConnectionStatus.NO_CONN)
                 {
-                    NamedClientPipe pipe = new NamedClientPipe();
-                    pipe.PipeName = "\\\\.\\Pipe\\TCP_CONN_CTRL";
-                    pipe.Connect();
-                    if (pipe.Connected)
-                    {
-                        try
-                        {
-                            // Uses the same NUL-terminated "command IP" format as StartTcp.
-                            pipe.SendMessage("StopTcp " + ((ADDPPeer)_profile.Peer).Ip + '\0');
-                        }
-                        catch (Exception e)
-                        {
-                            ErrorDialog.Show(StringTable.ActiveSync_ActiveSyncProfileManager_InitDriverFail, StringTable.ActiveSync_ActiveSyncProfileManager_Warning, ErrorIcon.Error);
-                            Log.WriteLog("ActiveSync", Level.INFO, "Send pipe disconnect message error:" + e.Message);
-                        }
-                        Log.WriteLog("ActiveSync", Level.INFO, "Send pipe disconnect message success");
-                    }
-                    else
-                    {
-                        Log.WriteLog("ActiveSync", Level.INFO, "Can't connect pipe, do not send message");
-                    }
+                    _StopTcp(_profile);
                 }
                 if (_profile.Peer != null)
                 {
@@ -264,6 +247,54 @@ namespace ActiveSync
                     pepm.DeleteProfile(peer.Guid.ToString());
                 }
             }
+        }
+
+        /// <summary>
+        /// Tells the Wi-Fi link's driver to drop the profile's phone.
+        /// </summary>
+        private void _StopTcp(ActiveSyncProfile profile)
+        {
+            NamedClientPipe pipe = new NamedClientPipe();
+            pipe.PipeName = "\\\\.\\Pipe\\TCP_CONN_CTRL";
+            pipe.Connect();
+            if (pipe.Connected)
+            {
+                try
+                {
+                    // Uses the same NUL-terminated "command IP" format as StartTcp.
+                    pipe.SendMessage("StopTcp " + ((ADDPPeer)profile.Peer).Ip + '\0');
+                }
+                catch (Exception e)
+                {
+                    ErrorDialog.Show(StringTable.ActiveSync_ActiveSyncProfileManager_InitDriverFail, StringTable.ActiveSync_ActiveSyncProfileManager_Warning, ErrorIcon.Error);
+                    Log.WriteLog("ActiveSync", Level.INFO, "Send pipe disconnect message error:" + e.Message);
+                }
+                Log.WriteLog("ActiveSync", Level.INFO, "Send pipe disconnect message success");
+            }
+            else
+            {
+                Log.WriteLog("ActiveSync", Level.INFO, "Can't connect pipe, do not send message");
+            }
+        }
+
+        /// <summary>
+        /// A Wi-Fi panel made by a profile's UI: its profile drives the Disconnect button, which
+        /// asks here to drop the phone.
+        /// </summary>
+        private void _ConfigurationPanelCreated(object sender, EventArgs e)
+        {
+            ProfileConfigPanelEventArgs args = (ProfileConfigPanelEventArgs)e;
+            foreach (ActiveSyncProfile profile in _Profiles)
+            {
+                if (profile.GetGUID() == args.ID)
+                    profile.SetPanel(args.ConfigPanel);
+            }
+            ((ActiveSyncProfileConfigurationPanel)args.ConfigPanel).ClientPipeHelper += new EventHandler(_ClientPipeHelper);
+        }
+
+        private void _ClientPipeHelper(object sender, EventArgs e)
+        {
+            _StopTcp((ActiveSyncProfile)((ClientPipeHelperEventArgs)e).ActiveSyncProfileUI.GetProfile());
         }
 
         /// <summary>
@@ -348,7 +379,7 @@ namespace ActiveSync
                 }
                 if (newProfile)
                 {
-                    activeSyncProfile = new ActiveSyncProfile(addpPeer.GetName(), addpPeer.Guid.ToString(), args.peer.GetPeerType(), true, addpPeer.GetPeerManager().GetConnectionInterface());
+                    activeSyncProfile = new ActiveSyncProfile(addpPeer.GetName(), addpPeer.Guid.ToString(), (ProfileType)args.peer.GetPeerType(), true, addpPeer.GetPeerManager().GetConnectionInterface());
                     activeSyncProfile.Peer = addpPeer;
                     ProfileInfo pi = activeSyncProfile.ProfileInfo;
                     // The profile is persisted before it is added to the list and announced.
@@ -803,6 +834,7 @@ namespace ActiveSync
                     ADDPPeerManager pepm = ADDPPeerManager.GetInstance();
                     pepm.DeletePairing(foundProfile.GetGUID());
                     _Profiles.Remove(foundProfile);
+                    ActiveSyncProfileUIManager.GetInstance().GetProfileUIs().Remove(foundProfile.ProfileUI);
 
                 }
                 else
