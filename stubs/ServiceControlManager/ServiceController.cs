@@ -4,8 +4,9 @@
 // service is an assembly that mono-service runs: the service NAME is installed when
 // HKLM\SYSTEM\CurrentControlSet\Services\NAME has the assembly's path as ImagePath, and it runs
 // while mono-service's lock file, /tmp/<assembly file name>.lock, names a live process. Start
-// runs "mono-service <ImagePath>", Stop sends that process SIGTERM, on which mono-service stops
-// the service and removes the lock file.
+// runs "mono-service <ImagePath>" (removing a lock file that names no live process, which would
+// stop it), Stop sends that process SIGTERM, on which mono-service stops the service and removes
+// the lock file.
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -35,14 +36,18 @@ namespace System.ServiceProcess
             }
         }
 
+        private string LockFile
+        {
+            get { return "/tmp/" + Path.GetFileName(ImagePath) + ".lock"; }
+        }
+
         /// <summary>The process that runs the service; 0 when it is stopped.</summary>
         private int ProcessId
         {
             get
             {
-                string lockFile = "/tmp/" + Path.GetFileName(ImagePath) + ".lock";
                 int id;
-                if (!File.Exists(lockFile) || !int.TryParse(File.ReadAllText(lockFile).Trim(), out id) || !Directory.Exists("/proc/" + id))
+                if (!File.Exists(LockFile) || !int.TryParse(File.ReadAllText(LockFile).Trim(), out id) || !Directory.Exists("/proc/" + id))
                 {
                     return 0;
                 }
@@ -61,6 +66,8 @@ namespace System.ServiceProcess
             {
                 throw new InvalidOperationException("Cannot start service " + _ServiceName + " on computer '.': it is running.");
             }
+            // A lock file left by a service that died would keep mono-service from starting it.
+            File.Delete(LockFile);
             Run("mono-service", "\"" + ImagePath + "\"");
         }
 
