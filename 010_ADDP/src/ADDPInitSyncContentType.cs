@@ -14,6 +14,19 @@ namespace ADDP
         FINISH_WITH_RESET = 252,  
         NO_REQUIRED_APPLICATION = 253,
         BUSY = 254,              
-        FINISH = 255            
+        FINISH = 255,
+        // the names the plug-ins use
+        MS_OUTLOOK_CONTACT = CONTACT_SYNC,
+        PIM_CONTACT = CONTACT_SYNC,
+        MS_OUTLOOK_APPOINTMENT = CALENDAR_SYNC,
+        MS_OUTLOOK_TASK = TASK_SYNC,
+        SYNC_DATA_FOLDERS = DATA_SYNC,
+        FINISH_FAILED = FINISH_WITH_RESET,
+        ASFILE_NOT_INSTALL = NO_REQUIRED_APPLICATION,
+        INIT_SYNC_BUSY = BUSY,
+        SYNC_BUSY = BUSY,
+        ASFILE_BUSY = BUSY,
+        INIT_FINISH = FINISH,
+        END_SERVICESYNC = FINISH
     };
 }

@@ -30,5 +30,7 @@ namespace ADDP
         /// Initial Syncronization aborted since unpaired
         /// </summary>
         UNPAIRED = 5,
+        UNPAIR = UNPAIRED,
+        NOT_PAIR_ERROR = UNPAIRED,
     };
 }

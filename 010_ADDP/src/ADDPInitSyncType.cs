@@ -17,5 +17,10 @@ namespace ADDP
         /// Request to initialisation synchronization
         /// </summary>
         INITSYNC = 2,
+        // the names the plug-ins use: the connect step, then the replies to InitSync requests
+        BEGIN = CONNECT,
+        HANDSHAKING = CONNECT,
+        MS_OUTLOOK_CONTACT = INITSYNC,
+        PROCESSING = INITSYNC,
     };
 }

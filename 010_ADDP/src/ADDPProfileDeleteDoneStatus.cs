@@ -20,6 +20,11 @@ namespace ADDP
         /// <summary>
         /// Profile deletion rejected
         /// </summary>
-        REJECTED = 3,                     
+        REJECTED = 3,
+        DELETE_DONE = SUCCESS,
+        /// <summary>
+        /// The device holds no such profile, so it rejects the deletion.
+        /// </summary>
+        NOT_FOUND_ERROR = REJECTED,
     };
 }

@@ -13,6 +13,7 @@ namespace ADDP
         Windows = 0,  
         Linux = 1,         
         WindowsMobile = 2, 
-        Android = 3
+        Android = 3,
+        WIN_MOBILE = WindowsMobile
     };
 }

@@ -26,6 +26,14 @@ namespace ADDPServerWrapperNS
         private unsafe ADDPServer* ADDPSrv;
 
         /// <summary>
+        /// Creates the native server object that every call forwards and Dispose deletes.
+        /// </summary>
+        public unsafe ADDPSrvWrapper()
+        {
+            ADDPSrv = UnsafeNativeMethods.NewADDPServer();
+        }
+
+        /// <summary>
         /// Releases the native server at most once: the field is cleared after deletion, so a
         /// second Dispose finds null and does nothing.
         /// </summary>

@@ -17,6 +17,10 @@ namespace Plugin
         UNDEFINED = 0xff,
         WINDOWSMOBILE = 8,
         Android = ANDROID,
-        Google = GOOGLE
+        Google = GOOGLE,
+        Phone = PHONE,
+        PeerType_Android = ANDROID,
+        PeerType_iPhone = PHONE,
+        Camera = 2
     }
 }
