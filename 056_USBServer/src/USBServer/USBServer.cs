@@ -120,6 +120,10 @@ namespace USBServer
             TRAN_CREATE_ITEM_BATCH = CreateItemDataBatch,
             TRAN_UPDATE_ITEM_BATCH = UpdateItemDataBatch,
             TRAN_DELETE_ITEM_BATCH = DeleteItemBatch,
+
+            // the phone's storage opened to the PC for a file transfer, and released again
+            SendInit = 47,
+            SendFinish = UsbFileFinish,
         };
 
         public class USBResponse
