@@ -7,8 +7,9 @@ using System.Windows.Forms;
 using System.Drawing;
 using Utilities;
 using Plugin;
+using Google;
 
-namespace Android
+namespace AndroidUI
 {
     public class AndroidProfileConfigurationPanel : ProfileConfigurationPanel
     {

@@ -6,15 +6,12 @@ using System.Threading;
 using ADDP;
 using FileSync;
 using FileSyncUtil;
-using GenericSyncProvider.Collections;
-using Microsoft.Synchronization.Files;
 using Plugin;
 using SyncCapability;
 using SyncEngine;
 using USBAndroid;
 using Utilities;
 using PIMSync;
-using Filter = SyncEngine.Filter;
 
 namespace Android
 {

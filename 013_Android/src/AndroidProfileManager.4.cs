@@ -16,6 +16,7 @@ using USBAndroid;
 using ManagedFTPProvider;
 using SyncEngine;
 using FileSyncUtil;
+using SyncProgressEventArgs = ManagedNTFSProvider.SyncProgressEventArgs;
 
 namespace Android
 {

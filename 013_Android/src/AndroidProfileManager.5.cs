@@ -21,7 +21,7 @@ namespace Android
         /// Converts an FTP provider progress event into a SyncEngine progress event, then reuses
         /// the common progress handler.
         /// </summary>
-        private void _syncController_ProgressChanged(object sender, ManagedFTPProvider.SyncProgressEventArgs args)
+        private void _syncController_ProgressChanged(object sender, ManagedNTFSProvider.SyncProgressEventArgs args)
         {
             string reportingProvider = null;
 
@@ -65,7 +65,7 @@ namespace Android
 
             // The SyncType is always "File", so the handler below files these events under FILE
             // content.
-            SyncEngine.SyncProgressEventArgs realArgs = new SyncEngine.SyncProgressEventArgs(reportingProvider, "File", syncEngineSyncProgreessStage, completedWork, totalWork);
+            global::SyncEngine.SyncProgressEventArgs realArgs = new global::SyncEngine.SyncProgressEventArgs(reportingProvider, "File", syncEngineSyncProgreessStage, completedWork, totalWork);
 
             _syncEngine_SyncProgress(this, realArgs);
         }
@@ -74,7 +74,7 @@ namespace Android
         /// Turns one engine progress event into an overall percentage, a report action and status
         /// text, then passes them to the host's progress callback.
         /// </summary>
-        private void _syncEngine_SyncProgress(object sender, SyncEngine.SyncProgressEventArgs e)
+        private void _syncEngine_SyncProgress(object sender, global::SyncEngine.SyncProgressEventArgs e)
         {
             AndroidProfile androidProfile = _syncProfile as AndroidProfile;
 

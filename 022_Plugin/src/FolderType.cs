@@ -14,6 +14,13 @@ namespace Plugin
         Music = 5,
         Pictures = 6,
         Task = 2,
-        Videos = 7
+        Videos = 7,
+        CONTACTS = Contacts,
+        CALENDAR = Calendar,
+        TASKS = Task,
+        CAMERA = Pictures,
+        CUSTOM_FOLDER = Custom,
+        GENERAL = Custom,
+        FILE = Custom
     }
 }

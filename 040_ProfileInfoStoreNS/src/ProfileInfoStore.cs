@@ -494,7 +494,8 @@ namespace ProfileInfoStoreNS
             Linux,
             Android,
             Google,
-            USBDrive
+            USBDrive,
+            KJAVA = Android
         };
         public TargetType OSType;
         public string ProfileName = String.Empty;
@@ -521,7 +522,9 @@ namespace ProfileInfoStoreNS
             Calendar = 2,
             Tasks = 4,
             Picasa = 8,
-            Youtube = 16
+            Youtube = 16,
+            NONE = None,
+            CONTACT = Contacts
         };
         public SyncItemType SyncItems;
         /// <summary>
@@ -542,7 +545,16 @@ namespace ProfileInfoStoreNS
             UseRemote = RemoteWins,
             Destination_Prevails = RemoteWins,
             Ask = UserChoose,
-            Skip = SkipChange
+            Skip = SkipChange,
+            ConflictActionForceLocal = LocalWins,
+            ConflictActionForceRemote = RemoteWins,
+            ConflictActionIgnore = SkipChange,
+            // a camera backup's clash: the phone's file replaces the PC's, is saved beside it
+            // renamed, is skipped, or the user is asked
+            DeleteDestination = RemoteWins,
+            RenameDestination = KeepBoth,
+            SkipSourceFile = SkipChange,
+            RenameSource = UserChoose
         };
         public ConflictAction DefaultAction = ConflictAction.UserChoose;
         public ConflictAction BackupDefaultAction = ConflictAction.UserChoose;
@@ -565,13 +577,15 @@ namespace ProfileInfoStoreNS
             EightHr,
             HalfDay,
             OneDay,
-            OneWeek
+            OneWeek,
+            NONE = None
         };
         public ScheduleSync Schedule;
         public enum BackupItemType
         {
             None = 0,
             Camera = 1,
+            NONE = None
         };
         public BackupItemType BackupItems;
         public bool SavePassword;
