@@ -8,6 +8,9 @@ using System.Drawing;
 using Utilities;
 using Plugin;
 using Google;
+using ProfileInfoStoreNS;
+using SyncItemType = ProfileInfoStoreNS.ProfileInfo.SyncItemType;
+using BackupItemType = ProfileInfoStoreNS.ProfileInfo.BackupItemType;
 
 namespace AndroidUI
 {
@@ -21,16 +24,20 @@ namespace AndroidUI
 
         static string[] DefaultChildFolder = { "My Pictures", "My Videos", "My Music", "My Documents"};
 
-        AndroidProfile _Profile = null;  // this profile
+        AndroidProfileUI _Profile = null;  // this profile
 
         // current nickname
         string _ProfileName;
 
         public bool IsDeleted = false;
 
+        // the camera backup as edited here: the PC folder and whether the phone's copies go
+        ProfileInfo.FolderPair _BackupFolderPair;
+        bool _ClearCameraFiles;
+
         public event EventHandler ConfigurationSaved;
 
-        public AndroidProfileConfigurationPanel(AndroidProfile profile, bool bInit)
+        public AndroidProfileConfigurationPanel(AndroidProfileUI profile, bool bInit)
         {            
             InitializeComponent();
 
@@ -224,11 +231,11 @@ namespace AndroidUI
         {
             get
             {
-                // Index 2 is the one file folder slot. A third item exists only once a folder has
-                // been added or loaded.
-                if (_FolderSelectionControl.Items.Count >= 3)
+                // Index 3 is the one file folder slot, after contacts, calendar and the camera. A
+                // fourth item exists only once a folder has been added or loaded.
+                if (_FolderSelectionControl.Items.Count >= 4)
                 {
-                    return _FolderSelectionControl.Items[2].Checked;
+                    return _FolderSelectionControl.Items[3].Checked;
                 }
                 else
                 {
@@ -239,9 +246,9 @@ namespace AndroidUI
 
             set
             {
-                if (_FolderSelectionControl.Items.Count >= 3)
+                if (_FolderSelectionControl.Items.Count >= 4)
                 {
-                    _FolderSelectionControl.Items[2].Checked = value;
+                    _FolderSelectionControl.Items[3].Checked = value;
                 }
                 else
                 {
@@ -355,22 +362,22 @@ namespace AndroidUI
         }
 
         /// <summary>
-        /// Returns null unless index 2 holds a FILE item.
+        /// Returns null unless index 3 holds a FILE item.
         /// </summary>
         public ProfileInfoStoreNS.ProfileInfo.FolderPair GetSynfFileInfo()
         {
-            if (_FolderSelectionControl.Items.Count < 3)
+            if (_FolderSelectionControl.Items.Count < 4)
             {
                 return null;
             }
 
-            if (!(_FolderSelectionControl.Items[2] is FolderSelectionListViewItem))
+            if (!(_FolderSelectionControl.Items[3] is FolderSelectionListViewItem))
             {
                 return null;
             }
 
             FolderSelectionListViewItem itemSelecitonPanel
-                = _FolderSelectionControl.Items[2] as FolderSelectionListViewItem;
+                = _FolderSelectionControl.Items[3] as FolderSelectionListViewItem;
 
             if (itemSelecitonPanel.FolderType != FolderType.FILE)
             {
@@ -479,6 +486,15 @@ namespace AndroidUI
 
             _FolderSelectionControl.Items.Add(itemSelectionPanel);
 
+            // the camera files, backed up into the PC folder of the profile's backup pair
+            _BackupFolderPair = _Profile.BackupFolderPairs.Count > 0 ? _Profile.BackupFolderPairs[0].Clone() : GetDefaultBackupFileInfo(_Profile.GetName());
+            _ClearCameraFiles = _Profile.ClearCameraFiles;
+            itemSelectionPanel = new FolderSelectionListViewItem(true, FolderType.CAMERA,
+                StringTable.Android_AndroidConfigurationPanel_PictureVideo);
+            itemSelectionPanel.ToolTipText = _BackupFolderPair.DestinationPath;
+            itemSelectionPanel.Checked = (_Profile.BackupItems & BackupItemType.Camera) != 0;
+            _FolderSelectionControl.Items.Add(itemSelectionPanel);
+
             // Each stored pair becomes a FILE item holding its prefixed path in Tag and the plain
             // path in ToolTipText, the same form that GetSynfFileInfo reads back.
             foreach (ProfileInfoStoreNS.ProfileInfo.FolderPair folderPair in _Profile.SyncFolderPairs)
@@ -535,9 +551,9 @@ namespace AndroidUI
         void addFolderToolStripMenuItem_Click(object sender, EventArgs e)
         {
             btnAddSyncFolder_Click(sender, e);
-            // More than two items means the file folder slot is filled. Only one folder is
+            // More than three items means the file folder slot is filled. Only one folder is
             // allowed, so adding is disabled.
-            if (this._FolderSelectionControl.Items.Count > 2)
+            if (this._FolderSelectionControl.Items.Count > 3)
             {
                 addFolderToolStripMenuItem.Enabled = false;
             }
@@ -568,6 +584,11 @@ namespace AndroidUI
             if (_FolderSelectionControl.SelectedItems.Count > 0)
             {
                 FolderSelectionListViewItem itemSelectionPanel = (FolderSelectionListViewItem)(_FolderSelectionControl.SelectedItems[0]);
+                if (itemSelectionPanel.FolderType == FolderType.CAMERA)
+                {
+                    EditBackupFolder(itemSelectionPanel);
+                    return;
+                }
 
                 // The dialog is seeded with the bare path, without the FILE prefix.
                 String localpath = (string)itemSelectionPanel.Tag;
@@ -606,8 +627,8 @@ namespace AndroidUI
                 _FolderSelectionControl.Items.Remove(_FolderSelectionControl.SelectedItems[0]);
             }
 
-            // Adding is re-enabled once only contacts and calendar remain.
-            if (this._FolderSelectionControl.Items.Count > 2)
+            // Adding is re-enabled once only contacts, calendar and the camera remain.
+            if (this._FolderSelectionControl.Items.Count > 3)
             {
                 this.addFolderToolStripMenuItem.Enabled = false;
                 _AddButton.Enabled = false;
@@ -641,7 +662,7 @@ namespace AndroidUI
             if (this._FolderSelectionControl.SelectedItems.Count == 0)
             {
 
-                if (this._FolderSelectionControl.Items.Count > 2)
+                if (this._FolderSelectionControl.Items.Count > 3)
                 {
                     this.addFolderToolStripMenuItem.Enabled = false;
                 }
@@ -683,8 +704,9 @@ namespace AndroidUI
                 // Adding is never offered while an item is selected.
                 this.addFolderToolStripMenuItem.Enabled = false;
 
-                // Default folders cannot be edited or removed.
-                this.editFolderToolStripMenuItem.Enabled = !newSelectedItem.IsDefaultFolder;
+                // Default folders cannot be edited or removed; the camera's backup folder can be
+                // edited.
+                this.editFolderToolStripMenuItem.Enabled = !newSelectedItem.IsDefaultFolder || newSelectedItem.FolderType == FolderType.CAMERA;
                 this.deleteFolderToolStripMenuItem.Enabled = !newSelectedItem.IsDefaultFolder;
 
                 // PIM items have no folder commands, so they get no context menu.
@@ -756,6 +778,66 @@ namespace AndroidUI
             {
                 this._FolderSelectionControl.LargeImageList = imlFolderDisabled;
             }
+        }
+
+        /// <summary>
+        /// The camera backup's pair for a new phone: the folder of the phone's name under My
+        /// Pictures, where the camera files go in dated folders.
+        /// </summary>
+        public static ProfileInfo.FolderPair GetDefaultBackupFileInfo(string strDevice)
+        {
+            ProfileInfo.FolderPair folderPair = new ProfileInfo.FolderPair();
+            folderPair.Activated = true;
+            folderPair.FolderType = FolderType.CAMERA;
+            folderPair.Name = strDevice;
+            folderPair.DestinationPath = SpecialFolder.GetSpecialFolderPath(SpecialFolder.CSIDL.CSIDL_MYPICTURES) + @"\" + strDevice;
+            return folderPair;
+        }
+
+        /// <summary>The camera item's edit: the backup folder on the PC and the clearing of the phone.</summary>
+        void EditBackupFolder(FolderSelectionListViewItem item)
+        {
+            EditBackupFolderDialog dlg = new EditBackupFolderDialog(_Profile);
+            dlg.LocalFolder = _BackupFolderPair.DestinationPath;
+            dlg.ClearCameraFiles = _ClearCameraFiles;
+            if (dlg.ShowDialog() == DialogResult.OK)
+            {
+                _BackupFolderPair.DestinationPath = dlg.LocalFolder;
+                _BackupFolderPair.Name = dlg.LocalName;
+                _ClearCameraFiles = dlg.ClearCameraFiles;
+                item.ToolTipText = dlg.LocalFolder;
+                item.Checked = true;
+            }
+        }
+
+        /// <summary>
+        /// Writes the panel's choices into the profile's settings: the PIM items, the folder pair
+        /// (its phone side kept) and the camera backup.
+        /// </summary>
+        public void ApplyTo(AndroidProfileUI profileUI)
+        {
+            profileUI.SyncItems = (profileUI.SyncItems & ~(SyncItemType.Contacts | SyncItemType.Calendar))
+                | (SyncContacts ? SyncItemType.Contacts : 0) | (SyncCalendar ? SyncItemType.Calendar : 0);
+            ProfileInfo.FolderPair file = GetSynfFileInfo();
+            if (file != null)
+            {
+                if (profileUI.SyncFolderPairs.Count > 0)
+                {
+                    file.DestinationPath = profileUI.SyncFolderPairs[0].DestinationPath;
+                    profileUI.SyncFolderPairs[0] = file;
+                }
+                else
+                {
+                    file.DestinationPath = AndroidProfileUI.DEFAULT_REMOTE_FOLDER_PATH_EVRELIN;
+                    profileUI.SyncFolderPairs.Add(file);
+                }
+            }
+            bool camera = _FolderSelectionControl.Items.Count >= 3 && _FolderSelectionControl.Items[2].Checked;
+            profileUI.BackupItems = camera ? profileUI.BackupItems | BackupItemType.Camera : profileUI.BackupItems & ~BackupItemType.Camera;
+            _BackupFolderPair.SourcePath = profileUI.BackupFolderPairs.Count > 0 ? profileUI.BackupFolderPairs[0].SourcePath : _BackupFolderPair.SourcePath;
+            profileUI.BackupFolderPairs.Clear();
+            profileUI.BackupFolderPairs.Add(_BackupFolderPair.Clone());
+            profileUI.ClearCameraFiles = _ClearCameraFiles;
         }
 
         #region Component Designer generated code

@@ -264,9 +264,9 @@ namespace Android
 
                 // Listeners are told only after the new profile is already in _Profiles, so a
                 // handler that looks the device up by GUID will find it.
-                if (a != null)
+                if (ProfileAdded != null)
                 {
-                    a(this, new ProfileUIEventArgs(profileUI));
+                    ProfileAdded(this, new ProfileUIEventArgs(profileUI));
                 }
             }
             else
@@ -312,10 +312,10 @@ namespace Android
                     }
                     p.SetConnectionStatus(true);
                     p.AddpPeer = peer;
-                    if ((notify == true) && (c != null))
+                    if ((notify == true) && (NotifyProfileChanged != null))
                     {
                         ProfileUIEventArgs newArgs = new ProfileUIEventArgs(p.ProfileUI);
-                        c(this, newArgs);
+                        NotifyProfileChanged(this, newArgs);
                     }
                 }
             }
@@ -353,10 +353,10 @@ namespace Android
 
                     // Listeners are notified only on a change from connected to disconnected,
                     // never when the profile was already offline or when USB keeps it online.
-                    if ((notify == true) && (c != null))
+                    if ((notify == true) && (NotifyProfileChanged != null))
                     {
                         ProfileUIEventArgs newArgs = new ProfileUIEventArgs(p.ProfileUI);
-                        c(this, newArgs);
+                        NotifyProfileChanged(this, newArgs);
                     }
                 }
             }
@@ -380,10 +380,10 @@ namespace Android
                     p.SetConnectionStatus(true);
                     p.UsbPeer = peer;
                     p.UsbPeer.Profile = p;
-                    if ((notify == true) && (c != null))
+                    if ((notify == true) && (NotifyProfileChanged != null))
                     {
                         ProfileUIEventArgs newArgs = new ProfileUIEventArgs(p.ProfileUI);
-                        c(this, newArgs);
+                        NotifyProfileChanged(this, newArgs);
                     }
                 }
             }
@@ -426,10 +426,10 @@ namespace Android
                         p.UsbPeer = null;
                     }
 
-                    if ((notify == true) && (c != null))
+                    if ((notify == true) && (NotifyProfileChanged != null))
                     {
                         ProfileUIEventArgs newArgs = new ProfileUIEventArgs(p.ProfileUI);
-                        c(this, newArgs);
+                        NotifyProfileChanged(this, newArgs);
                     }
                 }
             }

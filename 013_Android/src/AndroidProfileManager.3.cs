@@ -12,6 +12,7 @@ using SyncEngine;
 using USBAndroid;
 using Utilities;
 using PIMSync;
+using SkipItemInfo = SyncEngine.SkipItemInfo;
 
 namespace Android
 {

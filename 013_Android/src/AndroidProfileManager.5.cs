@@ -42,21 +42,21 @@ namespace Android
             }
 
             // Stages that have no direct match are reported as EnumeratingChanges.
-            SyncEngine.SyncProgressStage syncEngineSyncProgreessStage = SyncEngine.SyncProgressStage.EnumeratingChanges;
+            global::SyncEngine.SyncProgressStage syncEngineSyncProgreessStage = global::SyncEngine.SyncProgressStage.EnumeratingChanges;
 
             switch (args.Stage)
             {
                 case SessionProgressStage.Completed:
-                    syncEngineSyncProgreessStage = SyncEngine.SyncProgressStage.Completed;
+                    syncEngineSyncProgreessStage = global::SyncEngine.SyncProgressStage.Completed;
                     break;
                 case SessionProgressStage.Detecting:
-                    syncEngineSyncProgreessStage = SyncEngine.SyncProgressStage.EnumeratingChanges;
+                    syncEngineSyncProgreessStage = global::SyncEngine.SyncProgressStage.EnumeratingChanges;
                     break;
                 case SessionProgressStage.Reconciling:
-                    syncEngineSyncProgreessStage = SyncEngine.SyncProgressStage.ReconcilingChanges;
+                    syncEngineSyncProgreessStage = global::SyncEngine.SyncProgressStage.ReconcilingChanges;
                     break;
                 default:
-                    syncEngineSyncProgreessStage = SyncEngine.SyncProgressStage.EnumeratingChanges;
+                    syncEngineSyncProgreessStage = global::SyncEngine.SyncProgressStage.EnumeratingChanges;
                     break;
             }
 
@@ -177,13 +177,13 @@ namespace Android
 
             switch (e.Stage)
             {
-                case SyncEngine.SyncProgressStage.EnumeratingChanges:
+                case global::SyncEngine.SyncProgressStage.EnumeratingChanges:
                     action = SyncProgressReportAction.DETECT;
                     break;
-                case SyncEngine.SyncProgressStage.ReconcilingChanges:
+                case global::SyncEngine.SyncProgressStage.ReconcilingChanges:
                     action = SyncProgressReportAction.RECONCILE;
                     break;
-                case SyncEngine.SyncProgressStage.Completed:
+                case global::SyncEngine.SyncProgressStage.Completed:
                     action = SyncProgressReportAction.COMPLETE;
                     break;
             }

@@ -16,6 +16,8 @@ using ManagedFTPProvider;
 using FileSyncUtil;
 using AndroidUI;
 using ProfileInfoStoreNS;
+using ConflictResolutionSave = FileSyncUtil.ConflictResolutionSave;
+using SyncChangeKind = FileSyncUtil.SyncChangeKind;
 
 namespace Android
 {

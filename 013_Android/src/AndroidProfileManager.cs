@@ -498,15 +498,15 @@ namespace Android
                             // still PREP.
                             while (androidProfile.UsbPeer.FotaUpgradeState.ToString() == USBAndroid.FOTA_UPGRADE_STATE.PREP.ToString("G"))
                             {
-                                Log.WriteLog(FotaUpgradeModule.FotaUpgrader.LOGTAG, Utilities.Level.Verbose, MethodBase.GetCurrentMethod().Name + ", blocked since FotaUpgradeState is PREP");
+                                Log.WriteLog(FOTA.FotaUpgrader.LOGTAG, Utilities.Level.Verbose, MethodBase.GetCurrentMethod().Name + ", blocked since FotaUpgradeState is PREP");
                                 Monitor.Wait(androidProfile.UsbPeer.FotaUpgradeState);
                             }
 
-                            Log.WriteLog(FotaUpgradeModule.FotaUpgrader.LOGTAG, Utilities.Level.Verbose, MethodBase.GetCurrentMethod().Name + ", unblocked since FotaUpgradeState is " + androidProfile.UsbPeer.FotaUpgradeState.ToString());
+                            Log.WriteLog(FOTA.FotaUpgrader.LOGTAG, Utilities.Level.Verbose, MethodBase.GetCurrentMethod().Name + ", unblocked since FotaUpgradeState is " + androidProfile.UsbPeer.FotaUpgradeState.ToString());
                         }
                         catch (Exception ex)
                         {
-                            Log.WriteLog(FotaUpgradeModule.FotaUpgrader.LOGTAG, Utilities.Level.Verbose, MethodBase.GetCurrentMethod().Name + ", unblocked since exception is thrown: " + ex.Message);
+                            Log.WriteLog(FOTA.FotaUpgrader.LOGTAG, Utilities.Level.Verbose, MethodBase.GetCurrentMethod().Name + ", unblocked since exception is thrown: " + ex.Message);
                         }
                     }
                 }

@@ -225,7 +225,8 @@ namespace AndroidUI
 
         public override bool GetSyncing()
         {
-            return _Profile != null && _Profile.GetSyncing();
+            Android.AndroidProfile profile = _Profile as Android.AndroidProfile;
+            return profile != null && profile.GetSyncing();
         }
 
         public override ProfileType GetProfileType()

@@ -17,6 +17,8 @@ namespace FOTA
     /// </summary>
     public class FotaUpgrader
     {
+        /// <summary>The tag of the upgrade's log lines.</summary>
+        public const string LOGTAG = "FotaUpgrader";
         private string _IMEI;
         private string _modelName;
         private string _SKU;

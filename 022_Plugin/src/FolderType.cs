@@ -21,6 +21,9 @@ namespace Plugin
         CAMERA = Pictures,
         CUSTOM_FOLDER = Custom,
         GENERAL = Custom,
-        FILE = Custom
+        FILE = Custom,
+        Documents = Document,
+        Picasa = Pictures,
+        Youtube = Videos
     }
 }

@@ -202,5 +202,9 @@ namespace Plugin
                 }
             }
         }
+
+        /// <summary>The PIMApplication values of no application and of Outlook.</summary>
+        public const string _NoApplication = "None";
+        public const string _Outlook = "Outlook";
     }
 }

@@ -16,6 +16,8 @@ namespace Plugin
         Waiting = WAITING,
         Completed = COMPLETE,
         Cancelled = CANCELED,
-        Failed = FAILED
+        Failed = FAILED,
+        SYNCING = SYNCHRONIZING,
+        BACKUPING = SYNCHRONIZING
     }
 }

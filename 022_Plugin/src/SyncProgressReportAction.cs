@@ -19,6 +19,20 @@ namespace Plugin
         CopyingFile = UPDATE,
         USBDrive_USBDriveProfileManager_SyncPreparing = CONNECT,
         USBDrive_USBDriveProfileManager_SyncSuccess = DONE,
-        USBDrive_USBDriveProfileManager_SyncFinished = DONE
+        USBDrive_USBDriveProfileManager_SyncFinished = DONE,
+        // the Android plug-in's names: a sync's ends (success, a failure or a cancel) and its steps
+        SPR_CONNECT = CONNECT,
+        SPR_FAIL_TO_START_AND_SHOW_ERROR = DONE,
+        SPR_FINISHED = CANCELLED,
+        ProfileSyncStopped = DONE,
+        SYNC_ANDROID_SYNC_INFO = DONE,
+        SYNC_ANDROID_SYNC_FILE_FAILED = DONE,
+        SYNC_ANDROID_SYNC_FILE = ANALYZE,
+        DETECT = ANALYZE,
+        RECONCILE = UPDATE,
+        COMPLETE = UPDATE,
+        Add = ADD,
+        Download = UPDATE,
+        Delete = REMOVE
     }
 }

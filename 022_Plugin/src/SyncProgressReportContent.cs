@@ -14,6 +14,13 @@ namespace Plugin
         TASK = 3,
         VIDEO = 6,
         CONTENT_DATA = DATA,
-        CONTENT_NONE = NONE
+        CONTENT_NONE = NONE,
+        None = NONE,
+        WaitingForSync = NONE,
+        Cancel = NONE,
+        STR_CONTENT_EMPTY = NONE,
+        STR_CONTENT_INFO = NONE,
+        Percent = DATA,
+        FILE = DATA
     }
 }

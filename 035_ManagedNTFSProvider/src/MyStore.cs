@@ -515,7 +515,7 @@ namespace ManagedNTFSProvider
             {
                 failure = item.IsDir ? CreateFolder(path, item) : CopyFile(data.DataPath, path, item);
             }
-            else if (deleted && (File.Exists(path) || Directory.Exists(path)) && !DeleteToRecycleBin(path))
+            else if (deleted && (File.Exists(path) || Directory.Exists(path)) && !DeleteFilesToRecycleBin(path))
             {
                 failure = item.IsDir ? (int)(isLocal ? FileSyncError.FailDeleteLocalDir : FileSyncError.FailDeleteRemoteDir)
                     : (int)(isLocal ? FileSyncError.FailDeleteLocalFile : FileSyncError.FailDeleteRemoteFile);
@@ -577,7 +577,7 @@ namespace ManagedNTFSProvider
         /// <summary>
         /// Deletes through the shell with undo, so that the file or folder goes to the recycle bin.
         /// </summary>
-        private static bool DeleteToRecycleBin(string path)
+        public static bool DeleteFilesToRecycleBin(string path)
         {
             SHFILEOPSTRUCT operation = new SHFILEOPSTRUCT();
             operation.wFunc = FO_DELETE;

@@ -12,7 +12,7 @@ namespace Microsoft.Synchronization
     public enum SyncDirectionOrder { Upload, Download, UploadAndDownload, DownloadAndUpload }
     public enum SyncOrchestratorState { Ready, Uploading, Downloading, UploadingAndDownloading, DownloadingAndUploading, Canceling, Canceled }
     public enum SyncProviderPosition { Unknown, Local, Remote }
-    public enum SessionProgressStage { ChangeDetection, ChangeEnumeration, ChangeApplication, PreProcessingChanges = ChangeDetection, ProcessingChanges = ChangeEnumeration, PostProcessingChanges = ChangeApplication }
+    public enum SessionProgressStage { ChangeDetection, ChangeEnumeration, ChangeApplication, PreProcessingChanges = ChangeDetection, ProcessingChanges = ChangeEnumeration, PostProcessingChanges = ChangeApplication, Detecting = ChangeDetection, Reconciling = ChangeApplication, Completed }
 
     /// <summary>A 16-byte-prefix-free global id: a number followed by a Guid (24 bytes).</summary>
     [Serializable]
