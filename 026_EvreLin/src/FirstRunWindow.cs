@@ -137,11 +137,11 @@ namespace EvreLin
 		private void FirstRunWindow_Load(object sender, EventArgs e)
 		{
 			// The splash is closed only after it has fully faded in. DoEvents keeps messages
-			// pumped on this thread while polling every 100 ms, and the loop ends only when
-			// Opacity reaches 1.0.
+			// pumped on this thread while polling every 100 ms, and the loop ends when Opacity
+			// reaches 1.0, or when a message handled meanwhile (a plug-in's dialog) closed it.
 			if (SplashScreen.SplashForm != null)
 			{
-				while (SplashScreen.SplashForm.Opacity < 1.0)
+				while (SplashScreen.SplashForm != null && SplashScreen.SplashForm.Opacity < 1.0)
 				{
 					Application.DoEvents();
 					Thread.Sleep(100);

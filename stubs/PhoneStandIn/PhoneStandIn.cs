@@ -48,6 +48,11 @@ namespace PhoneStandIn
                     }
                     return 0;
                 }
+                if (command == "android")
+                {
+                    AndroidPhone.Run(args);
+                    return 0;
+                }
                 SyncType only = SyncType.None;
                 foreach (string word in args.Skip(2))
                 {
@@ -69,6 +74,7 @@ namespace PhoneStandIn
                 Console.WriteLine("usage: PhoneStandIn sync <partner> [Contacts|Calendar] [DeviceWins|LocalWins|Skip]");
                 Console.WriteLine("       PhoneStandIn serve <partner> [DeviceWins|LocalWins|Skip]");
                 Console.WriteLine("       PhoneStandIn list");
+                Console.WriteLine("       PhoneStandIn android <name> [wifi] [usb[:COMn]] [adb]");
             }
             catch (Exception ex)
             {
@@ -301,7 +307,7 @@ namespace PhoneStandIn
         }
 
         /// <summary>The answer to one command, by USBServer.OPCode's numbers.</summary>
-        private static string Answer(int opCode, string request, HashSet<SyncType> touched)
+        internal static string Answer(int opCode, string request, HashSet<SyncType> touched)
         {
             MemoryStream body = new MemoryStream(Encoding.UTF8.GetBytes(request));
             string[] words = (TcpServer.ReadLine(body) ?? string.Empty).Split(' ');
@@ -397,7 +403,7 @@ namespace PhoneStandIn
     /// <summary>The phone's items, one file each, and each partner's last synced state.</summary>
     public static class Store
     {
-        private static string Root
+        internal static string Root
         {
             get
             {

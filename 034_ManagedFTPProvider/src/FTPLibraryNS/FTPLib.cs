@@ -148,6 +148,9 @@ namespace FTPLibraryNS
 		private Socket cSocket;
 
 		private int DataSocketPort;
+		// the local port that adb forwards to DataSocketPort (Mono gives no RemoteEndPoint once the
+		// data socket is shut down)
+		private int DataForwardPort;
 
 
 
@@ -3572,6 +3575,7 @@ namespace FTPLibraryNS
 				//setup adb forward
 
 				port = Convert.ToInt32(ADBParser.FindLocalPort());
+				DataForwardPort = port;
 
 				ADBParser.SetADBForward(ADBParser.ADBForwardAction.FORWARD, adbDeviceSerialNumber, port.ToString(), DataSocketPort.ToString());
 
@@ -3625,9 +3629,8 @@ namespace FTPLibraryNS
 
 			{
 
-				// RemoteEndPoint has to be read before Close, as in cleanup. cSocket must be
-				// non-null here.
-				ADBParser.SetADBForward(ADBParser.ADBForwardAction.REMOVE, adbDeviceSerialNumber, ((IPEndPoint)(cSocket.RemoteEndPoint)).Port.ToString(), DataSocketPort.ToString());
+				// cSocket must be non-null here.
+				ADBParser.SetADBForward(ADBParser.ADBForwardAction.REMOVE, adbDeviceSerialNumber, DataForwardPort.ToString(), DataSocketPort.ToString());
 
 			}
 
