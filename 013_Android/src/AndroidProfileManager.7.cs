@@ -40,9 +40,9 @@ namespace Android
         /// <summary>
         /// Syncs the requested PIM items, contacts, then calendar, then tasks, with the PC's PIM
         /// application through the engine's "Android:&lt;GUID&gt;" pairs, whose providers send the
-        /// PIM commands to the phone over its link. A clash that the pair's rule leaves open goes to
-        /// the phone, and its answers are applied in a second pass. A failure reports its code and
-        /// ends the sync: the counters go to 0, as thSync expects, and the stage is left.
+        /// PIM commands to the phone over its link; a clash follows the pair's rule. A failure
+        /// reports its code and ends the sync: the counters go to 0, as thSync expects, and the
+        /// stage is left.
         /// </summary>
         private void thSyncPIM()
         {
@@ -83,6 +83,7 @@ namespace Android
             finally
             {
                 _syncEngine.SyncProgress -= _syncEngine_SyncProgress;
+                _syncEngine.ConflictDetected -= _syncEngine_ConflictDetected;
             }
 
             if (strErrorCode != null)
@@ -115,14 +116,9 @@ namespace Android
             }
             _syncEngine.SyncProgress -= _syncEngine_SyncProgress;
             _syncEngine.SyncProgress += _syncEngine_SyncProgress;
-            List<SyncEngine.ConflictDetectedEventArgs> conflicts = new List<SyncEngine.ConflictDetectedEventArgs>();
-            List<SyncEngine.ConflictResolutionSave> answers = new List<SyncEngine.ConflictResolutionSave>();
-            bool done = _syncEngine.SyncPair(pairId, false, ref conflicts, ref answers);
-            if (done && answers.Count > 0)
-            {
-                done = _syncEngine.SyncPair(pairId, false, answers);
-            }
-            if (!done)
+            _syncEngine.ConflictDetected -= _syncEngine_ConflictDetected;
+            _syncEngine.ConflictDetected += _syncEngine_ConflictDetected;
+            if (!_syncEngine.SyncPair(pairId, false))
             {
                 throw new IOException("0x1001 the pair's sync failed");
             }
@@ -180,12 +176,12 @@ namespace Android
         /// <summary>The profile's conflict rule as the file conflict dialog's choice.</summary>
         private static SyncConflictResolutionAction ConvertToFileResolution(ProfileInfo.ConflictAction action)
         {
-            // The dialog's choice starts as the rule; a rule of asking (or any other) starts as merge.
-            return action == ProfileInfo.ConflictAction.LocalWins ? SyncConflictResolutionAction.LocalWins
-                : action == ProfileInfo.ConflictAction.RemoteWins ? SyncConflictResolutionAction.RemoteWins
-                : action == ProfileInfo.ConflictAction.KeepBoth ? SyncConflictResolutionAction.ResolveAsKeepBoth
-                : action == ProfileInfo.ConflictAction.SkipChange ? SyncConflictResolutionAction.SkipChange
-                : SyncConflictResolutionAction.Merge;
+            // A rule settles every clash without asking; asking (or skipping) leaves the dialog to
+            // ask, which it does for SkipAll.
+            return action == ProfileInfo.ConflictAction.LocalWins ? SyncConflictResolutionAction.ReplaceByLocalBidirectional
+                : action == ProfileInfo.ConflictAction.RemoteWins ? SyncConflictResolutionAction.ReplaceByRemoteUnidirectional
+                : action == ProfileInfo.ConflictAction.KeepBoth ? SyncConflictResolutionAction.KeepBothFilesBidirectional
+                : SyncConflictResolutionAction.SkipAll;
         }
 
         /// <summary>The file sync's skipped and failed items join the sync's list, which thSync reports.</summary>

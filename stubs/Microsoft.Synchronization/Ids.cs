@@ -5,7 +5,8 @@ using System.Linq;
 
 namespace Microsoft.Synchronization
 {
-    public enum ChangeKind { Deleted, Update, UnknownItem }
+    // Deleted is a bit of its own: the FTP store tests it with "&".
+    public enum ChangeKind { Update, Deleted, UnknownItem }
     public enum SaveChangeAction { Create, UpdateVersionOnly, UpdateVersionAndData, UpdateVersionAndMergeData, DeleteAndStoreTombstone, DeleteAndRemoveTombstone }
     public enum ConflictResolutionPolicy { ApplicationDefined, DestinationWins, SourceWins }
     public enum ConflictResolutionAction { SkipChange, DestinationWins, SourceWins, Merge, SaveConflict }

@@ -15,16 +15,13 @@ using Xunit;
 /// are folders named in EVRELIN_USB_DRIVES. Dialogs that the plug-in opens are answered by
 /// handlers given by type name; message boxes are closed.
 /// </summary>
-public sealed class USBDriveFixture : IDisposable
+public sealed class USBDriveFixture : PluginHost
 {
     public readonly string Root = Path.Combine(Path.GetTempPath(), "usbdrive-" + Guid.NewGuid().ToString("N"));
     public USBDrivePeerManager Peers;
     public USBDriveProfileManager Profiles;
     public readonly List<ProfileUIEventArgs> Removed = new List<ProfileUIEventArgs>();
-    private Form _UI;
     private readonly List<string> _Drives = new List<string>();
-    private readonly Dictionary<string, Action<Form>> _Answers = new Dictionary<string, Action<Form>>();
-    private volatile bool _Disposed;
 
     public USBDriveFixture()
     {
@@ -33,61 +30,12 @@ public sealed class USBDriveFixture : IDisposable
         // Files that a sync deletes go to the trash in here.
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
         string plugin = typeof(USBDrivePeerManager).Assembly.Location;
-        ManualResetEvent ready = new ManualResetEvent(false);
-        Thread ui = new Thread(delegate ()
+        StartUI(delegate ()
         {
-            _UI = new Form();
-            IntPtr handle = _UI.Handle;
             Peers = (USBDrivePeerManager)PeerManagerLoader.GetPeerManagerInstance(plugin);
             Profiles = (USBDriveProfileManager)ProfileManagerLoader.GetProfileManagerInstance(plugin);
             Profiles.ProfileRemoved += delegate (object sender, EventArgs e) { lock (Removed) Removed.Add((ProfileUIEventArgs)e); };
-            ready.Set();
-            Application.Run();
         });
-        ui.SetApartmentState(ApartmentState.STA);
-        ui.IsBackground = true;
-        ui.Start();
-        ready.WaitOne();
-        Answer("MessageBoxForm", form => form.Close());
-        Thread watcher = new Thread(WatchForms);
-        watcher.IsBackground = true;
-        watcher.Start();
-    }
-
-    public T OnUI<T>(Func<T> call)
-    {
-        return (T)_UI.Invoke(call);
-    }
-
-    /// <summary>What to do with a dialog of this type name once it is shown, on its thread.</summary>
-    public void Answer(string formType, Action<Form> answer)
-    {
-        lock (_Answers) _Answers[formType] = answer;
-    }
-
-    private void WatchForms()
-    {
-        HashSet<Form> answered = new HashSet<Form>();
-        while (!_Disposed)
-        {
-            Thread.Sleep(100);
-            try
-            {
-                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-                {
-                    Action<Form> answer;
-                    lock (_Answers) _Answers.TryGetValue(form.GetType().Name, out answer);
-                    if (answer != null && form.Visible && answered.Add(form))
-                    {
-                        form.BeginInvoke(new MethodInvoker(() => answer(form)));
-                    }
-                }
-            }
-            catch (InvalidOperationException)
-            {
-                // The list changed while it was read: look again.
-            }
-        }
     }
 
     /// <summary>
@@ -192,10 +140,9 @@ public sealed class USBDriveFixture : IDisposable
         owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(owner, new object[] { owner, EventArgs.Empty });
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        _Disposed = true;
-        _UI.BeginInvoke(new MethodInvoker(Application.ExitThread));
+        base.Dispose();
         Environment.SetEnvironmentVariable("EVRELIN_USB_DRIVES", null);
         try
         {

@@ -966,13 +966,14 @@ namespace ManagedFTPProvider
                     {
                         // The Uri is the path relative to the sync folder: the folder path plus
                         // one separator is cut off. This assumes folderPath has no trailing
-                        // separator.
-                        if (!metadataStore.TryGetItem(dirInfo.FullName.Substring(this.folderPath.Length + 1), out existingItem))
+                        // separator. Its folders are joined with "\", as the phone's side names
+                        // them, whatever this system's separator.
+                        if (!metadataStore.TryGetItem(dirInfo.FullName.Substring(this.folderPath.Length + 1).Replace('/', '\\'), out existingItem))
                         {
                             ItemMetadata itemMetadata = new ItemMetadata();
 
                             itemMetadata.IsDir = true;
-                            itemMetadata.Uri = dirInfo.FullName.Substring(this.folderPath.Length + 1);
+                            itemMetadata.Uri = dirInfo.FullName.Substring(this.folderPath.Length + 1).Replace('/', '\\');
                             itemMetadata.IsTombstone = false;
                             itemMetadata.ItemId = new SyncId(new SyncGlobalId(0, Guid.NewGuid()));
                             itemMetadata.CreationVersion = new SyncVersion(0, newTickCount);
@@ -1026,11 +1027,11 @@ namespace ManagedFTPProvider
                         Path.GetExtension(fileInfo.Name).ToUpperInvariant() != ".SYNC" &&
                         fileInfo.Name.ToUpperInvariant() != "THUMBS.DB")
                     {
-                        if (!metadataStore.TryGetItem(fileInfo.FullName.Substring(this.folderPath.Length + 1), out existingItem))
+                        if (!metadataStore.TryGetItem(fileInfo.FullName.Substring(this.folderPath.Length + 1).Replace('/', '\\'), out existingItem))
                         {
                             ItemMetadata itemMetadata = new ItemMetadata();
 
-                            itemMetadata.Uri = fileInfo.FullName.Substring(this.folderPath.Length + 1);
+                            itemMetadata.Uri = fileInfo.FullName.Substring(this.folderPath.Length + 1).Replace('/', '\\');
                             itemMetadata.IsTombstone = false;
                             itemMetadata.ItemId = new SyncId(new SyncGlobalId(0, Guid.NewGuid()));
                             itemMetadata.CreationVersion = new SyncVersion(0, newTickCount);

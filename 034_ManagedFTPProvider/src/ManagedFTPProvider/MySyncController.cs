@@ -49,9 +49,9 @@ namespace ManagedFTPProvider {
             syncAgent.LocalProvider = sourceProvider;
             syncAgent.RemoteProvider = destinationProvider;
 
-            // With Download, changes flow from RemoteProvider (the destinationProvider argument)
-            // into LocalProvider (the sourceProvider argument).
-            syncAgent.Direction = SyncDirectionOrder.Download;
+            // Both ways: first the changes of RemoteProvider (the destinationProvider argument, the
+            // phone) into LocalProvider (the sourceProvider argument, the PC folder), then back.
+            syncAgent.Direction = SyncDirectionOrder.DownloadAndUpload;
 
 
             (destinationProvider as MyFTPDstStore).SetSyncController(this);
@@ -170,7 +170,7 @@ namespace ManagedFTPProvider {
                     Console.WriteLine("<DestinationCallbacks_ItemConflicting> Unexpected state: "
                         + syncAgent.State.ToString());
                     // In any other state the configured Direction decides the mapping. Synchronize
-                    // always sets Download, so sessions started there take this branch.
+                    // always sets DownloadAndUpload, so sessions started there take this branch.
                     if (syncAgent.Direction == SyncDirectionOrder.DownloadAndUpload ||
                         syncAgent.Direction == SyncDirectionOrder.Download)
                     {

@@ -45,7 +45,12 @@ namespace USBServer
             public TcpClient Adb;
             public bool Closed;
             public readonly Queue<USBServer.USBResponse> Replies = new Queue<USBServer.USBResponse>();
+            /// <summary>The thread whose request waits for its reply: the port's next reply is its own.</summary>
+            public Thread Asking;
         }
+
+        /// <summary>What the PC sends that the phone does not answer.</summary>
+        private static readonly USBServer.OPCode[] Unanswered = { USBServer.OPCode.PairSucc, USBServer.OPCode.ProfCnctSucc, USBServer.OPCode.ProfDelFinish, USBServer.OPCode.OPFailed };
 
         public static USBServerManager GetInstance()
         {
@@ -134,6 +139,20 @@ namespace USBServer
             BitConverter.GetBytes(IPAddress.HostToNetworkOrder(request.Length)).CopyTo(payload, 1);
             request.CopyTo(payload, 5);
             Link link = GetLink(comPort);
+            if (Array.IndexOf(Unanswered, opCode) < 0)
+            {
+                // One request at a time waits for its reply on a port, so that replies reach
+                // their own callers: a request waits while another thread's is answered.
+                lock (link.Replies)
+                {
+                    DateTime until = DateTime.Now.AddMilliseconds(READ_TIMEOUT_MS);
+                    while (link.Asking != null && link.Asking != Thread.CurrentThread && !link.Closed && DateTime.Now < until)
+                    {
+                        Monitor.Wait(link.Replies, until - DateTime.Now);
+                    }
+                    link.Asking = Thread.CurrentThread;
+                }
+            }
             if (link.Adb == null)
             {
                 int sizeToRead = 0;
@@ -167,17 +186,29 @@ namespace USBServer
                     if (link.Closed || left <= TimeSpan.Zero)
                     {
                         Log.WriteLog(TAG, Level.INFO, "Read timeout on " + comPort);
+                        Answered(link);
                         return false;
                     }
                     Monitor.Wait(link.Replies, left);
                 }
                 response = link.Replies.Dequeue();
+                Answered(link);
             }
             lock (responses)
             {
                 responses[comPort] = response;
             }
             return true;
+        }
+
+        /// <summary>The port is free for the next request (the caller holds the replies' lock).</summary>
+        private static void Answered(Link link)
+        {
+            if (link.Asking == Thread.CurrentThread)
+            {
+                link.Asking = null;
+                Monitor.PulseAll(link.Replies);
+            }
         }
 
         /// <summary>The last reply that Read took from the port.</summary>
