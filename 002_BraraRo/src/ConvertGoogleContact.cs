@@ -26,8 +26,6 @@ namespace BraraRo
     public class ConvertGoogleContact
     {
         #region const string
-        // The rel of a general phone number, which the Google Data stand-in's ContactsRelationships does not list.
-        private const string GeneralRel = "http://schemas.google.com/g/2005#general";
         // the prefix for google IM protocol
         const string GOOGLE_IM_PROTOCOL_PREFIX = "http://schemas.google.com/g/2005#";
         #endregion
@@ -4095,7 +4093,7 @@ namespace BraraRo
                         {
                             Console.WriteLine("PhoneNumber, IsCar: {0}", phone.Value);
                         }
-                        else if (phone.Rel.Equals(GeneralRel))
+                        else if (phone.Rel.Equals(ContactsRelationships.IsGeneral))
                         {
                             Console.WriteLine("PhoneNumber, IsGeneral: {0}", phone.Value);
                         }

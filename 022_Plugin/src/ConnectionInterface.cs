@@ -12,6 +12,8 @@ namespace Plugin
         UNDEFINED = 0xff,
         USB = 1,
         USBDISK = 1,
-        WIFI = 4
+        WIFI = 4,
+        Network = GOOGLE,
+        Internet = GOOGLE
     }
 }

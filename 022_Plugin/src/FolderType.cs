@@ -14,6 +14,9 @@ namespace Plugin
         Music = 5,
         Pictures = 6,
         Task = 2,
-        Videos = 7
+        Videos = 7,
+        Documents = Document,
+        Picasa = Pictures,
+        Youtube = Videos
     }
 }

@@ -10,6 +10,7 @@ namespace Plugin
         YES = 2,
         PAIRED = YES,
         LINKED = YES,
-        CONNECTED = NO
+        CONNECTED = NO,
+        NotApplicable = NA
     }
 }

@@ -17,6 +17,7 @@ namespace Plugin
         UNDEFINED = 0xff,
         WINDOWSMOBILE = 8,
         Android = ANDROID,
-        Google = GOOGLE
+        Google = GOOGLE,
+        General = GOOGLE
     }
 }

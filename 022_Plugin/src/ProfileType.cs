@@ -14,6 +14,7 @@ namespace Plugin
         PDA = 1,
         PHONE = 1,
         UNDEFINED = 0xff,
-        WINDOWSMOBILE = 8
+        WINDOWSMOBILE = 8,
+        Google = GOOGLE
     }
 }

@@ -14,6 +14,12 @@ namespace Plugin
         NONE = 0,
         REMOVE = 0x23,
         TRYCANCEL = 0x30,
-        UPDATE = 0x22
+        UPDATE = 0x22,
+        Start = CONNECT,
+        Update = UPDATE,
+        End = UPDATE,
+        OK = DONE,
+        Error = DONE,
+        Cancel = CANCELLED
     }
 }

@@ -12,6 +12,12 @@ namespace Plugin
         NONE = 0,
         PHOTO = 4,
         TASK = 3,
-        VIDEO = 6
+        VIDEO = 6,
+        None = NONE,
+        Contacts = CONTACT,
+        Calendar = CALENDAR,
+        Tasks = TASK,
+        Picasa = PHOTO,
+        Youtube = VIDEO
     }
 }

@@ -405,6 +405,15 @@ namespace EvreLin
                 // GetInstance.
                 e.Cancel = true;
                 this.Hide();
+                // Mono gives the forms that a modal dialog disabled back only when it closes, and
+                // this one only hides.
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form != this)
+                    {
+                        form.Enabled = true;
+                    }
+                }
                 _LoadingTimer.Stop();
                 if ( (_ScanExistingPeerThread != null) && (_ScanExistingPeerThread.IsAlive) )
                 {

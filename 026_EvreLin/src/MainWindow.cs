@@ -52,6 +52,7 @@ namespace EvreLin
         private ImageList _TaskRowHeight;
         private NotifyIcon _TrayIcon;
         private System.Windows.Forms.Timer _TrayIconTimer;
+        private System.Windows.Forms.Timer _ScheduleTimer;
 
         #endregion UI Controls
 
@@ -714,6 +715,11 @@ namespace EvreLin
             {
                 description = StringTable.EvreLin_SyncProgressWindow_SyncFailed;
             }
+            if (status == ProfileTaskStatus.CANCELED)
+            {
+                // A schedule counts from the cancelled run too.
+                task.Profile.SetLastSyncTimeByCancel(DateTime.UtcNow);
+            }
             _ShowTaskStatus(task, 100, description);
             _OnUIThread(delegate
             {
@@ -806,6 +812,27 @@ namespace EvreLin
             {
                 _TrayIconFrame = frame;
                 _TrayIcon.Icon = (Icon)Images.ResourceManager.GetObject(DPIUtilities.SwitchDPI(String.Format("MainWindow_TrayIcon_{0:00}", frame)));
+            }
+        }
+
+        /// <summary>
+        /// Queues a regular task for each profile that schedules its syncs (IScheduleProfile) and
+        /// is due; the queue refuses a profile that has a task already.
+        /// </summary>
+        private void _ScheduleTimer_Tick(object sender, EventArgs e)
+        {
+            foreach (ProfileListBoxItem item in _ProfileListBox.Items)
+            {
+                IScheduleProfile scheduled = item.GetProfile() as IScheduleProfile;
+                if (scheduled == null)
+                {
+                    continue;
+                }
+                DateTime next = scheduled.NextScheduleTime();
+                if (next != DateTime.MinValue && next <= DateTime.UtcNow)
+                {
+                    ProfileTaskQueue.GetInstance().AddTask(item.GetProfile(), null, true, true);
+                }
             }
         }
 
@@ -941,6 +968,10 @@ namespace EvreLin
             _TrayIconTimer.Interval = 200;
             _TrayIconTimer.Tick += new EventHandler(_TrayIconTimer_Tick);
             _TrayIconTimer.Start();
+            _ScheduleTimer = new System.Windows.Forms.Timer(components);
+            _ScheduleTimer.Interval = 60000;
+            _ScheduleTimer.Tick += new EventHandler(_ScheduleTimer_Tick);
+            _ScheduleTimer.Start();
 
             AutoScaleMode = AutoScaleMode.None;
             ClientSize = new Size(796, 580);

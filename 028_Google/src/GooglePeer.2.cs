@@ -1,6 +1,5 @@
 using System;
 using Plugin;
-using IPCUtility;
 using Utilities;
 
 namespace Google

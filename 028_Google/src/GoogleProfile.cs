@@ -22,6 +22,17 @@ namespace Google
         public static string DEFAULT_LOCAL_FOLDER_PATH_PICTURES = SpecialFolder.GetSpecialFolderPath(SpecialFolder.CSIDL.CSIDL_MYPICTURES) + "\\Picasa";
         public static string DEFAULT_LOCAL_FOLDER_PATH_VIDEOS = SpecialFolder.GetSpecialFolderPath(SpecialFolder.CSIDL.CSIDL_MYVIDEO) + "\\Youtube";
         public static string GMAIL_ACCOUNT_NAME_SUFFIX = "@gmail.com";
+
+        /// <summary>
+        /// The items of SyncItems under the names the configuration panel reads.
+        /// </summary>
+        public static class TypeEnum
+        {
+            public const ProfileInfo.SyncItemType Contact = ProfileInfo.SyncItemType.Contacts;
+            public const ProfileInfo.SyncItemType Calendar = ProfileInfo.SyncItemType.Calendar;
+            public const ProfileInfo.SyncItemType Picasa = ProfileInfo.SyncItemType.Picasa;
+            public const ProfileInfo.SyncItemType YouTube = ProfileInfo.SyncItemType.Youtube;
+        }
         
 
         private ProfileManager _ProfileManager;

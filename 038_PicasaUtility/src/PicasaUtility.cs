@@ -454,5 +454,8 @@ namespace PicasaUtility
         PROTECTED,
         // The album dialog's name for protected: seen by those who have the link.
         UNLISTED = PROTECTED,
+        ENUM_ALBUM_ACCESS_PUBLIC = PUBLIC,
+        ENUM_ALBUM_ACCESS_PRIVATE = PRIVATE,
+        ENUM_ALBUM_ACCESS_UNLISTED = UNLISTED
     }
 }

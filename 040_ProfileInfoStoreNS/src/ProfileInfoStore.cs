@@ -521,7 +521,10 @@ namespace ProfileInfoStoreNS
             Calendar = 2,
             Tasks = 4,
             Picasa = 8,
-            Youtube = 16
+            Youtube = 16,
+            Calendars = Calendar,
+            Pictures = Picasa,
+            Video = Youtube
         };
         public SyncItemType SyncItems;
         /// <summary>
@@ -534,7 +537,11 @@ namespace ProfileInfoStoreNS
             RemoteWins,
             Merge,
             UserChoose,
-            KeepBoth
+            KeepBoth,
+            SynAlways = UserChoose,
+            LocalWin = LocalWins,
+            SyncToLocal = LocalWins,
+            SyncToRemote = RemoteWins
         };
         public ConflictAction DefaultAction = ConflictAction.UserChoose;
         public ConflictAction BackupDefaultAction = ConflictAction.UserChoose;
@@ -557,7 +564,24 @@ namespace ProfileInfoStoreNS
             EightHr,
             HalfDay,
             OneDay,
-            OneWeek
+            OneWeek,
+            Manually = None,
+            SyncAll1Hour = OneHr,
+            SyncAll2Hours = TwoHr,
+            SyncAll4Hours = FourHr,
+            SyncAll8Hours = EightHr,
+            SyncAll12Hours = HalfDay,
+            SyncAllEveryday = OneDay,
+            SyncAllEveryWeek = OneWeek,
+            // The Google panel's schedule list, item by item.
+            OnClose = None,
+            OnOpen = OneHr,
+            Time5Sec = TwoHr,
+            Time1Mins = FourHr,
+            Time5Mins = EightHr,
+            Time30Mins = HalfDay,
+            Time1Hour = OneDay,
+            Time1Day = OneWeek
         };
         public ScheduleSync Schedule;
         public enum BackupItemType

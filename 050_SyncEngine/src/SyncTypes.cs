@@ -25,7 +25,15 @@ namespace SyncEngine
         OneDay,
         OneWeek,
         NONE = Never,
-        Manually = Never
+        Manually = Never,
+        None = Never,
+        SyncAll1Hour = OneHour,
+        SyncAll2Hours = TwoHour,
+        SyncAll4Hours = FourHour,
+        SyncAll8Hours = EightHour,
+        SyncAll12Hours = TwelveHour,
+        SyncAllEveryday = OneDay,
+        SyncAllEveryWeek = OneWeek
     }
 
     /// <summary>How an item changed on one side of a conflict.</summary>

@@ -3,15 +3,18 @@ using System.Collections.Generic;
 using System.IO;
 using CallaTo;
 using EvreLin.IPCUtility;
+using Google.GData.YouTube;
 using Google.YouTube;
+using TelriRen;
 using YoutubeSyncApp;
 
 namespace SyncEngine
 {
     /// <summary>
     /// The videos of a YouTube account, keyed by video id, for the "Google-Youtube" side of a
-    /// pair: a video file saved to it is uploaded under its file name, a deletion deletes the
-    /// video. Its items carry the video's title; no file is downloaded.
+    /// pair. The engine syncs YouTube pairs from this side to the video folder: an item is named
+    /// by the video's title and the file type of its content, and reading it downloads the video.
+    /// A video file saved to it is uploaded under its file name, a deletion deletes the video.
     /// </summary>
     public class YoutubeFileProvider : QuataLix
     {
@@ -19,6 +22,12 @@ namespace SyncEngine
         private string _account = string.Empty;
         private string _password = string.Empty;
         private bool connected;
+        private readonly Dictionary<string, Video> videos = new Dictionary<string, Video>();
+        // The file types that YoutubeAPI uploads, by content type; any other is an MPEG file.
+        private static readonly string[][] contentTypes = new string[][] {
+            new string[] { "video/x-msvideo", ".avi" }, new string[] { "video/x-ms-wmv", ".wmv" },
+            new string[] { "video/quicktime", ".mov" }, new string[] { "video/mp4", ".mp4" },
+            new string[] { "video/3gpp", ".3gp" }, new string[] { "video/x-flv", ".flv" } };
 
         public YoutubeFileProvider(string providerUri)
             : base(providerUri)
@@ -62,27 +71,82 @@ namespace SyncEngine
             localLastModificationTimesUtc.Clear();
             CheckCancel();
             Connect();
-            List<Video> videos;
-            ENUM_ALRIRIO_RETURN_CODE ret = youtube.GetVideos(out videos);
+            videos.Clear();
+            List<Video> list;
+            ENUM_ALRIRIO_RETURN_CODE ret = youtube.GetVideos(out list);
             if (ret != ENUM_ALRIRIO_RETURN_CODE.OK)
             {
                 SendErrorReport(this, ReturnCodeConverter.AlririoReturnCodeToSyncErrorCode(ENUM_SYNC_TYPE.VIDEO, ret), new Exception("<UpdateLocalItems> GetVideos fail: " + (int)ret));
                 return;
             }
-            foreach (Video video in videos)
+            // An account without videos gives no list.
+            foreach (Video video in list ?? new List<Video>())
             {
                 CallaTo.CallaTo item = new CallaTo.CallaTo();
-                item.strPathName = video.Title;
+                item.strPathName = FileName(video);
+                videos[video.VideoId] = video;
                 localItems[video.VideoId] = item;
                 localLastModificationTimesUtc[video.VideoId] = video.Updated.ToUniversalTime();
             }
+        }
+
+        /// <summary>The video's title, made a file name, with the extension of its content type.</summary>
+        private static string FileName(Video video)
+        {
+            string name = video.Title;
+            foreach (char c in Path.GetInvalidFileNameChars())
+            {
+                name = name.Replace(c, '_');
+            }
+            string type = ((YouTubeEntry)video.AtomEntry).Media.Content.Type;
+            string extension = ".mpg";
+            foreach (string[] contentType in contentTypes)
+            {
+                if (contentType[0] == type)
+                {
+                    extension = contentType[1];
+                }
+            }
+            return name.Replace('\\', '_') + extension;
+        }
+
+        /// <summary>Downloads the video into a temporary file, which the folder's provider moves in.</summary>
+        private string Download(Video video)
+        {
+            YouTubeEntry entry = (YouTubeEntry)video.AtomEntry;
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + Path.GetExtension(FileName(video)));
+            using (Stream content = entry.Service.Query(new Uri(entry.Media.Content.Url)))
+            using (FileStream output = File.Create(file))
+            {
+                content.CopyTo(output);
+            }
+            return file;
         }
 
         protected override CallaTo.CallaTo GetLocalItem(string itemUri, ref int errorCode)
         {
             errorCode = 0;
             CallaTo.CallaTo item;
-            return localItems.TryGetValue(itemUri, out item) ? item : null;
+            if (!localItems.TryGetValue(itemUri, out item))
+            {
+                errorCode = 23;
+                return null;
+            }
+            Video video;
+            if (videos.TryGetValue(itemUri, out video) && String.IsNullOrEmpty(item.strFullPath))
+            {
+                try
+                {
+                    item.strFullPath = Download(video);
+                }
+                catch (Exception ex)
+                {
+                    Log.WriteLog("YoutubeFileProvider", Level.Error, "Cannot download the video " + itemUri + ": " + ex.Message);
+                    errorCode = ReturnCodeConverter.AlririoReturnCodeToSyncErrorCode(ENUM_SYNC_TYPE.VIDEO, ENUM_ALRIRIO_RETURN_CODE.UNKNOWN);
+                    return null;
+                }
+            }
+            return item;
         }
 
         /// <summary>Uploads the file; a video already there is left as it is.</summary>

@@ -27,6 +27,7 @@ namespace Google.GData.Extensions
         public const string IsWorkFax = "http://schemas.google.com/g/2005#work_fax";
         public const string IsPager = "http://schemas.google.com/g/2005#pager";
         public const string IsCar = "http://schemas.google.com/g/2005#car";
+        public const string IsGeneral = "http://schemas.google.com/g/2005#general";
     }
 
     /// <summary>

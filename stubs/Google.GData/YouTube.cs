@@ -100,8 +100,8 @@ namespace Google.GData.YouTube
         }
 
         /// <summary>
-        /// Stores the entry in the account's uploads with the file of its MediaSource; the video's
-        /// title and description are those of its media group.
+        /// Stores the entry in the account's uploads with the file of its MediaSource, which its
+        /// media content links; the video's title and description are those of its media group.
         /// </summary>
         public YouTubeEntry Upload(YouTubeEntry entry)
         {
@@ -124,6 +124,13 @@ namespace Google.GData.YouTube
                     entry.Summary.Text = entry.Media.Description.Text;
                 }
                 entry.Service = this;
+                // The entry links its file, which a query of that link reads back.
+                if (entry.Media == null)
+                {
+                    entry.Media = new MediaGroup();
+                }
+                entry.Media.Content.Url = MediaUriOf(entry);
+                entry.Media.Content.Type = entry.MediaSource.ContentType;
                 LocalStore.SaveMedia(account, MediaUriOf(entry), file);
                 LocalStore.Save(account, entry);
             }

@@ -656,18 +656,27 @@ namespace Microsoft.Communications.Contacts
 
     public struct Person
     {
+        private string _Name;
+
         public Person(string name)
+            : this()
         {
             Name = name;
         }
 
         public Person(string name, string personId)
+            : this()
         {
             Name = name;
             PersonId = personId;
         }
 
-        public string Name { get; set; }
+        /// <summary>Empty for a person the contact does not have, as the converters read it.</summary>
+        public string Name
+        {
+            get { return _Name ?? string.Empty; }
+            set { _Name = value; }
+        }
         public string PersonId { get; set; }
 
         internal object[] Values { get { return new object[] { Name, PersonId }; } }
