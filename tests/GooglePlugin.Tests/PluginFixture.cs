@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Google;
@@ -72,11 +73,12 @@ public class PluginFixture : IDisposable
     }
 
     /// <summary>
-    /// Runs the call on the UI thread while the answers are given, in turn, to the dialogs it opens:
-    /// each answer names the text a dialog shows and the button to press, after filling the login
-    /// dialog's fields when a password is given.
+    /// Runs the action while the answers are given, in turn, to the dialogs that the plug-in opens
+    /// on the UI thread: an answer names a text the dialog shows and the button to press once the
+    /// dialog is ready, after choosing the option of that text when a third is given, or filling
+    /// the login fields when a fourth is.
     /// </summary>
-    public T Answering<T>(Func<T> call, params string[][] answers)
+    public void Answering(Action action, params string[][] answers)
     {
         Queue<string[]> queue = new Queue<string[]>(answers);
         System.Windows.Forms.Timer timer = OnUI(() => new System.Windows.Forms.Timer { Interval = 200 });
@@ -84,15 +86,26 @@ public class PluginFixture : IDisposable
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
             {
-                if (queue.Count > 0 && form.Visible && form.Enabled && Texts(form).Contains(queue.Peek()[0]))
+                if (queue.Count == 0 || !form.Visible || !form.Enabled || form.UseWaitCursor || !Texts(form).Contains(queue.Peek()[0]))
                 {
-                    string[] answer = queue.Dequeue();
-                    if (answer.Length > 3)
-                    {
-                        form.Controls.OfType<TextBox>().Single(t => !t.UseSystemPasswordChar).Text = answer[2];
-                        form.Controls.OfType<TextBox>().Single(t => t.UseSystemPasswordChar).Text = answer[3];
-                    }
-                    Controls(form).OfType<Button>().First(b => b.Text == answer[1] && b.Visible).PerformClick();
+                    continue;
+                }
+                string[] answer = queue.Peek();
+                if (answer.Length == 3)
+                {
+                    Controls(form).OfType<RadioButton>().Single(r => r.Text == answer[2]).Checked = true;
+                }
+                else if (answer.Length == 4)
+                {
+                    form.Controls.OfType<TextBox>().Single(t => !t.UseSystemPasswordChar).Text = answer[2];
+                    form.Controls.OfType<TextBox>().Single(t => t.UseSystemPasswordChar).Text = answer[3];
+                }
+                Button button = Controls(form).OfType<Button>().FirstOrDefault(b => b.Text == answer[1] && b.Visible && b.Enabled);
+                if (button != null)
+                {
+                    // Clicked after the tick, since a click may open a dialog of its own.
+                    queue.Dequeue();
+                    form.BeginInvoke(new MethodInvoker(button.PerformClick));
                     return;
                 }
             }
@@ -100,13 +113,13 @@ public class PluginFixture : IDisposable
         OnUI(() => { timer.Start(); return 0; });
         try
         {
-            return OnUI(call);
+            action();
         }
         finally
         {
             OnUI(() => { timer.Dispose(); return 0; });
-            Assert.Empty(queue);
         }
+        Assert.Empty(queue);
     }
 
     private static IEnumerable<Control> Controls(Control parent)
@@ -131,7 +144,7 @@ public class PluginFixture : IDisposable
     {
         Peer peer = Found();
         int before = Profiles.GetProfiles().Length;
-        Answering(() => { Peers.AddPeer(peer); return 0; },
+        Answering(() => OnUI(() => { Peers.AddPeer(peer); return 0; }),
             new[] { "AccountFirstRunLoginDialog", "OK", User, Password },
             new[] { Utilities.StringTable.Google_GoogleProfile_AddProfileCaption, "OK" });
         Assert.Equal(before + 1, Profiles.GetProfiles().Length);
@@ -150,31 +163,40 @@ public class PluginFixture : IDisposable
     }
 
     /// <summary>
-    /// Syncs the profile through its manager as the main window's task runner does and returns the
-    /// end it reports: the action (DONE or CANCELLED) and its code.
+    /// Syncs the profile through its manager as the main window's task runner does, answering the
+    /// dialogs on the way, and returns the end it reports: DONE or CANCELLED and its code. The
+    /// call after the start runs on the UI thread right after Sync returns.
     /// </summary>
-    public string Sync(GoogleProfile profile, Action<SyncProgressReportAction> onProgress = null)
+    public string Sync(GoogleProfile profile, Action afterStart, params string[][] answers)
     {
         ManualResetEvent ended = new ManualResetEvent(false);
         string end = null;
         ProgressReport report = delegate (Profile p, int progress, SyncProgressReportAction action, SyncProgressReportContent content, string description)
         {
-            if (onProgress != null)
-            {
-                onProgress(action);
-            }
             if ((action == SyncProgressReportAction.DONE || action == SyncProgressReportAction.CANCELLED) && end == null)
             {
                 end = (action == SyncProgressReportAction.DONE ? "DONE " : "CANCELLED ") + description;
                 ended.Set();
             }
         };
-        Assert.True(OnUI(() => Profiles.Sync(profile, null, report, (p, s, t) => 0, (p, m) => { })));
-        Assert.True(ended.WaitOne(TimeSpan.FromMinutes(2)));
-        // The manager writes the profile to the store after its last report.
-        for (int i = 0; i < 100 && profile.LastSyncTimeUtc == DateTime.MinValue; i++)
+        Answering(delegate
         {
-            Thread.Sleep(50);
+            Assert.True(OnUI(() =>
+            {
+                bool started = Profiles.Sync(profile, null, report, (p, s, t) => 0, (p, m) => { });
+                if (afterStart != null)
+                {
+                    afterStart();
+                }
+                return started;
+            }));
+            Assert.True(ended.WaitOne(TimeSpan.FromMinutes(2)));
+        }, answers);
+        // The sync thread writes the profile to the store after its last report.
+        Thread thread = (Thread)Profiles.GetType().GetField("_syncThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Profiles);
+        if (thread != null)
+        {
+            thread.Join(TimeSpan.FromMinutes(1));
         }
         return end;
     }

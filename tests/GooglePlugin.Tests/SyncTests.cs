@@ -67,7 +67,7 @@ public class SyncTests
             panel.VideoPath = videos;
             return panel.Save();
         });
-        Assert.Equal("DONE 0x0000", _Fixture.Sync(profile));
+        Assert.Equal("DONE 0x0000", _Fixture.Sync(profile, null));
         Assert.Equal(2, GoogleFiles("*.entry").Count(f => f.Contains("contacts")));
         Assert.Single(GoogleFiles("*.entry").Where(f => f.Contains("private")));
         Assert.Single(GoogleFiles("*.media").Where(f => f.Contains("photo")));
@@ -79,7 +79,7 @@ public class SyncTests
         System.Threading.Thread.Sleep(1100);
         bob.PhoneNumbers[0] = new PhoneNumber("0922 999 999");
         bob.CommitChanges();
-        Assert.Equal("DONE 0x0000", _Fixture.Sync(profile));
+        Assert.Equal("DONE 0x0000", _Fixture.Sync(profile, null));
         Assert.Equal(1, contacts.Where((f, i) => File.GetLastWriteTimeUtc(f) != written[i]).Count());
     }
 }
