@@ -126,6 +126,27 @@ public class MainWindowTests : IClassFixture<MainWindowFixture>
     }
 
     [Fact]
+    public void AProfileWhoseScheduleIsDueGetsARegularTaskThatRuns()
+    {
+        Profile profile = _Fixture.Item("Test profile").GetProfile();
+        FieldInfo due = profile.GetType().GetField("Due");
+        MethodInfo tick = typeof(MainWindow).GetMethod("_ScheduleTimer_Tick", BindingFlags.NonPublic | BindingFlags.Instance);
+        due.SetValue(profile, DateTime.UtcNow.AddMinutes(-1));
+        try
+        {
+            _Fixture.OnUI(() => tick.Invoke(_Fixture.Window, new object[] { null, EventArgs.Empty }));
+        }
+        finally
+        {
+            due.SetValue(profile, DateTime.MinValue);
+        }
+        ProfileTask task = ProfileTaskQueue.GetInstance().Tasks.Cast<ProfileTask>().Last();
+        Assert.Same(profile, task.Profile);
+        Assert.True(task.IsRegular);
+        _Fixture.WaitFor(() => task.Status == ProfileTaskStatus.Completed);
+    }
+
+    [Fact]
     public void CancelledWaitingTaskLeavesTheQueue_AndIsNotRun()
     {
         ManualResetEvent gate = Static<ManualResetEvent>("Gate");

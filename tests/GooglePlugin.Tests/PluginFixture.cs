@@ -14,7 +14,8 @@ using Xunit;
 /// Fresh stores for the run (the Google store with one account, the PIM application's contacts and
 /// calendar, the program's data folder) and the plug-in loaded from bin/ by the loaders as the main
 /// window loads it, with a UI thread for its dialogs. The PIM application is the one chosen in the
-/// settings while the fixture lives.
+/// settings while the fixture lives (in the registry of the test host's own home folder, which
+/// GooglePlugin.runsettings gives it).
 /// </summary>
 public class PluginFixture : IDisposable
 {

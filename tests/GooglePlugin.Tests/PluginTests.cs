@@ -164,3 +164,28 @@ public class PluginTests
         Assert.False(ProfileInfoStore.Instance.TryGetProfileInfo(profile.GetGUID(), out stored));
     }
 }
+
+public class ScheduleTests
+{
+    [Fact]
+    public void TheNextSyncIsDueTheScheduledTimeAfterTheLastOrTheProfilesCreation_AndAnOverdueOneNow()
+    {
+        GoogleProfile profile = new GoogleProfile(null);
+        profile.Schedule = ProfileInfo.ScheduleSync.SyncAll4Hours;
+        Assert.Equal(DateTime.MinValue, profile.NextScheduleTime());
+        profile.SyncItems = ProfileInfo.SyncItemType.Picasa;
+        Assert.Equal(profile.ProfileCreateTimeUtc.AddHours(4), profile.NextScheduleTime());
+
+        profile.ProfileCreateTimeUtc = DateTime.UtcNow.AddDays(-2);
+        DateTime synced = DateTime.UtcNow.AddHours(-1);
+        profile.LastSyncTimeUtc_Picasa = synced;
+        profile.LastSyncTimeUtc_Contacts = synced.AddDays(-1);
+        Assert.Equal(synced.AddHours(4), profile.NextScheduleTime());
+        profile.Schedule = ProfileInfo.ScheduleSync.SyncAllEveryWeek;
+        Assert.Equal(synced.AddDays(7), profile.NextScheduleTime());
+        profile.Schedule = ProfileInfo.ScheduleSync.SyncAll1Hour;
+        Assert.InRange(profile.NextScheduleTime(), DateTime.UtcNow.AddSeconds(-5), DateTime.UtcNow);
+        profile.Schedule = ProfileInfo.ScheduleSync.Manually;
+        Assert.Equal(DateTime.MinValue, profile.NextScheduleTime());
+    }
+}

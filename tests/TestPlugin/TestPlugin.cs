@@ -34,9 +34,11 @@ namespace TestPlugin
         public event EventHandler PeerFound;
     }
 
-    public class TestProfile : Profile
+    public class TestProfile : Profile, IScheduleProfile
     {
         private string _Name;
+        /// <summary>When the next scheduled sync is due; MinValue, none.</summary>
+        public DateTime Due = DateTime.MinValue;
         private DateTime _LastSync = DateTime.MinValue;
         public TestProfile(string name) { _Name = name; }
         public ConnectionInterface GetConnectionInterface() { return ConnectionInterface.USB; }
@@ -52,6 +54,7 @@ namespace TestPlugin
         public void SetLastSyncTimeByCancel(DateTime dateTime) { _LastSync = dateTime; }
         public void SetName(string name) { _Name = name; }
         public void Synced() { _LastSync = DateTime.UtcNow; }
+        public DateTime NextScheduleTime() { return Due; }
     }
 
     public class TestConfigurationPanel : ProfileConfigurationPanel
