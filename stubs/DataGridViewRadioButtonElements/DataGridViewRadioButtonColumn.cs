@@ -22,6 +22,22 @@ namespace DataGridViewRadioButtonElements
         {
             get { return _Items; }
         }
+
+        /// <summary>The rows of the grid grow to show every choice, as the grid's row sizing would.</summary>
+        protected override void OnDataGridViewChanged()
+        {
+            base.OnDataGridViewChanged();
+            if (DataGridView != null)
+            {
+                DataGridView.RowsAdded += delegate (object sender, DataGridViewRowsAddedEventArgs e)
+                {
+                    for (int i = e.RowIndex; i < e.RowIndex + e.RowCount; i++)
+                    {
+                        DataGridView.Rows[i].Height = Math.Max(DataGridView.Rows[i].Height, DataGridViewRadioButtonCell.HeightFor(_Items.Count));
+                    }
+                };
+            }
+        }
     }
 
     public class DataGridViewRadioButtonCell : DataGridViewCell
@@ -55,9 +71,14 @@ namespace DataGridViewRadioButtonElements
             return (y >= Margin && index < Items.Count) ? index : -1;
         }
 
+        internal static int HeightFor(int items)
+        {
+            return items * ItemHeight + 2 * Margin;
+        }
+
         protected override Size GetPreferredSize(Graphics graphics, DataGridViewCellStyle cellStyle, int rowIndex, Size constraintSize)
         {
-            return new Size(100, Items.Count * ItemHeight + 2 * Margin);
+            return new Size(100, HeightFor(Items.Count));
         }
 
         protected override Rectangle GetContentBounds(Graphics graphics, DataGridViewCellStyle cellStyle, int rowIndex)
