@@ -19,6 +19,12 @@ namespace Plugin
         CopyingFile = UPDATE,
         USBDrive_USBDriveProfileManager_SyncPreparing = CONNECT,
         USBDrive_USBDriveProfileManager_SyncSuccess = DONE,
-        USBDrive_USBDriveProfileManager_SyncFinished = DONE
+        USBDrive_USBDriveProfileManager_SyncFinished = DONE,
+        Start = CONNECT,
+        Update = UPDATE,
+        End = UPDATE,
+        OK = DONE,
+        Error = DONE,
+        Cancel = CANCELLED
     }
 }

@@ -14,6 +14,12 @@ namespace Plugin
         TASK = 3,
         VIDEO = 6,
         CONTENT_DATA = DATA,
-        CONTENT_NONE = NONE
+        CONTENT_NONE = NONE,
+        None = NONE,
+        Contacts = CONTACT,
+        Calendar = CALENDAR,
+        Tasks = TASK,
+        Picasa = PHOTO,
+        Youtube = VIDEO
     }
 }
