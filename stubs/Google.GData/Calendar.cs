@@ -61,6 +61,8 @@ namespace Google.GData.Calendar
             Times = new ExtensionCollection<When>();
             Locations = new ExtensionCollection<Where>();
             Reminders = new ExtensionCollection<Reminder>();
+            // The server gives every event a status; a new one is confirmed.
+            Status = EventStatus.CONFIRMED;
         }
 
         public ExtensionCollection<When> Times { get; private set; }

@@ -224,7 +224,9 @@ namespace Google.GData.Client
         /// </summary>
         public static void Save(Account account, AtomEntry entry)
         {
-            entry.Updated = DateTime.UtcNow;
+            // The server keeps times to the millisecond, as its feeds give them.
+            DateTime now = DateTime.UtcNow;
+            entry.Updated = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerMillisecond));
             entry.Etag = "\"" + DateTime.UtcNow.Ticks.ToString("x") + "\"";
             string file = PathOf(account, entry.EditUri.Content) + ".entry";
             Directory.CreateDirectory(Path.GetDirectoryName(file));
