@@ -14,6 +14,8 @@ namespace Plugin
         USBDISK = 1,
         WIFI = 4,
         Wifi = WIFI,
-        ConnectionInterface_ADDP = WIFI
+        ConnectionInterface_ADDP = WIFI,
+        Network = GOOGLE,
+        Internet = GOOGLE
     }
 }

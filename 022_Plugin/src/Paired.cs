@@ -11,6 +11,7 @@ namespace Plugin
         PAIRED = YES,
         LINKED = YES,
         CONNECTED = NO,
-        Paired = YES
+        Paired = YES,
+        NotApplicable = NA
     }
 }

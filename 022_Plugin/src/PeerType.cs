@@ -21,6 +21,7 @@ namespace Plugin
         Phone = PHONE,
         PeerType_Android = ANDROID,
         PeerType_iPhone = PHONE,
-        Camera = 2
+        Camera = 2,
+        General = GOOGLE
     }
 }

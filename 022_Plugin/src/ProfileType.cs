@@ -15,6 +15,7 @@ namespace Plugin
         PHONE = 1,
         UNDEFINED = 0xff,
         WINDOWSMOBILE = 8,
-        Android = ANDROID
+        Android = ANDROID,
+        Google = GOOGLE
     }
 }

@@ -33,6 +33,12 @@ namespace Plugin
         COMPLETE = UPDATE,
         Add = ADD,
         Download = UPDATE,
-        Delete = REMOVE
+        Delete = REMOVE,
+        Start = CONNECT,
+        Update = UPDATE,
+        End = UPDATE,
+        OK = DONE,
+        Error = DONE,
+        Cancel = CANCELLED
     }
 }

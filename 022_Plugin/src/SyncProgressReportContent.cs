@@ -21,6 +21,11 @@ namespace Plugin
         STR_CONTENT_EMPTY = NONE,
         STR_CONTENT_INFO = NONE,
         Percent = DATA,
-        FILE = DATA
+        FILE = DATA,
+        Contacts = CONTACT,
+        Calendar = CALENDAR,
+        Tasks = TASK,
+        Picasa = PHOTO,
+        Youtube = VIDEO
     }
 }

@@ -524,7 +524,10 @@ namespace ProfileInfoStoreNS
             Picasa = 8,
             Youtube = 16,
             NONE = None,
-            CONTACT = Contacts
+            CONTACT = Contacts,
+            Calendars = Calendar,
+            Pictures = Picasa,
+            Video = Youtube
         };
         public SyncItemType SyncItems;
         /// <summary>
@@ -554,7 +557,11 @@ namespace ProfileInfoStoreNS
             DeleteDestination = RemoteWins,
             RenameDestination = KeepBoth,
             SkipSourceFile = SkipChange,
-            RenameSource = UserChoose
+            RenameSource = UserChoose,
+            SynAlways = UserChoose,
+            LocalWin = LocalWins,
+            SyncToLocal = LocalWins,
+            SyncToRemote = RemoteWins
         };
         public ConflictAction DefaultAction = ConflictAction.UserChoose;
         public ConflictAction BackupDefaultAction = ConflictAction.UserChoose;
@@ -578,7 +585,24 @@ namespace ProfileInfoStoreNS
             HalfDay,
             OneDay,
             OneWeek,
-            NONE = None
+            NONE = None,
+            Manually = None,
+            SyncAll1Hour = OneHr,
+            SyncAll2Hours = TwoHr,
+            SyncAll4Hours = FourHr,
+            SyncAll8Hours = EightHr,
+            SyncAll12Hours = HalfDay,
+            SyncAllEveryday = OneDay,
+            SyncAllEveryWeek = OneWeek,
+            // The Google panel's schedule list, item by item.
+            OnClose = None,
+            OnOpen = OneHr,
+            Time5Sec = TwoHr,
+            Time1Mins = FourHr,
+            Time5Mins = EightHr,
+            Time30Mins = HalfDay,
+            Time1Hour = OneDay,
+            Time1Day = OneWeek
         };
         public ScheduleSync Schedule;
         public enum BackupItemType

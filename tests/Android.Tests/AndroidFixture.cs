@@ -25,12 +25,10 @@ public sealed class AndroidFixture : PluginHost
     public ADDP.ADDPPeerManager WiFi;
     public USBAndroid.USBPeerManager Usb;
     public readonly List<ProfileUIEventArgs> Removed = new List<ProfileUIEventArgs>();
-    private readonly List<string> _Homes = new List<string>();
     private readonly bool _AdbWasRunning = Process.GetProcessesByName("adb").Length > 0;
 
     public AndroidFixture()
     {
-        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "machine"));
         Environment.SetEnvironmentVariable("LOCALAPPDATA", Path.Combine(Root, "local"));
         Environment.SetEnvironmentVariable("ProgramData", Path.Combine(Root, "programdata"));
         Environment.SetEnvironmentVariable("CONTACTS_STORE", Path.Combine(Root, "contacts"));
@@ -80,8 +78,6 @@ public sealed class AndroidFixture : PluginHost
     /// <summary>A phone stand-in with the links given, whose storage is a folder of its own.</summary>
     public Phone StartPhone(string name, params string[] links)
     {
-        // The PC makes the new phone's default folder in its user's documents.
-        _Homes.Add(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), name));
         return new Phone(Path.Combine(Root, "phone-" + name), name, links);
     }
 
@@ -153,10 +149,6 @@ public sealed class AndroidFixture : PluginHost
         if (!_AdbWasRunning && Process.GetProcessesByName("adb").Length > 0)
         {
             Process.Start("adb", "kill-server").WaitForExit();
-        }
-        foreach (string folder in _Homes.Where(Directory.Exists))
-        {
-            Directory.Delete(folder, true);
         }
         try
         {
