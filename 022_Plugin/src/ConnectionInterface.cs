@@ -13,6 +13,10 @@ namespace Plugin
         USB = 1,
         USBDISK = 1,
         WIFI = 4,
+        Wifi = WIFI,
+        ConnectionInterface_ADDP = WIFI,
+        Network = GOOGLE,
+        Internet = GOOGLE,
         UNKNOWN = UNDEFINED
     }
 }

@@ -10,6 +10,8 @@ namespace Plugin
         YES = 2,
         PAIRED = YES,
         LINKED = YES,
-        CONNECTED = NO
+        CONNECTED = NO,
+        Paired = YES,
+        NotApplicable = NA
     }
 }

@@ -15,6 +15,8 @@ namespace Plugin
         PHONE = 1,
         UNDEFINED = 0xff,
         WINDOWSMOBILE = 8,
+        Android = ANDROID,
+        Google = GOOGLE,
         ACTIVESYNC = WINDOWSMOBILE,
         ACTIVESYNC_MOBILE = WINDOWSMOBILE
     }

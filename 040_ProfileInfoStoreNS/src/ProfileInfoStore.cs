@@ -495,6 +495,7 @@ namespace ProfileInfoStoreNS
             Android,
             Google,
             USBDrive,
+            KJAVA = Android,
             ACTIVESYNC = WindowsMobile,
             WM = WindowsMobile,
             WM_POCKETPC = WindowsMobile
@@ -524,7 +525,12 @@ namespace ProfileInfoStoreNS
             Calendar = 2,
             Tasks = 4,
             Picasa = 8,
-            Youtube = 16
+            Youtube = 16,
+            NONE = None,
+            CONTACT = Contacts,
+            Calendars = Calendar,
+            Pictures = Picasa,
+            Video = Youtube
         };
         public SyncItemType SyncItems;
         /// <summary>
@@ -545,7 +551,20 @@ namespace ProfileInfoStoreNS
             UseRemote = RemoteWins,
             Destination_Prevails = RemoteWins,
             Ask = UserChoose,
-            Skip = SkipChange
+            Skip = SkipChange,
+            ConflictActionForceLocal = LocalWins,
+            ConflictActionForceRemote = RemoteWins,
+            ConflictActionIgnore = SkipChange,
+            // a camera backup's clash: the phone's file replaces the PC's, is saved beside it
+            // renamed, is skipped, or the user is asked
+            DeleteDestination = RemoteWins,
+            RenameDestination = KeepBoth,
+            SkipSourceFile = SkipChange,
+            RenameSource = UserChoose,
+            SynAlways = UserChoose,
+            LocalWin = LocalWins,
+            SyncToLocal = LocalWins,
+            SyncToRemote = RemoteWins
         };
         public ConflictAction DefaultAction = ConflictAction.UserChoose;
         public ConflictAction BackupDefaultAction = ConflictAction.UserChoose;
@@ -568,13 +587,32 @@ namespace ProfileInfoStoreNS
             EightHr,
             HalfDay,
             OneDay,
-            OneWeek
+            OneWeek,
+            NONE = None,
+            Manually = None,
+            SyncAll1Hour = OneHr,
+            SyncAll2Hours = TwoHr,
+            SyncAll4Hours = FourHr,
+            SyncAll8Hours = EightHr,
+            SyncAll12Hours = HalfDay,
+            SyncAllEveryday = OneDay,
+            SyncAllEveryWeek = OneWeek,
+            // The Google panel's schedule list, item by item.
+            OnClose = None,
+            OnOpen = OneHr,
+            Time5Sec = TwoHr,
+            Time1Mins = FourHr,
+            Time5Mins = EightHr,
+            Time30Mins = HalfDay,
+            Time1Hour = OneDay,
+            Time1Day = OneWeek
         };
         public ScheduleSync Schedule;
         public enum BackupItemType
         {
             None = 0,
             Camera = 1,
+            NONE = None
         };
         public BackupItemType BackupItems;
         public bool SavePassword;

@@ -5,14 +5,15 @@ using System.Linq;
 
 namespace Microsoft.Synchronization
 {
-    public enum ChangeKind { Deleted, Update, UnknownItem }
+    // Deleted is a bit of its own: the FTP store tests it with "&".
+    public enum ChangeKind { Update, Deleted, UnknownItem }
     public enum SaveChangeAction { Create, UpdateVersionOnly, UpdateVersionAndData, UpdateVersionAndMergeData, DeleteAndStoreTombstone, DeleteAndRemoveTombstone }
     public enum ConflictResolutionPolicy { ApplicationDefined, DestinationWins, SourceWins }
     public enum ConflictResolutionAction { SkipChange, DestinationWins, SourceWins, Merge, SaveConflict }
     public enum SyncDirectionOrder { Upload, Download, UploadAndDownload, DownloadAndUpload }
     public enum SyncOrchestratorState { Ready, Uploading, Downloading, UploadingAndDownloading, DownloadingAndUploading, Canceling, Canceled }
     public enum SyncProviderPosition { Unknown, Local, Remote }
-    public enum SessionProgressStage { ChangeDetection, ChangeEnumeration, ChangeApplication, PreProcessingChanges = ChangeDetection, ProcessingChanges = ChangeEnumeration, PostProcessingChanges = ChangeApplication }
+    public enum SessionProgressStage { ChangeDetection, ChangeEnumeration, ChangeApplication, PreProcessingChanges = ChangeDetection, ProcessingChanges = ChangeEnumeration, PostProcessingChanges = ChangeApplication, Detecting = ChangeDetection, Reconciling = ChangeApplication, Completed }
 
     /// <summary>A 16-byte-prefix-free global id: a number followed by a Guid (24 bytes).</summary>
     [Serializable]
