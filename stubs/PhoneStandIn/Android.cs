@@ -18,6 +18,8 @@
 // pairs over WiFi), "sync" (the phone asks the PC for a sync), "delete" (the phone deletes the
 // PC's profile), "busy" (the phone turns busy or free) and "quit". The phone's id and the PCs it
 // is paired with are kept in $PHONE_STORE/android.txt.
+//   windowsmobile <name>   plays a Windows Mobile phone over WiFi instead: the same ADDP side (its
+//   announcements give that OS), with no EvreLin app's services and no other link.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -45,6 +47,7 @@ namespace PhoneStandIn
         private static string pairingPC;
         private static bool busy;
         private static string socketPath;
+        private static bool windowsMobile;
 
         private static string StateFile
         {
@@ -54,11 +57,12 @@ namespace PhoneStandIn
         public static void Run(string[] args)
         {
             name = args.Length > 1 ? args[1] : "Phone";
-            string[] links = args.Skip(2).ToArray();
+            windowsMobile = args[0] == "windowsmobile";
+            string[] links = windowsMobile ? new[] { "wifi" } : args.Skip(2).ToArray();
             bool all = links.Length == 0;
             Load();
             Directory.CreateDirectory(Path.Combine(Store.Root, "sdcard", "DCIM", "Camera"));
-            if (all || links.Contains("wifi") || links.Contains("adb"))
+            if (!windowsMobile && (all || links.Contains("wifi") || links.Contains("adb")))
             {
                 new Ftp(Path.Combine(Store.Root, "sdcard")).Start();
                 new Thread(Program.Serve) { IsBackground = true }.Start();
@@ -257,8 +261,8 @@ namespace PhoneStandIn
             {
                 using (UdpClient udp = new UdpClient())
                 {
-                    // ADDP, the phone's id and port, OS type (Android 3), device type (phone 1), OS version, model, name
-                    byte[] beacon = Encoding.UTF8.GetBytes(string.Join("\t", "ADDP", guid, port, 3, 1, "4.4", Model, name));
+                    // ADDP, the phone's id and port, OS type (Windows Mobile 2, Android 3), device type (phone 1), OS version, model, name
+                    byte[] beacon = Encoding.UTF8.GetBytes(string.Join("\t", "ADDP", guid, port, windowsMobile ? 2 : 3, 1, windowsMobile ? "6.5" : "4.4", Model, name));
                     while (true)
                     {
                         udp.Send(beacon, beacon.Length, "127.0.0.1", AddpPort);

@@ -48,7 +48,7 @@ namespace PhoneStandIn
                     }
                     return 0;
                 }
-                if (command == "android")
+                if (command == "android" || command == "windowsmobile")
                 {
                     AndroidPhone.Run(args);
                     return 0;
@@ -75,6 +75,7 @@ namespace PhoneStandIn
                 Console.WriteLine("       PhoneStandIn serve <partner> [DeviceWins|LocalWins|Skip]");
                 Console.WriteLine("       PhoneStandIn list");
                 Console.WriteLine("       PhoneStandIn android <name> [wifi] [usb[:COMn]] [adb]");
+                Console.WriteLine("       PhoneStandIn windowsmobile <name>");
             }
             catch (Exception ex)
             {

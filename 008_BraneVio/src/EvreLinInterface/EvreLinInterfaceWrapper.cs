@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using Utilities;
@@ -20,9 +21,15 @@ namespace EvreLinInterface
 
         private EvreLinSharedFolderFirewallInterface _SharedFolderFirewall;
 
+        /// <summary>
+        /// A client channel of its own name: the program may hold an IPC channel already, whose
+        /// name Mono gives to every IPC channel.
+        /// </summary>
         static EvreLinInterfaceWrapper()
         {
-            ChannelServices.RegisterChannel(new IpcClientChannel(), false);
+            Hashtable properties = new Hashtable();
+            properties["name"] = "EvreLinInterfaceWrapper";
+            ChannelServices.RegisterChannel(new IpcClientChannel(properties, null), false);
         }
 
         public EvreLinInterfaceWrapper()
