@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
+using Xunit;
 
 /// <summary>
 /// A thread of its own that runs a message loop, on which the plug-in tests load the plug-ins as
@@ -35,6 +36,15 @@ public abstract class PluginHost : IDisposable
         Thread watcher = new Thread(WatchForms);
         watcher.IsBackground = true;
         watcher.Start();
+    }
+
+    public static void WaitFor(Func<bool> condition, int seconds = 20)
+    {
+        for (int i = 0; i < seconds * 10 && !condition(); i++)
+        {
+            Thread.Sleep(100);
+        }
+        Assert.True(condition());
     }
 
     public T OnUI<T>(Func<T> call)

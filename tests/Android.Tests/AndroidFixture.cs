@@ -66,15 +66,6 @@ public sealed class AndroidFixture : PluginHost
         return port;
     }
 
-    public static void WaitFor(Func<bool> condition, int seconds = 20)
-    {
-        for (int i = 0; i < seconds * 10 && !condition(); i++)
-        {
-            Thread.Sleep(100);
-        }
-        Assert.True(condition());
-    }
-
     /// <summary>A phone stand-in with the links given, whose storage is a folder of its own.</summary>
     public Phone StartPhone(string name, params string[] links)
     {
@@ -92,13 +83,7 @@ public sealed class AndroidFixture : PluginHost
     /// <summary>The phone added over WiFi as the add dialog adds it: paired with the passkey that the pairing dialog shows.</summary>
     public AndroidProfile AddOverWiFi(Phone phone)
     {
-        ADDP.ADDPPeer peer = null;
-        EventHandler found = (s, e) => { ADDP.ADDPPeer p = (ADDP.ADDPPeer)((PeerEventArgs)e).peer; if (p.Guid.ToString() == phone.Guid) peer = p; };
-        OnUI(() => { WiFi.PeerFound += found; WiFi.StartDiscover(); return 0; });
-        WaitFor(() => peer != null);
-        OnUI(() => { WiFi.StopDiscover(); WiFi.PeerFound -= found; return 0; });
-        Answer("ADDPPairingDialog", form => phone.Type("pin " + ((Label)Field(form, "_PassKeyLabel")).Text));
-        LaterOnUI(() => WiFi.AddPeer(peer));
+        phone.AddOverWiFi(this, WiFi);
         return ProfileOf(phone);
     }
 
@@ -156,66 +141,6 @@ public sealed class AndroidFixture : PluginHost
         }
         catch (IOException)
         {
-        }
-    }
-}
-
-/// <summary>A phone stand-in's process: its console is the phone's user.</summary>
-public sealed class Phone : IDisposable
-{
-    public readonly string Store;
-    public readonly string Name;
-    public readonly string Guid;
-    private readonly Process _Process;
-    private readonly List<string> _Output = new List<string>();
-
-    public Phone(string store, string name, string[] links)
-    {
-        Store = store;
-        Name = name;
-        ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + Path.Combine(AndroidFixture.Bin, "PhoneStandIn.exe") + "\" android " + name + " " + string.Join(" ", links));
-        start.UseShellExecute = false;
-        start.RedirectStandardInput = true;
-        start.RedirectStandardOutput = true;
-        start.EnvironmentVariables["PHONE_STORE"] = store;
-        _Process = Process.Start(start);
-        _Process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (_Output) _Output.Add(e.Data); };
-        _Process.BeginOutputReadLine();
-        string ready = WaitForLine("Ready: ");
-        Guid = ready.Split(' ').Last();
-    }
-
-    /// <summary>The phone's user types a line on it.</summary>
-    public void Type(string line)
-    {
-        _Process.StandardInput.WriteLine(line);
-        _Process.StandardInput.Flush();
-    }
-
-    public string WaitForLine(string start)
-    {
-        string line = null;
-        AndroidFixture.WaitFor(() => (line = Lines.FirstOrDefault(l => l.StartsWith(start))) != null, 30);
-        return line;
-    }
-
-    public List<string> Lines
-    {
-        get { lock (_Output) return new List<string>(_Output); }
-    }
-
-    /// <summary>A file of the phone's storage (its /sdcard).</summary>
-    public string Sdcard(params string[] path)
-    {
-        return Path.Combine(new[] { Store, "sdcard" }.Concat(path).ToArray());
-    }
-
-    public void Dispose()
-    {
-        Type("quit");
-        if (!_Process.WaitForExit(10000))
-        {
-            _Process.Kill();
         }
     }
 }
