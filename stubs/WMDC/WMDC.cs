@@ -80,7 +80,7 @@ namespace WMDC
             _PipePath = Path.Combine(Path.GetTempPath(), "TCP_CONN_CTRL");
             File.Delete(_PipePath);
             _Listener = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
-            _Listener.Bind(new UnixSocketEndPoint(_PipePath));
+            _Listener.Bind(new PhoneStandIn.UnixEndPoint(_PipePath));
             _Listener.Listen(5);
             new Thread(Listen) { IsBackground = true }.Start();
         }
@@ -159,43 +159,6 @@ namespace WMDC
         {
             Directory.CreateDirectory(Path.GetDirectoryName(Program.StateFile));
             File.WriteAllText(Program.StateFile, ip + "\n" + status + "\n0\n");
-        }
-    }
-
-    /// <summary>The address of a Unix socket, which .NET Framework has no class for.</summary>
-    public class UnixSocketEndPoint : EndPoint
-    {
-        private readonly string _Path;
-
-        public UnixSocketEndPoint(string path)
-        {
-            _Path = path;
-        }
-
-        public override AddressFamily AddressFamily
-        {
-            get { return AddressFamily.Unix; }
-        }
-
-        public override SocketAddress Serialize()
-        {
-            byte[] path = Encoding.UTF8.GetBytes(_Path);
-            SocketAddress address = new SocketAddress(AddressFamily.Unix, 2 + path.Length + 1);
-            for (int i = 0; i < path.Length; i++)
-            {
-                address[2 + i] = path[i];
-            }
-            return address;
-        }
-
-        public override EndPoint Create(SocketAddress address)
-        {
-            byte[] path = new byte[Math.Max(0, address.Size - 2)];
-            for (int i = 0; i < path.Length; i++)
-            {
-                path[i] = address[2 + i];
-            }
-            return new UnixSocketEndPoint(Encoding.UTF8.GetString(path).TrimEnd('\0'));
         }
     }
 
