@@ -77,11 +77,14 @@ public sealed class ActiveSyncFixture : PluginHost
         return File.Exists(lockFile) && int.TryParse(File.ReadAllText(lockFile).Trim(), out id) && Directory.Exists("/proc/" + id) ? id : 0;
     }
 
-    /// <summary>Runs the service and waits for its socket: the pipe, or BraneVio's IPC port.</summary>
+    /// <summary>Runs the service unless it runs, and waits for its socket: the pipe, or BraneVio's IPC port.</summary>
     public static void StartService(string assembly)
     {
-        File.Delete("/tmp/" + Path.GetFileName(assembly) + ".lock");
-        Run("mono-service", "\"" + assembly + "\"");
+        if (ServiceProcess(assembly) == 0)
+        {
+            File.Delete("/tmp/" + Path.GetFileName(assembly) + ".lock");
+            Run("mono-service", "\"" + assembly + "\"");
+        }
         string socket = Path.Combine(Path.GetTempPath(), assembly == BraneVio ? "BraneVio" : "TCP_CONN_CTRL");
         WaitFor(() => ServiceProcess(assembly) != 0 && File.Exists(socket));
     }

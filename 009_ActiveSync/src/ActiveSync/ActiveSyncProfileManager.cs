@@ -840,6 +840,11 @@ namespace ActiveSync
                 else
                 {
                     Log.WriteLog("ActiveSync", Level.INFO, "Find nothing to delete");
+                    // The main window waits for ProfileRemoved to end the deletion it asked for.
+                    if (ProfileRemoved != null)
+                    {
+                        ProfileRemoved(this, new ProfileEventArgs(null));
+                    }
                 }
             }
             else
