@@ -517,6 +517,9 @@ namespace EvreLin
                 return;
             }
             box.ShowDialog(this);
+            // The box only hides, and Mono gives the window that a modal dialog disabled back
+            // only when the dialog closes.
+            Enabled = true;
         }
 
         #endregion Buttons
