@@ -377,6 +377,8 @@ namespace EvreLin
             if (other.Visible)
             {
                 other.Hide();
+                // Under Mono a modal dialog can leave a hidden window disabled when it closes.
+                target.Enabled = true;
                 target.Show();
                 target.BringToFront();
             }
