@@ -76,7 +76,7 @@ namespace DevicePrograms.Tests
                 }
                 Assert.Equal("annlee@gmail.com\nbob@gmail.com\n", File.ReadAllText(Path.Combine(m_root, "evrelin_google_account.txt")).Replace("\r", ""));
                 string recorded = Path.Combine(phone, ".mono", "registry", "CurrentUser", "software", "alririo", "evrelin", "pcevrelin", pair, "values.xml");
-                for (int i = 0; i < 100 && Directory.GetFiles(phone, "*.txt").Length > 0; i++)
+                for (int i = 0; i < 100 && (Directory.GetFiles(phone, "*.txt").Length > 0 || !File.Exists(recorded) || !File.ReadAllText(recorded).Contains("bob@gmail.com")); i++)
                 {
                     Thread.Sleep(100);
                 }
