@@ -170,14 +170,6 @@ namespace SyncEngine
             }
         }
 
-        protected void SendConflictDetected(ConflictDetectedEventArgs args)
-        {
-            if (ConflictDetected != null)
-            {
-                ConflictDetected(this, args);
-            }
-        }
-
         /// <summary>Tells the engine that an item changed outside a sync (auto sync).</summary>
         protected void FireChangeDetectedEvent(string itemUri)
         {

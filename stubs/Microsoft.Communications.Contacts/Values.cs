@@ -43,9 +43,45 @@ namespace Microsoft.Communications.Contacts
         {
             return a.Zip(b, (x, y) => string.Equals(Of(x) ?? string.Empty, Of(y) ?? string.Empty, comparison)).All(s => s);
         }
+
+        public static int Hash(object[] values)
+        {
+            return values.Aggregate(17, (hash, v) => hash * 31 + (Of(v) ?? string.Empty).GetHashCode());
+        }
     }
 
-    public class Name
+    /// <summary>A property value of reference type, compared field by field.</summary>
+    public abstract class ContactValue
+    {
+        internal abstract object[] Values { get; }
+
+        public bool Equals(ContactValue other, StringComparison comparison)
+        {
+            return !ReferenceEquals(other, null) && other.GetType() == GetType() && ValueText.Same(Values, other.Values, comparison);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return Equals(obj as ContactValue, StringComparison.Ordinal);
+        }
+
+        public override int GetHashCode()
+        {
+            return ValueText.Hash(Values);
+        }
+
+        public static bool operator ==(ContactValue a, ContactValue b)
+        {
+            return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
+        }
+
+        public static bool operator !=(ContactValue a, ContactValue b)
+        {
+            return !(a == b);
+        }
+    }
+
+    public class Name : ContactValue
     {
         public Name() { }
 
@@ -73,32 +109,7 @@ namespace Microsoft.Communications.Contacts
         public string Suffix { get; set; }
         public string Nickname { get; set; }
 
-        internal object[] Values { get { return new object[] { FormattedName, Phonetic, Prefix, PersonalTitle, FamilyName, MiddleName, GivenName, Generation, Suffix, Nickname }; } }
-
-        public bool Equals(Name other, StringComparison comparison)
-        {
-            return !ReferenceEquals(other, null) && ValueText.Same(Values, other.Values, comparison);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Name && Equals((Name)obj, StringComparison.Ordinal);
-        }
-
-        public override int GetHashCode()
-        {
-            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
-        }
-
-        public static bool operator ==(Name a, Name b)
-        {
-            return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
-        }
-
-        public static bool operator !=(Name a, Name b)
-        {
-            return !(a == b);
-        }
+        internal override object[] Values { get { return new object[] { FormattedName, Phonetic, Prefix, PersonalTitle, FamilyName, MiddleName, GivenName, Generation, Suffix, Nickname }; } }
 
         public override string ToString()
         {
@@ -172,7 +183,7 @@ namespace Microsoft.Communications.Contacts
         }
     }
 
-    public class PhoneNumber
+    public class PhoneNumber : ContactValue
     {
         public PhoneNumber() { }
 
@@ -190,32 +201,7 @@ namespace Microsoft.Communications.Contacts
         public string Number { get; set; }
         public string Alternate { get; set; }
 
-        internal object[] Values { get { return new object[] { Number, Alternate }; } }
-
-        public bool Equals(PhoneNumber other, StringComparison comparison)
-        {
-            return !ReferenceEquals(other, null) && ValueText.Same(Values, other.Values, comparison);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is PhoneNumber && Equals((PhoneNumber)obj, StringComparison.Ordinal);
-        }
-
-        public override int GetHashCode()
-        {
-            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
-        }
-
-        public static bool operator ==(PhoneNumber a, PhoneNumber b)
-        {
-            return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
-        }
-
-        public static bool operator !=(PhoneNumber a, PhoneNumber b)
-        {
-            return !(a == b);
-        }
+        internal override object[] Values { get { return new object[] { Number, Alternate }; } }
 
         public override string ToString()
         {
@@ -250,7 +236,7 @@ namespace Microsoft.Communications.Contacts
         }
     }
 
-    public class EmailAddress
+    public class EmailAddress : ContactValue
     {
         public EmailAddress() { }
 
@@ -268,32 +254,7 @@ namespace Microsoft.Communications.Contacts
         public string Address { get; set; }
         public string AddressType { get; set; }
 
-        internal object[] Values { get { return new object[] { Address, AddressType }; } }
-
-        public bool Equals(EmailAddress other, StringComparison comparison)
-        {
-            return !ReferenceEquals(other, null) && ValueText.Same(Values, other.Values, comparison);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is EmailAddress && Equals((EmailAddress)obj, StringComparison.Ordinal);
-        }
-
-        public override int GetHashCode()
-        {
-            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
-        }
-
-        public static bool operator ==(EmailAddress a, EmailAddress b)
-        {
-            return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
-        }
-
-        public static bool operator !=(EmailAddress a, EmailAddress b)
-        {
-            return !(a == b);
-        }
+        internal override object[] Values { get { return new object[] { Address, AddressType }; } }
 
         public override string ToString()
         {
@@ -328,7 +289,7 @@ namespace Microsoft.Communications.Contacts
         }
     }
 
-    public class IMAddress
+    public class IMAddress : ContactValue
     {
         public IMAddress() { }
 
@@ -346,32 +307,7 @@ namespace Microsoft.Communications.Contacts
         public string Handle { get; set; }
         public string Protocol { get; set; }
 
-        internal object[] Values { get { return new object[] { Handle, Protocol }; } }
-
-        public bool Equals(IMAddress other, StringComparison comparison)
-        {
-            return !ReferenceEquals(other, null) && ValueText.Same(Values, other.Values, comparison);
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is IMAddress && Equals((IMAddress)obj, StringComparison.Ordinal);
-        }
-
-        public override int GetHashCode()
-        {
-            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
-        }
-
-        public static bool operator ==(IMAddress a, IMAddress b)
-        {
-            return ReferenceEquals(a, null) ? ReferenceEquals(b, null) : a.Equals(b);
-        }
-
-        public static bool operator !=(IMAddress a, IMAddress b)
-        {
-            return !(a == b);
-        }
+        internal override object[] Values { get { return new object[] { Handle, Protocol }; } }
 
         public override string ToString()
         {
@@ -433,7 +369,7 @@ namespace Microsoft.Communications.Contacts
 
         public override int GetHashCode()
         {
-            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
+            return ValueText.Hash(Values);
         }
 
         public static bool operator ==(PhysicalAddress a, PhysicalAddress b)
@@ -527,7 +463,7 @@ namespace Microsoft.Communications.Contacts
 
         public override int GetHashCode()
         {
-            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
+            return ValueText.Hash(Values);
         }
 
         public static bool operator ==(Position a, Position b)
@@ -610,7 +546,7 @@ namespace Microsoft.Communications.Contacts
 
         public override int GetHashCode()
         {
-            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
+            return ValueText.Hash(Values);
         }
 
         public static bool operator ==(Photo a, Photo b)
@@ -693,7 +629,7 @@ namespace Microsoft.Communications.Contacts
 
         public override int GetHashCode()
         {
-            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
+            return ValueText.Hash(Values);
         }
 
         public static bool operator ==(Person a, Person b)
@@ -729,7 +665,7 @@ namespace Microsoft.Communications.Contacts
 
         public override int GetHashCode()
         {
-            return Values.Aggregate(17, (hash, v) => hash * 31 + (ValueText.Of(v) ?? string.Empty).GetHashCode());
+            return ValueText.Hash(Values);
         }
 
         public static bool operator ==(Certificate a, Certificate b)
