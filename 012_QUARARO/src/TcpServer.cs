@@ -181,10 +181,9 @@ namespace QUARARO
             return bytes.Count > 0 ? Encoding.UTF8.GetString(bytes.ToArray()) : null;
         }
 
-        /// <summary>A block: the size line, the bytes, then the "OK" line.</summary>
-        public static string ReadBlock(Stream stream)
+        /// <summary>Exactly size bytes; the other side closing before they came is an IOException.</summary>
+        public static byte[] ReadExactly(Stream stream, int size)
         {
-            int size = int.Parse(ReadLine(stream) ?? string.Empty, CultureInfo.InvariantCulture);
             byte[] buffer = new byte[size];
             int read = 0;
             while (read < size)
@@ -192,10 +191,18 @@ namespace QUARARO
                 int n = stream.Read(buffer, read, size - read);
                 if (n <= 0)
                 {
-                    throw new IOException("The partner closed the connection inside a request.");
+                    throw new IOException("The other side closed the connection.");
                 }
                 read += n;
             }
+            return buffer;
+        }
+
+        /// <summary>A block: the size line, the bytes, then the "OK" line.</summary>
+        public static string ReadBlock(Stream stream)
+        {
+            int size = int.Parse(ReadLine(stream) ?? string.Empty, CultureInfo.InvariantCulture);
+            byte[] buffer = ReadExactly(stream, size);
             if (ReadLine(stream) != "OK")
             {
                 throw new FormatException("A block must end with an OK line.");
@@ -279,10 +286,10 @@ namespace QUARARO
                         }
                         break;
                     case CommandType.FileSyncInit:
-                        RaiseOk(FileSyncInit, Args(words), ref error);
+                        Raise(FileSyncInit, h => h(this, Args(words), ref error));
                         break;
                     case CommandType.IsSupportTimeStamp:
-                        RaiseOk(IsSupportTimeStamp, Args(words), ref error);
+                        Raise(IsSupportTimeStamp, h => h(this, Args(words), ref error));
                         break;
                     case CommandType.GetChangeList:
                     case CommandType.GetChangeListByTimeStamp:
@@ -330,14 +337,14 @@ namespace QUARARO
                         {
                             QUARAROArgs args = Args(words);
                             args.ItemID = Arg(words, 3);
-                            RaiseOk(DeleteItem, args, ref error);
+                            Raise(DeleteItem, h => h(this, args, ref error));
                         }
                         break;
                     case CommandType.ResetStatus:
-                        RaiseOk(ResetStatus, Args(words), ref error);
+                        Raise(ResetStatus, h => h(this, Args(words), ref error));
                         break;
                     case CommandType.Finish:
-                        RaiseOk(Finish, Args(words), ref error);
+                        Raise(Finish, h => h(this, Args(words), ref error));
                         break;
                     case CommandType.ProgressReport:
                         {
@@ -350,7 +357,7 @@ namespace QUARARO
                         }
                         break;
                     case CommandType.ResetServerStatus:
-                        RaiseOk(ResetServerStatus, new QUARAROArgs(partner, SyncType.None), ref error);
+                        Raise(ResetServerStatus, h => h(this, new QUARAROArgs(partner, SyncType.None), ref error));
                         result.Append("YES").Append(Crlf);
                         break;
                     case CommandType.TriggerRemoteSync:
@@ -409,15 +416,6 @@ namespace QUARARO
                 throw new NotSupportedException("No handler");
             }
             call(handler);
-        }
-
-        private void RaiseOk(IsOkHandler handler, QUARAROArgs args, ref ErrorCode error)
-        {
-            if (handler == null)
-            {
-                throw new NotSupportedException("No handler");
-            }
-            handler(this, args, ref error);
         }
 
         private static string Arg(string[] words, int index)

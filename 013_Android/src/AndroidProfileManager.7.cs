@@ -56,6 +56,8 @@ namespace Android
             string strErrorCode = null;
             try
             {
+                _syncEngine.SyncProgress += _syncEngine_SyncProgress;
+                _syncEngine.ConflictDetected += _syncEngine_ConflictDetected;
                 // The pairs are made (or found) and given the phone's link at each sync.
                 if (ui.SyncContactsRequest)
                 {
@@ -114,10 +116,6 @@ namespace Android
             {
                 _progress_report_func(_syncProfile, (int)_unProgress, SyncProgressReportAction.UPDATE, content, "");
             }
-            _syncEngine.SyncProgress -= _syncEngine_SyncProgress;
-            _syncEngine.SyncProgress += _syncEngine_SyncProgress;
-            _syncEngine.ConflictDetected -= _syncEngine_ConflictDetected;
-            _syncEngine.ConflictDetected += _syncEngine_ConflictDetected;
             if (!_syncEngine.SyncPair(pairId, false))
             {
                 throw new IOException("0x1001 the pair's sync failed");

@@ -679,6 +679,7 @@ namespace EvreLin
             _RunningTask = task;
             task.Status = ProfileTaskStatus.SYNCHRONIZING;
             _ShowTaskStatus(task, 0, StringTable.EvreLin_SyncProgressWindow_Synchronizing);
+            _SetPanelEnable(profile, false);
             try
             {
                 ProfileManager manager = profile.GetProfileManager();
@@ -726,11 +727,26 @@ namespace EvreLin
                 task.Profile.SetLastSyncTimeByCancel(DateTime.UtcNow);
             }
             _ShowTaskStatus(task, 100, description);
+            _SetPanelEnable(task.Profile, true);
             _OnUIThread(delegate
             {
                 _ProfileListBox.Invalidate();
             });
             _TaskFinished.Set();
+        }
+
+        /// <summary>A profile's configuration panel is off while the profile synchronizes.</summary>
+        private void _SetPanelEnable(Profile profile, bool panelEnable)
+        {
+            _OnUIThread(delegate
+            {
+                ProfileListBoxItem item = _FindItem(null, profile);
+                ProfileConfigurationPanel panel = item == null ? null : item.GetProfileUI().GetProfileConfigurationPanel();
+                if (panel != null)
+                {
+                    panel.SetPanelEnable(panelEnable);
+                }
+            });
         }
 
         /// <summary>

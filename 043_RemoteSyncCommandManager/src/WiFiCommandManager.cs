@@ -49,18 +49,7 @@ namespace RemoteSyncCommandManager
                 WriteInt(stream, request.Length);
                 stream.Write(request, 0, request.Length);
                 ReadInt(stream);
-                byte[] response = new byte[ReadInt(stream)];
-                int read = 0;
-                while (read < response.Length)
-                {
-                    int n = stream.Read(response, read, response.Length - read);
-                    if (n <= 0)
-                    {
-                        throw new IOException("The device closed the connection.");
-                    }
-                    read += n;
-                }
-                return response;
+                return QUARARO.TcpServer.ReadExactly(stream, ReadInt(stream));
             }
             catch (Exception ex)
             {
@@ -85,17 +74,7 @@ namespace RemoteSyncCommandManager
 
         private static int ReadInt(Stream stream)
         {
-            byte[] bytes = new byte[4];
-            int read = 0;
-            while (read < 4)
-            {
-                int n = stream.Read(bytes, read, 4 - read);
-                if (n <= 0)
-                {
-                    throw new IOException("The device closed the connection.");
-                }
-                read += n;
-            }
+            byte[] bytes = QUARARO.TcpServer.ReadExactly(stream, 4);
             return System.Net.IPAddress.NetworkToHostOrder(BitConverter.ToInt32(bytes, 0));
         }
 

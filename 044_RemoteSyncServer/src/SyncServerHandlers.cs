@@ -16,9 +16,7 @@ namespace RemoteSyncServer
                 error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
                 return;
             }
-            SyncingPartner = null;
-            syncingType = SupportedSyncType.None;
-            error = ErrorCode.SUCCESS;
+            tcpServer_ResetServerStatus(sender, args, ref error);
         }
 
         /// <summary>A known partner asks for a sync: it is told through ActionStatusChanged (Initial).</summary>

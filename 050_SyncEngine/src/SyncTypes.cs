@@ -43,7 +43,6 @@ namespace SyncEngine
         Create,
         Update,
         Delete,
-        Neutral,
         Add = Create
     }
 
@@ -55,10 +54,8 @@ namespace SyncEngine
         DeviceWins,
         Merge,
         LastWriteWin,
-        Rename,
         UseLocal = LocalWins,
-        UseRemote = DeviceWins,
-        KeepRemote = DeviceWins
+        UseRemote = DeviceWins
     }
 
     /// <summary>The stages that SyncProgress reports.</summary>

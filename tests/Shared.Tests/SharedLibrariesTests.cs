@@ -36,7 +36,7 @@ public class SharedLibrariesTests
         // The log window tells the outcome by these names.
         Assert.Equal(new[] { "Failed", "Cancelled", "Failed", "Completed" },
             new[] { 0, 1, 2, 3 }.Select(i => sections[i].SelectSingleNode("entry[@name='Status']").InnerText));
-        Assert.Equal("Error 0x4006", ErrorCodes.ResourceManager.GetObject("Error_0x4006"));
+        Assert.Equal("System Time setting of your computer is incorrect.", ErrorCodes.ResourceManager.GetObject("Error_0x4006"));
     }
 
     [Fact]

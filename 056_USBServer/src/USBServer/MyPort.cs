@@ -828,7 +828,7 @@ namespace USBServer
             return iReturn;
         }// end of write
         //
-        class COMMailBox
+        internal class COMMailBox
         {
             public byte OPCode;
             public string COMNum;

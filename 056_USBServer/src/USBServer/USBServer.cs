@@ -96,7 +96,6 @@ namespace USBServer
             // the names the PIM command managers use
             INVALID = UNDEFINED,
             TRAN_INIT = Init,
-            TRAN_SUPPORT_TIMESTAMP = IsSupportTimeStamp,
             TRAN_GET_CHANGE_LIST = GetChangeList,
             TRAN_GET_CHANGE_LIST_BY_TIMESTAMP = GetChangeListByTimeStamp,
             TRAN_GET_ITEM_DATA = GetItemData,

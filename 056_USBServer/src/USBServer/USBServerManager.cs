@@ -272,13 +272,12 @@ namespace USBServer
             {
                 return null;
             }
-            object box = port.m_ComRecvBox[0];
+            MyPort.COMMailBox box = (MyPort.COMMailBox)port.m_ComRecvBox[0];
             port.m_ComRecvBox.RemoveAt(0);
-            Type type = box.GetType();
-            string path = (string)type.GetField("m_strPath").GetValue(box);
+            string path = box.m_strPath;
             USBServer.USBResponse response = new USBServer.USBResponse();
-            response.OPCode = (USBServer.OPCode)(byte)type.GetField("OPCode").GetValue(box);
-            response.Response = !string.IsNullOrEmpty(path) && File.Exists(path) ? File.ReadAllBytes(path) : (byte[])type.GetField("Content").GetValue(box);
+            response.OPCode = (USBServer.OPCode)box.OPCode;
+            response.Response = !string.IsNullOrEmpty(path) && File.Exists(path) ? File.ReadAllBytes(path) : box.Content;
             if (!string.IsNullOrEmpty(path))
             {
                 File.Delete(path);
