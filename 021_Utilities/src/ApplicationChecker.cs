@@ -32,7 +32,8 @@ namespace Utilities
         }
 
         /// <summary>
-        /// The Office version ("11.0", "12.0", "14.0") whose Outlook InstallRoot has a path, or null.
+        /// The Office version whose Outlook InstallRoot has a path, or null: "11.0" or "12.0", the
+        /// Outlook versions that the converters and the sync server's check (SyncServer.IsOutlookInstalled) know.
         /// </summary>
         private static string GetOutlookVersion()
         {
@@ -46,7 +47,7 @@ namespace Utilities
                 foreach (string name in officeKey.GetSubKeyNames())
                 {
                     double version;
-                    if (!double.TryParse(name, NumberStyles.Float, CultureInfo.InvariantCulture, out version) || version < 11.0)
+                    if (!double.TryParse(name, NumberStyles.Float, CultureInfo.InvariantCulture, out version) || (version != 11.0 && version != 12.0))
                     {
                         continue;
                     }

@@ -160,13 +160,16 @@ public class MainWindowTests : IClassFixture<MainWindowFixture>
             Assert.True(queue.AddTask(first, null, false, true));
             ProfileTask running = queue.Tasks.Cast<ProfileTask>().Last();
             _Fixture.WaitFor(() => running.Status == ProfileTaskStatus.Running);
+            // The running profile's panel is off until its sync ends.
+            ProfileConfigurationPanel panel = _Fixture.Item("Test profile").GetProfileUI().GetProfileConfigurationPanel();
+            _Fixture.WaitFor(() => !panel.Enabled);
             Assert.True(queue.AddTask(second, null, false, true));
             ProfileTask waiting = queue.Tasks.Cast<ProfileTask>().Last();
             Assert.True(queue.CancelWaitingTask(waiting));
             Assert.Equal(ProfileTaskStatus.Cancelled, waiting.Status);
             _Fixture.WaitFor(() => !queue.Tasks.Cast<ProfileTask>().Contains(waiting));
             gate.Set();
-            _Fixture.WaitFor(() => running.Status == ProfileTaskStatus.Completed);
+            _Fixture.WaitFor(() => running.Status == ProfileTaskStatus.Completed && panel.Enabled);
             Assert.DoesNotContain(second, Static<System.Collections.ArrayList>("SyncedProfiles").ToArray());
         }
         finally

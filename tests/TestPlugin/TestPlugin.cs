@@ -63,6 +63,7 @@ namespace TestPlugin
         public int Saves;
         public TestConfigurationPanel(string name) { Controls.Add(new Label { Text = name, AutoSize = true }); }
         public override bool Save() { Saves++; return true; }
+        public override void SetPanelEnable(bool panelEnable) { Enabled = panelEnable; }
     }
 
     public class TestProfileUI : ProfileUI
