@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -619,7 +620,8 @@ namespace EvreLin
 
         /// <summary>
         /// Shows the task's status, and the progress while it runs; a description replaces the
-        /// profile's own when given. Callable from any thread.
+        /// profile's own when given. Callable from any thread; a running state posted before the
+        /// task ended is not shown over its end.
         /// </summary>
         private void _ShowTaskStatus(ProfileTask task, int progress, string description)
         {
@@ -628,7 +630,7 @@ namespace EvreLin
             _OnUIThread(delegate
             {
                 EXListViewItem item = _FindTaskRow(task);
-                if (item == null)
+                if (item == null || (_IsFinished(task) && status != task.Status))
                 {
                     return;
                 }
@@ -731,6 +733,9 @@ namespace EvreLin
             _OnUIThread(delegate
             {
                 _ProfileListBox.Invalidate();
+                // Under Mono a plug-in's modal dialog that closed before it was shown (a conflict
+                // settled by the profile's preset) leaves the window disabled; an open one keeps it so.
+                Enabled = Enabled || !Application.OpenForms.Cast<Form>().Any(form => form.Modal);
             });
             _TaskFinished.Set();
         }
@@ -751,7 +756,8 @@ namespace EvreLin
 
         /// <summary>
         /// A sync that ends with DONE failed when it reported an error, or when its description is
-        /// a non-zero error code ("0x0016"; "0x0000" is success).
+        /// an error code other than "0x0000" (success), "0x0016" (complete with skipped items) and,
+        /// for a sync that the user asked to cancel, "0x000E" (cancelled), as the history records them.
         /// </summary>
         private void _ProgressReport(Profile profile, int progress, SyncProgressReportAction action, SyncProgressReportContent content, string description)
         {
@@ -768,7 +774,22 @@ namespace EvreLin
                     {
                         int.TryParse(description.Substring(2), System.Globalization.NumberStyles.HexNumber, null, out code);
                     }
-                    _FinishTask(task, (_RunningTaskFailed || code != 0) ? ProfileTaskStatus.FAILED : ProfileTaskStatus.COMPLETE);
+                    if (code == 0x000E && task.Status == ProfileTaskStatus.TRYCANCEL)
+                    {
+                        _FinishTask(task, ProfileTaskStatus.CANCELED);
+                    }
+                    else if (_RunningTaskFailed || (code != 0 && code != 0x0016))
+                    {
+                        _FinishTask(task, ProfileTaskStatus.FAILED);
+                    }
+                    else
+                    {
+                        _FinishTask(task, ProfileTaskStatus.COMPLETE);
+                        if (code != 0)
+                        {
+                            _ShowTaskStatus(task, 100, ErrorCodes.ResourceManager.GetString("Error_" + description));
+                        }
+                    }
                     break;
                 case SyncProgressReportAction.CANCELLED:
                     _FinishTask(task, ProfileTaskStatus.CANCELED);

@@ -12,9 +12,9 @@ using Xunit;
 
 /// <summary>
 /// One main window for the class, built on its own UI thread from a folder that holds the test
-/// plug-in and a file that is no assembly.
+/// plug-in, the USB drive plug-in and a file that is no assembly. Message boxes are closed.
 /// </summary>
-public class MainWindowFixture : IDisposable
+public class MainWindowFixture : PluginHost
 {
     public MainWindow Window;
     public string AppData = Path.Combine(Path.GetTempPath(), "evrelin-main-" + Guid.NewGuid().ToString("N"));
@@ -25,24 +25,10 @@ public class MainWindowFixture : IDisposable
         Directory.CreateDirectory(folder);
         string bin = Path.GetDirectoryName(typeof(MainWindowFixture).Assembly.Location);
         File.Copy(Path.Combine(bin, "TestPlugin", "TestPlugin.dll"), Path.Combine(folder, "TestPlugin.dll"));
+        File.Copy(Path.Combine(bin, "USBDrive.dll"), Path.Combine(folder, "USBDrive.dll"));
         File.WriteAllText(Path.Combine(folder, "Broken.dll"), "not an assembly");
         Environment.SetEnvironmentVariable("LOCALAPPDATA", AppData);
-        ManualResetEvent ready = new ManualResetEvent(false);
-        Thread ui = new Thread(delegate ()
-        {
-            Window = new MainWindow(false, folder);
-            ready.Set();
-            Application.Run();
-        });
-        ui.SetApartmentState(ApartmentState.STA);
-        ui.IsBackground = true;
-        ui.Start();
-        ready.WaitOne();
-    }
-
-    public T OnUI<T>(Func<T> read)
-    {
-        return (T)Window.Invoke(read);
+        StartUI(() => Window = new MainWindow(false, folder));
     }
 
     public void WaitFor(Func<bool> condition)
@@ -58,11 +44,6 @@ public class MainWindowFixture : IDisposable
     {
         return OnUI(() => Window._ProfileListBox.Items.Cast<ProfileListBoxItem>().FirstOrDefault(i => i.GetProfileUI().GetName() == name));
     }
-
-    public void Dispose()
-    {
-        Window.BeginInvoke(new MethodInvoker(Application.ExitThread));
-    }
 }
 
 public class MainWindowTests : IClassFixture<MainWindowFixture>
@@ -76,14 +57,14 @@ public class MainWindowTests : IClassFixture<MainWindowFixture>
 
     private static T Static<T>(string name)
     {
-        Type manager = ProfileManagerLoader.ProfileManagers.Cast<object>().Single().GetType();
+        Type manager = ProfileManagerLoader.ProfileManagers.Cast<object>().Single(m => m.GetType().Name == "TestProfileManager").GetType();
         return (T)manager.GetField(name).GetValue(null);
     }
 
     /// <summary>A peer of the test plug-in, handed to its peer manager as the add dialog does.</summary>
     private void AddPeer(string name)
     {
-        PeerManager peers = (PeerManager)PeerManagerLoader.PeerManagers.GetValue(0);
+        PeerManager peers = PeerManagerLoader.PeerManagers.Cast<PeerManager>().Single(m => m.GetConnectionInterface() == "Test");
         Peer peer = (Peer)Activator.CreateInstance(peers.GetType().Assembly.GetType("TestPlugin.TestPeer"), name);
         _Fixture.OnUI(() => { peers.AddPeer(peer); return 0; });
     }
@@ -93,7 +74,7 @@ public class MainWindowTests : IClassFixture<MainWindowFixture>
     {
         ProfileListBoxItem item = _Fixture.Item("Test profile");
         Assert.NotNull(item);
-        Assert.Single(PeerManagerLoader.PeerManagers);
+        Assert.Equal(2, PeerManagerLoader.PeerManagers.Length);
         Assert.Same(_Fixture.Window, _Fixture.OnUI(() => _Fixture.Window.ShowTarget));
         Assert.NotNull(_Fixture.OnUI(() => item.GetProfileUI().GetProfileConfigurationPanel().Parent));
     }
@@ -116,13 +97,48 @@ public class MainWindowTests : IClassFixture<MainWindowFixture>
         ProfileTask task = ProfileTaskQueue.GetInstance().Tasks.Cast<ProfileTask>().Last();
         _Fixture.WaitFor(() => task.Status == ProfileTaskStatus.Completed);
         Assert.Contains(profile, Static<System.Collections.ArrayList>("SyncedProfiles").ToArray());
-        string status = _Fixture.OnUI(() =>
+        Assert.Equal(Utilities.StringTable.EvreLin_SyncProgressWindow_Completed, RowStatus(task));
+    }
+
+    /// <summary>The status text of the task's row, or null while its progress bar shows.</summary>
+    private string RowStatus(ProfileTask task)
+    {
+        return _Fixture.OnUI(() =>
         {
             EXListViewItem row = _Fixture.Window._TaskListView.Items.Cast<EXListViewItem>().Single(r => r.Tag == task);
             Control panel = ((EXControlListViewSubItem)row.SubItems[1]).MyControl;
-            return panel.Controls.OfType<Label>().Single().Text;
+            return panel.Controls.OfType<ProgressBar>().Single().Visible ? null : panel.Controls.OfType<Label>().Single().Text;
         });
-        Assert.Equal(Utilities.StringTable.EvreLin_SyncProgressWindow_Completed, status);
+    }
+
+    [Fact]
+    public void ARunningSyncCancelledWithTheSyncButtonEndsCancelled_AndItsRowStaysSo()
+    {
+        ManualResetEvent gate = Static<ManualResetEvent>("Gate");
+        ProfileListBoxItem item = _Fixture.Item("Test profile");
+        ProfileTaskQueue queue = ProfileTaskQueue.GetInstance();
+        MethodInfo click = typeof(MainWindow).GetMethod("_SyncButton_Click", BindingFlags.NonPublic | BindingFlags.Instance);
+        gate.Reset();
+        try
+        {
+            Assert.True(queue.AddTask(item.GetProfile(), null, false, true));
+            ProfileTask task = queue.Tasks.Cast<ProfileTask>().Last();
+            _Fixture.WaitFor(() => task.Status == ProfileTaskStatus.Running);
+            // Yes in the cancel confirmation: the plug-in reports DONE 0x000E on this thread,
+            // while its sync thread's last update waits to be shown.
+            _Fixture.Answer("MessageBoxForm", form => form.DialogResult = DialogResult.Yes);
+            _Fixture.OnUI(() =>
+            {
+                _Fixture.Window._ProfileListBox.SelectedItem = item;
+                return click.Invoke(_Fixture.Window, new object[] { null, EventArgs.Empty });
+            });
+            Assert.Equal(ProfileTaskStatus.Cancelled, task.Status);
+            Assert.Equal(Utilities.StringTable.EvreLin_SyncProgressWindow_Cancelled, RowStatus(task));
+        }
+        finally
+        {
+            gate.Set();
+        }
     }
 
     [Fact]
@@ -174,8 +190,55 @@ public class MainWindowTests : IClassFixture<MainWindowFixture>
         }
         finally
         {
+            _Fixture.Answer("MessageBoxForm", form => form.Close());
             gate.Set();
         }
+    }
+
+    [Fact]
+    public void AConflictThatADrivesPresetSettlesLeavesTheWindowEnabled()
+    {
+        string pc = Path.Combine(_Fixture.AppData, "pc"), drive = Path.Combine(_Fixture.AppData, "KINGSTON");
+        Directory.CreateDirectory(pc);
+        Directory.CreateDirectory(drive);
+        File.WriteAllText(Path.Combine(pc, "note.txt"), "PC 1");
+        // The drive added as the add dialog adds it; its folder pair and preset as its panel sets them.
+        PeerManager drives = PeerManagerLoader.PeerManagers.Cast<PeerManager>().Single(m => m.GetConnectionInterface() == "USBDrive");
+        Peer peer = null;
+        EventHandler found = (sender, e) => peer = ((PeerEventArgs)e).peer;
+        drives.PeerFound += found;
+        Environment.SetEnvironmentVariable("EVRELIN_USB_DRIVES", drive);
+        drives.StartDiscover();
+        drives.StopDiscover();
+        drives.PeerFound -= found;
+        _Fixture.OnUI(() => { drives.AddPeer(peer); return 0; });
+        Profile profile = _Fixture.Item("KINGSTON").GetProfile();
+        object ui = profile.GetType().GetField("ProfileUI").GetValue(profile);
+        object pair = Activator.CreateInstance(ui.GetType().GetNestedType("FolderPair"));
+        foreach (var field in new[] { Tuple.Create("Name", (object)"pc"), Tuple.Create("Source", (object)pc), Tuple.Create("Destination", (object)"Files"), Tuple.Create("Activated", (object)true) })
+        {
+            pair.GetType().GetField(field.Item1).SetValue(pair, field.Item2);
+        }
+        ((System.Collections.IList)profile.GetType().GetProperty("Folders").GetValue(profile)).Add(pair);
+        FieldInfo preset = ui.GetType().GetField("DefaultAction");
+        preset.SetValue(ui, Enum.Parse(preset.FieldType, "UseRemote"));
+        _Fixture.OnUI(() => { _Fixture.Window.Show(); return 0; });
+        Func<ProfileTask> sync = () =>
+        {
+            Assert.True(ProfileTaskQueue.GetInstance().AddTask(profile, null, false, true));
+            ProfileTask task = ProfileTaskQueue.GetInstance().Tasks.Cast<ProfileTask>().Last();
+            _Fixture.WaitFor(() => task.Status == ProfileTaskStatus.Completed);
+            return task;
+        };
+        sync();
+        foreach (string folder in new[] { pc, Path.Combine(drive, "Files") })
+        {
+            File.WriteAllText(Path.Combine(folder, "note.txt"), folder == pc ? "PC 2" : "drive 2");
+            File.SetLastWriteTimeUtc(Path.Combine(folder, "note.txt"), DateTime.UtcNow.AddMinutes(folder == pc ? 1 : 2));
+        }
+        sync();
+        Assert.Equal("drive 2", File.ReadAllText(Path.Combine(pc, "note.txt")));
+        Assert.True(_Fixture.OnUI(() => _Fixture.Window.Enabled));
     }
 
     [Fact]

@@ -90,7 +90,8 @@ namespace TestPlugin
 
     /// <summary>
     /// Sync reports CONNECT and UPDATE, waits for Gate, records the run in the log window's
-    /// history and reports DONE; CancelSync makes it report CANCELLED instead.
+    /// history and reports DONE. CancelSync, on the caller's thread, lets the sync thread report
+    /// its last UPDATE, then records the cancel and reports DONE 0x000E itself.
     /// </summary>
     public class TestProfileManager : ProfileManager
     {
@@ -98,6 +99,8 @@ namespace TestPlugin
         public static ManualResetEvent Gate = new ManualResetEvent(true);
         public static ArrayList SyncedProfiles = ArrayList.Synchronized(new ArrayList());
         private volatile bool _Cancelled;
+        private ProgressReport _Report;
+        private AutoResetEvent _Stopped = new AutoResetEvent(false);
 
         public TestProfileManager()
         {
@@ -119,7 +122,14 @@ namespace TestPlugin
             ProfileAdded?.Invoke(this, new ProfileUIEventArgs(ui));
         }
 
-        public void CancelSync(Profile profile) { _Cancelled = true; Gate.Set(); }
+        public void CancelSync(Profile profile)
+        {
+            _Cancelled = true;
+            Gate.Set();
+            _Stopped.WaitOne();
+            Log.WriteXML(profile.GetName(), DateTime.Now, Status.Cancelled, 14);
+            _Report(profile, 100, SyncProgressReportAction.DONE, SyncProgressReportContent.NONE, "0x000E");
+        }
 
         public void Delete(Profile profile)
         {
@@ -149,6 +159,7 @@ namespace TestPlugin
         public bool Sync(Profile profile, ProfileOptions option, ProgressReport progress_report_func, ConflictHandle conflict_handle_func, ErrorReport error_report_func)
         {
             _Cancelled = false;
+            _Report = progress_report_func;
             Thread thread = new Thread(delegate ()
             {
                 progress_report_func(profile, 0, SyncProgressReportAction.CONNECT, SyncProgressReportContent.CONTACT, "");
@@ -156,7 +167,8 @@ namespace TestPlugin
                 Gate.WaitOne();
                 if (_Cancelled)
                 {
-                    progress_report_func(profile, 50, SyncProgressReportAction.CANCELLED, SyncProgressReportContent.NONE, "0x000E");
+                    progress_report_func(profile, 60, SyncProgressReportAction.UPDATE, SyncProgressReportContent.CONTACT, "");
+                    _Stopped.Set();
                     return;
                 }
                 SyncedProfiles.Add(profile);

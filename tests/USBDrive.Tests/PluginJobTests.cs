@@ -171,23 +171,30 @@ public class PluginJobTests
             listed = list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(item => item.SubItems[2].Text).ToArray();
             ((System.Windows.Forms.Button)form.Controls["_SyncButton"]).PerformClick();
         });
+        ProfileTask queued = null;
+        EventHandler added = delegate (object sender, EventArgs e)
+        {
+            ProfileTask task = ((ProfileTaskEventArgs)e).Task;
+            if (task.Profile == profile) queued = task;
+        };
         bool preview = GlobalSetting.ShowPreview;
         GlobalSetting.ShowPreview = true;
+        ProfileTaskQueue.GetInstance().TaskAdded += added;
         try
         {
             Directory.CreateDirectory(drive);
             File.WriteAllText(Path.Combine(drive, "drive.id"), profile.GetGUID());
-            WaitFor(() => listed != null);
+            WaitFor(() => queued != null);
         }
         finally
         {
+            ProfileTaskQueue.GetInstance().TaskAdded -= added;
             GlobalSetting.ShowPreview = preview;
         }
 
         Assert.Equal(new string[] { drive + "Chosen" }, listed);
         Assert.True(profile.IsConnected());
-        ProfileTask task = ProfileTaskQueue.GetInstance().Tasks.Cast<ProfileTask>().Single(t => t.Profile == profile);
-        ProfileTaskQueue.GetInstance().RemoveTask(task);
+        ProfileTaskQueue.GetInstance().RemoveTask(queued);
     }
 
     [Fact]
