@@ -3,7 +3,8 @@
 // and entries. Calendars live in the local store under
 // www.google.com/calendar/feeds/<account>/owncalendars/full/<calendar id>, the events of a
 // calendar under www.google.com/calendar/feeds/<calendar id>/private/full; an account's first
-// calendar is made on its first query and has the account's name as its id.
+// calendar is made on its first query and has the account's name as its id. As in Google's feed, a
+// calendar's links name the user "default" (.../feeds/default/owncalendars/full/<calendar id>).
 using System;
 using Google.GData.Client;
 using Google.GData.Extensions;
@@ -160,7 +161,7 @@ namespace Google.GData.Calendar
         public CalendarFeed Query(CalendarQuery feedQuery)
         {
             LocalStore.Account account = Account;
-            string primary = LocalStore.Canonical(account, OwnCalendars) + "/" + account.Name;
+            string primary = OwnCalendars + "/" + account.Name;
             if (!LocalStore.Exists(account, primary))
             {
                 CalendarEntry calendar = new CalendarEntry();

@@ -27,6 +27,24 @@ public class SyncTests
         return contact;
     }
 
+    private static Appointment AddAppointment(AlririoPIM.CalendarAccess.AlririoPIMCalendarAccess calendar, string subject, int day)
+    {
+        Appointment appointment = calendar.AppointmentNew(false);
+        appointment.Subject = subject;
+        appointment.Start = new DateTime(2026, 3, day, 10, 0, 0);
+        appointment.Duration = TimeSpan.FromHours(1);
+        calendar.AppointmentSave(appointment);
+        return appointment;
+    }
+
+    private static string[] GoogleEventTitles()
+    {
+        Google.GData.Calendar.CalendarService service = new Google.GData.Calendar.CalendarService("Tests");
+        service.setUserCredentials(PluginFixture.User, PluginFixture.Password);
+        return service.Query(new Google.GData.Calendar.EventQuery("http://www.google.com/calendar/feeds/default/private/full"))
+            .Entries.Select(e => e.Title.Text).ToArray();
+    }
+
     private string[] GoogleFiles(string pattern)
     {
         return Directory.GetFiles(_Fixture.GoogleStore, pattern, SearchOption.AllDirectories);
@@ -81,5 +99,37 @@ public class SyncTests
         bob.CommitChanges();
         Assert.Equal("DONE 0x0000", _Fixture.Sync(profile, null));
         Assert.Equal(1, contacts.Where((f, i) => File.GetLastWriteTimeUtc(f) != written[i]).Count());
+    }
+
+    [Fact]
+    public void ACalendarItemChangedOrDeletedHereIsChangedOrDeletedOnGoogle()
+    {
+        GoogleProfile profile = _Fixture.AddProfile();
+        AlririoPIM.CalendarAccess.AlririoPIMCalendarAccess calendar = new AlririoPIM.CalendarAccess.AlririoPIMCalendarAccess();
+        Appointment dentist = AddAppointment(calendar, "Dentist", 3);
+        Appointment checkup = AddAppointment(calendar, "Checkup", 4);
+        _Fixture.OnUI(() =>
+        {
+            GoogleProfileConfigurationPanel panel = (GoogleProfileConfigurationPanel)profile.GetConfigurationUI();
+            panel.SyncCalendar = true;
+            return panel.Save();
+        });
+        Assert.Equal("DONE 0x0000", _Fixture.Sync(profile, null));
+        Assert.Single(GoogleEventTitles(), "Dentist");
+        Assert.Single(GoogleEventTitles(), "Checkup");
+
+        dentist.Subject = "Dentist moved";
+        calendar.AppointmentSave(dentist);
+        calendar.AppointmentDelete(checkup);
+        Assert.Equal("DONE 0x0000", _Fixture.Sync(profile, null));
+        string[] titles = GoogleEventTitles();
+        Assert.Single(titles, "Dentist moved");
+        Assert.DoesNotContain("Dentist", titles);
+        Assert.DoesNotContain("Checkup", titles);
+
+        // The changed event goes too, which leaves the calendars as they were.
+        calendar.AppointmentDelete(dentist);
+        Assert.Equal("DONE 0x0000", _Fixture.Sync(profile, null));
+        Assert.DoesNotContain("Dentist moved", GoogleEventTitles());
     }
 }
