@@ -84,6 +84,14 @@ namespace Google.GData.Calendar
             get { return SelfUri == null ? null : SelfUri.Content.Substring(SelfUri.Content.LastIndexOf('/') + 1); }
         }
 
+        /// <summary>
+        /// A deleted event is canceled.
+        /// </summary>
+        internal override void MarkDeleted()
+        {
+            Status = EventStatus.CANCELED;
+        }
+
         public Reminder Reminder
         {
             get { return Reminders.Count > 0 ? Reminders[0] : null; }
@@ -127,6 +135,15 @@ namespace Google.GData.Calendar
         /// The zone of the times in the answer; the store keeps times as they were sent.
         /// </summary>
         public string TimeZone { get; set; }
+
+        /// <summary>
+        /// An event feed asked for the changes since a time (updated-min) gives the events deleted
+        /// since then too, canceled.
+        /// </summary>
+        internal override bool ShowsDeleted
+        {
+            get { return StartDate != DateTime.MinValue; }
+        }
 
         internal override bool Matches(AtomEntry entry)
         {

@@ -80,6 +80,13 @@ namespace Google.GData.Client
             set { m_service = value; }
         }
 
+        /// <summary>
+        /// Marks the entry as deleted, where its kind of entry says so.
+        /// </summary>
+        internal virtual void MarkDeleted()
+        {
+        }
+
         public AtomEntry Update()
         {
             if (m_service == null)
@@ -152,6 +159,14 @@ namespace Google.GData.Client
         /// Only entries changed after this time (updated-min).
         /// </summary>
         public DateTime StartDate { get; set; }
+
+        /// <summary>
+        /// Whether the answer gives the deleted entries too (marked deleted).
+        /// </summary>
+        internal virtual bool ShowsDeleted
+        {
+            get { return false; }
+        }
 
         /// <summary>
         /// Whether a stored entry belongs in the answer; queries with filters narrow it.
@@ -278,7 +293,7 @@ namespace Google.GData.Client
             }
             else
             {
-                foreach (AtomEntry entry in LocalStore.List(account, uri))
+                foreach (AtomEntry entry in LocalStore.List(account, uri, feedQuery.ShowsDeleted))
                 {
                     if (feedQuery.Matches(entry))
                     {

@@ -67,6 +67,11 @@ namespace Google.GData.Contacts
         public ExtensionCollection<Relation> Relations { get; private set; }
         public bool Deleted { get; set; }
 
+        internal override void MarkDeleted()
+        {
+            Deleted = true;
+        }
+
         /// <summary>
         /// The contact's photo, or null while it has none.
         /// </summary>
@@ -127,6 +132,11 @@ namespace Google.GData.Contacts
         public string SortOrder { get; set; }
         public bool ShowDeleted { get; set; }
         public string Group { get; set; }
+
+        internal override bool ShowsDeleted
+        {
+            get { return ShowDeleted; }
+        }
 
         internal override bool Matches(AtomEntry entry)
         {

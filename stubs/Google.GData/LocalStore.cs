@@ -4,10 +4,12 @@
 //                            separated among contacts, calendar, picasa, youtube, default to all
 //   <host>/<path>.entry      an entry, at the path of its URI ("default" as a user is the account)
 //   <host>/<path>.media      the file of a photo or video entry, or a contact's photo
+//   <host>/<path>.deleted    a deleted entry, marked deleted, which queries for deleted entries give
 // A store folder that is not set or does not exist is an unreachable server.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -198,18 +200,19 @@ namespace Google.GData.Client
 
         /// <summary>
         /// The entries of a feed: those right under its URI and those one key deeper (Picasa keys
-        /// are "albumid/ID" and "photoid/ID").
+        /// are "albumid/ID" and "photoid/ID"), with the deleted ones when asked.
         /// </summary>
-        public static List<AtomEntry> List(Account account, string feedUri)
+        public static List<AtomEntry> List(Account account, string feedUri, bool deleted)
         {
             List<AtomEntry> entries = new List<AtomEntry>();
             string folder = PathOf(account, feedUri);
             if (Directory.Exists(folder))
             {
-                List<string> files = new List<string>(Directory.GetFiles(folder, "*.entry"));
-                foreach (string sub in Directory.GetDirectories(folder))
+                List<string> files = new List<string>();
+                foreach (string sub in new[] { folder }.Concat(Directory.GetDirectories(folder)))
                 {
                     files.AddRange(Directory.GetFiles(sub, "*.entry"));
+                    files.AddRange(deleted ? Directory.GetFiles(sub, "*.deleted") : new string[0]);
                 }
                 foreach (string file in files)
                 {
@@ -224,11 +227,17 @@ namespace Google.GData.Client
         /// </summary>
         public static void Save(Account account, AtomEntry entry)
         {
+            string path = PathOf(account, entry.EditUri.Content);
+            Write(entry, path + ".entry");
+            File.Delete(path + ".deleted");
+        }
+
+        private static void Write(AtomEntry entry, string file)
+        {
             // The server keeps times to the millisecond, as its feeds give them.
             DateTime now = DateTime.UtcNow;
             entry.Updated = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerMillisecond));
             entry.Etag = "\"" + DateTime.UtcNow.Ticks.ToString("x") + "\"";
-            string file = PathOf(account, entry.EditUri.Content) + ".entry";
             Directory.CreateDirectory(Path.GetDirectoryName(file));
             using (FileStream stream = File.Create(file))
             {
@@ -236,10 +245,17 @@ namespace Google.GData.Client
             }
         }
 
+        /// <summary>
+        /// Deletes the entry, with its media and the feed it heads. The entry is kept, marked
+        /// deleted and stamped with the time, for the queries that ask for deleted entries, as the
+        /// Google servers answered them for a while after a deletion.
+        /// </summary>
         public static void Remove(Account account, AtomEntry entry, string mediaUri)
         {
             string path = PathOf(account, entry.EditUri.Content);
             File.Delete(path + ".entry");
+            entry.MarkDeleted();
+            Write(entry, path + ".deleted");
             if (mediaUri != null)
             {
                 File.Delete(PathOf(account, mediaUri) + ".media");
