@@ -8,7 +8,7 @@
    actions as googlepimsync numbers them: 0 created on the phone (not in the list yet), 1 deleted
    (its file is gone), 2 changed (its file is newer than the recorded one), else the recorded
    action. SetPoomItems records what a sync did: each item is then in step (3), and one that the
-   sync deleted (1) leaves the list. */
+   sync deleted (1), or whose file is gone (deleted on the phone, or by the sync), leaves the list. */
 #include <dirent.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -192,10 +192,10 @@ int SetPoomItems(int isContact, const char *partnerId, const char *allItems)
             fprintf(file, "%s\t%s\t%s\t%d\t%s\n", records[i].id, records[i].selfUri, records[i].updated, records[i].action, records[i].fileTime);
     for (int i = 0; i < givenCount; i++) {
         char time[48];
-        /* the last record given for an item counts */
-        if (changes[i].action == DELETED || Find(changes + i + 1, givenCount - i - 1, changes[i].id) >= 0)
-            continue;
         FileTime(isContact, changes[i].id, time, sizeof time);
+        /* the last record given for an item counts */
+        if (changes[i].action == DELETED || time[0] == '\0' || Find(changes + i + 1, givenCount - i - 1, changes[i].id) >= 0)
+            continue;
         fprintf(file, "%s\t%s\t%s\t%d\t%s\n", changes[i].id, changes[i].selfUri, changes[i].updated, UNCHANGED, time);
     }
     fclose(file);
