@@ -83,7 +83,8 @@ namespace Microsoft.WindowsMobile.PocketOutlook
         protected DateTime Date(string name) { return this[name] == null ? DateTime.MinValue : (DateTime)this[name]; }
 
         /// <summary>
-        /// Writes the item; a new one gets the next free id of its folder.
+        /// Writes the item; a new one gets an id that its folder never gave before (the last one
+        /// given is kept in the folder's "lastid" file).
         /// </summary>
         public void Update()
         {
@@ -91,11 +92,13 @@ namespace Microsoft.WindowsMobile.PocketOutlook
             Directory.CreateDirectory(folder);
             if (ItemId == null)
             {
-                int oid = 1;
+                string last = Path.Combine(folder, "lastid");
+                int oid = File.Exists(last) ? Convert.ToInt32(File.ReadAllText(last)) + 1 : 1;
                 foreach (string file in Directory.GetFiles(folder, "*.item"))
                 {
                     oid = Math.Max(oid, Convert.ToInt32(Path.GetFileNameWithoutExtension(file)) + 1);
                 }
+                File.WriteAllText(last, oid.ToString());
                 ItemId = new ItemId(oid);
             }
             this["LastModificationTime"] = DateTime.Now;
