@@ -24,15 +24,22 @@ namespace DevicePrograms.Tests
             return new CGooglePimSync(m_phone.Account, DevicePhone.Password, type);
         }
 
+        private ContactEntry AddGoogleContact(string name, string address)
+        {
+            string message = "";
+            int code = 0;
+            ContactEntry contact = new ContactEntry();
+            contact.Name = new Name(name);
+            contact.Emails.Add(new EMail(address, ContactsRelationships.IsHome));
+            return Google(0).InsertContact(contact, ref message, ref code);
+        }
+
         [Fact]
         public void AContactAndAnEventMoveEachWayAndEachPassIsReported()
         {
             string message = "";
             int code = 0;
-            ContactEntry ann = new ContactEntry();
-            ann.Name = new Name("Ann Lee");
-            ann.Emails.Add(new EMail("ann@example.com", ContactsRelationships.IsHome));
-            Google(0).InsertContact(ann, ref message, ref code);
+            AddGoogleContact("Ann Lee", "ann@example.com");
             CGooglePimSync calendar = Google(1);
             string calendarUri = calendar.GetCalendars(ref message, ref code).Entries[0].SelfUri.Content;
             EventEntry dentist = new EventEntry();
@@ -57,6 +64,30 @@ namespace DevicePrograms.Tests
             Assert.Contains("0:2:0", reports);
             Assert.Equal("1:2:0", reports.Last());
             Assert.Equal("0", m_phone.Setting("LastSyncResult"));
+        }
+
+        [Fact]
+        public void AContactDeletedOnGoogleLeavesThePhone_AndOneDeletedOnThePhoneIsSentOnce()
+        {
+            string message = "";
+            int code = 0;
+            ContactEntry ann = AddGoogleContact("Ann Lee", "ann@example.com");
+            OutlookSession phone = new OutlookSession();
+            phone.Contacts.Items.Add(new Contact { FirstName = "Bob", LastName = "Phone", Email1Address = "bob@example.com" });
+            string guid = m_phone.AddPartnership(p => { });
+            DevicePhone.Run("googlepimsync", guid);
+            Assert.Equal(2, phone.Contacts.Items.Count);
+
+            Google(0).DeleteContact(ann.EditUri.Content, ann.Etag, ref message, ref code);
+            phone.Contacts.Items.Cast<Contact>().Single(c => c.FirstName == "Bob").Delete();
+            m_phone.TakeReports();
+            DevicePhone.Run("googlepimsync", guid);
+            Assert.Equal(0, phone.Contacts.Items.Count);
+            Assert.Empty(Google(0).GetAllContacts(new ContactsQuery(ContactsQuery.CreateContactsUri("default")), ref message, ref code));
+            Assert.Contains("0:1:2", m_phone.TakeReports());
+
+            DevicePhone.Run("googlepimsync", guid);
+            Assert.DoesNotContain(m_phone.TakeReports(), r => r.StartsWith("0:1:"));
         }
 
         [Fact]
