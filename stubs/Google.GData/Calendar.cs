@@ -3,7 +3,8 @@
 // and entries. Calendars live in the local store under
 // www.google.com/calendar/feeds/<account>/owncalendars/full/<calendar id>, the events of a
 // calendar under www.google.com/calendar/feeds/<calendar id>/private/full; an account's first
-// calendar is made on its first query and has the account's name as its id.
+// calendar is made on its first query and has the account's name as its id. As in Google's feed, a
+// calendar's links name the user "default" (.../feeds/default/owncalendars/full/<calendar id>).
 using System;
 using Google.GData.Client;
 using Google.GData.Extensions;
@@ -83,6 +84,14 @@ namespace Google.GData.Calendar
             get { return SelfUri == null ? null : SelfUri.Content.Substring(SelfUri.Content.LastIndexOf('/') + 1); }
         }
 
+        /// <summary>
+        /// A deleted event is canceled.
+        /// </summary>
+        internal override void MarkDeleted()
+        {
+            Status = EventStatus.CANCELED;
+        }
+
         public Reminder Reminder
         {
             get { return Reminders.Count > 0 ? Reminders[0] : null; }
@@ -127,6 +136,15 @@ namespace Google.GData.Calendar
         /// </summary>
         public string TimeZone { get; set; }
 
+        /// <summary>
+        /// An event feed asked for the changes since a time (updated-min) gives the events deleted
+        /// since then too, canceled.
+        /// </summary>
+        internal override bool ShowsDeleted
+        {
+            get { return StartDate != DateTime.MinValue; }
+        }
+
         internal override bool Matches(AtomEntry entry)
         {
             EventEntry ev = entry as EventEntry;
@@ -160,7 +178,7 @@ namespace Google.GData.Calendar
         public CalendarFeed Query(CalendarQuery feedQuery)
         {
             LocalStore.Account account = Account;
-            string primary = LocalStore.Canonical(account, OwnCalendars) + "/" + account.Name;
+            string primary = OwnCalendars + "/" + account.Name;
             if (!LocalStore.Exists(account, primary))
             {
                 CalendarEntry calendar = new CalendarEntry();
