@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Management;
 using System.Reflection;
@@ -21,14 +22,15 @@ namespace USBAndroid
     /// link ("ADB_&lt;serial&gt;"). It pairs each new one (Start_Pair) and adds it; it tells when a
     /// phone is gone, when a phone asks for a sync or deleted this PC's profile, and runs the
     /// firmware upgrade of a phone whose new firmware was downloaded. Events are raised on the
-    /// thread that made the manager.
+    /// thread that made the manager, one at a time and in order: one raised while another's
+    /// handler still runs (a handler's modal box runs the thread's messages) waits for it, so a
+    /// phone that pairs on USB and adb at once is added once and then found.
     /// </summary>
     public class USBPeerManager : PeerManager, IConnectablePeerManager, IClientTriggerSyncPeerManager, IProfileExchangePeerManager
     {
         private const string LOGTAG = "USBPeerManager";
         private const string KEY = @"Software\Alririo\EvreLin\USBAndroid";
 
-        public event EventHandler PeerAdded;
         public event EventHandler PeerDisappeared;
         public event EventHandler PeerFound;
         public event EventHandler PeerConnected;
@@ -46,6 +48,9 @@ namespace USBAndroid
         private readonly System.Threading.Timer _Timer;
         private readonly string _Guid;
         private bool _IsDiscovering;
+        private EventHandler _PeerAdded;
+        private readonly Queue<KeyValuePair<EventHandler, EventArgs>> _Events = new Queue<KeyValuePair<EventHandler, EventArgs>>();
+        private bool _Raising;
 
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern uint QueryDosDevice(string lpDeviceName, [Out] char[] lpTargetPath, uint ucchMax);
@@ -83,6 +88,33 @@ namespace USBAndroid
             adb.IsBackground = true;
             adb.Start();
             _Timer = new System.Threading.Timer(_CheckPorts, null, 0, 1000);
+        }
+
+        /// <summary>
+        /// Raised for each phone paired. A handler added later is told of the phones paired before
+        /// it: the profile manager loads after the peer managers, and a phone plugged in before the
+        /// start pairs at once.
+        /// </summary>
+        public event EventHandler PeerAdded
+        {
+            add
+            {
+                lock (_Peers)
+                {
+                    _PeerAdded += value;
+                    foreach (USBPeer peer in _Peers)
+                    {
+                        Raise(value, new PeerEventArgs(peer, true));
+                    }
+                }
+            }
+            remove
+            {
+                lock (_Peers)
+                {
+                    _PeerAdded -= value;
+                }
+            }
         }
 
         public static USBPeerManager GetInstance()
@@ -126,7 +158,7 @@ namespace USBAndroid
         /// <summary>A phone on USB is added as soon as it is paired; adding it again tells its profile manager.</summary>
         public void AddPeer(Peer peer)
         {
-            Raise(PeerAdded, new PeerEventArgs(peer, true));
+            Raise(_PeerAdded, new PeerEventArgs(peer, true));
         }
 
         /// <summary>Deletes this PC's profile on the phone.</summary>
@@ -174,13 +206,55 @@ namespace USBAndroid
             {
                 return;
             }
+            lock (_Events)
+            {
+                _Events.Enqueue(new KeyValuePair<EventHandler, EventArgs>(handler, args));
+            }
             if (_Context != null)
             {
-                _Context.Post(state => handler(this, args), null);
+                _Context.Post(state => RaiseQueued(), null);
             }
             else
             {
-                handler(this, args);
+                RaiseQueued();
+            }
+        }
+
+        /// <summary>Raises the queued events in order, unless an event's handler runs already (it raises them after).</summary>
+        private void RaiseQueued()
+        {
+            lock (_Events)
+            {
+                if (_Raising)
+                {
+                    return;
+                }
+                _Raising = true;
+            }
+            while (true)
+            {
+                KeyValuePair<EventHandler, EventArgs> next;
+                lock (_Events)
+                {
+                    if (_Events.Count == 0)
+                    {
+                        _Raising = false;
+                        return;
+                    }
+                    next = _Events.Dequeue();
+                }
+                try
+                {
+                    next.Key(this, next.Value);
+                }
+                catch
+                {
+                    lock (_Events)
+                    {
+                        _Raising = false;
+                    }
+                    throw;
+                }
             }
         }
 
@@ -274,15 +348,17 @@ namespace USBAndroid
                     USBServerManager.GetInstance().Close(port);
                     return;
                 }
+                EventHandler added;
                 lock (_Peers)
                 {
                     _Peers.Add(peer);
+                    added = _PeerAdded;
                 }
                 if (_IsDiscovering)
                 {
                     Raise(PeerFound, new PeerEventArgs(peer));
                 }
-                Raise(PeerAdded, new PeerEventArgs(peer, true));
+                Raise(added, new PeerEventArgs(peer, true));
                 Raise(PeerConnected, new PeerEventArgs(peer));
                 if (peer.SupportFOTA() && peer.GetFirmwareVersion())
                 {

@@ -8,7 +8,10 @@
 // usb: the phone's USB serial port is the Unix socket $EVRELIN_USB/COMn (default /tmp/EvreLinUSB,
 //   COM7), which the serial stand-in (stubs/native/USBSerial.c) connects to: frames of a mark,
 //   an opcode, a big-endian size and a payload (056's USBServer), for the pairing, the session,
-//   the profile, the phone's storage, the firmware (FOTA) and the PIM commands.
+//   the profile, the phone's storage, the firmware (FOTA) and the PIM commands. The phone is a USB
+//   device there: COMn.usb beside the port holds its instance id and, while it shares its storage
+//   with the PC (from SendInit or MountSD to UsbFileFinish or UnmountSD), the storage's folder,
+//   which the PC sees as a removable drive of that device (stubs/WMI).
 // adb: the phone is a device of the adb server (Debian's adb): its adb daemon listens on
 //   127.0.0.1:$PHONE_ADB_PORT (default 5600) and asks the adb server to connect to it; the same
 //   frames come through adb's forward to its sync service, port 20093.
@@ -96,6 +99,7 @@ namespace PhoneStandIn
                 if (socketPath != null)
                 {
                     File.Delete(socketPath);
+                    File.Delete(socketPath + ".usb");
                 }
             }
         }
@@ -349,6 +353,7 @@ namespace PhoneStandIn
             Directory.CreateDirectory(folder);
             socketPath = Path.Combine(folder, port);
             File.Delete(socketPath);
+            ShareStorage(false);
             Socket listener = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
             listener.Bind(new UnixEndPoint(socketPath));
             listener.Listen(1);
@@ -360,6 +365,16 @@ namespace PhoneStandIn
                     Background(() => Frames(new NetworkStream(pc, true)));
                 }
             });
+        }
+
+        /// <summary>The phone's USB device, its storage shared with the PC or not.</summary>
+        private static void ShareStorage(bool shared)
+        {
+            if (socketPath != null)
+            {
+                string device = @"USB\VID_1D6B&PID_0104\" + guid.Replace("-", "").Substring(0, 16).ToUpperInvariant();
+                File.WriteAllLines(socketPath + ".usb", new[] { device, Path.GetFullPath(Path.Combine(Store.Root, "sdcard")) }.Take(shared ? 2 : 1));
+            }
         }
 
         #endregion
@@ -484,14 +499,18 @@ namespace PhoneStandIn
                 case 65: // GetFirmwareVersion: model, IMEI, version, the firmware server
                     return Model + " " + Imei + " " + Setting("PHONE_FIRMWARE", "1.0") + " " + Setting("PHONE_FOTA_URI", "");
                 case 47: // SendInit: the storage is open to the PC
+                case 70: // MountSD
+                    ShareStorage(true);
+                    return "OK";
                 case 48: // UsbFileFinish: and released
+                case 71: // UnmountSD
+                    ShareStorage(false);
+                    return "OK";
                 case 64: // SupportFOTA
                 case 66: // UploadFirmwareReq
                 case 67: // UpgradeFirmwareReq
                 case 68: // LockSyncForFOTA
                 case 69: // UnlockSyncForFOTA
-                case 70: // MountSD
-                case 71: // UnmountSD
                 case 72: // UploadFirmwareFail
                     return "OK";
                 case 2: // PairSucc

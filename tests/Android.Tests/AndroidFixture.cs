@@ -15,7 +15,9 @@ using Xunit;
 /// <summary>
 /// The Android plug-in (with the WiFi and USB peer managers) loaded by the plug-in loaders as the
 /// main window loads them, with its data in a fresh folder and the PIM application's stores
-/// there. Phones are the phone stand-in's android command, one process a test.
+/// there. Phones are the phone stand-in's android command, one process a test, and one plugged in
+/// on USB before the plug-ins load, paired before the profile manager loads, as the main window's
+/// loading of the other plug-ins lets it.
 /// </summary>
 public sealed class AndroidFixture : PluginHost
 {
@@ -24,6 +26,7 @@ public sealed class AndroidFixture : PluginHost
     public AndroidProfileManager Profiles;
     public ADDP.ADDPPeerManager WiFi;
     public USBAndroid.USBPeerManager Usb;
+    public readonly Phone PresentAtStart;
     public readonly List<ProfileUIEventArgs> Removed = new List<ProfileUIEventArgs>();
     private readonly bool _AdbWasRunning = Process.GetProcessesByName("adb").Length > 0;
 
@@ -44,6 +47,7 @@ public sealed class AndroidFixture : PluginHost
         string data = Path.Combine(Root, "local", "Alririo", "EvreLin", "Data", "SyncManager");
         Directory.CreateDirectory(data);
         File.Copy(Path.Combine(Bin, "Data", "PairTable.sdf"), Path.Combine(data, "PairTable.sdf"));
+        PresentAtStart = StartPhone("Startphone", "usb:COM3");
         StartUI(delegate ()
         {
             foreach (string file in new[] { "ADDP.dll", "USBAndroid.dll" })
@@ -52,6 +56,7 @@ public sealed class AndroidFixture : PluginHost
             }
             WiFi = ADDP.ADDPPeerManager.GetInstance();
             Usb = USBAndroid.USBPeerManager.GetInstance();
+            WaitFor(() => Usb.GetPeerList().Cast<USBAndroid.USBPeer>().Any(p => p.ComPort == "COM3"));
             Profiles = (AndroidProfileManager)ProfileManagerLoader.GetProfileManagerInstance(Path.Combine(Bin, "Android.dll"));
             Profiles.ProfileRemoved += delegate (object sender, EventArgs e) { lock (Removed) Removed.Add((ProfileUIEventArgs)e); };
         });
@@ -131,6 +136,7 @@ public sealed class AndroidFixture : PluginHost
     public override void Dispose()
     {
         base.Dispose();
+        PresentAtStart.Dispose();
         if (!_AdbWasRunning && Process.GetProcessesByName("adb").Length > 0)
         {
             Process.Start("adb", "kill-server").WaitForExit();

@@ -74,6 +74,39 @@ public class PluginJobTests
     }
 
     [Fact]
+    public void UsbPhonePluggedInBeforeTheStartGetsItsProfileOnce()
+    {
+        Phone phone = _Fixture.PresentAtStart;
+        AndroidProfile profile = _Fixture.ProfileOf(phone);
+        Assert.True(profile.IsConnected());
+        Assert.Equal("COM3", profile.UsbPeer.ComPort);
+        phone.WaitForLine("Profile of " + _Fixture.Usb.GUID + " kept");
+        Assert.Single(_Fixture.Profiles.GetProfiles().Cast<AndroidProfile>(), p => p.GetGUID() == phone.Guid);
+        Assert.Single(phone.Lines, l => l.StartsWith("Profile of "));
+    }
+
+    [Fact]
+    public void UsbPhoneSyncsFoldersAndCameraThroughItsStorage()
+    {
+        using (Phone phone = _Fixture.StartPhone("Storagephone", "usb:COM8"))
+        {
+            AndroidFixture.Write(phone.Sdcard("EvreLin", "notes.txt"), "on the phone's storage");
+            AndroidFixture.Write(phone.Sdcard("DCIM", "Camera", "IMG_20190102_030405.jpg"), "usb photo");
+            File.SetLastWriteTimeUtc(phone.Sdcard("DCIM", "Camera", "IMG_20190102_030405.jpg"), new DateTime(2019, 1, 2, 3, 4, 5, DateTimeKind.Utc));
+            AndroidProfile profile = _Fixture.ProfileOf(phone);
+            string[] pc = SyncEverything(profile, "usb");
+            profile.ProfileUI.SyncItems = ProfileInfo.SyncItemType.None;
+            AndroidFixture.Write(Path.Combine(pc[0], "Docs", "pc.txt"), "from the PC");
+
+            Assert.Equal("DONE 0x0000", _Fixture.Sync(profile));
+            Assert.Equal(Connection.USB, profile.SyncConnection);
+            Assert.Equal("on the phone's storage", File.ReadAllText(Path.Combine(pc[0], "notes.txt")));
+            Assert.Equal("from the PC", File.ReadAllText(phone.Sdcard("EvreLin", "Docs", "pc.txt")));
+            Assert.Equal("usb photo", File.ReadAllText(Path.Combine(pc[1], "2019-01-02", "IMG_20190102_030405.jpg")));
+        }
+    }
+
+    [Fact]
     public void WiFiPhoneAddedWithThePasskey_SyncsPimDataFoldersAndCamera_TheSecondSyncOnlyChanges()
     {
         using (Phone phone = _Fixture.StartPhone("Wifiphone", "wifi"))

@@ -186,7 +186,9 @@ public class PluginJobTests
 
         Assert.Equal(new string[] { drive + "Chosen" }, listed);
         Assert.True(profile.IsConnected());
-        ProfileTask task = ProfileTaskQueue.GetInstance().Tasks.Cast<ProfileTask>().Single(t => t.Profile == profile);
+        // The task is queued once the dialog has closed.
+        ProfileTask task = null;
+        WaitFor(() => (task = ProfileTaskQueue.GetInstance().Tasks.Cast<ProfileTask>().SingleOrDefault(t => t.Profile == profile)) != null);
         ProfileTaskQueue.GetInstance().RemoveTask(task);
     }
 
