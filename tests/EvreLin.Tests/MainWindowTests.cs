@@ -214,11 +214,12 @@ public class MainWindowTests : IClassFixture<MainWindowFixture>
         _Fixture.OnUI(() => { drives.AddPeer(peer); return 0; });
         Profile profile = _Fixture.Item("KINGSTON").GetProfile();
         object ui = profile.GetType().GetField("ProfileUI").GetValue(profile);
-        object pair = Activator.CreateInstance(ui.GetType().GetNestedType("FolderPair"));
-        foreach (var field in new[] { Tuple.Create("Name", (object)"pc"), Tuple.Create("Source", (object)pc), Tuple.Create("Destination", (object)"Files"), Tuple.Create("Activated", (object)true) })
-        {
-            pair.GetType().GetField(field.Item1).SetValue(pair, field.Item2);
-        }
+        Type pairType = ui.GetType().GetNestedType("FolderPair");
+        object pair = Activator.CreateInstance(pairType);
+        pairType.GetField("Name").SetValue(pair, "pc");
+        pairType.GetField("Source").SetValue(pair, pc);
+        pairType.GetField("Destination").SetValue(pair, "Files");
+        pairType.GetField("Activated").SetValue(pair, true);
         ((System.Collections.IList)profile.GetType().GetProperty("Folders").GetValue(profile)).Add(pair);
         FieldInfo preset = ui.GetType().GetField("DefaultAction");
         preset.SetValue(ui, Enum.Parse(preset.FieldType, "UseRemote"));
