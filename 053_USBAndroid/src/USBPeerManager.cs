@@ -349,8 +349,11 @@ namespace USBAndroid
                     return;
                 }
                 EventHandler added;
+                bool firstLink;
                 lock (_Peers)
                 {
+                    // A phone on USB and adb at once is one peer a link; the first link runs its firmware flow.
+                    firstLink = FindPeer(peer.Guid) == null;
                     _Peers.Add(peer);
                     added = _PeerAdded;
                 }
@@ -360,7 +363,7 @@ namespace USBAndroid
                 }
                 Raise(added, new PeerEventArgs(peer, true));
                 Raise(PeerConnected, new PeerEventArgs(peer));
-                if (peer.SupportFOTA() && peer.GetFirmwareVersion())
+                if (peer.SupportFOTA() && peer.GetFirmwareVersion() && firstLink)
                 {
                     peer.MonitorFOTA(true);
                 }
@@ -371,12 +374,24 @@ namespace USBAndroid
 
         private void Leave(USBPeer peer)
         {
+            bool firstLink;
+            USBPeer otherLink;
             lock (_Peers)
             {
+                firstLink = FindPeer(peer.Guid) == peer;
                 _Peers.Remove(peer);
+                otherLink = FindPeer(peer.Guid);
             }
             Log.WriteLog(LOGTAG, Level.INFO, "phone on " + peer.ComPort + " is gone");
-            peer.MonitorFOTA(false);
+            if (firstLink)
+            {
+                peer.MonitorFOTA(false);
+                // The phone's other link takes its firmware flow over.
+                if (otherLink != null && otherLink.SupportFOTA() && otherLink.GetFirmwareVersion())
+                {
+                    otherLink.MonitorFOTA(true);
+                }
+            }
             USBServerManager.GetInstance().Close(peer.ComPort);
             Raise(PeerDisappeared, new PeerEventArgs(peer));
             Raise(PeerDisconnected, new PeerEventArgs(peer));

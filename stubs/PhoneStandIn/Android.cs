@@ -373,7 +373,14 @@ namespace PhoneStandIn
             if (socketPath != null)
             {
                 string device = @"USB\VID_1D6B&PID_0104\" + guid.Replace("-", "").Substring(0, 16).ToUpperInvariant();
-                File.WriteAllLines(socketPath + ".usb", new[] { device, Path.GetFullPath(Path.Combine(Store.Root, "sdcard")) }.Take(shared ? 2 : 1));
+                string storage = Path.GetFullPath(Path.Combine(Store.Root, "sdcard"));
+                // Shared over USB the storage is a FAT volume, whose file times carry no fractions of a second.
+                foreach (string file in shared && Directory.Exists(storage) ? Directory.GetFiles(storage, "*", SearchOption.AllDirectories) : new string[0])
+                {
+                    DateTime time = File.GetLastWriteTimeUtc(file);
+                    File.SetLastWriteTimeUtc(file, time.AddTicks(-(time.Ticks % TimeSpan.TicksPerSecond)));
+                }
+                File.WriteAllLines(socketPath + ".usb", new[] { device, storage }.Take(shared ? 2 : 1));
             }
         }
 

@@ -41,6 +41,8 @@ public sealed class AndroidFixture : PluginHost
         Environment.SetEnvironmentVariable("QUARARO_SERVER_PORT", FreePort().ToString());
         Environment.SetEnvironmentVariable("QUARARO_PHONE_PORT", FreePort().ToString());
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Root);
+        // The firmware flow's watcher, as the README's start command sets it.
+        Environment.SetEnvironmentVariable("MONO_MANAGED_WATCHER", "1");
         // ADBParser runs the cmd.exe of the program's folder.
         Environment.SetEnvironmentVariable("PATH", Bin + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
         GlobalSetting.PIMApplication = "AlririoPIM";

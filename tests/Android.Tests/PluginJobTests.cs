@@ -268,4 +268,34 @@ public class PluginJobTests
             Environment.SetEnvironmentVariable("PHONE_FOTA_URI", null);
         }
     }
+
+    [Fact]
+    public void PhoneOnUsbAndAdbAtOnceRunsOneFirmwareFlowForAnUpdate()
+    {
+        Environment.SetEnvironmentVariable("PHONE_FIRMWARE", "2.5");
+        Environment.SetEnvironmentVariable("PHONE_FOTA_URI", "http://127.0.0.1:1/fota");
+        try
+        {
+            using (Phone phone = _Fixture.StartPhone("Twolinkphone", "usb:COM10", "adb"))
+            {
+                // Each link asks the phone's firmware; the flow's watcher starts on the answer.
+                AndroidFixture.WaitFor(() => phone.Lines.Count(l => l.StartsWith("USB: 65")) == 2, 60);
+                USBAndroid.USBPeer[] links = _Fixture.Usb.GetPeerList().Cast<USBAndroid.USBPeer>().Where(p => p.Guid == phone.Guid).ToArray();
+                Assert.Equal(2, links.Length);
+                AndroidFixture.WaitFor(() => links.Any(p => p.FotaUpgrader != null));
+                string folder = Path.Combine(Environment.GetEnvironmentVariable("ProgramData"), "Alririo", "EvreLin", "FOTA", links[0].IMEI);
+                // FOTA.exe's record of newer firmware downloaded; the flow's question is closed unanswered.
+                File.WriteAllText(Path.Combine(folder, "fotaInfo.xml"), "<FotaInfo><OldFirmwareVersion>2.5</OldFirmwareVersion><NewFirmwareVersion>3.0</NewFirmwareVersion><DownloadStatus>0</DownloadStatus></FotaInfo>");
+                AndroidFixture.WaitFor(() => links.Any(p => p.BackgroundWorkerFOTA != null && !p.BackgroundWorkerFOTA.IsBusy));
+
+                Assert.Single(links, p => p.BackgroundWorkerFOTA != null);
+                Assert.All(links, p => Assert.Equal("NONE", p.FotaUpgradeState.ToString()));
+            }
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PHONE_FIRMWARE", null);
+            Environment.SetEnvironmentVariable("PHONE_FOTA_URI", null);
+        }
+    }
 }

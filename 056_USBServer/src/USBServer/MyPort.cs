@@ -613,7 +613,7 @@ namespace USBServer
                         {
                             folder.Create();
                         }
-                        string FilePath = RECV_PATH + @"\" + Environment.TickCount.ToString();
+                        string FilePath = RECV_PATH + @"\" + m_strComName + "_" + Guid.NewGuid().ToString("N");
                         FileStream fs = new FileStream(FilePath, FileMode.OpenOrCreate, FileAccess.Write);
                         int iCurrSize = 0;
                         byte[] Tempbuf = new byte[1024];
