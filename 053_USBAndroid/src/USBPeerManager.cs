@@ -386,8 +386,8 @@ namespace USBAndroid
             if (firstLink)
             {
                 peer.MonitorFOTA(false);
-                // The phone's other link takes its firmware flow over.
-                if (otherLink != null && otherLink.SupportFOTA() && otherLink.GetFirmwareVersion())
+                // The phone's other link, whose firmware it asked on arrival, takes its firmware flow over.
+                if (otherLink != null)
                 {
                     otherLink.MonitorFOTA(true);
                 }

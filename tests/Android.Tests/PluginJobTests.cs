@@ -214,7 +214,6 @@ public class PluginJobTests
     public void DeletedProfileIsToldToThePhone_AndAPhoneDeletingItsProfileRemovesItHere()
     {
         using (Phone wifi = _Fixture.StartPhone("Deletephone", "wifi"))
-        using (Phone usb = _Fixture.StartPhone("Dropphone", "usb:COM6"))
         {
             AndroidProfile profile = _Fixture.AddOverWiFi(wifi);
             _Fixture.OnUI(() => { _Fixture.Profiles.Delete(profile); return 0; });
@@ -222,7 +221,10 @@ public class PluginJobTests
             Assert.DoesNotContain(profile, _Fixture.Profiles.GetProfiles().Cast<object>());
             Assert.False(ProfileInfoStore.Instance.Has(profile.GetGUID()));
             Assert.Contains(_Fixture.Removed, e => e.ProfileUI == profile.ProfileUI);
-
+        }
+        // Plugged in once the WiFi phone is done, so that the two phones' "added" boxes don't meet.
+        using (Phone usb = _Fixture.StartPhone("Dropphone", "usb:COM6"))
+        {
             AndroidProfile dropped = _Fixture.ProfileOf(usb);
             usb.Type("delete");
             AndroidFixture.WaitFor(() => !_Fixture.Profiles.GetProfiles().Cast<object>().Contains(dropped));
