@@ -21,8 +21,8 @@ public sealed class Phone : IDisposable
     {
     }
 
-    /// <summary>The stand-in run with the arguments, such as "windowsmobile Touch".</summary>
-    public Phone(string store, string name, string arguments)
+    /// <summary>The stand-in run with the arguments, such as "windowsmobile Touch"; usbFolder, when given, holds its USB serial port's socket.</summary>
+    public Phone(string store, string name, string arguments, string usbFolder = null)
     {
         Store = store;
         Name = name;
@@ -31,6 +31,10 @@ public sealed class Phone : IDisposable
         start.RedirectStandardInput = true;
         start.RedirectStandardOutput = true;
         start.EnvironmentVariables["PHONE_STORE"] = store;
+        if (usbFolder != null)
+        {
+            start.EnvironmentVariables["EVRELIN_USB"] = usbFolder;
+        }
         _Process = Process.Start(start);
         _Process.OutputDataReceived += (s, e) => { if (e.Data != null) lock (_Output) _Output.Add(e.Data); };
         _Process.BeginOutputReadLine();

@@ -27,10 +27,11 @@ namespace FOTA
         private string _fotaInfoPath;
         private string _fotaServerURI;
         /// <summary>
-        /// Instances are cached by IMEI; the table is static and created lazily, with no locking
-        /// around it.
+        /// Instances are cached by IMEI; the table is static and created lazily, under
+        /// _fotaTableLock, as phones may pair on several threads at once.
         /// </summary>
         private static Dictionary<string, FotaUpgrader> _fotaTable;
+        private static readonly object _fotaTableLock = new object();
         private FileSystemWatcher _fotaInfoWatcher;
         public event EventHandler FotaInfoUpdated;
 
@@ -48,29 +49,32 @@ namespace FOTA
                 return null;
             }
 
-            if (_fotaTable == null)
+            lock (_fotaTableLock)
             {
-                _fotaTable = new Dictionary<string, FotaUpgrader>();
-            }
+                if (_fotaTable == null)
+                {
+                    _fotaTable = new Dictionary<string, FotaUpgrader>();
+                }
 
-            FotaUpgrader fotaUpgrader = null;
-            if (_fotaTable.ContainsKey(IMEI) && 
-                _fotaTable.TryGetValue(IMEI, out fotaUpgrader) &&
-                fotaUpgrader._modelName == modelName &&
-                fotaUpgrader._SKU == SKU &&
-                fotaUpgrader._fwVersion == fwVersion &&
-                fotaUpgrader._fotaServerURI == fotaServerURI &&
-                Directory.Exists(DownloadPath(IMEI)))
-            {
-                //nothing changes, so return current instance
+                FotaUpgrader fotaUpgrader = null;
+                if (_fotaTable.ContainsKey(IMEI) && 
+                    _fotaTable.TryGetValue(IMEI, out fotaUpgrader) &&
+                    fotaUpgrader._modelName == modelName &&
+                    fotaUpgrader._SKU == SKU &&
+                    fotaUpgrader._fwVersion == fwVersion &&
+                    fotaUpgrader._fotaServerURI == fotaServerURI &&
+                    Directory.Exists(DownloadPath(IMEI)))
+                {
+                    //nothing changes, so return current instance
+                    return fotaUpgrader;
+                }
+
+                //return new instance
+                fotaUpgrader = new FotaUpgrader(IMEI, modelName, SKU, fwVersion, fotaServerURI);
+                _fotaTable[IMEI] = fotaUpgrader;
+            
                 return fotaUpgrader;
             }
-
-            //return new instance
-            fotaUpgrader = new FotaUpgrader(IMEI, modelName, SKU, fwVersion, fotaServerURI);
-            _fotaTable[IMEI] = fotaUpgrader;
-            
-            return fotaUpgrader;
         }
 
         private FotaUpgrader(string IMEI, string modelName, string SKU, string fwVersion, string fotaServerURI)

@@ -422,11 +422,19 @@ namespace USBAndroid
 
         /// <summary>
         /// The root ("E:\") of the removable drive that is the phone's storage: the drive whose
-        /// USB device has the vendor and product of the phone's serial port (from WMI).
+        /// USB device has the vendor and product of the phone's serial port (from WMI), through the
+        /// phone's serial-port link whichever of its links paired first.
         /// </summary>
         public bool GetDriveLetter(string guid, ref string driveLetter)
         {
             USBPeer peer = FindPeer(guid);
+            foreach (USBPeer link in GetPeerList())
+            {
+                if (link.Guid == guid && !link.ComPort.StartsWith(USBServerManager.ADB_PORT_PREFIX))
+                {
+                    peer = link;
+                }
+            }
             if (peer == null)
             {
                 return false;

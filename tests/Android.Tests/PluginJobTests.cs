@@ -300,4 +300,43 @@ public class PluginJobTests
             Environment.SetEnvironmentVariable("PHONE_FOTA_URI", null);
         }
     }
+
+    [Fact]
+    public void PhoneOnUsbAndAdbWhoseAdbLinkPairsFirstGetsItsFirmwareCopiedToItsStorage()
+    {
+        Environment.SetEnvironmentVariable("PHONE_FIRMWARE", "2.5");
+        Environment.SetEnvironmentVariable("PHONE_FOTA_URI", "http://127.0.0.1:1/fota");
+        // The phone's serial port is plugged in (shown in the USB host's folder) once its adb link has paired.
+        string usb = Environment.GetEnvironmentVariable("EVRELIN_USB"), unplugged = Path.Combine(_Fixture.Root, "usb-later");
+        Directory.CreateDirectory(unplugged);
+        try
+        {
+            using (Phone phone = new Phone(Path.Combine(_Fixture.Root, "phone-Adbfirstphone"), "Adbfirstphone", "android Adbfirstphone usb:COM12 adb", unplugged))
+            {
+                AndroidFixture.WaitFor(() => _Fixture.Usb.GetPeerList().Cast<USBAndroid.USBPeer>().Any(p => p.Guid == phone.Guid && p.FotaUpgrader != null), 60);
+                foreach (string file in new[] { "COM12", "COM12.usb" })
+                {
+                    System.Diagnostics.Process.Start("ln", "-s \"" + Path.Combine(unplugged, file) + "\" \"" + Path.Combine(usb, file) + "\"").WaitForExit();
+                }
+                AndroidFixture.WaitFor(() => _Fixture.Usb.GetPeerList().Cast<USBAndroid.USBPeer>().Count(p => p.Guid == phone.Guid) == 2, 60);
+                USBAndroid.USBPeer adb = _Fixture.Usb.GetPeerList().Cast<USBAndroid.USBPeer>().First(p => p.Guid == phone.Guid && p.FotaUpgrader != null);
+                Assert.StartsWith("ADB_", adb.ComPort);
+                // FOTA.exe's record of newer firmware downloaded; both upgrade questions are answered yes.
+                string folder = Path.Combine(Environment.GetEnvironmentVariable("ProgramData"), "Alririo", "EvreLin", "FOTA", adb.IMEI), image = Path.Combine(folder, "firmware_3.0.zip");
+                File.WriteAllText(image, "firmware 3.0");
+                _Fixture.Answer("MessageBoxForm", form => form.DialogResult = DialogResult.Yes);
+                File.WriteAllText(Path.Combine(folder, "fotaInfo.xml"), "<FotaInfo><OldFirmwareVersion>2.5</OldFirmwareVersion><NewFirmwareVersion>3.0</NewFirmwareVersion><NewFirmwareFilepath>" + image + "</NewFirmwareFilepath><NewFirmwareSize>1</NewFirmwareSize><DownloadStatus>0</DownloadStatus></FotaInfo>");
+                phone.WaitForLine("USB: 67");
+
+                Assert.Equal("firmware 3.0", File.ReadAllText(phone.Sdcard("firmware_3.0.zip")));
+                Assert.Single(phone.Lines, l => l.StartsWith("USB: 66"));
+            }
+        }
+        finally
+        {
+            _Fixture.Answer("MessageBoxForm", form => form.Close());
+            Environment.SetEnvironmentVariable("PHONE_FIRMWARE", null);
+            Environment.SetEnvironmentVariable("PHONE_FOTA_URI", null);
+        }
+    }
 }
