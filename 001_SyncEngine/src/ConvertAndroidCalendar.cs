@@ -98,14 +98,16 @@ namespace SyncEngine
                 TelriRen.Log.WriteLog("ConvertAndroidCalendar", TelriRen.Level.Debug, "Not equal=>acCalendar.Class: " + acCalendar.Class + ",adCalendar.Class: " + adCalendar.Class);
 
                 // The switch runs only after a mismatch is found, and it rewrites the source
-                // object itself. Any value outside the four known ones becomes "PUBLIC". If the
-                // phone already holds "PUBLIC", dirty is still set.
-                switch (acCalendar.Class)
+                // object itself. The four known values are matched in any case and stored in
+                // upper case; any other value becomes "PUBLIC". If the phone already holds
+                // "PUBLIC", dirty is still set.
+                switch (acCalendar.Class != null ? acCalendar.Class.ToUpperInvariant() : null)
                 {
                     case "CONFIDENTIAL":
                     case "PRIVATE":
                     case "DEFAULT":
                     case "PUBLIC":
+                        acCalendar.Class = acCalendar.Class.ToUpperInvariant();
                         break;
                     default:
                         acCalendar.Class = "PUBLIC";
