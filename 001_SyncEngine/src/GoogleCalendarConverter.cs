@@ -188,7 +188,7 @@ namespace SyncEngine
             // convert event description
             gEvent.Content.Content = aCalendar.Description;
             // convert event class (visibility in google)
-            switch (aCalendar.Class)
+            switch (aCalendar.Class != null ? aCalendar.Class.ToUpperInvariant() : null)
             {
                 case "PUBLIC":
                     gEvent.EventVisibility = EventEntry.Visibility.PUBLIC;
@@ -307,7 +307,7 @@ namespace SyncEngine
             }
             gEvent.Content.Content = aCalendar.Description;
             // convert event class (visibility in google)
-            switch (aCalendar.Class)
+            switch (aCalendar.Class != null ? aCalendar.Class.ToUpperInvariant() : null)
             {
                 case "PUBLIC":
                     if (EventEntry.Visibility.PUBLIC != gEvent.EventVisibility)
@@ -532,7 +532,7 @@ namespace SyncEngine
                 {
                     return false;
                 }
-                return false;
+                return true;
             }
 
             //For event entry
@@ -646,8 +646,23 @@ namespace SyncEngine
         }
 
         /// <summary>
+        /// Reads the DURATION value of the recurrence text, for example "PT5400S".
+        /// </summary>
+        private static TimeSpan GetRecurrenceDuration(string sRecurrence)
+        {
+            const string sDurationTag = "DURATION:";
+            string sDuration = sRecurrence.Substring(sRecurrence.IndexOf(sDurationTag) + sDurationTag.Length);
+            int nEnd = sDuration.IndexOf("\r\n");
+            if (nEnd >= 0)
+            {
+                sDuration = sDuration.Substring(0, nEnd);
+            }
+            return System.Xml.XmlConvert.ToTimeSpan(sDuration);
+        }
+
+        /// <summary>
         /// Parses the iCalendar-style recurrence text of gCalendar into aCalendar. The text must
-        /// contain a CRLF, a DTEND line and an "RRULE:" line. If any of these is missing, or a
+        /// contain a CRLF, a DTEND or DURATION line and an "RRULE:" line. If any of these is missing, or a
         /// value is malformed, the exception is caught and the method returns false. It also
         /// returns false when an UNTIL value has an unexpected length.
         /// </summary>
@@ -667,8 +682,8 @@ namespace SyncEngine
                 // colon, which skips any TZID path that itself contains colons.
                 string sTimeInfo = sRecurrence.Substring(0, sRecurrence.IndexOf("\r\n"));
                 // Takes the text from DTEND up to the CRLF in front of "RRULE:", so DTEND must
-                // come before RRULE.
-                string sDTEnd = sRecurrence.Substring(sRecurrence.IndexOf("DTEND"), sRecurrence.IndexOf("RRULE:") - 2 - sRecurrence.IndexOf("DTEND"));
+                // come before RRULE. Without DTEND the end comes from DURATION.
+                string sDTEnd = -1 == sRecurrence.IndexOf("DTEND") ? string.Empty : sRecurrence.Substring(sRecurrence.IndexOf("DTEND"), sRecurrence.IndexOf("RRULE:") - 2 - sRecurrence.IndexOf("DTEND"));
                 if (-1 == sTimeInfo.IndexOf("TZID"))
                 {
                     // may be repeated AllDayEvent or all simple format event
@@ -679,7 +694,7 @@ namespace SyncEngine
                     string sEndTime = sDTEnd.Substring(sDTEnd.LastIndexOf(":") + 1);
                     string[] dtFormat = { "o", "yyyyMMdd", "yyyyMMddTHHmmssZ" };
                     aCalendar.StartTimeUTC = DateTime.ParseExact(sStartTime, dtFormat, CultureInfo.InvariantCulture, DateTimeStyles.None).ToUniversalTime();
-                    aCalendar.EndTimeUTC = DateTime.ParseExact(sEndTime, dtFormat, CultureInfo.InvariantCulture, DateTimeStyles.None).ToUniversalTime();
+                    aCalendar.EndTimeUTC = sDTEnd.Length > 0 ? DateTime.ParseExact(sEndTime, dtFormat, CultureInfo.InvariantCulture, DateTimeStyles.None).ToUniversalTime() : aCalendar.StartTimeUTC + GetRecurrenceDuration(sRecurrence);
                     // get date information.
                     if (-1 == sStartTime.IndexOf("T"))
                     {
@@ -696,12 +711,10 @@ namespace SyncEngine
                     string sEndTime = sDTEnd.Substring(sDTEnd.LastIndexOf(":") + 1);
                     string[] dtFormat = { "o", "yyyyMMddTHHmmss" };
                     DateTime dtStart = DateTime.ParseExact(sStartTime, dtFormat, CultureInfo.InvariantCulture, DateTimeStyles.None);
-                    DateTime dtEnd = DateTime.ParseExact(sEndTime, dtFormat, CultureInfo.InvariantCulture, DateTimeStyles.None);
+                    DateTime dtEnd = sDTEnd.Length > 0 ? DateTime.ParseExact(sEndTime, dtFormat, CultureInfo.InvariantCulture, DateTimeStyles.None) : dtStart + GetRecurrenceDuration(sRecurrence);
                     // set to local and convert to utc time
                     DateTime dStart = dtStart.ToUniversalTime();
                     DateTime dEnd = dtEnd.ToUniversalTime();
-                    dStart = DateTime.SpecifyKind(dStart, DateTimeKind.Local);
-                    dEnd = DateTime.SpecifyKind(dEnd, DateTimeKind.Local);
                     // get time zone offset
                     int nHourOffset = 0;
                     int nMinuteOffset = 0;
@@ -754,11 +767,11 @@ namespace SyncEngine
                             }
                         }
                     }
-                    if ((0 != nHourOffset) || (0 != nMinuteOffset))
+                    if (bBreak)
                     {
                         System.TimeSpan tsOffset = new System.TimeSpan(nHourOffset, nMinuteOffset, 0);
-                        dStart = dStart + tsOffset;
-                        dEnd = dEnd + tsOffset;
+                        dStart = DateTime.SpecifyKind(dtStart - tsOffset, DateTimeKind.Utc);
+                        dEnd = DateTime.SpecifyKind(dtEnd - tsOffset, DateTimeKind.Utc);
                     }
                     aCalendar.StartTimeUTC = dStart.ToUniversalTime();
                     aCalendar.EndTimeUTC = dEnd.ToUniversalTime();
@@ -828,12 +841,12 @@ namespace SyncEngine
                                             break;
                                     }
                                     break;
-                                // For a WEEKLY rule, BYDAY is a list of days that are OR-ed into
+                                // For a WEEKLY or DAILY rule, BYDAY is a list of days that are OR-ed into
                                 // the mask. For any other frequency, BYDAY means "nth weekday" and
                                 // switches the type to MONTHNTH or YEARNTH. That switch relies on
                                 // FREQ appearing before BYDAY.
                                 case "BYDAY":
-                                    if (aCalendar.RecurrenceType == "WEEKLY")
+                                    if (aCalendar.RecurrenceType == "WEEKLY" || aCalendar.RecurrenceType == "DAILY")
                                     {
                                         string[] vn = sValue.Split(',');
                                         foreach (string d in vn)
@@ -936,7 +949,7 @@ namespace SyncEngine
                                     }
                                     else if (sValue.Length == 16)  // "20100428T153000Z" -> DateTime assumed as UTC time
                                     {
-                                        pEnd = DateTime.ParseExact(sValue.Substring(0, 15), "yyyyMMddTHHmmss", null, DateTimeStyles.AssumeUniversal);
+                                        pEnd = DateTime.ParseExact(sValue.Substring(0, 15), "yyyyMMddTHHmmss", null, DateTimeStyles.AssumeUniversal).ToUniversalTime();
                                     }
                                     else
                                     {
