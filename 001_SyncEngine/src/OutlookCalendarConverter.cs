@@ -497,8 +497,9 @@ namespace SyncEngine
             // UTC time is immutable once time zone is assigned.            
             if (version >= OutlookVersion.Outlook2007 && !string.IsNullOrEmpty(aCalendar.StartTimeZone))
             {
-                Microsoft.Office.Interop.Outlook.TimeZone tzStart =
-                    outlookApp.TimeZones[AndroidTimeZone2OutlookTimeZone(aCalendar.StartTimeZone)];
+                string sOutlookStartTimeZoneID = AndroidTimeZone2OutlookTimeZone(aCalendar.StartTimeZone);
+                Microsoft.Office.Interop.Outlook.TimeZone tzStart = string.IsNullOrEmpty(sOutlookStartTimeZoneID)
+                    ? null : outlookApp.TimeZones[sOutlookStartTimeZoneID];
                 if (tzStart != null)
                 {
                     oCalendar.StartTimeZone = tzStart;
@@ -513,8 +514,9 @@ namespace SyncEngine
             }
             if (version >= OutlookVersion.Outlook2007 && !string.IsNullOrEmpty(aCalendar.EndTimeZone))
             {
-                Microsoft.Office.Interop.Outlook.TimeZone tzEnd =
-                    outlookApp.TimeZones[AndroidTimeZone2OutlookTimeZone(aCalendar.EndTimeZone)];
+                string sOutlookEndTimeZoneID = AndroidTimeZone2OutlookTimeZone(aCalendar.EndTimeZone);
+                Microsoft.Office.Interop.Outlook.TimeZone tzEnd = string.IsNullOrEmpty(sOutlookEndTimeZoneID)
+                    ? null : outlookApp.TimeZones[sOutlookEndTimeZoneID];
                 if (tzEnd != null)
                 {
                     oCalendar.EndTimeZone = tzEnd;
@@ -556,15 +558,15 @@ namespace SyncEngine
             if (bIsHandleRecurrenceException == false) // Not exception
             {
                 // A class other than these three leaves Sensitivity unchanged.
-                if (aCalendar.Class.Equals("PRIVATE"))
+                if (aCalendar.Class.Equals("PRIVATE", StringComparison.OrdinalIgnoreCase))
                 {
                     oCalendar.Sensitivity = OlSensitivity.olPrivate;
                 }
-                else if (aCalendar.Class.Equals("CONFIDENTIAL"))
+                else if (aCalendar.Class.Equals("CONFIDENTIAL", StringComparison.OrdinalIgnoreCase))
                 {
                     oCalendar.Sensitivity = OlSensitivity.olConfidential;
                 }
-                else if (aCalendar.Class.Equals("PUBLIC"))
+                else if (aCalendar.Class.Equals("PUBLIC", StringComparison.OrdinalIgnoreCase))
                 {
                     oCalendar.Sensitivity = OlSensitivity.olNormal;
                 }
@@ -746,12 +748,16 @@ namespace SyncEngine
                 }
                 if (aCalendar.Occurrences <= 0)
                 {
-                    // MinValue and MaxValue both mean "no end" here. Any other PatternEndDate does
-                    // not set NoEndDate in this method.
+                    // MinValue and MaxValue both mean "no end" here. Any other PatternEndDate is
+                    // written as the series' last local date.
                     if (aCalendar.PatternEndDate == DateTime.MinValue
                                 || aCalendar.PatternEndDate == DateTime.MaxValue)
                     {
                         rcp.NoEndDate = true;
+                    }
+                    else
+                    {
+                        rcp.PatternEndDate = aCalendar.PatternEndDate.ToLocalTime().Date;
                     }
                 }                
             }
@@ -1143,7 +1149,8 @@ namespace SyncEngine
                 else // exception is modified
                 {
                     /* comparing occurence time has ready been done in the for condition. */
-                    if (IsOccurrenceDirty(original.RecurrenceExceptions[origOneIndex].ExceptionTalvaLin, updated.RecurrenceExceptions[i].ExceptionTalvaLin))
+                    if (original.RecurrenceExceptions[origOneIndex].Deleted
+                        || IsOccurrenceDirty(original.RecurrenceExceptions[origOneIndex].ExceptionTalvaLin, updated.RecurrenceExceptions[i].ExceptionTalvaLin))
                     {
                         return true;
                     }
