@@ -391,9 +391,8 @@ namespace SyncEngine
                         pRecurrenceInfo.Type = DevExpress.XtraScheduler.RecurrenceType.Monthly;
                         pRecurrenceInfo.Periodicity = (aCalendar.Interval <= 0 ? 1 : aCalendar.Interval);
                         // For Nth-weekday patterns the week and days are set only when Instance is
-                        // positive, so Instance -1 never reaches its Last case here and the last
-                        // week is not restored.
-                        if (aCalendar.Instance > 0)
+                        // positive or -1, which stands for the last week.
+                        if (aCalendar.Instance > 0 || aCalendar.Instance == -1)
                         {
                             switch (aCalendar.Instance)
                             {
@@ -432,7 +431,7 @@ namespace SyncEngine
                     case FREQ_YEARNTH:
                         pRecurrenceInfo.Type = DevExpress.XtraScheduler.RecurrenceType.Yearly;
                         pRecurrenceInfo.Periodicity = (aCalendar.Interval <= 0 ? 1 : aCalendar.Interval);
-                        if (aCalendar.Instance > 0)
+                        if (aCalendar.Instance > 0 || aCalendar.Instance == -1)
                         {
                             if(aCalendar.MonthOfYear>0)
                                 pRecurrenceInfo.Month = aCalendar.MonthOfYear;
