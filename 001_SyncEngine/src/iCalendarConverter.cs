@@ -328,6 +328,8 @@ namespace SyncEngine
                             bProperty = true;
                         }
                     }
+                    if (aCalendar.Interval > 1)
+                    {   strRRULE += "INTERVAL=" + aCalendar.Interval + ";";    }
                     strRRULE += "BYMONTH=" + aCalendar.MonthOfYear + ";";
                     // YEARNTH writes BYSETPOS even when no BYDAY was produced. If the mask is
                     // empty, bProperty stays false and the rule is dropped.
@@ -571,7 +573,7 @@ namespace SyncEngine
                 // X- properties from szUnSupportedProperty go only into the dictionary and are not
                 // written to the stream, so the library never sees them. They are applied to the
                 // record after parsing.
-                if (strLine.StartsWith("X-"))
+                if (strLine.StartsWith("X-") && IsUnSupportedProperty(strLine))
                 {
                     foreach (string strUnSupportProperty in iCalendarConverter.szUnSupportedProperty)
                     {
@@ -1172,12 +1174,17 @@ namespace SyncEngine
             }
             // Keeps reading while the line is empty, starts with a space (a folded continuation)
             // or carries both encodings. It stops at the first ordinary property line or at the
-            // end of the array. A folded continuation line is skipped, not joined to the line
-            // before it.
+            // end of the array. A continuation line with no property line before it is skipped;
+            // continuations after a property line are joined below.
             while (!(!string.IsNullOrEmpty(strLine)
                 && !strLine.StartsWith(" ", StringComparison.Ordinal)
                 && (!bEncodingQuotedPrintable || !bEncodingBase64))
                 && index < szICalContent.Length);
+
+            while (!(bEncodingQuotedPrintable && strLine.EndsWith("=", StringComparison.Ordinal))
+                && index < szICalContent.Length && szICalContent[index] != null
+                && (szICalContent[index].StartsWith(" ", StringComparison.Ordinal) || szICalContent[index].StartsWith("\t", StringComparison.Ordinal)))
+            {   strLine += szICalContent[index++].Substring(1); }
 
             StringBuilder sbLine = new StringBuilder();
             if (bEncodingQuotedPrintable)
@@ -1386,6 +1393,16 @@ namespace SyncEngine
         private static string EscapeCharHandling(string strValue)
         {
             return strValue;
+        }
+
+        private static bool IsUnSupportedProperty(string strLine)
+        {
+            foreach (string strUnSupportProperty in szUnSupportedProperty)
+            {
+                if (strLine.StartsWith(strUnSupportProperty))
+                {   return true;    }
+            }
+            return false;
         }
         
         /// <summary>
