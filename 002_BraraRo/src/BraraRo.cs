@@ -296,10 +296,9 @@ namespace BraraRo
             {
                 if (_contactId == null)
                 {
-                    // new Guid() is the all-zero value, not a fresh id. Every unset contact gets
-                    // the same string, so this does not tell contacts apart. Guid.NewGuid would
-                    // give distinct ids.
-                    _contactId = new System.Guid().ToString();
+                    // Guid.NewGuid gives a fresh id, so every unset contact gets a distinct
+                    // string.
+                    _contactId = System.Guid.NewGuid().ToString();
                 }
                 return _contactId;
             }
@@ -1328,8 +1327,8 @@ namespace BraraRo
             }
 
             // j advances through the second list, skipping other protocols, to find the next entry
-            // of this protocol. It is not advanced after a match, so each later entry of list 1 is
-            // checked against that same list-2 entry.
+            // of this protocol. It is advanced after a match, so each later entry of list 1 is
+            // checked against the next list-2 entry.
             int j = 0;
             for (int i = 0; i < tempIM1.Count; ++i)
             {
@@ -1361,6 +1360,7 @@ namespace BraraRo
                     {
                         return false;
                     }
+                    ++j;
                     break;
                 }
 
@@ -1566,6 +1566,7 @@ namespace BraraRo
                     string newUrl = (string)tempUrl2[j];
                     if (string.Equals(orginUrl, newUrl, StringComparison.InvariantCultureIgnoreCase))
                     {
+                        ++j;
                         break;
                     }
                     if (false == string.Equals(orginUrl, newUrl, StringComparison.InvariantCultureIgnoreCase))
@@ -1577,9 +1578,9 @@ namespace BraraRo
                 }
             }
 
-            // Every path that completes the loop returns false. Only reaching the firstN limit
-            // returns true.
-            return false;
+            // Completing the loop returns true when the firstN limit was reached or both lists
+            // have the same size.
+            return 0 == firstCount || tempUrl1.Count == tempUrl2.Count;
         }
 
         /// <summary>
@@ -2111,6 +2112,10 @@ namespace BraraRo
                         }
                         else if (positionTo == null || positionTo.Count == 0 || positionFrom[0] == null)
                         {
+                            if (positionTo != null && positionTo.Count == 0 && positionFrom[0] != null)
+                            {
+                                positionTo.Add(positionFrom[0]);
+                            }
                             break;
                         }
                         else
