@@ -145,30 +145,30 @@ namespace BraraRo
                             ArrayList AcTmpHomeList = null;
                             ArrayList AcTmpWorkList = null;
                             ArrayList AcTmpOtherList = null;
-                            // Unlike the target lookup, the source is looked up by the bare search
-                            // label rather than the label found in the capability list.
+                            // As with the target lookup, the source is looked up by the label
+                            // found in the capability list.
                             foreach (LabelProperty tmpLabelProperty in tmpCap.Value)
                             {
                                 if (tmpLabelProperty.Contains(lpSearchHome))
                                 {
-                                    if (acContact.Addresses.ContainsKey(lpSearchHome) &&
-                                        acContact.Addresses.TryGetValue(lpSearchHome, out AcTmpHomeList))
+                                    if (acContact.Addresses.ContainsKey(tmpLabelProperty) &&
+                                        acContact.Addresses.TryGetValue(tmpLabelProperty, out AcTmpHomeList))
                                     {
                                         ConvertMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax, BraraRo.Capability.PhysicalAddress, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (tmpLabelProperty.Contains(lpSearchWork))
                                 {
-                                    if (acContact.Addresses.ContainsKey(lpSearchWork) &&
-                                         acContact.Addresses.TryGetValue(lpSearchWork, out AcTmpWorkList))
+                                    if (acContact.Addresses.ContainsKey(tmpLabelProperty) &&
+                                         acContact.Addresses.TryGetValue(tmpLabelProperty, out AcTmpWorkList))
                                     {
                                         ConvertMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAdTmpMax, BraraRo.Capability.PhysicalAddress, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (tmpLabelProperty.Contains(lpSearchOther))
                                 {
-                                    if (acContact.Addresses.ContainsKey(lpSearchOther) &&
-                                          acContact.Addresses.TryGetValue(lpSearchOther, out AcTmpOtherList))
+                                    if (acContact.Addresses.ContainsKey(tmpLabelProperty) &&
+                                          acContact.Addresses.TryGetValue(tmpLabelProperty, out AcTmpOtherList))
                                     {
                                         ConvertMultiItems(ref AcTmpOtherList, ref AdTmpOtherList, ref nAcertOtherOffset, ref nChangedIndex, BraraRo.Capability.PhysicalAddress, ref dirty, ref oriChanged);
                                     }
@@ -288,7 +288,7 @@ namespace BraraRo
                             {
                                 if (tmpLabelProperty.Contains(lpSearchHome))
                                 {
-                                    // Here, unlike addresses, the source is looked up by the label
+                                    // Here, as for addresses, the source is looked up by the label
                                     // found in the capability list, so qualified labels must exist
                                     // as keys on the source.
                                     if (acContact.EmailAddresses.ContainsKey(tmpLabelProperty) &&
