@@ -686,10 +686,12 @@ namespace BraraRo
                                 try
                                 {
                                     // save URL file as Binary file
-                                    Image img = Image.FromFile(tempAttach.PathName);
-                                    MemoryStream ms = new MemoryStream();
-                                    img.Save(ms, img.RawFormat);
-                                    photo.Value = ms;
+                                    using (Image img = Image.FromFile(tempAttach.PathName))
+                                    {
+                                        MemoryStream ms = new MemoryStream();
+                                        img.Save(ms, img.RawFormat);
+                                        photo.Value = ms;
+                                    }
                                     Console.WriteLine(acontact.DefaultName.ToString() + "has URL photo");
                                 }
                                 catch (System.Exception e)
@@ -706,15 +708,21 @@ namespace BraraRo
                                 {
                                     tempAttach.SaveAsFile(tempFilePath);
 
-                                    Image img = Image.FromFile(tempFilePath);
-                                    MemoryStream ms = new MemoryStream();
-                                    img.Save(ms, img.RawFormat);
-                                    photo.Value = ms;
+                                    using (Image img = Image.FromFile(tempFilePath))
+                                    {
+                                        MemoryStream ms = new MemoryStream();
+                                        img.Save(ms, img.RawFormat);
+                                        photo.Value = ms;
+                                    }
                                     Console.WriteLine(acontact.DefaultName.ToString() + "has binary photo");
                                 }
                                 catch (System.Exception e)
                                 {
                                     Console.WriteLine("{0}, failed to save {1} to a photo binary:" + e.Message, System.Reflection.MethodBase.GetCurrentMethod().Name, tempFilePath);
+                                }
+                                finally
+                                {
+                                    System.IO.File.Delete(tempFilePath);
                                 }
                             }
                                                         
@@ -1956,8 +1964,11 @@ namespace BraraRo
                                     ocontact.BusinessTelephoneNumber = string.Empty;
                                     ocontact.Business2TelephoneNumber = string.Empty;
                                     // A missing work label also clears the company main number for
-                                    // these sources.
-                                    ocontact.CompanyMainTelephoneNumber = string.Empty;
+                                    // these sources when the company label is missing too.
+                                    if (!hasPhoneCompanyDone)
+                                    {
+                                        ocontact.CompanyMainTelephoneNumber = string.Empty;
+                                    }
                                 }
 
                                 if (!hasPhoneHomeFaxDone)
@@ -2088,14 +2099,20 @@ namespace BraraRo
 
                                             try
                                             {
-                                                Image img = Image.FromStream(photo.Value);
-                                                img.Save(tempFilePath);
+                                                using (Image img = Image.FromStream(photo.Value))
+                                                {
+                                                    img.Save(tempFilePath);
+                                                }
                                                 ocontact.AddPicture(tempFilePath);
                                                 containPicture = true;
                                             }
                                             catch (System.Exception e)
                                             {
                                                 Console.WriteLine("{0}, <Photo> binary value to {1} failed: " + e.Message, System.Reflection.MethodBase.GetCurrentMethod().Name, tempFilePath);
+                                            }
+                                            finally
+                                            {
+                                                System.IO.File.Delete(tempFilePath);
                                             }
                                         }
                                         else if (null != photo.Url && !string.IsNullOrEmpty(photo.Url.LocalPath))
