@@ -68,7 +68,16 @@ namespace BraraRo
 
         public override int GetHashCode()
         {
-            return this.ToString().GetHashCode();
+            string[] labels = this.GetLabels();
+            int hash = 0;
+            for (int i = 0; i < labels.Length; i++)
+            {
+                if (Array.IndexOf(labels, labels[i]) == i)
+                {
+                    hash ^= labels[i].GetHashCode();
+                }
+            }
+            return hash;
         }
 
         /// <summary>
