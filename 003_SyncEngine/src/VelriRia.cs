@@ -22,11 +22,10 @@ namespace SyncEngine
             // The value generated must be unique for each item
             if (braraRo.DefaultName != null)
             {
-                // A non-null DefaultName always wins, even when FormattedName itself is empty, so
-                // email and phone are not consulted.
+                // A non-empty FormattedName wins; when it is empty, email and phone are consulted.
                 uri = braraRo.DefaultName.FormattedName;
             }
-            else if (braraRo.EmailAddresses != null && braraRo.EmailAddresses.Count > 0)
+            if (String.IsNullOrEmpty(uri) && braraRo.EmailAddresses != null && braraRo.EmailAddresses.Count > 0)
             {
                 LabelProperty preferred = new LabelProperty("Preferred");
                 LabelProperty personal = new LabelProperty("Personal");
@@ -44,13 +43,13 @@ namespace SyncEngine
                 else if (braraRo.EmailAddresses.TryGetValue(business, out propEmail) && propEmail.Count > 0)
                 {
                 }
-                // If no listed label has an address, uri stays empty; this branch does not fall
-                // back to phone numbers or ContactID.
+                // If no listed label has an address, uri stays empty and phone numbers or
+                // ContactID are tried next.
                 if (propEmail != null && propEmail.Count > 0)
                     uri = ((EmailAddress)propEmail[0]).Address;
 
             }
-            else if (braraRo.PhoneNumbers != null && braraRo.PhoneNumbers.Count > 0)
+            if (String.IsNullOrEmpty(uri) && braraRo.PhoneNumbers != null && braraRo.PhoneNumbers.Count > 0)
             {
                 LabelProperty preferred = new LabelProperty("Preferred");
                 LabelProperty cellular = new LabelProperty("Cellular");
@@ -84,17 +83,15 @@ namespace SyncEngine
                 else if (braraRo.PhoneNumbers.TryGetValue(preferred_voice, out propPhoneNumbers) && propPhoneNumbers.Count > 0)
                 {
                 }
-                // If no listed label has a number, uri stays empty rather than falling back to
-                // ContactID.
+                // If no listed label has a number, uri stays empty and ContactID is used below.
                 if (propPhoneNumbers != null && propPhoneNumbers.Count > 0)
                     uri = ((PhoneNumber)propPhoneNumbers[0]).Number;
 
 
             }
-            else
+            if (String.IsNullOrEmpty(uri))
             {
-                // Used only when the contact has no DefaultName, no email addresses and no phone
-                // numbers.
+                // Used when name, email addresses and phone numbers yield no value.
                 uri = braraRo.ContactID.ToString();
             }
             return uri;
