@@ -537,13 +537,17 @@ namespace SyncEngine
                     // Move the file to destination
                     try
                     {
-                        // The target is deleted before the move because File.Move does not
-                        // overwrite an existing file.
+                        // An existing target is overwritten by a copy, so it is kept when the
+                        // incoming file cannot be read; File.Move does not overwrite.
                         if (File.Exists(strDirectory))
                         {
-                            File.Delete(strDirectory);
+                            File.Copy(aFS.strFullPath, strDirectory, true);
+                            File.Delete(aFS.strFullPath);
                         }
-                        File.Move(aFS.strFullPath, strDirectory);
+                        else
+                        {
+                            File.Move(aFS.strFullPath, strDirectory);
+                        }
                     }
                     catch (PathTooLongException ex)
                     {
@@ -592,9 +596,13 @@ namespace SyncEngine
                     {
                         if (File.Exists(strDirectory))
                         {
-                            File.Delete(strDirectory);
+                            File.Copy(aFS.strFullPath, strDirectory, true);
+                            File.Delete(aFS.strFullPath);
                         }
-                        File.Move(aFS.strFullPath, strDirectory);
+                        else
+                        {
+                            File.Move(aFS.strFullPath, strDirectory);
+                        }
                     }
                     catch (PathTooLongException ex)
                     {
@@ -611,6 +619,7 @@ namespace SyncEngine
                     
                     FileInfo fi = new FileInfo(strDirectory);
                     savingItem.LastWriteTimeUtc = fi.LastWriteTimeUtc;
+                    localLastModificationTimesUtc[strItemUri] = fi.LastWriteTimeUtc;
                 }
             }
 
