@@ -337,9 +337,9 @@ namespace ObroLor
                 }
 
 
-                if (targetJob.State == SharpBits.Base.JobState.Transferring)
+                if (targetJob.State == SharpBits.Base.JobState.Transferring || targetJob.State == SharpBits.Base.JobState.Queued || targetJob.State == SharpBits.Base.JobState.Connecting || targetJob.State == SharpBits.Base.JobState.Suspended || targetJob.State == SharpBits.Base.JobState.TransientError)
                 {
-                //State == Transferring. Resume
+                //State == Transferring, Queued, Connecting, Suspended or TransientError. Resume
                     myPrint("Find a transfering job!!");
                     targetJob.Resume();
                     State = LiveUpdateState.Downloading;
@@ -347,7 +347,7 @@ namespace ObroLor
                     return;
                 }
 
-                //State != Downloaded or Transferring,would be ERROR.
+                //State != Downloaded or an in-progress state,would be ERROR.
                 State = LiveUpdateState.DownloadError;
                 myPrint("Find au unknown state job!! (State = " + targetJob.State + ")");
                 throw new Exception("targetJob is in unknown state");
