@@ -466,6 +466,7 @@ namespace ActiveSync
                     // Overwrites any previously tracked peer. Unlike Sync, this path performs no
                     // busy check before connecting; the busy check happens after the handshake.
                     _CurrentClientTriggerPeer = addpPeer;
+                    addpPeerManager.InitSyncDone -= new EventHandler(addpManager_InitSyncDone);
                     addpPeerManager.InitSyncDone += new EventHandler(addpManager_InitSyncDone);
                     _SyncState = SyncState.CONNECTING;
                     addpPeerManager.Connect(addpPeer);
