@@ -71,7 +71,7 @@ namespace ActiveSync
         {
             // Reads until the stream ends or an error occurs, then closes the handle. Each chunk
             // read raises MessageReceived, and chunk boundaries need not match message boundaries.
-            stream = new FileStream(handle, FileAccess.ReadWrite, BUFFER_SIZE, false);
+            if (stream == null) stream = new FileStream(handle, FileAccess.ReadWrite, BUFFER_SIZE, true);
 
             byte[] readBuffer = new byte[BUFFER_SIZE];
             ASCIIEncoding encoding = new ASCIIEncoding();
@@ -101,8 +101,8 @@ namespace ActiveSync
 
         public void SendMessage(string message)
         {
-            // Each call wraps a new FileStream around the same handle.
-            stream = new FileStream(handle, FileAccess.ReadWrite, BUFFER_SIZE, false);
+            // The first call wraps a FileStream around the handle; later calls reuse it.
+            if (stream == null) stream = new FileStream(handle, FileAccess.ReadWrite, BUFFER_SIZE, true);
             ASCIIEncoding encoding = new ASCIIEncoding();
             // ASCII encoding turns any non-ASCII character into '?'.
             Byte[] sendBuffer = encoding.GetBytes(message);
