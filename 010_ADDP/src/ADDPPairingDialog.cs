@@ -47,7 +47,7 @@ namespace ADDP
             // values 1 to 9 are valid; any other value throws ArgumentOutOfRangeException.
             this._PeerPictureBox.Image = this._PeerImageList.Images[(int)peerType - 1];
 
-            if (peerType != Plugin.PeerType.PeerType_iPhone || peerType != Plugin.PeerType.PeerType_Android)
+            if (peerType == Plugin.PeerType.PeerType_iPhone || peerType == Plugin.PeerType.PeerType_Android)
             {
                 this._WarningLabel.Text = StringTable.ADDP_ADDPPairingDialog_MobileDeviceNotification;
             }
