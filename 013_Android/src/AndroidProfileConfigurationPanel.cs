@@ -924,7 +924,9 @@ namespace AndroidUI
             resources.ApplyResources(this.cmFolderOption, "cmFolderOption");
             this.cmFolderOption.BackgroundImage = null;
             this.cmFolderOption.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.editFolderToolStripMenuItem});
+            this.addFolderToolStripMenuItem,
+            this.editFolderToolStripMenuItem,
+            this.deleteFolderToolStripMenuItem});
             this.cmFolderOption.Name = "cmFolderOption";
             // 
             // addFolderToolStripMenuItem
