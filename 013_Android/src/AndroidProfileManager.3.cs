@@ -632,13 +632,14 @@ namespace Android
                 }
                 catch (NullReferenceException)
                 {
-                    if (null == androidProfile.UsbPeer)
                     {
                         Int32 nErrorCode;
                         if (SyncStage.CANCELLED == androidProfile.SyncStage)
                             nErrorCode = 0x000E;
-                        else
+                        else if (null == androidProfile.UsbPeer)
                             nErrorCode = 0x0003;
+                        else
+                            nErrorCode = 0x0FFF;    //Error
 
                         androidProfile.ProfileUI.LastSyncTimeUtc_Failed = DateTime.UtcNow;
                         if (null != _progress_report_func) _progress_report_func(androidProfile, 100, SyncProgressReportAction.ProfileSyncStopped, SyncProgressReportContent.WaitingForSync, String.Format("0x{0:X4}", nErrorCode));
