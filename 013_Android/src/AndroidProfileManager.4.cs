@@ -61,8 +61,7 @@ namespace Android
                         if (protocolType == Connection.USB)
                         {
                             // If init fails, the drive-letter lookup and sync are skipped, and
-                            // this is only logged; no error code is set, so the run counts as
-                            // successful.
+                            // the run is reported as failed.
                             if (SyncFileUSBInit(ref androidProfile))
                             {
                                 string driveLetter = string.Empty;
@@ -120,11 +119,13 @@ namespace Android
                                 else
                                 {
                                     Log.WriteLog("Android", Level.INFO, MethodBase.GetCurrentMethod().Name + ", sync failed!!!!");
+                                    throw (new IOException("0x0FFF USB file sync failed"));
                                 }
                             }
                             else
                             {
                                 Log.WriteLog("Android", Level.INFO, MethodBase.GetCurrentMethod().Name + ", quararo init failed!!!!");
+                                throw (new IOException("0x0FFF USB file sync init failed"));
                             }
 
                             // When camera backup follows, the USB sync mode stays open;
@@ -298,6 +299,10 @@ namespace Android
                                         Log.WriteLog("Android", Level.INFO, MethodBase.GetCurrentMethod().Name + ", quararo init failed!!!!");
                                     }
                                 }
+                                else
+                                {
+                                    throw (new IOException("0x0FFF ADB file sync init failed"));
+                                }
                             }
                             catch (Exception ex)
                             {
@@ -325,6 +330,7 @@ namespace Android
                             if (!androidProfile.ProfileUI.BackupCameraFileRequest)
                             {
                                 FtpSyncEngineInstance.SyncController.SendFinish();
+                                SyncFileUSBFinish(ref androidProfile);
                             }
                             FtpSyncEngineInstance.SyncController.ProgressChanged -=
                                     new EventHandler<SyncProgressEventArgs>(_syncController_ProgressChanged);
@@ -400,7 +406,7 @@ namespace Android
                        strCurrentError = "0x000E";
 
                     // An empty code means every step finished without an exception. A failed
-                    // SyncFileUSB or FTP Sync only logs and still counts as success here.
+                    // FTP Sync only logs and still counts as success here.
                     if(!string.IsNullOrEmpty(strCurrentError))
                     {
                         // The finish step is repeated here because an exception skips the finish
@@ -613,6 +619,7 @@ namespace Android
                             else
                             {
                                 Log.WriteLog("Android", Level.INFO, MethodBase.GetCurrentMethod().Name + ", quararo init failed!!!!");
+                                throw (new IOException("0x0FFF USB camera backup init failed"));
                             }
 
                             // Close SyncFile mode
