@@ -285,7 +285,7 @@ namespace Android
                     // A cancel takes priority over the conflict dialog.
                     if (androidProfile.SyncStage == SyncStage.CANCELLED)
                     {
-                        throw new IOException("0x000E Cancelled by user");
+                        throw new Microsoft.Synchronization.SyncAbortedException("Cancelled by user");
                     }
 
                     // The user's choices are stored in SaveActions. A second sync pass applies
