@@ -234,7 +234,7 @@ namespace Android
                                         action.DestinationLastModifyTime, // LocalLastModifiedTime
                                         action.SourceFileLastModifyTime, // RemoteLastModifiedTime
                                         0, // LocalSize
-                                        Convert.ToUInt32(action.SourceFileSize), // RemoteSize
+                                        action.SourceFileSize, // RemoteSize
                                         SyncChangeKind.Neutral, SyncChangeKind.Neutral));
                                     actions.Add(action);
                                     break;
@@ -285,19 +285,20 @@ namespace Android
                                 // skipped. It is then neither copied nor deleted from the source.
                                 if (i < SaveActions.Count)
                                 {
-                                    // Only KeepRemote and Rename change the action. Any other
-                                    // choice leaves its ConflictResolutionAction as it was, so at
-                                    // copy time the existing destination is neither deleted nor
-                                    // renamed before the copy.
+                                    // Only KeepRemote and the keep-both choices change the action. Any
+                                    // other choice keeps the local file, so the action is dropped and
+                                    // its source is neither copied nor deleted.
                                     switch (SaveActions[i].Action)
                                     {
                                         case FileSyncUtil.SyncConflictResolutionAction.KeepRemote:
                                             actions[j].ConflictResolutionAction = ProfileInfo.ConflictAction.DeleteDestination;
                                             break;
                                         case FileSyncUtil.SyncConflictResolutionAction.Rename:
+                                        case FileSyncUtil.SyncConflictResolutionAction.KeepBothFilesBidirectional:
                                             actions[j].ConflictResolutionAction = ProfileInfo.ConflictAction.RenameDestination;
                                             break;
                                         default:
+                                            actions.RemoveAt(j);
                                             break;
                                     }
                                     break;
@@ -378,10 +379,10 @@ namespace Android
                         DriveInfo[] allDrives = DriveInfo.GetDrives();
                         foreach (DriveInfo iDrive in allDrives)
                         {
-                            // Copying happens only when the destination root matches a fixed
-                            // drive's name. Otherwise the action stays unfinished and nothing is
+                            // Copying happens only when the destination root matches a drive's
+                            // name. Otherwise the action stays unfinished and nothing is
                             // logged as skipped, so its source is never deleted.
-                            if (iDrive.DriveType == DriveType.Fixed && Path.GetPathRoot(action.DestinationFilePath) == iDrive.Name)
+                            if (Path.GetPathRoot(action.DestinationFilePath) == iDrive.Name)
                             {
                                 Utilities.Log.WriteLog("Android", Utilities.Level.DEBUG, System.Reflection.MethodBase.GetCurrentMethod().Name + ", Check " + iDrive.Name + " has enough space? (Is " + total_size + " <= " + iDrive.AvailableFreeSpace + " ?)");
                                 if (total_size <= iDrive.AvailableFreeSpace)
