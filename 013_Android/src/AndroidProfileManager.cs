@@ -203,8 +203,8 @@ namespace Android
         /// </summary>
         private void DeleteProfile(Plugin.Profile profile, bool bClientTrigger)
         {
-            // The profile is used in this log line before the null check below.
-            Log.WriteLog(LOGTAG, Utilities.Level.Verbose, MethodBase.GetCurrentMethod().Name + ", guid:" + profile.GetGUID() + ", connnected?" + profile.IsConnected() + ", ClientTrigger?" + bClientTrigger);
+            // The profile may still be null in this log line; the null check comes below.
+            Log.WriteLog(LOGTAG, Utilities.Level.Verbose, MethodBase.GetCurrentMethod().Name + ", guid:" + (profile != null ? (object)profile.GetGUID() : "null") + ", connnected?" + (profile != null && profile.IsConnected()) + ", ClientTrigger?" + bClientTrigger);
             // ProfileRemoved must fire exactly once, because the main UI stays blocked until it
             // does. When no profile was removed, it is raised with a null profile.
             bool bUnBlockUiDone = false;
@@ -642,8 +642,8 @@ namespace Android
                     androidProfile.SyncStage = SyncStage.UNDEFINED;
                     return false;
                 }
-                // This handler is added on every WiFi sync and is not removed here, so each sync
-                // adds one more subscription.
+                // Removed first, so that a sync still pending does not leave a second subscription.
+                addpPeerManager.InitSyncDone -= new EventHandler(_peerManager_InitSyncDone);
                 addpPeerManager.InitSyncDone += new EventHandler(_peerManager_InitSyncDone);
             }
             else
