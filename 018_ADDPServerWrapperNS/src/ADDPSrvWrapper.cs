@@ -130,6 +130,8 @@ namespace ADDPServerWrapperNS
                 char* ptrPIN = (char*)Marshal.StringToHGlobalUni(StrPIN);
 
                 returnValue = UnsafeNativeMethods.Start_Pairing(ADDPSrv, ptrGUID, ptrPIN, 0);
+                Marshal.FreeHGlobal((IntPtr)ptrGUID);
+                Marshal.FreeHGlobal((IntPtr)ptrPIN);
 
             }
             return returnValue;
@@ -166,6 +168,7 @@ namespace ADDPServerWrapperNS
                 // calls use for a device GUID.
                 char* ptrGUID = (char*)Marshal.StringToHGlobalUni(StrUID);
                 returnValue = UnsafeNativeMethods.ProfileDelete(ADDPSrv, ptrGUID);
+                Marshal.FreeHGlobal((IntPtr)ptrGUID);
             }
             return returnValue;
         }
@@ -211,6 +214,7 @@ namespace ADDPServerWrapperNS
             {
                 char* ptrGUID = (char*)Marshal.StringToHGlobalUni(StrUID);
                 returnValue = UnsafeNativeMethods.SyncCancel(ADDPSrv, ptrGUID);
+                Marshal.FreeHGlobal((IntPtr)ptrGUID);
 
             }
             return returnValue;
@@ -237,6 +241,7 @@ namespace ADDPServerWrapperNS
                 char* ptrGUID = (char*)Marshal.StringToHGlobalUni(StrGUID);
 
                 returnValue = UnsafeNativeMethods.Start_Connect(ADDPSrv, ptrGUID);
+                Marshal.FreeHGlobal((IntPtr)ptrGUID);
 
             }
             return returnValue;
@@ -251,6 +256,7 @@ namespace ADDPServerWrapperNS
                 char* ptrGUID = (char*)Marshal.StringToHGlobalUni(StrGUID);
 
                 returnValue = UnsafeNativeMethods.Init_Sync(ADDPSrv, ptrGUID, SyncType);
+                Marshal.FreeHGlobal((IntPtr)ptrGUID);
             }
             return returnValue;
         }
@@ -278,6 +284,7 @@ namespace ADDPServerWrapperNS
                 // bPaired is forwarded unchanged, so the caller chooses which device list the
                 // native side consults.
                 returnValue = UnsafeNativeMethods.isExist(ADDPSrv, ptrGUID, bPaired);
+                Marshal.FreeHGlobal((IntPtr)ptrGUID);
 
             }
             return returnValue;
@@ -292,6 +299,7 @@ namespace ADDPServerWrapperNS
                 char* ptrIP = (char*)Marshal.StringToHGlobalUni(StrIP);
 
                 returnValue = UnsafeNativeMethods.isExistByIP(ADDPSrv, ptrIP, bPaired);
+                Marshal.FreeHGlobal((IntPtr)ptrIP);
 
             }
             return returnValue;
@@ -307,6 +315,8 @@ namespace ADDPServerWrapperNS
                 char* ptrPcName = (char*)Marshal.StringToHGlobalUni(StrPcName);
 
                 returnValue = UnsafeNativeMethods.InsertRD(ADDPSrv, ptrGUID, ptrPcName, bPaired);
+                Marshal.FreeHGlobal((IntPtr)ptrGUID);
+                Marshal.FreeHGlobal((IntPtr)ptrPcName);
             }
             return returnValue;
         }
@@ -346,6 +356,7 @@ namespace ADDPServerWrapperNS
                 char* ptrGUID = (char*)Marshal.StringToHGlobalUni(StrGUID);
 
                 returnValue = UnsafeNativeMethods.DeleteRD(ADDPSrv, ptrGUID, bPaired);
+                Marshal.FreeHGlobal((IntPtr)ptrGUID);
             }
             return returnValue;
         }
