@@ -74,8 +74,8 @@ namespace TaskScheduler
             // C:\App\TaskScheduler.exe becomes C:\\App\\TaskScheduler.exe.
             exePath.Append(Application.StartupPath).Append(@"\").Append(TASK_SCHEDULER_EXE);
             exePath.Replace(@"\", @"\\");
-            // FOTA sends "FOTA -a -p <FOTA.exe path>". Every other type sends only "-a", so the
-            // helper uses its default task name.
+            // FOTA sends "FOTA -a -p <FOTA.exe path>". EvreLin sends only "-a", so the helper uses
+            // its default task name; other types send "<type> -a".
             if (Definition.TASK_NAME_FOTA == type)
             {
                 exeArg.Append(Definition.TASK_NAME_FOTA).Append(" -a");
@@ -88,6 +88,10 @@ namespace TaskScheduler
             }
             else
             {
+                if (Definition.TASK_NAME_EVRELIN != type)
+                {
+                    exeArg.Append(type).Append(" ");
+                }
                 exeArg.Append("-a");
             }
             // The native return value is only logged.
