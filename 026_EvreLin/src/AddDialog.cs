@@ -156,7 +156,7 @@ namespace EvreLin
             this.MinimizeBox = false;
             this.Name = "AddDialog";
             this.ShowInTaskbar = false;
-            this.Shown += new EventHandler(this.AddDialog_Shown);
+            this.VisibleChanged += new EventHandler(this.AddDialog_Shown);
             this.FormClosing += new FormClosingEventHandler(this.AddDialog_FormClosing);
             ((System.ComponentModel.ISupportInitialize)(this._LoadingPictureBox)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this._BackGroundIconPictureBox)).EndInit();
@@ -213,6 +213,10 @@ namespace EvreLin
 
         private void AddDialog_Shown(object sender, EventArgs e)
         {
+            if (!this.Visible)
+            {
+                return;
+            }
             // Each showing starts from an empty list and no selection, and SelectedPeer stays null
             // unless Add is used.
             _PeerListBox.Items.Clear();
