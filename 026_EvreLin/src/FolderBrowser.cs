@@ -49,17 +49,25 @@ namespace EvreLin
                      // Needs at least one top-level node, so Reset must run first. Otherwise
                      // Nodes[0] throws.
                      TreeNode tnFind = folderTreeView.Nodes[0];
+                     bool bTopLevel = true;
 
                      foreach (string f in strfolder)
                      {
-                         // Empty pieces from a leading or doubled backslash are skipped. Each
-                         // level is reloaded before matching, and the match is exact and
+                         // Empty pieces from a leading or doubled backslash are skipped. The first
+                         // piece is matched against the root nodes. Each lower level is reloaded
+                         // before matching, and the match is exact and
                          // case-sensitive. A piece with no match leaves the selection at the
                          // deepest node found so far.
                          if (f != "")
                          {
-                              AddFolders(tnFind);
-                              foreach (TreeNode tn in tnFind.Nodes)
+                              TreeNodeCollection tncSearch = folderTreeView.Nodes;
+                              if (!bTopLevel)
+                              {
+                                   AddFolders(tnFind);
+                                   tncSearch = tnFind.Nodes;
+                              }
+                              bTopLevel = false;
+                              foreach (TreeNode tn in tncSearch)
                               {
                                    if (tn.Text == f)
                                    {
@@ -70,6 +78,7 @@ namespace EvreLin
                          }
                      }
                      folderTreeView.SelectedNode = tnFind;
+                     m_selectedpath = tnFind.FullPath;
                  }
             }
         }
