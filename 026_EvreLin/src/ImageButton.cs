@@ -80,8 +80,8 @@ public class ImageButton : PictureBox
     {
       base.BackgroundImage = value;
       
-      // Only the first non-null assignment is kept as the resting background. Later hover and
-      // press assignments pass through this setter and never replace it.
+      // Only the first non-null assignment is kept as the resting background. Mouse hover and
+      // press assignments set the base property directly and never replace it.
       if (_OriginalBackgroundImage == null)
         _OriginalBackgroundImage = value;
     }
@@ -113,17 +113,19 @@ public class ImageButton : PictureBox
 
   protected override void OnMouseEnter(EventArgs e)
   {
+    base.OnMouseEnter(e);
     // While disabled, hover is ignored so the disabled image stays visible.
     if (_IsDisable) return;
 
     _OriginalImage = Image;
     Image = HoverImage;
 
-    BackgroundImage = HoverBackgroundImage;
+    base.BackgroundImage = HoverBackgroundImage;
   }
 
   protected override void OnMouseLeave(EventArgs e)
   {
+    base.OnMouseLeave(e);
     if (_IsDisable) return;
     Image = _OriginalImage;
     BackgroundImage = _OriginalBackgroundImage;
@@ -142,7 +144,7 @@ public class ImageButton : PictureBox
     {
       _IsClick = true;
       Image = PressImage;
-      BackgroundImage = PressBackgroundImage;
+      base.BackgroundImage = PressBackgroundImage;
     }
 
     base.OnMouseDown(e);
@@ -177,7 +179,7 @@ public class ImageButton : PictureBox
   protected override void OnGotFocus(EventArgs e)
   {
     Image           = HoverImage;
-    BackgroundImage = HoverBackgroundImage;
+    base.BackgroundImage = HoverBackgroundImage;
 
     base.OnGotFocus(e);
   }
@@ -203,8 +205,9 @@ public class ImageButton : PictureBox
     }
     else
     {
-      // Store the current image first so enabling can restore it.
-      _OriginalImage = Image;
+      // Store the current image first so enabling can restore it, unless a hover or press image is shown.
+      if (Image != HoverImage && Image != PressImage)
+        _OriginalImage = Image;
       Image = DisableImage;
 
       _IsDisable = true;
@@ -215,7 +218,7 @@ public class ImageButton : PictureBox
     if (((this.Enabled) || (_DisableBackgroundImage == null)))
       BackgroundImage = _OriginalBackgroundImage;
     else
-      BackgroundImage = _DisableBackgroundImage;
+      base.BackgroundImage = _DisableBackgroundImage;
     
     base.OnEnabledChanged(e);
   }
