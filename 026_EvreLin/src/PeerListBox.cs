@@ -234,7 +234,7 @@ namespace EvreLin
 
                 if (peer.type == PeerListBoxItemType.CATEGORY)
                 {
-                    this.SelectedIndex = this.SelectedIndex + 1;
+                    this.SelectedIndex = (this.SelectedIndex + 1 < Items.Count) ? this.SelectedIndex + 1 : -1;
                 }
             }
 
