@@ -224,9 +224,9 @@ namespace EvreLin
 
           System.Diagnostics.Process oProcess = new System.Diagnostics.Process();
           oProcess.StartInfo.FileName = Path.Combine(Path.GetDirectoryName(sProdPath), sLiveUpdateLauncherName);
-          // Arguments: product name, -install, zip path, quoted product path, quoted path of this
-          // executable.
-          oProcess.StartInfo.Arguments = sProdName + " -install " + sZipPath + " \"" + sProdPath + "\" \"" + Application.ExecutablePath + "\"";
+          // Arguments: product name, -install, quoted zip path, quoted product path, quoted path of
+          // this executable.
+          oProcess.StartInfo.Arguments = sProdName + " -install \"" + sZipPath + "\" \"" + sProdPath + "\" \"" + Application.ExecutablePath + "\"";
           oProcess.Start();
 
           // This copy exits so the launcher can install the update.
