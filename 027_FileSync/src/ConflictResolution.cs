@@ -59,6 +59,7 @@ namespace FileSync
                 {
                     ResolveDeleteConflicts(0);
                     this.Close();
+                    return;
                 }
                 else
                 {
@@ -345,7 +346,14 @@ namespace FileSync
 
             if (cbxConflicts.Checked)
             {
-                this.SetRestConflictResolution(SyncConflictResolutionAction.ReplaceByRemoteUnidirectional);
+                if (bBackup)
+                {
+                    this.SetRemainingConflictResolutionforBackup(SyncConflictResolutionAction.ReplaceByRemoteUnidirectional);
+                }
+                else
+                {
+                    this.SetRestConflictResolution(SyncConflictResolutionAction.ReplaceByRemoteUnidirectional);
+                }
                 return;
             }
 
