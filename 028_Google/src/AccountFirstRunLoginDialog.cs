@@ -210,9 +210,9 @@ namespace Google
             EvreLin.IPCUtility.ENUM_ALRIRIO_RETURN_CODE ret_code = EvreLin.IPCUtility.ENUM_ALRIRIO_RETURN_CODE.ALRIRIO_ERR_UNKNOWN;
             // The sign-in is made by this constructor, and its outcome is read from
             // nLoginReturnCode.
-            CGooglePimSync objGooglePimSync = new CGooglePimSync(Username, Password, 0);
+            CGooglePimSync objGooglePimSync = new CGooglePimSync(_username, _password, 0);
             ret_code = (EvreLin.IPCUtility.ENUM_ALRIRIO_RETURN_CODE)objGooglePimSync.nLoginReturnCode;
-            Log.WriteLog("Google", Level.Info, System.Reflection.MethodBase.GetCurrentMethod().Name + ", account: " + Username + ", CGooglePimSync(ENUM_GOOGLE_PIM_CONTACT) ret: " + ret_code.ToString("G"));
+            Log.WriteLog("Google", Level.Info, System.Reflection.MethodBase.GetCurrentMethod().Name + ", account: " + _username + ", CGooglePimSync(ENUM_GOOGLE_PIM_CONTACT) ret: " + ret_code.ToString("G"));
             // Every code maps to a message for the user. Only OK leaves the message empty, and
             // unknown codes are treated as a network failure.
             switch (ret_code)
