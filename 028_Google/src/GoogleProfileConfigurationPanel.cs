@@ -695,11 +695,12 @@ public class GoogleProfileConfigurationPanel : Plugin.ProfileConfigurationPanel
 		// Background get album list
 		worker.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
 		worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
-		worker.RunWorkerAsync(_dlgPicasaAlbumPrivacy);
+		// The account and folder are read here, on the UI thread, and handed to the worker.
+		worker.RunWorkerAsync(new string[] { this.Username, this.Password, this.PhotoPath });
 		DialogResult result = _dlgPicasaAlbumPrivacy.ShowDialog();
 		if (result == DialogResult.OK)
 		{
-			System.Threading.Thread thSetPicasaAlbum = new System.Threading.Thread(new System.Threading.ThreadStart(this.thSetPicasaAlbum));
+			System.Threading.Thread thSetPicasaAlbum = new System.Threading.Thread(new System.Threading.ParameterizedThreadStart(this.thSetPicasaAlbum));
 			thSetPicasaAlbum.IsBackground = true;
 			// The apartment state can only be set before Start. If STA cannot be set, the dialog
 			// reference is cleared and the chosen album settings are never sent.
@@ -709,7 +710,7 @@ public class GoogleProfileConfigurationPanel : Plugin.ProfileConfigurationPanel
 				_dlgPicasaAlbumPrivacy = null;
 				return;
 			}
-			thSetPicasaAlbum.Start();
+			thSetPicasaAlbum.Start(new string[] { this.Username, this.Password });
 		}
 		else
 		{
@@ -729,17 +730,18 @@ public class GoogleProfileConfigurationPanel : Plugin.ProfileConfigurationPanel
 			Utilities.Log.WriteLog("Google", Utilities.Level.Error, System.Reflection.MethodBase.GetCurrentMethod().Name + ", _dlgPicasaAlbumPrivacy is null");
 			return;
 		}
-		_dlgPicasaAlbumPrivacy._SaveButton.Enabled = false;
-		this._dlgPicasaAlbumPrivacy.UseWaitCursor = true;
+		// The Save button and the wait cursor were set on the UI thread before the worker
+		// started; the account comes in the argument.
+		string[] account = (string[])e.Argument;
 
 		e.Cancel = false;
 		BackgroundWorker w = sender as BackgroundWorker;
 		// The album list is written straight into the dialog's mDictAlbums. thSetPicasaAlbum later
 		// sends that same dictionary back.
 		EvreLin.IPCUtility.ENUM_ALRIRIO_RETURN_CODE retCode = (EvreLin.IPCUtility.ENUM_ALRIRIO_RETURN_CODE)PicasaUtility.PicasaUtility.GetAlbumList(
-			this.Username,
-			this.Password,
-			this.PhotoPath,
+			account[0],
+			account[1],
+			account[2],
 			out this._dlgPicasaAlbumPrivacy.mDictAlbums);
 		string strError = String.Empty;
 		switch (retCode)
@@ -790,6 +792,13 @@ public class GoogleProfileConfigurationPanel : Plugin.ProfileConfigurationPanel
 		{
 			return;
 		}
+		if (e.Error != null)
+		{
+			Utilities.Log.WriteLog("Google", Utilities.Level.Error, System.Reflection.MethodBase.GetCurrentMethod().Name + ", failed to get album list: " + e.Error.Message);
+			MessageBox.Show(Utilities.StringTable.Google_GoogleProfileConfigurationPanel_SetPicasaWarning, Utilities.StringTable.Google_GoogleProfileConfigurationPanel_Warning, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			this._dlgPicasaAlbumPrivacy.Close();
+			return;
+		}
 		string strResult = null;
 		if (e.Result is String)
 		{
@@ -812,7 +821,7 @@ public class GoogleProfileConfigurationPanel : Plugin.ProfileConfigurationPanel
 	/// Runs on its own thread. Each failure is logged and shown in a message box; success shows
 	/// nothing.
 	/// </summary>
-	private void thSetPicasaAlbum()
+	private void thSetPicasaAlbum(object account)
 	{
 		if (_dlgPicasaAlbumPrivacy == null)
 		{
@@ -820,8 +829,8 @@ public class GoogleProfileConfigurationPanel : Plugin.ProfileConfigurationPanel
 			return;
 		}
 		EvreLin.IPCUtility.ENUM_ALRIRIO_RETURN_CODE retCode = (EvreLin.IPCUtility.ENUM_ALRIRIO_RETURN_CODE)PicasaUtility.PicasaUtility.SetAlbumList(
-			this.Username,
-			this.Password,
+			((string[])account)[0],
+			((string[])account)[1],
 			this._dlgPicasaAlbumPrivacy.mDictAlbums);
 		switch (retCode)
 		{
