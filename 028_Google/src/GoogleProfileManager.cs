@@ -648,11 +648,11 @@ namespace Google
                 //Only when the thread is sleeping or running, the synchronization is cancelled.
                 if (null != this._syncThread)
                 {
-                    // The cancel is reported and passed to the engine only when the thread state
-                    // equals exactly one of these two values. A thread in any other state is left
-                    // to finish.
+                    // The cancel is reported and passed to the engine only when the thread is
+                    // sleeping (Background|WaitSleepJoin) or running (Running is 0, so the
+                    // Background bit is masked off). A thread in any other state is left to finish.
                     if ((this._syncThread.ThreadState == (System.Threading.ThreadState.Background | System.Threading.ThreadState.WaitSleepJoin)) ||
-                        (this._syncThread.ThreadState == ThreadState.Running))
+                        ((this._syncThread.ThreadState & ~ThreadState.Background) == ThreadState.Running))
                     {
                         // After cancelling, should cause update to OOB window. 
                         if (null != this._progress_report_func)
