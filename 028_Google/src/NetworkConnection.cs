@@ -116,9 +116,10 @@ namespace Google
                     }
                 }
             }
-            // Subscribed here, after the first probe finishes, so availability changes are only
-            // observed once an initial state has been reported.
+            // Subscribed here, after the first probe finishes, so availability and address changes
+            // are only observed once an initial state has been reported.
             System.Net.NetworkInformation.NetworkChange.NetworkAvailabilityChanged += new NetworkAvailabilityChangedEventHandler(NetworkChange_NetworkAvailabilityChanged);
+            System.Net.NetworkInformation.NetworkChange.NetworkAddressChanged += new NetworkAddressChangedEventHandler(AddressChangedCallback);
         }
 
         private void AddressChangedCallback(object sender, EventArgs e)
