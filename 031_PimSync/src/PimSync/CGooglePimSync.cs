@@ -1011,15 +1011,16 @@ namespace PimSync
         {
             byte[] buffer = new byte[4096];
             string strTempPhotoPath = String.Empty;
+            Stream readerStream = null;
+            FileStream writerStream = null;
 
             try
 	        {        
-                Stream readerStream = m_ContactsService.Query(PhotoUri);
-                // GetTempFileName creates a file, and ".jpg" is appended to that name, so the
-                // written photo is a second, separate file. OpenOrCreate without truncation is
-                // enough because the new name does not exist yet.
-                strTempPhotoPath = Path.GetTempFileName() + ".jpg";
-                FileStream writerStream = new FileStream(strTempPhotoPath, FileMode.OpenOrCreate);
+                readerStream = m_ContactsService.Query(PhotoUri);
+                // The photo is written to a new, uniquely named file in the temp folder.
+                // OpenOrCreate without truncation is enough because the new name does not exist yet.
+                strTempPhotoPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".jpg");
+                writerStream = new FileStream(strTempPhotoPath, FileMode.OpenOrCreate);
                 // The photo is copied in 4096-byte chunks until Read returns zero or less.
                 while (true)
                 {
@@ -1035,6 +1036,26 @@ namespace PimSync
             }
             catch (GDataRequestException)
             {
+            }
+            catch (Exception)
+            {
+                if (null != writerStream)
+                {
+                    writerStream.Close();
+                    File.Delete(strTempPhotoPath);
+                }
+                strTempPhotoPath = String.Empty;
+            }
+            finally
+            {
+                if (null != writerStream)
+                {
+                    writerStream.Close();
+                }
+                if (null != readerStream)
+                {
+                    readerStream.Close();
+                }
             }
 
             // An empty string means no photo file was written.
@@ -1187,9 +1208,10 @@ namespace PimSync
                 {
                     // The photo file is reopened for each returned contact, so each SetPhoto call
                     // reads the stream from its start.
-                    FileStream PhotoStream = new FileStream(strLocalPhotoPath, FileMode.Open);
-                    contactsRequest.SetPhoto(c, PhotoStream);
-                    PhotoStream.Close();
+                    using (FileStream PhotoStream = new FileStream(strLocalPhotoPath, FileMode.Open))
+                    {
+                        contactsRequest.SetPhoto(c, PhotoStream);
+                    }
                 }
             }
             catch (GDataRequestException e)
