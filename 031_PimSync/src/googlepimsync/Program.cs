@@ -794,8 +794,8 @@ namespace googlepimsync
         /// <summary>
         /// Pairs a Google event with a local appointment that has the same subject, the same start,
         /// the same end and a matching recurrence pattern, then applies the chosen conflict master.
-        /// The value returned comes from the last pattern comparison made, and the loop stops only
-        /// after a still-unpaired local item has been handled.
+        /// True is returned only when a still-unpaired local item was paired, and the loop stops
+        /// after that item has been handled.
         /// </summary>
         static bool CheckAppointmentConflict(CSyncPartnership syncPartnership,
                                              ref List<CLocalPimItem> lstLocalPimItem,
@@ -836,9 +836,7 @@ namespace googlepimsync
                         continue;
                     }
 
-                    bRtn = CheckRecurrencePatternConflict(newAppointment, appointment);
-
-                    if (bRtn)
+                    if (CheckRecurrencePatternConflict(newAppointment, appointment))
                     {
                         CLocalPimItem item = lstLocalPimItem.Find(item1 => (item1.m_strPoomItemID.Equals(appointment.ItemId.ToString())));
 
@@ -902,6 +900,7 @@ namespace googlepimsync
                             // Removed even after a failure, so the upload pass does not insert a
                             // matched appointment a second time.
                             lstLocalPimItem.Remove(item);
+                            bRtn = true;
                             break;
                         }
                     }
