@@ -953,9 +953,8 @@ namespace EvreLin
                 partnership.m_strSyncConflictMaster = rkService.GetValue("ConflictMaster").ToString();
                 partnership.m_strSyncPhotoPath = rkService.GetValue("SyncPhotoPath").ToString();
                 partnership.m_strSyncVideoPath = rkService.GetValue("SyncVideoPath").ToString();
-                // This read has no guard, so a missing YoutubeID throws here, before the guarded
-                // read below.
-                partnership.m_strYoutubeID = rkService.GetValue("YoutubeID").ToString();
+                // A missing YoutubeID reads as empty here; the guarded read below writes it back.
+                partnership.m_strYoutubeID = Convert.ToString(rkService.GetValue("YoutubeID"));
                 partnership.m_strLastSyncTime = rkService.GetValue("LastSyncTime").ToString();
                 partnership.m_strLastSyncResult = rkService.GetValue("LastSyncResult").ToString();
                 partnership.m_strLastSyncTimeContact = rkService.GetValue("LastSyncTimeContact").ToString();
@@ -1391,7 +1390,7 @@ namespace EvreLin
                 {
                     break;
                 }
-                rkServiceProfileSub = rkService.OpenSubKey(strSubKeyName);
+                rkServiceProfileSub = rkService.OpenSubKey(strSubKeyName, true);
 
                 try
                 {
