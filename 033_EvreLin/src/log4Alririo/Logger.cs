@@ -144,6 +144,7 @@ namespace log4Alririo
                 // written as replacements.
                 byte [] bytes = Encoding.Default.GetBytes(strLogLine);
                 m_objWriter.Write(bytes, 0, bytes.Length);
+                m_objWriter.Flush();
             }
             catch (Exception)
             {

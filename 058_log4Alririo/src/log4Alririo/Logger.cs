@@ -113,6 +113,7 @@ namespace log4Alririo
                 // survive.
                 byte[] btContent = System.Text.Encoding.Default.GetBytes(strTemp);
                 m_objWriter.Write(btContent, 0, btContent.Length);
+                m_objWriter.Flush();
             }
             catch (Exception)
             {
