@@ -1932,6 +1932,16 @@ namespace FTPLibraryNS
 
 					Log.WriteLog("FTPLib", Level.Info, "download, sendCommand RETR failed");
 
+					output.Close();
+
+					if (cSocket.Connected)
+
+					{
+
+						closeDataSocket();
+
+					}
+
 					return false; //retr command failed, at this  point returned 
 
 				}
@@ -1943,6 +1953,16 @@ namespace FTPLibraryNS
 				{
 
 					Log.WriteLog("FTPLib", Level.Info, "download, sendCommand RETR returns failed: " + reply);
+
+					output.Close();
+
+					if (cSocket.Connected)
+
+					{
+
+						closeDataSocket();
+
+					}
 
 					return false; //retr command failed, at this  point returned 
 
@@ -2195,6 +2215,8 @@ namespace FTPLibraryNS
 
 			{
 
+				closeDataSocket();
+
 				try
 
 				{
@@ -2210,6 +2232,24 @@ namespace FTPLibraryNS
 				{
 
 					offset = 0;
+
+				}
+
+				if (cSocket != null)
+
+				{
+
+					closeDataSocket();
+
+				}
+
+				cSocket = createDataSocket();
+
+				if (cSocket == null)
+
+				{
+
+					return UpdateError.GeneralError; //create data socket failed returned 
 
 				}
 
@@ -3150,7 +3190,13 @@ namespace FTPLibraryNS
 			// lines such as "220-..." are dropped, and reading goes on until the final line.
 			if (!mes.Substring(3, 1).Equals(" "))
 
+			{
+
+				mes = "";
+
 				return readLine();
+
+			}
 
 
 
