@@ -839,8 +839,12 @@ namespace ManagedFTPProvider
             Log.WriteLog("FTPProvider_Dst", Level.Info, "MyDstStore, FindLocalFileChanges");
             var currentTickCount = this.tickCount;
 
-            // Reloading discards in-memory edits not yet saved, so the scan always starts from the
-            // persisted state.
+            // Edits still pending from the batching are written before reloading, so the scan
+            // starts from the persisted state without losing them.
+            int pendingBatchSaveCount = metadataStore.BatchSaveCount;
+            metadataStore.BatchSaveCount = 1;
+            metadataStore.Save();
+            metadataStore.BatchSaveCount = pendingBatchSaveCount;
             metadataStore.Load(this.MetadataFilePath);
             
             Log.WriteLog("FTPProvider_Dst", Level.Info, "================== Before FindLocalChange, metadataStore ==================");
