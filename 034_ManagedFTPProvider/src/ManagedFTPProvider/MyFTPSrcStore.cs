@@ -728,7 +728,7 @@ namespace ManagedFTPProvider
                             RecoverableErrorData recoverableError = new RecoverableErrorData(
                                         new Exception("Couldn't locally delete directory: " + existingItem.Uri));
                             saveChangeContext.RecordRecoverableErrorForItem(recoverableError);
-                            skippedItems.Add(new SkipItemInfo(existingItem.Uri, tm.DataPath, 8));
+                            skippedItems.Add(new SkipItemInfo(existingItem.Uri, localPath, 8));
                             return;
                         }
                     }
@@ -743,7 +743,7 @@ namespace ManagedFTPProvider
                             RecoverableErrorData recoverableError = new RecoverableErrorData(
                                         new Exception("Couldn't locally delete file: " + existingItem.Uri));
                             saveChangeContext.RecordRecoverableErrorForItem(recoverableError);
-                            skippedItems.Add(new SkipItemInfo(existingItem.Uri, tm.DataPath, 6));
+                            skippedItems.Add(new SkipItemInfo(existingItem.Uri, localPath, 6));
                             return;
                         }
                     }
@@ -808,6 +808,12 @@ namespace ManagedFTPProvider
             }
             Utilities.Log.WriteLog("FTPProvider_Src", Utilities.Level.Debug, "MySrcStore: FindLocalFileChanges");
             ulong newTickCount = this.tickCount;
+            // Edits still pending from the batching are written before reloading, so the scan
+            // starts from the persisted state without losing them.
+            int pendingBatchSaveCount = this.metadataStore.BatchSaveCount;
+            this.metadataStore.BatchSaveCount = 1;
+            this.metadataStore.Save();
+            this.metadataStore.BatchSaveCount = pendingBatchSaveCount;
             this.metadataStore.Load(this.MetadataFilePath);
 
             Utilities.Log.WriteLog("FTPProvider_Src", Utilities.Level.Debug, "================== Before FindLocalChange, metadataStore ==================");
