@@ -287,9 +287,8 @@ namespace EvreLin.PicasaSync
                 {
                     ret = ENUM_ALRIRIO_RETURN_CODE.EVRELIN_ERROR_EXCEPTION;
                     Logger.WriteLog(LogLevel.TRACE, "PicasaAPI", string.Format("::GetAlbums fail: {0}", e.Message));
-                    // ResponseString may be null, which makes Equals throw inside this catch
-                    // block.
-                    if (e is GDataRequestException && ((GDataRequestException)e).ResponseString.Equals("Unrecognized account."))
+                    // ResponseString may be null; the comparison tolerates that.
+                    if (e is GDataRequestException && "Unrecognized account.".Equals(((GDataRequestException)e).ResponseString))
                     {
                         ret = ENUM_ALRIRIO_RETURN_CODE.ALRIRIO_ERROR_WRONG_USER_ACCOUNT;
                     }
@@ -371,8 +370,11 @@ namespace EvreLin.PicasaSync
                 newAlbumAccessor.Access = priv;
 
 
-                // Unlike the other methods, this one does not substitute "default", so _username
-                // must already be set by Connect or an earlier call.
+                // Like the other methods, "default" is substituted when no username is set.
+                if (this._username == null)
+                {
+                    this._username = "default";
+                }
                 Uri postUri = new Uri(PicasaQuery.CreatePicasaUri(this._username));
 
                 try
