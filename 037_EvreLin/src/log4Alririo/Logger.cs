@@ -71,10 +71,10 @@ namespace log4Alririo
             {
                 DateTime now = DateTime.Now;
                 string strDateTime = now.ToString(@"yyyyMMddHHmmss");
-                // CodeBase is a file URI, so the directory part may keep the "file:" scheme. A
+                // CodeBase is a file URI, so it is converted to a local path first. A
                 // timestamp with one-second resolution is inserted before the extension, so two
                 // loggers created in the same second would target the same file name.
-                string strFile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + @"\" + Path.GetFileNameWithoutExtension(strFileName) + strDateTime + Path.GetExtension(strFileName);
+                string strFile = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) + @"\" + Path.GetFileNameWithoutExtension(strFileName) + strDateTime + Path.GetExtension(strFileName);
                 // File.Create truncates an existing file with the same name.
                 m_objWriter = File.Create(strFile);
                 if (m_objWriter == null)
