@@ -29,10 +29,10 @@ namespace PicasaUtility
             string strErrorMessage = string.Empty;
             ENUM_ALRIRIO_RETURN_CODE nRet = ENUM_ALRIRIO_RETURN_CODE.ALRIRIO_SUCCESS;
 
-            // Trailing and leading backslashes are trimmed so the Substring below can skip exactly
+            // Trailing backslashes are trimmed so the Substring below can skip exactly
             // one separator. For "C:\Photos\", ROOT_PATH becomes "C:\Photos" and the folder
             // "C:\Photos\Trip" gives the key "Trip".
-            ROOT_PATH = strRootPath.Trim(@"\".ToCharArray());
+            ROOT_PATH = strRootPath.TrimEnd(@"\".ToCharArray());
 
             if (strUsername.Length == 0 || strPassword.Length == 0)
             {
@@ -71,7 +71,7 @@ namespace PicasaUtility
                 }
             }
 
-            DirectoryInfo folder = new DirectoryInfo(ROOT_PATH);
+            DirectoryInfo folder = new DirectoryInfo(ROOT_PATH + "\\");
             FileSystemInfo[] files = null;
             try
             {
@@ -190,9 +190,12 @@ namespace PicasaUtility
                     continue;
                 }
 
-                // Every entry that reaches this line must have a unique, non-empty self URI, or
-                // Add throws on a duplicate key.
-                dictSelfUriItems.Add(item.Value.strSelfUri, item.Value);
+                // Entries with an empty self URI have no online album and are skipped. The others
+                // must have a unique self URI, or Add throws on a duplicate key.
+                if (!string.IsNullOrEmpty(item.Value.strSelfUri))
+                {
+                    dictSelfUriItems.Add(item.Value.strSelfUri, item.Value);
+                }
             }
 
             if (picasaAlbums != null)
