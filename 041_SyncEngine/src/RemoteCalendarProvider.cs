@@ -609,7 +609,7 @@ namespace SyncEngine
                 }
 
                 List<String> icsList = new List<String>();
-                if (!iCalendarConverter.TalvaLin2iCalendar(tc, ref icsList))
+                if (!iCalendarConverter.TalvaLin2iCalendar(savingEvent, ref icsList))
                     throw new System.IO.IOException("0x6003 Cannot recognize the information got from remote device!");
 
                 // savingUID is passed by ref because the phone may change the id, and that id is
@@ -840,6 +840,15 @@ namespace SyncEngine
                             {
                                 refreshList.Add(itemUri);
                             }
+                            else
+                            {
+                                TalvaLin mergedEvent = localItems[itemUri];
+                                bool needUpdate = false;
+                                if (ConvertAndroidCalendar.TalvaLin2AndroidCalendar(newUpdateItem.Data, ref mergedEvent, out needUpdate))
+                                    localItems[itemUri] = mergedEvent;
+                                else
+                                    modifiedList.Remove(itemUri);   // keeps its starting error code
+                            }
                         }
                         break;
                     case SyncChangeKind.Delete:
@@ -963,6 +972,7 @@ namespace SyncEngine
                         }
 
                         string[] createdUri = null;
+                        List<string> createEvents = new List<string>();
                         List<string[]> icsDataList = new List<string[]>();
                         pErrorCode = null;
 
@@ -981,6 +991,7 @@ namespace SyncEngine
                             {
                                 string[] icsArray = icsList.ToArray();
                                 icsDataList.Add(icsArray);
+                                createEvents.Add(createList[i]);
                                 batchProcessedIndex += 1;
                                 BatchCounter_values += 1;
                                 foreach(string temp in icsArray)
@@ -1010,21 +1021,19 @@ namespace SyncEngine
                         {
                             if (pErrorCode[j] == RemoteDeviceError.RemoteDeviceError_Success)
                             {
-                                // Results are mapped back by i - BatchCounter_values + j, but
-                                // BatchCounter_values only counts items that converted, while i
-                                // also moved past items that failed to convert, so the mapping
-                                // assumes every item in the batch converted.
-                                updatesDic[createList[i - BatchCounter_values + j]].ErrorCode = (Int32)pErrorCode[j];
-                                updatesDic[createList[i - BatchCounter_values + j]].Item.Uri = createdUri[j];
-                                updatesDic[createList[i - BatchCounter_values + j]].Data.UID = createdUri[j];
+                                // Results are mapped back through createEvents, which holds only
+                                // the items that converted, in the order they were sent.
+                                updatesDic[createEvents[j]].ErrorCode = (Int32)pErrorCode[j];
+                                updatesDic[createEvents[j]].Item.Uri = createdUri[j];
+                                updatesDic[createEvents[j]].Data.UID = createdUri[j];
 
                                 //Verify in Local Environment
-                                updatesDic[createList[i - BatchCounter_values + j]].LastWriteTimeUtc = nowTime;
+                                updatesDic[createEvents[j]].LastWriteTimeUtc = nowTime;
                             }
                             else
                             {
                                 Log.WriteLog("RemoteCalendarProvider", Level.Error, "CreateItemDataBatch " + j + "->" + createdUri[j] + " fail");
-                                updatesDic[createList[i - BatchCounter_values + j]].ErrorCode = (Int32)pErrorCode[j];
+                                updatesDic[createEvents[j]].ErrorCode = (Int32)pErrorCode[j];
                             }
                         }
                         base.SendBatchSyncProgressChanged(this, recordedProgress.ReportingProvider, recordedProgress.Stage, (uint)batchProcessedIndex, (uint)updatesDic.Count);
@@ -1054,15 +1063,14 @@ namespace SyncEngine
                             i < modifiedList.Count && BatchCounter_values < MAX_BATCH_COUNT && BatchCounter_size < MAX_BATCH_SIZE;
                             ++i)
                         {
-                            updateEvents.Add(modifiedList[i]);
                             List<string> icsList = new List<string>();
-                            // This encodes the cached merged copy in localItems, not the incoming
-                            // data. An entry that is still null after refresh depends on how the
-                            // converter handles null.
-                            if (iCalendarConverter.TalvaLin2iCalendar(localItems[modifiedList[i]], ref icsList))
+                            // This encodes the merged copy in localItems. An entry left null by a
+                            // failed refresh is skipped.
+                            if (null != localItems[modifiedList[i]] && iCalendarConverter.TalvaLin2iCalendar(localItems[modifiedList[i]], ref icsList))
                             {
                                 string[] icsArray = icsList.ToArray();
                                 icsDataList.Add(icsArray);
+                                updateEvents.Add(modifiedList[i]);
                                 batchProcessedIndex += 1;
                                 BatchCounter_values += 1;
                                 foreach (string temp in icsArray)
@@ -1086,18 +1094,25 @@ namespace SyncEngine
                             return true;
                         }
                         Log.WriteLog("RemoteCalendarProvider", Level.Error, "UpdateItemDataBatch success");
-                        // Unlike the read paths, this loop does not check for a short result
-                        // array.
+                        // A short result array ends this loop; unanswered items keep their
+                        // starting error code.
                         for (int j = 0; j < updateEvents.Count; j++)
                         {
+                            if (j >= pErrorCode.Length)
+                            {
+                                Log.WriteLog("RemoteCalendarProvider", Level.Error,
+                                    "UpdateItemDataBatch result count fewer than the request count " + pErrorCode.Length + "<" + updateEvents.Count);
+                                break;
+                            }
+
                             if (pErrorCode[j] == RemoteDeviceError.RemoteDeviceError_Success)
                             {
-                                updatesDic[modifiedList[i - BatchCounter_values + j]].ErrorCode = (Int32)pErrorCode[j];
+                                updatesDic[updateEvents[j]].ErrorCode = (Int32)pErrorCode[j];
                             }
                             else
                             {
                                 Log.WriteLog("RemoteCalendarProvider", Level.Error, "UpdateItemDataBatch " + j + "->" + updateEvents[j] + " fail");
-                                updatesDic[modifiedList[i - BatchCounter_values + j]].ErrorCode = (Int32)pErrorCode[j];
+                                updatesDic[updateEvents[j]].ErrorCode = (Int32)pErrorCode[j];
                             }
                         }
                         base.SendBatchSyncProgressChanged(this, recordedProgress.ReportingProvider, recordedProgress.Stage, (uint)batchProcessedIndex, (uint)updatesDic.Count);
