@@ -940,6 +940,19 @@ namespace SyncEngine
                         {
                             lstUpdateIDs.Add(id);
                         }
+                        else
+                        {
+                            BraraRo.BraraRo mergedContact = localItems[id];
+                            bool bGroupsAdded = false, bContactsAdded = false;
+                            if (!ConvertAndroidContact.BraraRo2AndroidContact(ci.Data, ref mergedContact, out bGroupsAdded, out bContactsAdded))
+                            {
+                                Log.WriteLog("RemoteContactProvider", Level.INFO, System.Reflection.MethodBase.GetCurrentMethod().Name +
+                                                ", BraraRo2AndroidContact merge failed! " + id);
+                                ci.ErrorCode = (int)RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
+                                lstInvalidIDs.Remove(id);
+                            }
+                            localItems[id] = mergedContact;
+                        }
                         break;
                     case SyncChangeKind.Delete:
                         if (bExists)
@@ -1007,6 +1020,9 @@ namespace SyncEngine
                                 {
                                     Log.WriteLog("RemoteContactProvider", Level.INFO,
                                     System.Reflection.MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an BraraRo! event id:" + batchIDs[i]);
+                                    IDRemap[lstUpdateIDs[batchProcessedIndex - BatchCounter_Count + i]].ErrorCode = (int)RemoteDeviceError.E_DEVICE_ERROR_CONVERT_FAILED;
+                                    lstInvalidIDs.Remove(batchIDs[i]);
+                                    continue;
                                 }
 
                                 bool bAllGroupsNewlyAdded = false;
@@ -1058,12 +1074,12 @@ namespace SyncEngine
                     }
                     string[] outBatchIDs = null;
                     List<string[]> batchReqIDs = new List<string[]>();
+                    List<string> batchCreateIDs = new List<string>();
                     results = null;
                     int BatchCounter_Count = 0, BatchCounter_Size = 0;
                     // BatchCounter_Count counts only items that converted to vCard, while
-                    // batchProcessedIndex counts every item consumed. The offset
-                    // "batchProcessedIndex - BatchCounter_Count + i" used below therefore relies
-                    // on every item in the batch converting.
+                    // batchProcessedIndex counts every item consumed. Results below are
+                    // therefore matched through batchCreateIDs, which holds only converted items.
                     for (; batchProcessedIndex < lstCreateIDs.Count && BatchCounter_Count < MAX_BATCH_COUNT && BatchCounter_Size < MAX_BATCH_SIZE; ++batchProcessedIndex)
                     {
                         List<string> lstReceivedVCard = new List<string>();
@@ -1071,6 +1087,7 @@ namespace SyncEngine
                         {
                             string[] vCardLines = lstReceivedVCard.ToArray();
                             batchReqIDs.Add(vCardLines);
+                            batchCreateIDs.Add(lstCreateIDs[batchProcessedIndex]);
                             itemCounter++;
                             BatchCounter_Count++;
                             foreach (string s in vCardLines)
@@ -1095,17 +1112,17 @@ namespace SyncEngine
                         {
                             if (results[i] == RemoteDeviceError.E_DEVICE_ERROR_NONE)
                             {
-                                IDRemap[lstCreateIDs[batchProcessedIndex - BatchCounter_Count + i]].ErrorCode = (int)results[i];
-                                IDRemap[lstCreateIDs[batchProcessedIndex - BatchCounter_Count + i]].Item.Uri = outBatchIDs[i];
-                                IDRemap[lstCreateIDs[batchProcessedIndex - BatchCounter_Count + i]].Data.ContactID = outBatchIDs[i];
+                                IDRemap[batchCreateIDs[i]].ErrorCode = (int)results[i];
+                                IDRemap[batchCreateIDs[i]].Item.Uri = outBatchIDs[i];
+                                IDRemap[batchCreateIDs[i]].Data.ContactID = outBatchIDs[i];
                                 // Newly created items get the single timestamp taken at the start
                                 // of the batch.
-                                IDRemap[lstCreateIDs[batchProcessedIndex - BatchCounter_Count + i]].LastWriteTimeUtc = generationTime;
+                                IDRemap[batchCreateIDs[i]].LastWriteTimeUtc = generationTime;
                             }
                             else
                             {
                                 Log.WriteLog("RemoteContactProvider", Level.INFO, "CreateItemDataBatch " + i + "->" + outBatchIDs[i] + " fail");
-                                IDRemap[lstCreateIDs[batchProcessedIndex - BatchCounter_Count + i]].ErrorCode = (int)results[i];
+                                IDRemap[batchCreateIDs[i]].ErrorCode = (int)results[i];
                             }
                         }
                     }
@@ -1133,16 +1150,15 @@ namespace SyncEngine
                     List<string[]> batchReqDatas = new List<string[]>();
                     results = null;
                     int BatchCounter_Count = 0, BatchCounter_Size = 0;
-                    // As with creates, only converted items add to BatchCounter_Count and
-                    // batchReqDatas, but every ID is added to batchIDs. The offset arithmetic
-                    // below relies on every item in the batch converting.
+                    // As with creates, only converted items add to BatchCounter_Count,
+                    // batchIDs and batchReqDatas, so the ID and data lists stay aligned.
                     for (; batchProcessedIndex < lstInvalidIDs.Count && BatchCounter_Count < MAX_BATCH_COUNT && BatchCounter_Size < MAX_BATCH_SIZE; ++batchProcessedIndex)
                     {
-                        batchIDs.Add(lstInvalidIDs[batchProcessedIndex]);
                         List<string> lstReceivedVCard = new List<string>();
                         if (BraraRo.VCard21.BraraRo2VCard(localItems[lstInvalidIDs[batchProcessedIndex]], ref lstReceivedVCard))
                         {
                             string[] vCardLines = lstReceivedVCard.ToArray();
+                            batchIDs.Add(lstInvalidIDs[batchProcessedIndex]);
                             batchReqDatas.Add(vCardLines);
                             itemCounter++;
                             BatchCounter_Count++;
@@ -1166,12 +1182,12 @@ namespace SyncEngine
                         {
                             if (results[i] == RemoteDeviceError.E_DEVICE_ERROR_NONE)
                             {
-                                IDRemap[lstInvalidIDs[batchProcessedIndex - BatchCounter_Count + i]].ErrorCode = (int)results[i];
+                                IDRemap[batchIDs[i]].ErrorCode = (int)results[i];
                             }
                             else
                             {
                                 Log.WriteLog("RemoteContactProvider", Level.INFO, "UpdateItemDataBatch " + i + "->" + batchIDs[i] + " fail");
-                                IDRemap[lstInvalidIDs[batchProcessedIndex - BatchCounter_Count + i]].ErrorCode = (int)results[i];
+                                IDRemap[batchIDs[i]].ErrorCode = (int)results[i];
                             }
                         }
                     }
