@@ -680,6 +680,12 @@ namespace RemoteSyncServer
 
         private void tcpServer_UpdateItem(object sender, QUARAROArgs args, ref string s, ref ErrorCode error)
         {
+            if (null == SyncingPartner)
+            {
+                error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
+                return;
+            }
+
             string Sname = string.Empty;
             s = args.ItemID;
 
@@ -932,6 +938,12 @@ namespace RemoteSyncServer
 
         private void tcpServer_GetItem(object sender, QUARAROArgs args, ref int size, ref string data, ref ErrorCode error)
         {
+            if (null == SyncingPartner)
+            {
+                error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
+                return;
+            }
+
             string Sname = string.Empty;
 
             if (args.PartnerID != SyncingPartner.PartnerID)
@@ -1039,6 +1051,12 @@ namespace RemoteSyncServer
 
         private void tcpServer_GetChangeList(object sender, QUARAROArgs args, ref List<ChangeInfo> changeList, ref ErrorCode error)
         {
+            if (null == SyncingPartner)
+            {
+                error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
+                return;
+            }
+
             if (args.PartnerID != SyncingPartner.PartnerID)
             {
                 Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", The input partner ID: " + args.PartnerID + " is not the syncing one: " + SyncingPartner.PartnerID);
@@ -1122,6 +1140,12 @@ namespace RemoteSyncServer
 
         private void tcpServer_Finish(object sender, QUARAROArgs args, ref ErrorCode error)
         {
+            if (null == SyncingPartner)
+            {
+                error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
+                return;
+            }
+
             if (SyncingPartner.PartnerID != args.PartnerID)
             {
                 Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", The input partner ID: " + args.PartnerID + " is not the syncing one: " + SyncingPartner.PartnerID);
@@ -1203,6 +1227,12 @@ namespace RemoteSyncServer
 
         private void tcpServer_DeleteItem(object sender, QUARAROArgs args, ref ErrorCode error)
         {
+            if (null == SyncingPartner)
+            {
+                error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
+                return;
+            }
+
             string Sname = string.Empty;
 
             if (args.PartnerID != SyncingPartner.PartnerID)
@@ -1272,6 +1302,12 @@ namespace RemoteSyncServer
 
         private void tcpServer_CreateItem(object sender, QUARAROArgs args, ref string id, ref ErrorCode error)
         {
+            if (null == SyncingPartner)
+            {
+                error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
+                return;
+            }
+
             string Sname = string.Empty;
 
             if (args.PartnerID != SyncingPartner.PartnerID)
@@ -1380,6 +1416,12 @@ namespace RemoteSyncServer
         private void tcpServer_ProgressReport(object sender, string partnerId, SyncType type,
             SyncProviderPosition position, SyncProgressStage stage, int completedWork, int totalWork, ref ErrorCode error)
         {
+            if (null == SyncingPartner)
+            {
+                error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
+                return;
+            }
+
             if (partnerId != SyncingPartner.PartnerID)
             {
                 Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", The input partner ID: " + partnerId + " is not the syncing one: " + SyncingPartner.PartnerID);
@@ -1413,6 +1455,12 @@ namespace RemoteSyncServer
 
         private void tcpServer_Conflict(object sender, string partnerId, List<ConflictInfo> conflictInfo, ref List<ConflictResolutionSave> conflictRes, ref ErrorCode error)
         {
+            if (null == SyncingPartner)
+            {
+                error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
+                return;
+            }
+
             if (partnerId != SyncingPartner.PartnerID)
             {
                 Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", The input partner ID: " + partnerId + " is not the syncing one: " + SyncingPartner.PartnerID);
@@ -1428,6 +1476,12 @@ namespace RemoteSyncServer
 
         private void tcpServer_MErrorReport(object sender, string partnerId, int errorCode, ref ErrorCode error)
         {
+            if (null == SyncingPartner)
+            {
+                error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
+                return;
+            }
+
             if (partnerId != SyncingPartner.PartnerID)
             {
                 Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", The input partner ID: " + partnerId + " is not the syncing one: " + SyncingPartner.PartnerID);
@@ -1444,6 +1498,12 @@ namespace RemoteSyncServer
 
         private void tcpServer_SkippedItemsReport(object sender, string partnerId, List<SkippedItem> skippedItems, ref ErrorCode error)
         {
+            if (null == SyncingPartner)
+            {
+                error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
+                return;
+            }
+
             if (partnerId != SyncingPartner.PartnerID)
             {
                 Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", The input partner ID: " + partnerId + " is not the syncing one: " + SyncingPartner.PartnerID);
