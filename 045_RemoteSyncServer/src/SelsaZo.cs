@@ -187,11 +187,12 @@ namespace RemoteSyncServer
             }
 
             // Because there is no function to change AppointmentType, we have to delete it and create a new one if necessary
+            Appointment oldAp = null;
             if (ap.IsRecurring != tc.IsRecurring)
             {
-                // The appointment is deleted before the new one is converted and saved. From here
-                // on, the item stored under the old Id no longer exists.
-                calAccess.AppointmentDelete(ap);
+                // The old appointment is kept until the new one has been converted, and is
+                // deleted just before the new one is saved.
+                oldAp = ap;
                 ap = calAccess.AppointmentNew(tc.IsRecurring);
                 // The replacement appointment gets a new UID. The caller learns it through the ref
                 // Id once the save succeeds.
@@ -233,6 +234,10 @@ namespace RemoteSyncServer
             else if (ap.HasExceptions) // if there is any exception in the XtraScheduler appointment but not in TalvaLin, it should be removed
             {
                 ap.DeleteExceptions();
+            }
+            if (null != oldAp)
+            {
+                calAccess.AppointmentDelete(oldAp);
             }
             calAccess.AppointmentSave(ap);
             if (isUIDChanged)
