@@ -66,8 +66,11 @@ namespace RemoteSyncServer
         public override List<QUARARO.ChangeInfo> GetChange(DateTime lastTime, List<string> oldTable)
         {
             System.Collections.Generic.List<QUARARO.ChangeInfo> cil = new List<QUARARO.ChangeInfo>();
-            foreach (ContactItem item in outlookFolder.Items)
+            foreach (object o in outlookFolder.Items)
             {
+                ContactItem item = o as ContactItem;
+                if (item == null)
+                    continue;
                 // Remove both tests membership and consumes the entry, so whatever is left in
                 // oldTable after this loop is an ID no longer in the folder. The caller's list is
                 // changed in place.
@@ -95,8 +98,11 @@ namespace RemoteSyncServer
 
         public override BraraRo.BraraRo GetItem(string Id)
         {
-            foreach (ContactItem cItem in outlookFolder.Items)
+            foreach (object o in outlookFolder.Items)
             {
+                ContactItem cItem = o as ContactItem;
+                if (cItem == null)
+                    continue;
                 if (cItem.EntryID == Id)
                 {
                     BraraRo.BraraRo lct = new BraraRo.BraraRo();
@@ -122,8 +128,11 @@ namespace RemoteSyncServer
         public override bool SaveItem(string Id, BraraRo.BraraRo tc)
         {
             ContactItem cItem = null;
-            foreach (ContactItem ci in outlookFolder.Items)
+            foreach (object o in outlookFolder.Items)
             {
+                ContactItem ci = o as ContactItem;
+                if (ci == null)
+                    continue;
                 if (ci.EntryID == Id)
                 {
                     cItem = ci;
@@ -138,8 +147,11 @@ namespace RemoteSyncServer
 
         public override bool DeleteItem(string Id)
         {
-            foreach (ContactItem ci in outlookFolder.Items)
+            foreach (object o in outlookFolder.Items)
             {
+                ContactItem ci = o as ContactItem;
+                if (ci == null)
+                    continue;
                 if (ci.EntryID == Id)
                 {
                     ci.Delete();
@@ -156,8 +168,11 @@ namespace RemoteSyncServer
             LastSyncTime = DateTime.MinValue;
             // Exist is cleared first, so it ends holding exactly the current folder's EntryIDs.
             Exist.Clear();
-            foreach (ContactItem ci in outlookFolder.Items)
+            foreach (object o in outlookFolder.Items)
             {
+                ContactItem ci = o as ContactItem;
+                if (ci == null)
+                    continue;
                 Exist.Add(ci.EntryID);
                 // DateTime.MinValue marks "no item seen yet", so an empty folder leaves
                 // LastSyncTime at MinValue and Exist empty. Otherwise the result is the newest
