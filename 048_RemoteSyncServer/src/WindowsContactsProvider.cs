@@ -104,7 +104,11 @@ namespace RemoteSyncServer
                 // while an action is running is lost rather than queued.
                 workThreadStart.WaitOne();
                 workThreadStart.Reset();
+                if (workThStop)
+                    break;
 
+                try
+                {
                 #region Parse Action
                 switch (_action)
                 {
@@ -238,6 +242,14 @@ namespace RemoteSyncServer
                         break;
                 }
                 #endregion
+                }
+                catch (Exception e)
+                {
+                    Log.WriteLog("rssWindowsContactsProvider", Level.ERROR, MethodBase.GetCurrentMethod().Name + ", Fail in action " + _action + ", Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                    _retBool = false;
+                    _aContact = null;
+                    _changes = null;
+                }
 
                 // Signalled after every action, including unknown ones, so a waiting caller is
                 // always released.
