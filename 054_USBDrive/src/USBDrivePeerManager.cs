@@ -220,7 +220,12 @@ namespace USBDrive
             }
 
             // if drive is removed by OnDeviceRemove,remove drive status
-            if (sender != null && _DriveStatusTable.ContainsKey(e.Drive))
+            bool isMonitored;
+            lock (_DriveStatusTable)
+            {
+                isMonitored = _DriveStatusTable.ContainsKey(e.Drive);
+            }
+            if (sender != null && isMonitored)
             {
                 MonitorWMIDriveStatus(e.Drive, false);
             }
@@ -278,9 +283,9 @@ namespace USBDrive
                 if (driveLetter == drive)
                 {
                     String Antecedent = moPartitions["Antecedent"].ToString(); // Antecedent -> Win32_DiskPartition.DeviceID=”Disk #0, Partition #0"
-                    // Only one character is taken after "Disk #". For Disk #1, Partition #0 this
-                    // gives "1".
-                    String AntecedentDiskID = Antecedent.Substring(Antecedent.IndexOf("Disk #") + 6, 1);
+                    // All digits after "Disk #" up to the comma are taken. For Disk #1, Partition #0
+                    // this gives "1".
+                    String AntecedentDiskID = Antecedent.Substring(Antecedent.IndexOf("Disk #") + 6).Split(',')[0].Trim();
                     //Binding between Win32_DiskDrive and Win32_DiskPartitions
                     //ASSOCIATORS OF {Win32_DiskDrive.DeviceID=x} WHERE 
                     //ResultClass = Win32_DiskPartition"
@@ -291,9 +296,9 @@ namespace USBDrive
                     {
                         //Antecedent -> Win32_DiskPartition.DeviceID=”Disk #”
                         String DeviceID = moPhyDrive["DeviceID"].ToString();  // Win32_DiskDrive.DeviceID=”\\\\.\\PHYSICALDRIVEx”
-                        // This is a substring test, so "1" matches any DeviceID containing a 1,
-                        // such as \\.\PHYSICALDRIVE1.
-                        if (DeviceID.IndexOf(AntecedentDiskID) != -1)
+                        // The disk number must match the end of the DeviceID exactly, such as
+                        // \\.\PHYSICALDRIVE1.
+                        if (DeviceID.EndsWith("PHYSICALDRIVE" + AntecedentDiskID, StringComparison.OrdinalIgnoreCase))
                         {
                             // InterfaceType can be null, and then the drive does not count as USB.
                             if (moPhyDrive["InterfaceType"] != null)
@@ -428,7 +433,10 @@ namespace USBDrive
                 {
                     // This seeds the table with the readiness of every removable drive at startup.
                     // The values are compared with later readiness.
-                    _DriveStatusTable[drive.Name] = drive.IsReady;
+                    lock (_DriveStatusTable)
+                    {
+                        _DriveStatusTable[drive.Name] = drive.IsReady;
+                    }
                 }
             }
 
@@ -484,7 +492,7 @@ namespace USBDrive
                 // Only drives in the status table are checked, and only a change in readiness
                 // acts. Ready raises an arrival and not ready raises a removal, each with a null
                 // sender.
-                if (_DriveStatusTable.ContainsKey(drive.Name) && _DriveStatusTable[drive.Name] != drive.IsReady)
+                if (IsDriveStatusChanged(drive.Name, drive.IsReady))
                 {
                     // debug info
                     StringBuilder debugSB = new StringBuilder();
@@ -493,7 +501,10 @@ namespace USBDrive
                     {
                         // The table is updated before the event is raised. OnDriveArrived can call
                         // IsDriveSupport, which leaves an existing entry unchanged.
-                        _DriveStatusTable[drive.Name] = true;
+                        lock (_DriveStatusTable)
+                        {
+                            _DriveStatusTable[drive.Name] = true;
+                        }
                         debugSB.Append("\r\nlatter: " + drive.Name + " is ready!!!");
                         Log.WriteLog("USBDrivePeerManager", Level.DEBUG, MethodInfo.GetCurrentMethod().Name + debugSB.ToString());
 
@@ -504,7 +515,10 @@ namespace USBDrive
                     }
                     else
                     {
-                        _DriveStatusTable[drive.Name] = false;
+                        lock (_DriveStatusTable)
+                        {
+                            _DriveStatusTable[drive.Name] = false;
+                        }
                         debugSB.Append("\r\nlatter: " + drive.Name + " is not ready!!!");
                         Log.WriteLog("USBDrivePeerManager", Level.DEBUG, MethodInfo.GetCurrentMethod().Name + debugSB.ToString());
 
@@ -517,6 +531,14 @@ namespace USBDrive
             }
         }
 
+
+        private bool IsDriveStatusChanged(string drive, bool isReady)
+        {
+            lock (_DriveStatusTable)
+            {
+                return _DriveStatusTable.ContainsKey(drive) && _DriveStatusTable[drive] != isReady;
+            }
+        }
 
         // test if driveLetter is Android Mass Storage device
         private bool IsAndroidMassStorage(char driveLetter)
