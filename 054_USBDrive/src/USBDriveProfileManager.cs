@@ -610,8 +610,8 @@ namespace USBDrive
 
         /// <summary>
         /// Closes any open conflict dialog, waits briefly for metadata saving, aborts the sync
-        /// thread, then records the cancel as 0x000E, logged as 14. Any exception, including one
-        /// from _Engine being null before a sync has run, is caught and logged.
+        /// thread, then records the cancel as 0x000E, logged as 14. The wait is skipped for an
+        /// engine or provider that does not exist yet. Any exception is caught and logged.
         /// </summary>
         public void CancelSync(Plugin.Profile profile)
         {
@@ -629,7 +629,9 @@ namespace USBDrive
                 // Spins while either metadata store is saving, so the abort below does not cut a
                 // save short. The wait is capped at int.MaxValue iterations, and the count is
                 // logged afterwards.
-                while (_Engine.LocalProvider.metadataStore._IsSaving || _Engine.RemoteProvider.metadataStore._IsSaving)
+                while (_Engine != null &&
+                       ((_Engine.LocalProvider != null && _Engine.LocalProvider.metadataStore._IsSaving) ||
+                        (_Engine.RemoteProvider != null && _Engine.RemoteProvider.metadataStore._IsSaving)))
                 {
                     savingCount++;
                     if (savingCount == int.MaxValue)
