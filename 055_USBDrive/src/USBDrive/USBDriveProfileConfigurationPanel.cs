@@ -24,6 +24,7 @@ namespace USBDrive
         public string DeviceDrive;
         private bool FolderAdded;
         public bool IsDeleted;
+        private bool _WriteFailed;
 
         private System.ComponentModel.IContainer components;
         public System.Windows.Forms.Label _HeaderLabel;
@@ -191,6 +192,8 @@ namespace USBDrive
             if (this.txtProfileName.Text != "")
             {
                 WriteProfile();
+                if (_WriteFailed)
+                    return false;
                 // Raised with null event args.
                 if (ConfigurationSaved != null)
                     ConfigurationSaved(this, null);
@@ -258,6 +261,7 @@ namespace USBDrive
         /// </summary>
         public void WriteProfile()
         {
+            _WriteFailed = false;
             try
             {
 
@@ -512,8 +516,9 @@ namespace USBDrive
             }
             catch (Exception ex)
             {
-                // Any failure is only written to the console. The file is saved only at the end,
+                // Any failure is written to the console and recorded for Save. The file is saved only at the end,
                 // so it stays unchanged, while _ProfileUI may already hold the new values.
+                _WriteFailed = true;
                 Console.WriteLine(ex.Message);
             }
         }
