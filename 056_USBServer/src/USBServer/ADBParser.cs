@@ -212,6 +212,7 @@ namespace USBServer
                                 if(0 >= receive)
                                 {
                                     myWriteLog(LOG_FILE_NAME, "could not read length");
+                                    isMonitoring = false;
                                     break;
                                 }
                                 response = Encoding.ASCII.GetString(receiveBuffer, 0, receive);
@@ -311,6 +312,17 @@ namespace USBServer
 
                 client.Shutdown(SocketShutdown.Both);
                 client.Close();
+
+                // The list could not be read, as when adb ends: monitoring starts again, as after
+                // a socket error.
+                if (!isMonitoring)
+                {
+                    mysleep(1000);
+                    if (!isShuttingDown)
+                    {
+                        StartMonitorDevice();
+                    }
+                }
             }
             catch (ArgumentNullException ArgNullExp)
             {
