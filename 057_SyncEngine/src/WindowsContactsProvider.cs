@@ -145,8 +145,9 @@ namespace SyncEngine
 
             FileInfo fi = new FileInfo(contact.Path);
             // A changed write time marks an outside edit since loading. Returning null makes the
-            // caller treat the cached copy as stale. An Id with no recorded time throws.
-            if (fi.LastWriteTimeUtc != localLastModificationTimesUtc[itemUri])
+            // caller treat the cached copy as stale. An Id with no recorded time also returns null.
+            DateTime recordedUtc;
+            if (!localLastModificationTimesUtc.TryGetValue(itemUri, out recordedUtc) || fi.LastWriteTimeUtc != recordedUtc)
             {
                 return null;
             }
@@ -189,9 +190,10 @@ namespace SyncEngine
             {
                 contactPath = contact.Path;
                 fi = new FileInfo(contactPath);
-                // This indexes the dictionary by contact.Id even though savingId was not found in
-                // localItems. It throws if that Id has no recorded write time.
-                if (fi.LastWriteTimeUtc == localLastModificationTimesUtc[contact.Id])
+                // This looks up the dictionary by contact.Id even though savingId was not found in
+                // localItems. An Id with no recorded write time is treated as a mismatch.
+                DateTime recordedUtc;
+                if (localLastModificationTimesUtc.TryGetValue(contact.Id, out recordedUtc) && fi.LastWriteTimeUtc == recordedUtc)
                 {
                     create = false;
                 }
@@ -323,11 +325,10 @@ namespace SyncEngine
                     }
 
                     // The saved file is cut off right after the closing contact tag. If the tag is
-                    // missing, idx is -1 and last is the tag length minus one, so the content is
-                    // cut to that many characters.
+                    // missing, the content is left as it is.
                     int idx = content.IndexOf(contactTag);
                     int last = idx + contactTag.Length;
-                    if (content.Length > last)
+                    if (idx >= 0 && content.Length > last)
                     {
                         content = content.Substring(0, last);
                         changed = true;
@@ -419,8 +420,9 @@ namespace SyncEngine
             string contactPath = contact.Path;
             FileInfo fi = new FileInfo(contactPath);
             // The delete is refused when the file was edited after loading, so an outside change
-            // is not lost. The key-field index is not updated here.
-            if (fi.LastWriteTimeUtc != localLastModificationTimesUtc[itemUri])
+            // is not lost, or when no write time was recorded. The key-field index is not updated here.
+            DateTime recordedUtc;
+            if (!localLastModificationTimesUtc.TryGetValue(itemUri, out recordedUtc) || fi.LastWriteTimeUtc != recordedUtc)
             {
                 return false;
             }
