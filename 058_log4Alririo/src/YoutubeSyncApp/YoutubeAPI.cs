@@ -146,7 +146,7 @@ namespace YoutubeSyncApp
 
                     // Set before the token request, so this timeout applies to the sign-in call
                     // itself.
-                    youtube_request.Settings.Timeout = 10;
+                    youtube_request.Settings.Timeout = 10000;
                     youtube.setUserCredentials(username, pw);
                     // A null or empty token without an exception means sign-in did not succeed.
                     // The credentials are kept only after a non-empty token arrives.
@@ -203,7 +203,7 @@ namespace YoutubeSyncApp
                             API_KEY,
                             token
                             );
-                // Here the timeout is 10000, unlike the value of 10 used on the username and
+                // Here the timeout is 10000, the same value used on the username and
                 // password path.
                 youtube_request_setting.Timeout = 10000;
                 // Make a YouTube centric request object (YouTubeRequest) to do the YouTube work.
@@ -241,9 +241,9 @@ namespace YoutubeSyncApp
             }
             else if (e is AuthenticationException)
             {
-                // HResult is read through reflection as a non-public instance property, so this
+                // HResult is read through reflection as a public or non-public instance property, so this
                 // needs full reflection permission at run time.
-                int hresult = (int)e.GetType().GetProperty("HResult", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(e, null);
+                int hresult = (int)e.GetType().GetProperty("HResult", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(e, null);
                 // Only this one HResult value becomes CODE_YOUTUBE2RUN. Any other authentication
                 // failure keeps the server-fail default.
                 if (hresult == -2146233088)
