@@ -36,7 +36,7 @@ namespace log4Alririo
                 string dt_3 = dt.ToString("yyyyMMddHHmmss");
                 // A timestamp goes before the extension so each run gets its own file, e.g.
                 // YoutubeSyncLog.txt becomes YoutubeSyncLog<yyyyMMddHHmmss>.txt.
-                string strPathFile = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase) + "\\" + Path.GetFileNameWithoutExtension(strFileName) + dt_3 + Path.GetExtension(strFileName);
+                string strPathFile = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath) + "\\" + Path.GetFileNameWithoutExtension(strFileName) + dt_3 + Path.GetExtension(strFileName);
                 m_objWriter = File.Create(strPathFile);
                 if (m_objWriter == null)
                 {
