@@ -2486,10 +2486,9 @@ namespace BraraRo
                                 {
                                     if (value.Value != null && value.Value.Length > 0)
                                     {
-                                        // GetTempFileName already creates an empty file. ".jpg" is
-                                        // appended to that name, so a second path is used, and
-                                        // Image.Save picks the format from that extension.
-                                        String strFilename = Path.GetTempFileName() + ".jpg";
+                                        // A new, uniquely named .jpg in the temp folder; Image.Save
+                                        // picks the format from that extension.
+                                        String strFilename = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".jpg");
                                         try
                                         {
                                             Image image = Image.FromStream(value.Value);
