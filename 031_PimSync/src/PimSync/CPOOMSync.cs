@@ -36,13 +36,12 @@ namespace PimSync
 
         public string GetContactPhotoToFile(Image Picture)
         {
-            // Returns an empty string only if GetTempFileName throws; if the save fails the path
-            // is still returned though the file may not hold a picture.
+            // The path is returned even if the save fails, so the file may not hold a picture.
             string localPath = string.Empty;
             try
             {
                 // Construct a temporary file name which contains photo contents.
-                localPath = System.IO.Path.GetTempFileName() + ".jpg"; 
+                localPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString() + ".jpg");
                 Picture.Save(localPath, System.Drawing.Imaging.ImageFormat.Jpeg);
                 return localPath;    
             }
