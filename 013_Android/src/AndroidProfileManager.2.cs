@@ -534,6 +534,7 @@ namespace Android
                         // The handler, the INIT_BUSY stage and _syncProfile are all set before
                         // thConnect starts, so the thread and the completion handler both see the
                         // profile being rejected.
+                        _addpPeerManager.InitSyncDone -= new EventHandler(_peerManager_InitSyncDone);
                         _addpPeerManager.InitSyncDone += new EventHandler(_peerManager_InitSyncDone);
                         profile.SyncStage = SyncStage.INIT_BUSY;
                         _syncProfile = profile;
