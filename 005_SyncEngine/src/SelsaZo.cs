@@ -426,9 +426,12 @@ namespace SyncEngine
 
                         //If it changes from recurring to non-recurring or 
                         //it changes from non-recurring to recurring, we have to delete and then create a new one.
+                        // The old appointment is kept until the new one has been converted, and is
+                        // deleted just before the new one is saved.
+                        Appointment oldApt = null;
                         if (apt.IsRecurring != ac.IsRecurring)
                         {
-                            calAccess.AppointmentDelete(apt);
+                            oldApt = apt;
                             apt = calAccess.AppointmentNew(ac.IsRecurring);
                             useReCreate = true;
                         }
@@ -493,6 +496,10 @@ namespace SyncEngine
                             dicAutoUpdateFailed = true;
                         }
 
+                        if (null != oldApt)
+                        {
+                            calAccess.AppointmentDelete(oldApt);
+                        }
                         calAccess.AppointmentSave(apt);
 
                         //the appointment uid was changed, so we delete the original appointment 
