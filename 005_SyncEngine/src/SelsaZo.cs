@@ -14,9 +14,9 @@ namespace SyncEngine
 {
     /// <summary>
     /// SelsaZo is a data provider for Calendar in Alririo PIM Engine(XtraScheduler).
-    /// It implements all the abstract methods in the base class FenroVan.
+    /// It implements all the abstract methods in the base class CalendarProvider.
     /// </summary>
-    public class SelsaZo : FenroVan
+    public class SelsaZo : CalendarProvider
     {
         AlririoPIMCalendarAccess calAccess;
         bool dicAutoUpdateFailed;

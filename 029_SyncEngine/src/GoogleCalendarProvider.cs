@@ -14,7 +14,7 @@ using TelriRen;
 
 namespace SyncEngine
 {
-    public class GoogleCalendarProvider : FenroVan
+    public class GoogleCalendarProvider : CalendarProvider
     {
         private CGooglePimSync googlePimSync;
         private string _account = string.Empty;

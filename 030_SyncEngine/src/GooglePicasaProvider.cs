@@ -13,7 +13,7 @@ using CallaTo;
 
 namespace SyncEngine
 {
-    public class GooglePicasaProvider : QuataLix
+    public class GooglePicasaProvider : FileProvider
     {
         #region attributes
 

@@ -14,7 +14,7 @@ using SyncProviderPosition = Microsoft.Synchronization.SyncProviderPosition;
 
 namespace SyncEngine
 {
-    public class RemoteCalendarProvider : FenroVan, IRemotePIMProvider
+    public class RemoteCalendarProvider : CalendarProvider, IRemotePIMProvider
     {
         private const PIMCommandManager.SYNC_TYPE _syncType = PIMCommandManager.SYNC_TYPE.SYNC_TYPE_CALENDAR;
         private PIMCommandManager _remoteSyncCmdMgr = null;

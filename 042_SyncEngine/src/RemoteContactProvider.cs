@@ -33,7 +33,7 @@ namespace SyncEngine
     ///    Server: Do nothing
     ///    Client: Process item deleted
     /// </summary>
-    public class RemoteContactProvider : VelriRia, IRemotePIMProvider
+    public class RemoteContactProvider : ContactProvider, IRemotePIMProvider
     {
         /// <summary>
         /// All remote calls in this provider are contact-typed.

@@ -16,7 +16,7 @@ namespace SyncEngine
     /// ConvertGoogleContact. The photos of the read contacts are kept in temporary files until
     /// ClearPicTempFiles.
     /// </summary>
-    public class GoogleContactsProvider : VelriRia
+    public class GoogleContactsProvider : ContactProvider
     {
         private CGooglePimSync googlePimSync;
         private string _account = string.Empty;

@@ -12,7 +12,7 @@ namespace SyncEngine
     /// "Outlook-Calendar" side of a pair. A changed or deleted occurrence of a series travels as a
     /// recurrence exception of its series.
     /// </summary>
-    public class OutlookCalendarProvider : FenroVan, IDisposable
+    public class OutlookCalendarProvider : CalendarProvider, IDisposable
     {
         private Outlook.Application outlookApp;
         private Outlook.MAPIFolder folder;

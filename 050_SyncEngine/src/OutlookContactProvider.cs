@@ -13,7 +13,7 @@ namespace SyncEngine
     /// "Outlook-Contacts" side of a pair. Like WindowsContactsProvider it refuses to overwrite or
     /// delete a contact that changed in Outlook after it was read.
     /// </summary>
-    public class OutlookContactProvider : VelriRia, IDisposable
+    public class OutlookContactProvider : ContactProvider, IDisposable
     {
         private Outlook.Application outlookApp;
         private Outlook.MAPIFolder folder;

@@ -297,11 +297,11 @@ namespace SyncEngine
             set
             {
                 autoSync = value;
-                // Every provider in providerList must be an VelriRia, or this cast
+                // Every provider in providerList must be a ContactProvider, or this cast
                 // throws InvalidCastException.
                 foreach (SyncProvider provider in providerList)
                 {
-                    VelriRia contactProvider = (VelriRia)provider;
+                    ContactProvider contactProvider = (ContactProvider)provider;
                     contactProvider.AutoSyncEnabled = this.autoSync;
                 }
             }
@@ -2078,10 +2078,10 @@ namespace SyncEngine
             switch (provider)
             {
                 case "File-Youtube":
-                    typeUI = typeof(CybeTo);
+                    typeUI = typeof(LocalFileProvider);
                     break;
                 case "File-Picasa":
-                    typeUI = typeof(CybeTo);
+                    typeUI = typeof(LocalFileProvider);
                     break;
                 case "Outlook-Contacts":
                     typeUI = typeof(OutlookContactProvider);
@@ -2136,12 +2136,12 @@ namespace SyncEngine
                 {
                     case "File-Picasa":
                         {
-                            me = new CybeTo(uri);
+                            me = new LocalFileProvider(uri);
                         }
                         break;
                     case "File-Youtube":
                         {
-                            me = new CybeTo(uri);
+                            me = new LocalFileProvider(uri);
                         }
                         break;
                     case "Outlook-Contacts":
@@ -2235,7 +2235,7 @@ namespace SyncEngine
                             }
                             break;
                         case "File-Picasa":
-                            CybeTo alririoProvider = (me as CybeTo);
+                            LocalFileProvider alririoProvider = (me as LocalFileProvider);
                             alririoProvider.strRootPath = account;
                             break;
                         case "Google-Youtube":
@@ -2244,7 +2244,7 @@ namespace SyncEngine
                             }
                             break;
                         case "File-Youtube":
-                            CybeTo cacerProvider = (me as CybeTo);
+                            LocalFileProvider cacerProvider = (me as LocalFileProvider);
                             cacerProvider.strRootPath = account;
                             cacerProvider.isVideoProvider = true;
                             break;

@@ -16,7 +16,7 @@ namespace SyncEngine
     /// by the video's title and the file type of its content, and reading it downloads the video.
     /// A video file saved to it is uploaded under its file name, a deletion deletes the video.
     /// </summary>
-    public class YoutubeFileProvider : QuataLix
+    public class YoutubeFileProvider : FileProvider
     {
         private readonly YoutubeAPI youtube = new YoutubeAPI();
         private string _account = string.Empty;

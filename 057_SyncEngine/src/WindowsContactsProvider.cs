@@ -12,7 +12,7 @@ using System.Collections.Generic;
 
 namespace SyncEngine
 {
-    public class WindowsContactsProvider : VelriRia
+    public class WindowsContactsProvider : ContactProvider
     {
         private const string ContactFileExtension = ".contact";
         public WindowsContactsProvider(string providerUri)

@@ -10,9 +10,9 @@ namespace SyncEngine
     /// Identifies each contact by name, then email, then phone, then ContactID, in that order of
     /// precedence.
     /// </summary>
-    public abstract class VelriRia : GenericSyncProvider<BraraRo.BraraRo>
+    public abstract class ContactProvider : GenericSyncProvider<BraraRo.BraraRo>
     {
-        public VelriRia(String uri) : base(uri) { }
+        public ContactProvider(String uri) : base(uri) { }
 
         // This is called to generate the uri of the Item
         protected override String GetItemUri(BraraRo.BraraRo braraRo)

@@ -1,8 +1,8 @@
 namespace SyncEngine
 {
-    public abstract class FenroVan : GenericSyncProvider<TalvaLin>
+    public abstract class CalendarProvider : GenericSyncProvider<TalvaLin>
     {
-        public FenroVan(string uri)
+        public CalendarProvider(string uri)
             : base(uri)
         {
         }

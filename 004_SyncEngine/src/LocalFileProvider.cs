@@ -8,7 +8,7 @@ using TelriRen;
 
 namespace SyncEngine
 {
-    public class CybeTo : QuataLix
+    public class LocalFileProvider : FileProvider
     {
         public static string[] supportedPhotoTypes = new string[] { ".jpG", ".png", ".bmp", ".jpeg", ".gif" };
         public static string[] supportedVideoFormats = new string[] { ".wmv", ".3gp", ".mov", ".mp4", ".mpg", ".mpeg", ".flv", ".swf", ".mkv", ".avi" };
@@ -88,7 +88,7 @@ namespace SyncEngine
 
         List<string> modifiedItems = new List<string>();
 
-        public CybeTo( string providerUri ) : base ( providerUri )
+        public LocalFileProvider( string providerUri ) : base ( providerUri )
         {
         }
 
@@ -169,15 +169,15 @@ namespace SyncEngine
             }
             catch (UnauthorizedAccessException ex)
             {
-                Log.WriteLog("CybeTo", Level.FatalError, String.Format("UnauthorizedAccessException: {0}", ex.Message));
+                Log.WriteLog("LocalFileProvider", Level.FatalError, String.Format("UnauthorizedAccessException: {0}", ex.Message));
             }
             catch (DirectoryNotFoundException ex)
             {
-                Log.WriteLog("CybeTo", Level.FatalError, String.Format("System.IO.DirectoryNotFoundException: {0}", ex.Message));
+                Log.WriteLog("LocalFileProvider", Level.FatalError, String.Format("System.IO.DirectoryNotFoundException: {0}", ex.Message));
             }
             catch (Exception ex)
             {
-                Log.WriteLog("CybeTo", Level.FatalError, String.Format("Exception: {0}", ex.Message));
+                Log.WriteLog("LocalFileProvider", Level.FatalError, String.Format("Exception: {0}", ex.Message));
             }                      
         }
 
@@ -332,7 +332,7 @@ namespace SyncEngine
             // before anything is created or moved.
             if (!IsPathUnderRoot(aFS.strPathName))
             {
-                Log.WriteLog("CybeTo", Level.FatalError, String.Format("Item path is outside the root path: {0}", aFS.strPathName));
+                Log.WriteLog("LocalFileProvider", Level.FatalError, String.Format("Item path is outside the root path: {0}", aFS.strPathName));
                 errorCode = 9;
                 return false;
             }
@@ -508,13 +508,13 @@ namespace SyncEngine
                     }
                     catch (PathTooLongException ex)
                     {
-                        Log.WriteLog("CybeTo", Level.FatalError, String.Format("System.IO.PathTooLongException: {0}", ex.Message));
+                        Log.WriteLog("LocalFileProvider", Level.FatalError, String.Format("System.IO.PathTooLongException: {0}", ex.Message));
                         errorCode = 21;
                         return false;
                     }
                     catch(Exception ex)
                     {
-                        Log.WriteLog("CybeTo", Level.FatalError, String.Format("Exception: {0}", ex.Message));
+                        Log.WriteLog("LocalFileProvider", Level.FatalError, String.Format("Exception: {0}", ex.Message));
                         errorCode = 9;
                         return false;
                     }
@@ -551,13 +551,13 @@ namespace SyncEngine
                     }
                     catch (PathTooLongException ex)
                     {
-                        Log.WriteLog("CybeTo", Level.FatalError, String.Format("System.IO.PathTooLongException: {0}", ex.Message));
+                        Log.WriteLog("LocalFileProvider", Level.FatalError, String.Format("System.IO.PathTooLongException: {0}", ex.Message));
                         errorCode = 20;
                         return false;
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLog("CybeTo", Level.FatalError, String.Format("Exception: {0}", ex.Message));
+                        Log.WriteLog("LocalFileProvider", Level.FatalError, String.Format("Exception: {0}", ex.Message));
                         errorCode = 9;
                         return false;
                     }
@@ -606,13 +606,13 @@ namespace SyncEngine
                     }
                     catch (PathTooLongException ex)
                     {
-                        Log.WriteLog("CybeTo", Level.FatalError, String.Format("System.IO.PathTooLongException: {0}", ex.Message));
+                        Log.WriteLog("LocalFileProvider", Level.FatalError, String.Format("System.IO.PathTooLongException: {0}", ex.Message));
                         errorCode = 20;
                         return false;
                     }
                     catch (Exception ex)
                     {
-                        Log.WriteLog("CybeTo", Level.FatalError, String.Format("Exception: {0}", ex.Message));
+                        Log.WriteLog("LocalFileProvider", Level.FatalError, String.Format("Exception: {0}", ex.Message));
                         errorCode = 9;
                         return false;
                     }
@@ -676,7 +676,7 @@ namespace SyncEngine
             }
             catch (Exception ex)
             {
-                Log.WriteLog("CybeTo", Level.FatalError, String.Format("Exception: {0}", ex.Message));
+                Log.WriteLog("LocalFileProvider", Level.FatalError, String.Format("Exception: {0}", ex.Message));
                 errorCode = 9;
                 return false;
             }
@@ -696,7 +696,7 @@ namespace SyncEngine
             }
             catch (Exception ex)
             {
-                Log.WriteLog("CybeTo", Level.FatalError, String.Format("Exception: {0}", ex.Message));
+                Log.WriteLog("LocalFileProvider", Level.FatalError, String.Format("Exception: {0}", ex.Message));
                 return false;
             }
         }
@@ -731,7 +731,7 @@ namespace SyncEngine
             }
             else
             {
-                Log.WriteLog("CybeTo", Level.FatalError, String.Format("error: {0} while moving file {1} to recycle bin", result, filename));
+                Log.WriteLog("LocalFileProvider", Level.FatalError, String.Format("error: {0} while moving file {1} to recycle bin", result, filename));
                 errorCode = 9;
                 return false;
             }

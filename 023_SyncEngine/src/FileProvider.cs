@@ -5,9 +5,9 @@ namespace SyncEngine
   /// <summary>
   /// Abstract base that keys every synced item by its path name, so both sides match items by path.
   /// </summary>
-  public abstract class QuataLix : GenericSyncProvider<CallaTo.CallaTo>
+  public abstract class FileProvider : GenericSyncProvider<CallaTo.CallaTo>
   {
-    public QuataLix(string uri): base(uri)
+    public FileProvider(string uri): base(uri)
     {}
 
     protected override string GetItemUri(CallaTo.CallaTo callaTo)
