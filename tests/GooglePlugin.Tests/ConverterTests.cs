@@ -70,4 +70,28 @@ public class ConverterTests
         Assert.Equal(local.EndTimeUTC, back.EndTimeUTC);
         Assert.False(back.AllDayEvent);
     }
+
+    [Fact]
+    public void AWeeklyEventComesBackFromGoogleAsWeekly_AndARenamedCalendarIsDirty()
+    {
+        TalvaLin local = new TalvaLin { Summary = "Standup", IsRecurring = true, RecurrenceType = "WEEKLY", Interval = 1 };
+        local.StartTimeUTC = new DateTime(2026, 3, 3, 1, 0, 0, DateTimeKind.Utc);
+        local.EndTimeUTC = local.StartTimeUTC.AddMinutes(90);
+        local.PatternStartDate = local.StartTimeUTC;
+        local.DayOfWeekMask = (int)TalvaLin.acDaysOfWeek.acTuesday;
+        CalendarEntry calendar = new CalendarEntry();
+        EventEntry google = new EventEntry();
+        bool dirty;
+        Assert.True(GoogleCalendarConverter.TalvaLin2GoogleCalendar(local, ref calendar, ref google, out dirty));
+
+        TalvaLin back = new TalvaLin();
+        Assert.True(GoogleCalendarConverter.GoogleCalendar2TalvaLin(null, google, ref back));
+        Assert.True(back.IsRecurring);
+        Assert.Equal("WEEKLY", back.RecurrenceType);
+        Assert.Equal(local.EndTimeUTC, back.EndTimeUTC);
+
+        TalvaLin work = new TalvaLin { OnlyCalName = true, CalName = "Work" };
+        TalvaLin renamed = new TalvaLin { OnlyCalName = true, CalName = "Office" };
+        Assert.True(GoogleCalendarConverter.IsDirty(work, renamed));
+    }
 }

@@ -113,16 +113,144 @@ public class ConverterTests
         Contact source = new Contact();
         source.DefaultName = new NameBuilder("Ann Lee").ToName();
         source.AddEmailAddress(new LabelProperty("Business"), new EmailAddress("ann@example.com", "SMTP"));
+        source.AddPosition(null, new PositionBuilder { Company = "Acme", JobTitle = "Engineer" }.ToPosition());
         Assert.Equal(target.KeyField(), source.KeyField());
 
         Contact merged = (Contact)source.Merge(target);
         Assert.Equal(new[] { "0911 000 111" }, Numbers(merged, "Cellular"));
         Assert.Equal("ann@example.com", ((EmailAddress)merged.EmailAddresses[new LabelProperty("Business")][0]).Address);
+        ArrayList positions;
+        merged.GetPositionList(null, out positions);
+        Assert.Equal("Acme", ((Position)Assert.Single(positions)).Company);
 
         TalvaLin a = new TalvaLin { Summary = "Lunch  with Bob", StartTimeUTC = new DateTime(2026, 1, 1, 4, 0, 0), EndTimeUTC = new DateTime(2026, 1, 1, 5, 0, 0) };
         TalvaLin b = new TalvaLin { Summary = "Lunch with Bob", StartTimeUTC = a.StartTimeUTC, EndTimeUTC = a.EndTimeUTC };
         Assert.Equal(a.KeyField(), b.KeyField());
         b.StartTimeUTC = b.StartTimeUTC.AddHours(1);
         Assert.NotEqual(a.KeyField(), b.KeyField());
+    }
+
+    private class UriProbe : ContactProvider
+    {
+        public UriProbe() : base("probe") { }
+        public string Uri(Contact contact) { return GetItemUri(contact); }
+        protected override void GenerateRequiredLocalItems(List<string> itemUri) { }
+        protected override void InitMetadataStore() { }
+        protected override void UpdateLocalItems() { }
+        protected override Contact GetLocalItem(string itemUri, ref int errorCode) { return null; }
+        protected override bool SaveLocalItem(ItemMetadata savingItem, Contact item, out DateTime newLastWriteTimeUtc, ref int errorCode) { newLastWriteTimeUtc = DateTime.MinValue; return false; }
+        protected override bool DeleteLocalItem(string itemUri, ref int errorCode) { return false; }
+    }
+
+    [Fact]
+    public void AContactWithoutANameIsKnownByItsNumberOrByAnIdOfItsOwn()
+    {
+        Contact withPhone = new Contact();
+        withPhone.AddPhoneNumber(new LabelProperty("Cellular"), new PhoneNumber("0911 000 111"));
+        Assert.Equal("0911 000 111", new UriProbe().Uri(withPhone));
+
+        string first = new UriProbe().Uri(new Contact());
+        Assert.False(string.IsNullOrEmpty(first));
+        Assert.NotEqual(first, new UriProbe().Uri(new Contact()));
+    }
+
+    [Fact]
+    public void APimAddressUnderSeveralLabelsReplacesThePhonesAddress()
+    {
+        Contact pc = new Contact();
+        pc.FromApp = Contact.FromApplication.AlririoPIM;
+        pc.AddPhysicalAddress(new LabelProperty("Personal", "Postal"), new PhysicalAddressBuilder { Street = "1 Main St", City = "Taipei" }.ToPhysicalAddress());
+        Contact phone = new Contact();
+        phone.AddPhysicalAddress(new LabelProperty("Personal"), new PhysicalAddressBuilder { Street = "9 Old Rd", City = "Hsinchu" }.ToPhysicalAddress());
+
+        Assert.True(ConvertAndroidContact.BraraRo2AndroidContact(pc, ref phone));
+        object home = Assert.Single(phone.Addresses[new LabelProperty("Personal")]);
+        Assert.Equal("1 Main St", ((PhysicalAddress)home).Street);
+    }
+
+    [Fact]
+    public void ACompanyNumberWithoutAWorkNumberIsKeptInOutlook()
+    {
+        Contact phone = new Contact();
+        phone.FromApp = Contact.FromApplication.Android;
+        phone.DefaultName = new NameBuilder("Ann Lee").ToName();
+        phone.AddPhoneNumber(new LabelProperty("COMPANY"), new PhoneNumber("02 2700 5555"));
+        Microsoft.Office.Interop.Outlook.ContactItem item = new Microsoft.Office.Interop.Outlook.ContactItem();
+
+        Assert.True(ConvertOutlookContact.BraraRo2OutlookContact(ConvertOutlookContact.OutlookVersion.Outlook2007, phone, ref item));
+        Assert.Equal("02 2700 5555", item.CompanyMainTelephoneNumber);
+    }
+
+    [Fact]
+    public void EqualUrlsCompareEqualAndALabelIsFoundWhateverTheOrderOfItsParts()
+    {
+        Dictionary<LabelProperty, ArrayList> a = new Dictionary<LabelProperty, ArrayList> { { new LabelProperty("Personal"), new ArrayList { "http://ann.example/" } } };
+        Dictionary<LabelProperty, ArrayList> b = new Dictionary<LabelProperty, ArrayList> { { new LabelProperty("Personal"), new ArrayList { "http://ann.example/" } } };
+        Assert.True(Contact.UrlEqual(a, b, "Personal", 1));
+
+        Contact contact = new Contact();
+        contact.AddPhoneNumber(new LabelProperty("Voice", "Business"), new PhoneNumber("02 2700 1234"));
+        Assert.Equal(new[] { "02 2700 1234" }, Numbers(contact, "Business", "Voice"));
+    }
+
+    [Fact]
+    public void ALowerCasePrivateEntryStaysPrivateOnThePhone()
+    {
+        TalvaLin source = new TalvaLin { Summary = "Doctor", Class = "private" };
+        TalvaLin phone = new TalvaLin { Summary = "Doctor", Class = "PUBLIC" };
+        bool dirty;
+        Assert.True(ConvertAndroidCalendar.TalvaLin2AndroidCalendar(source, ref phone, out dirty));
+        Assert.True(dirty);
+        Assert.Equal("PRIVATE", phone.Class);
+    }
+
+    [Fact]
+    public void AnOutlookSeriesThatEndsOnADateKeepsItsEndDate_AndAnOccurrenceDeletedBeforeAndChangedNowMakesItDirty()
+    {
+        TalvaLin series = new TalvaLin { Summary = "Sprint", IsRecurring = true, RecurrenceType = "WEEKLY", Interval = 1 };
+        series.StartTimeUTC = new DateTime(2026, 3, 3, 9, 0, 0, DateTimeKind.Utc);
+        series.EndTimeUTC = series.StartTimeUTC.AddMinutes(30);
+        series.DayOfWeekMask = (int)TalvaLin.acDaysOfWeek.acTuesday;
+        series.PatternStartDate = series.StartTimeUTC;
+        series.PatternEndDate = new DateTime(2026, 4, 28, 9, 0, 0, DateTimeKind.Utc);
+        Microsoft.Office.Interop.Outlook.AppointmentItem item = new Microsoft.Office.Interop.Outlook.AppointmentItem();
+        Assert.True(OutlookCalendarConverter.TalvaLin2OutlookCalendar(new Microsoft.Office.Interop.Outlook.Application(),
+            OutlookCalendarConverter.OutlookVersion.Outlook2007, series, ref item, false));
+        Microsoft.Office.Interop.Outlook.RecurrencePattern rp = item.GetRecurrencePattern();
+        Assert.False(rp.NoEndDate);
+        Assert.Equal(series.PatternEndDate.ToLocalTime().Date, rp.PatternEndDate);
+
+        DateTime slot = new DateTime(2026, 3, 10, 9, 0, 0, DateTimeKind.Utc);
+        TalvaLin original = new TalvaLin { Summary = "Sprint" };
+        original.RecurrenceExceptions.Add(new TalvaLin.RecurrenceException { Deleted = true, OriginalDateTime = slot });
+        TalvaLin updated = new TalvaLin { Summary = "Sprint" };
+        updated.RecurrenceExceptions.Add(new TalvaLin.RecurrenceException { OriginalDateTime = slot,
+            ExceptionTalvaLin = new TalvaLin { Summary = "Sprint moved", StartTimeUTC = slot.AddHours(2), EndTimeUTC = slot.AddHours(3) } });
+        Assert.True(OutlookCalendarConverter.IsDirty(original, updated));
+    }
+
+    [Fact]
+    public void AMonthlyLastFridaySeriesKeepsItsLastWeekInThePimCalendar()
+    {
+        TalvaLin series = new TalvaLin { Summary = "Close books", IsRecurring = true, RecurrenceType = "MONTHNTH", Interval = 1, Instance = -1, Occurrences = 6 };
+        series.StartTimeUTC = new DateTime(2026, 3, 27, 1, 0, 0, DateTimeKind.Utc);
+        series.EndTimeUTC = series.StartTimeUTC.AddHours(1);
+        series.PatternStartDate = series.StartTimeUTC;
+        series.DayOfWeekMask = (int)TalvaLin.acDaysOfWeek.acFriday;
+        DevExpress.XtraScheduler.Appointment apt = new DevExpress.XtraScheduler.Appointment(DevExpress.XtraScheduler.AppointmentType.Pattern);
+        Assert.True(XtraSchedulerConverter.TalvaLin2XtraScheduler(series, ref apt));
+        Assert.Equal(DevExpress.XtraScheduler.WeekOfMonth.Last, apt.RecurrenceInfo.WeekOfMonth);
+        Assert.Equal(DevExpress.XtraScheduler.WeekDays.Friday, apt.RecurrenceInfo.WeekDays);
+    }
+
+    [Fact]
+    public void AFoldedDescriptionAndTheCalendarNameAreReadFromICalendar()
+    {
+        string[] lines = { "BEGIN:VCALENDAR", "VERSION:2.0", "X-WR-CALNAME:Work", "BEGIN:VEVENT", "UID:f-1", "SUMMARY:Plan",
+            "DESCRIPTION:first half", "  and second half", "DTSTART:20260303T010000Z", "DTEND:20260303T020000Z", "END:VEVENT", "END:VCALENDAR" };
+        TalvaLin back = new TalvaLin();
+        Assert.True(iCalendarConverter.iCalendar2TalvaLin(lines, ref back));
+        Assert.Equal("first half and second half", back.Description);
+        Assert.Equal("Work", back.CalName);
     }
 }
