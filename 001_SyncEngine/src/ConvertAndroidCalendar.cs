@@ -3,22 +3,22 @@ using System;
 namespace SyncEngine
 {
     /// <summary>
-    /// Copies calendar entries from a source TalvaLin onto its phone counterpart field by field. It
+    /// Copies calendar entries from a source CalendarRecord onto its phone counterpart field by field. It
     /// is static and keeps no state between calls.
     /// </summary>
     public class ConvertAndroidCalendar
     {
-        #region TalvaLin 2 AndroidCalendar
+        #region CalendarRecord 2 AndroidCalendar
 
         /// <summary>
-        /// 將傳進來的TalvaLin物件和AndroidCalendar object比對是否一樣,
+        /// 將傳進來的CalendarRecord物件和AndroidCalendar object比對是否一樣,
         /// 如果不一樣則ref進來的參數adCalendar會更新成和傳入的acCalendar物件一樣
         /// dirty表示adCalendar是否有被更新
         /// </summary>
-        /// <param name="acCalendar">TalvaLin(S)</param>
+        /// <param name="acCalendar">CalendarRecord(S)</param>
         /// <param name="adCalendar">this.ID號碼相同的Android Calendar(s)</param>
         /// <returns>比對更新成功回傳true, OnlyCalName不一致時回傳false.</returns>
-        public static bool TalvaLin2AndroidCalendar(TalvaLin acCalendar, ref TalvaLin adCalendar, out bool dirty)
+        public static bool CalendarRecord2AndroidCalendar(CalendarRecord acCalendar, ref CalendarRecord adCalendar, out bool dirty)
         {
             // dirty is assigned first so that every return path, including the early false, leaves
             // it set.
@@ -246,14 +246,14 @@ namespace SyncEngine
                         }
 
                         // if both of the Recurrence Exceptions are not deleted
-                        // then update the TalvaLin of the Recurrence Exception
-                        // the ExceptionTalvaLin should be the same ID with adCalendar
-                        // so we don't set ID to the TalvaLin of Recurrence Exception
-                        if (!adCalendar.RecurrenceExceptions[i].Deleted && !acCalendar.RecurrenceExceptions[i].Deleted && (!ReferenceEquals(adCalendar.RecurrenceExceptions[i].ExceptionTalvaLin, acCalendar.RecurrenceExceptions[i].ExceptionTalvaLin)))
+                        // then update the CalendarRecord of the Recurrence Exception
+                        // the ExceptionCalendarRecord should be the same ID with adCalendar
+                        // so we don't set ID to the CalendarRecord of Recurrence Exception
+                        if (!adCalendar.RecurrenceExceptions[i].Deleted && !acCalendar.RecurrenceExceptions[i].Deleted && (!ReferenceEquals(adCalendar.RecurrenceExceptions[i].ExceptionCalendarRecord, acCalendar.RecurrenceExceptions[i].ExceptionCalendarRecord)))
                         {
                             bool dirtyCopy = false;
 
-                            if (!TalvaLin2AndroidCalendar(acCalendar.RecurrenceExceptions[i].ExceptionTalvaLin, ref adCalendar.RecurrenceExceptions[i].ExceptionTalvaLin, out dirtyCopy))
+                            if (!CalendarRecord2AndroidCalendar(acCalendar.RecurrenceExceptions[i].ExceptionCalendarRecord, ref adCalendar.RecurrenceExceptions[i].ExceptionCalendarRecord, out dirtyCopy))
                             {
                                 // A nested OnlyCalName mismatch aborts the whole sync. Changes
                                 // already made to earlier fields and earlier exceptions stay
@@ -277,10 +277,10 @@ namespace SyncEngine
 
                             // When either side is deleted, the source exception object is shared
                             // by reference instead of being merged.
-                            if (!ReferenceEquals(adCalendar.RecurrenceExceptions[i].ExceptionTalvaLin, acCalendar.RecurrenceExceptions[i].ExceptionTalvaLin))
+                            if (!ReferenceEquals(adCalendar.RecurrenceExceptions[i].ExceptionCalendarRecord, acCalendar.RecurrenceExceptions[i].ExceptionCalendarRecord))
                             {
                                 if (!dirty) dirty = true;
-                                adCalendar.RecurrenceExceptions[i].ExceptionTalvaLin = acCalendar.RecurrenceExceptions[i].ExceptionTalvaLin;
+                                adCalendar.RecurrenceExceptions[i].ExceptionCalendarRecord = acCalendar.RecurrenceExceptions[i].ExceptionCalendarRecord;
                             }
                         }
                     }// end for

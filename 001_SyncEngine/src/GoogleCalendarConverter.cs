@@ -9,8 +9,8 @@ using System.Globalization;
 namespace SyncEngine
 {
     /// <summary>
-    /// Converts between the program's TalvaLin record and the Google Data API calendar and event
-    /// entries. The first three public methods map fields, IsDirty compares two TalvaLin records,
+    /// Converts between the program's CalendarRecord record and the Google Data API calendar and event
+    /// entries. The first three public methods map fields, IsDirty compares two CalendarRecord records,
     /// and the rest are helpers for recurrence text, time zone text and weekday arithmetic.
     /// </summary>
     public class GoogleCalendarConverter
@@ -20,9 +20,9 @@ namespace SyncEngine
         /// If gEvent is null, only the calendar name, description and ID are filled, and
         /// OnlyCalName marks the record as a calendar rather than an event.
         /// </summary>
-        public static bool GoogleCalendar2TalvaLin(CalendarEntry gCalendar, EventEntry gEvent, ref TalvaLin aCalendar)
+        public static bool GoogleCalendar2CalendarRecord(CalendarEntry gCalendar, EventEntry gEvent, ref CalendarRecord aCalendar)
         {
-            aCalendar.FromApp = TalvaLin.FromApplication.Google;
+            aCalendar.FromApp = CalendarRecord.FromApplication.Google;
             //==== CalendarEntry ====
             if (gCalendar != null)
             {
@@ -173,7 +173,7 @@ namespace SyncEngine
         /// Content must already exist. This overload does not report whether anything changed and
         /// always returns true.
         /// </summary>
-        public static bool TalvaLin2GoogleCalendar(TalvaLin aCalendar, ref CalendarEntry gCalendar, ref EventEntry gEvent)
+        public static bool CalendarRecord2GoogleCalendar(CalendarRecord aCalendar, ref CalendarEntry gCalendar, ref EventEntry gEvent)
         {
             //==== EventEntry ====
             // Convert calendar name
@@ -278,7 +278,7 @@ namespace SyncEngine
         /// comparison must stay ahead of its assignment, or it would compare the new value with
         /// itself.
         /// </summary>
-        public static bool TalvaLin2GoogleCalendar(TalvaLin aCalendar, ref CalendarEntry gCalendar, ref EventEntry gEvent, out bool dirty)
+        public static bool CalendarRecord2GoogleCalendar(CalendarRecord aCalendar, ref CalendarEntry gCalendar, ref EventEntry gEvent, out bool dirty)
         {
             bool same = true;
 
@@ -403,12 +403,12 @@ namespace SyncEngine
                 // The stored recurrence is parsed into a temporary record so that it can be
                 // compared field by field with aCalendar. If parsing fails, no recurrence
                 // difference is recorded.
-                TalvaLin aCalFromgEvent = new TalvaLin();
+                CalendarRecord aCalFromgEvent = new CalendarRecord();
                 if (RecurrenceParse(gEvent, ref aCalFromgEvent))
                 {
                     if (false == aCalendar.EqualsRecurrence(aCalendar, aCalFromgEvent))
                     {
-                        SetSame(false, ref same, "Recurrence in TalvaLin is different with gEvent");
+                        SetSame(false, ref same, "Recurrence in CalendarRecord is different with gEvent");
                     }
                     // For recurring events the times come from the parsed recurrence, so they are
                     // compared in UTC. The single-event branch below compares local times against
@@ -513,7 +513,7 @@ namespace SyncEngine
         /// Returns true at the first field that differs between the two records, and logs which
         /// field it was. Throws if either record is null.
         /// </summary>
-        public static bool IsDirty(TalvaLin original, TalvaLin updated)
+        public static bool IsDirty(CalendarRecord original, CalendarRecord updated)
         {
             if (original == null || updated == null)
             {
@@ -550,10 +550,10 @@ namespace SyncEngine
             }
             // Class is not compared when the update comes from AlririoPIM. An Outlook update of
             // PUBLIC against an original DEFAULT is also accepted as equal.
-            if (updated.FromApp != TalvaLin.FromApplication.AlririoPIM 
+            if (updated.FromApp != CalendarRecord.FromApplication.AlririoPIM 
                 && false == string.Equals(original.Class, updated.Class, StringComparison.InvariantCultureIgnoreCase))
             {
-                if (!(updated.FromApp == TalvaLin.FromApplication.Outlook && original.Class == "DEFAULT" && 
+                if (!(updated.FromApp == CalendarRecord.FromApplication.Outlook && original.Class == "DEFAULT" && 
                     updated.Class == "PUBLIC"))
                 {
                     Log.WriteLog("GoogleCalendarConverter", Level.INFO, "Not equal=>original.Class: " + original.Class + ",updated.Class: " + updated.Class);
@@ -666,7 +666,7 @@ namespace SyncEngine
         /// value is malformed, the exception is caught and the method returns false. It also
         /// returns false when an UNTIL value has an unexpected length.
         /// </summary>
-        private static bool RecurrenceParse(EventEntry gCalendar, ref TalvaLin aCalendar)
+        private static bool RecurrenceParse(EventEntry gCalendar, ref CalendarRecord aCalendar)
         {
             bool bRet = true;
 
@@ -854,25 +854,25 @@ namespace SyncEngine
                                             switch (d.ToUpper())
                                             {
                                                 case "SU":
-                                                    aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(TalvaLin.acDaysOfWeek.acSunday, nDayLightShift);
+                                                    aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek.acSunday, nDayLightShift);
                                                     break;
                                                 case "MO":
-                                                    aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(TalvaLin.acDaysOfWeek.acMonday, nDayLightShift);
+                                                    aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek.acMonday, nDayLightShift);
                                                     break;
                                                 case "TU":
-                                                    aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(TalvaLin.acDaysOfWeek.acTuesday, nDayLightShift);
+                                                    aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek.acTuesday, nDayLightShift);
                                                     break;
                                                 case "WE":
-                                                    aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(TalvaLin.acDaysOfWeek.acWednesday, nDayLightShift);
+                                                    aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek.acWednesday, nDayLightShift);
                                                     break;
                                                 case "TH":
-                                                    aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(TalvaLin.acDaysOfWeek.acThursday, nDayLightShift);
+                                                    aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek.acThursday, nDayLightShift);
                                                     break;
                                                 case "FR":
-                                                    aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(TalvaLin.acDaysOfWeek.acFriday, nDayLightShift);
+                                                    aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek.acFriday, nDayLightShift);
                                                     break;
                                                 case "SA":
-                                                    aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(TalvaLin.acDaysOfWeek.acSaturday, nDayLightShift);
+                                                    aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek.acSaturday, nDayLightShift);
                                                     break;
                                             }
                                         }
@@ -907,25 +907,25 @@ namespace SyncEngine
                                         switch (sWeekDay.ToUpper())
                                         {
                                             case "SU":
-                                                aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(TalvaLin.acDaysOfWeek.acSunday, nDayLightShift);
+                                                aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek.acSunday, nDayLightShift);
                                                 break;
                                             case "MO":
-                                                aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(TalvaLin.acDaysOfWeek.acMonday, nDayLightShift);
+                                                aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek.acMonday, nDayLightShift);
                                                 break;
                                             case "TU":
-                                                aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(TalvaLin.acDaysOfWeek.acTuesday, nDayLightShift);
+                                                aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek.acTuesday, nDayLightShift);
                                                 break;
                                             case "WE":
-                                                aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(TalvaLin.acDaysOfWeek.acWednesday, nDayLightShift);
+                                                aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek.acWednesday, nDayLightShift);
                                                 break;
                                             case "TH":
-                                                aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(TalvaLin.acDaysOfWeek.acThursday, nDayLightShift);
+                                                aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek.acThursday, nDayLightShift);
                                                 break;
                                             case "FR":
-                                                aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(TalvaLin.acDaysOfWeek.acFriday, nDayLightShift);
+                                                aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek.acFriday, nDayLightShift);
                                                 break;
                                             case "SA":
-                                                aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(TalvaLin.acDaysOfWeek.acSaturday, nDayLightShift);
+                                                aCalendar.DayOfWeekMask |= (int)ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek.acSaturday, nDayLightShift);
                                                 break;
                                         }
                                     }
@@ -989,7 +989,7 @@ namespace SyncEngine
         /// Turns the mask bits (0x1 = SU through 0x40 = SA) into a comma list in Sunday-first
         /// order. For example, 0x22 gives "MO,FR", and 0 gives an empty string.
         /// </summary>
-        private static string TalvaLinDayOfWeek2EventEntryWeekDays(int nDayOfWeekMask)
+        private static string CalendarRecordDayOfWeek2EventEntryWeekDays(int nDayOfWeekMask)
         {
             string DaysOfWeek = string.Empty;
             if ((nDayOfWeekMask & 0x1) > 0)
@@ -1052,7 +1052,7 @@ namespace SyncEngine
         /// Builds the recurrence text for gCalendar from aCalendar. The format here is what
         /// RecurrenceParse expects to read back.
         /// </summary>
-        private static void RecurrenceGenerate(TalvaLin aCalendar, ref EventEntry gCalendar)
+        private static void RecurrenceGenerate(CalendarRecord aCalendar, ref EventEntry gCalendar)
         {
             gCalendar.Recurrence = new Recurrence();
             // Here we hard-code the time zone as private extension
@@ -1082,7 +1082,7 @@ namespace SyncEngine
                 || (aCalendar.RecurrenceType.Equals("DAILY") && aCalendar.DayOfWeekMask == 62))
             {
                 sRecur = "WEEKLY";
-                sSubInfo = "BYDAY=" + TalvaLinDayOfWeek2EventEntryWeekDays(aCalendar.DayOfWeekMask).ToUpper();
+                sSubInfo = "BYDAY=" + CalendarRecordDayOfWeek2EventEntryWeekDays(aCalendar.DayOfWeekMask).ToUpper();
             }
             else if (aCalendar.RecurrenceType.Equals("MONTHLY"))
             {
@@ -1108,14 +1108,14 @@ namespace SyncEngine
                 // with mask 0x2 gives "BYDAY=2MO", and -1 with 0x40 gives "BYDAY=-1SA". The mask
                 // should hold a single day.
                 sSubInfo = "BYDAY=" + aCalendar.Instance.ToString();
-                sSubInfo += TalvaLinDayOfWeek2EventEntryWeekDays(aCalendar.DayOfWeekMask).ToUpper();
+                sSubInfo += CalendarRecordDayOfWeek2EventEntryWeekDays(aCalendar.DayOfWeekMask).ToUpper();
             }
             else if (aCalendar.RecurrenceType.Equals("YEARNTH"))
             {
                 sRecur = "YEARLY";
                 sSubInfo = "BYMONTH=" + aCalendar.MonthOfYear.ToString() + ";";
                 sSubInfo += "BYDAY=" + aCalendar.Instance.ToString();
-                sSubInfo += TalvaLinDayOfWeek2EventEntryWeekDays(aCalendar.DayOfWeekMask).ToUpper();
+                sSubInfo += CalendarRecordDayOfWeek2EventEntryWeekDays(aCalendar.DayOfWeekMask).ToUpper();
             }
             
             sInterval = "INTERVAL=" + (aCalendar.Interval > 0 ? aCalendar.Interval.ToString() : "1");
@@ -1276,31 +1276,31 @@ namespace SyncEngine
         /// Moves a single weekday by nShift days, wrapping around the week. For example, Saturday
         /// +1 gives Sunday. A flag that is not a single weekday is treated as Sunday.
         /// </summary>
-        public static TalvaLin.acDaysOfWeek ShiftDaysOfWeek(TalvaLin.acDaysOfWeek daysOfWeek, int nShift)
+        public static CalendarRecord.acDaysOfWeek ShiftDaysOfWeek(CalendarRecord.acDaysOfWeek daysOfWeek, int nShift)
         {
             int nWeekDayBase = 1;
-            TalvaLin.acDaysOfWeek DaysOfWeekResult = TalvaLin.acDaysOfWeek.acSunday;
+            CalendarRecord.acDaysOfWeek DaysOfWeekResult = CalendarRecord.acDaysOfWeek.acSunday;
             switch (daysOfWeek)
             {
-                case TalvaLin.acDaysOfWeek.acSunday:
+                case CalendarRecord.acDaysOfWeek.acSunday:
                     nWeekDayBase = 1;
                     break;
-                case TalvaLin.acDaysOfWeek.acMonday:
+                case CalendarRecord.acDaysOfWeek.acMonday:
                     nWeekDayBase = 2;
                     break;
-                case TalvaLin.acDaysOfWeek.acTuesday:
+                case CalendarRecord.acDaysOfWeek.acTuesday:
                     nWeekDayBase = 3;
                     break;
-                case TalvaLin.acDaysOfWeek.acWednesday:
+                case CalendarRecord.acDaysOfWeek.acWednesday:
                     nWeekDayBase = 4;
                     break;
-                case TalvaLin.acDaysOfWeek.acThursday:
+                case CalendarRecord.acDaysOfWeek.acThursday:
                     nWeekDayBase = 5;
                     break;
-                case TalvaLin.acDaysOfWeek.acFriday:
+                case CalendarRecord.acDaysOfWeek.acFriday:
                     nWeekDayBase = 6;
                     break;
-                case TalvaLin.acDaysOfWeek.acSaturday:
+                case CalendarRecord.acDaysOfWeek.acSaturday:
                     nWeekDayBase = 7;
                     break;
                 default:
@@ -1311,28 +1311,28 @@ namespace SyncEngine
             switch (nWeekDayBase)
             {
                 case 1:
-                    DaysOfWeekResult = TalvaLin.acDaysOfWeek.acSunday;
+                    DaysOfWeekResult = CalendarRecord.acDaysOfWeek.acSunday;
                     break;
                 case 2:
-                    DaysOfWeekResult = TalvaLin.acDaysOfWeek.acMonday;
+                    DaysOfWeekResult = CalendarRecord.acDaysOfWeek.acMonday;
                     break;
                 case 3:
-                    DaysOfWeekResult = TalvaLin.acDaysOfWeek.acTuesday;
+                    DaysOfWeekResult = CalendarRecord.acDaysOfWeek.acTuesday;
                     break;
                 case 4:
-                    DaysOfWeekResult = TalvaLin.acDaysOfWeek.acWednesday;
+                    DaysOfWeekResult = CalendarRecord.acDaysOfWeek.acWednesday;
                     break;
                 case 5:
-                    DaysOfWeekResult = TalvaLin.acDaysOfWeek.acThursday;
+                    DaysOfWeekResult = CalendarRecord.acDaysOfWeek.acThursday;
                     break;
                 case 6:
-                    DaysOfWeekResult = TalvaLin.acDaysOfWeek.acFriday;
+                    DaysOfWeekResult = CalendarRecord.acDaysOfWeek.acFriday;
                     break;
                 case 7:
-                    DaysOfWeekResult = TalvaLin.acDaysOfWeek.acSaturday;
+                    DaysOfWeekResult = CalendarRecord.acDaysOfWeek.acSaturday;
                     break;
                 default:
-                    DaysOfWeekResult = TalvaLin.acDaysOfWeek.acSunday;
+                    DaysOfWeekResult = CalendarRecord.acDaysOfWeek.acSunday;
                     break;
             }
             return DaysOfWeekResult;

@@ -8,9 +8,9 @@ using TelriRen;
 namespace SyncEngine
 {
     /// <summary>
-    /// Converts between Outlook AppointmentItem and TalvaLin in both directions, including
-    /// recurrence patterns and their exceptions, and decides whether two TalvaLin records differ
-    /// enough to need syncing. Times on the TalvaLin side are kept in UTC.
+    /// Converts between Outlook AppointmentItem and CalendarRecord in both directions, including
+    /// recurrence patterns and their exceptions, and decides whether two CalendarRecord records differ
+    /// enough to need syncing. Times on the CalendarRecord side are kept in UTC.
     /// </summary>
     public class OutlookCalendarConverter
     {
@@ -190,12 +190,12 @@ namespace SyncEngine
         /// fields are then left untouched, and start and end are read straight from the UTC
         /// properties.
         /// </summary>
-        public static bool OutlookCalendar2TalvaLin(OutlookVersion version, AppointmentItem oCalendar, ref TalvaLin aCalendar, bool bIsHandleRecurrenceException)
+        public static bool OutlookCalendar2CalendarRecord(OutlookVersion version, AppointmentItem oCalendar, ref CalendarRecord aCalendar, bool bIsHandleRecurrenceException)
         {
-            aCalendar.FromApp = TalvaLin.FromApplication.Outlook;
+            aCalendar.FromApp = CalendarRecord.FromApplication.Outlook;
             if (bIsHandleRecurrenceException && version >= OutlookVersion.Outlook2007)
             {
-                /*	For the non-occurrence items and common event, using ComText.TranslateDateTimeFromOutlookToTalvaLin to convert
+                /*	For the non-occurrence items and common event, using ComText.TranslateDateTimeFromOutlookToCalendarRecord to convert
                         can have the correct local time, but for the occurrence item (exception event), your start/end time would be
                          translated by the default logic. */
                 aCalendar.StartTimeUTC = oCalendar.StartUTC;
@@ -261,7 +261,7 @@ namespace SyncEngine
             aCalendar.Location = oCalendar.Location;
             if (oCalendar.Importance == OlImportance.olImportanceHigh)
             {
-                // Importance becomes a priority of 1, 5 or 9. TalvaLin2OutlookCalendar maps back by
+                // Importance becomes a priority of 1, 5 or 9. CalendarRecord2OutlookCalendar maps back by
                 // splitting at 5, so this survives a round trip.
                 aCalendar.Priority = 1;
             }
@@ -367,7 +367,7 @@ namespace SyncEngine
                     outlookRecurrenceType == OlRecurrenceType.olRecursYearNth)
                 {
                     // For yearly types, Outlook reports the interval in months. For example, 24 is
-                    // stored as 2 (years). TalvaLin2OutlookCalendar multiplies by 12 again when
+                    // stored as 2 (years). CalendarRecord2OutlookCalendar multiplies by 12 again when
                     // writing back.
                     aCalendar.Interval = oCalendar.GetRecurrencePattern().Interval / 12;
                 }
@@ -376,11 +376,11 @@ namespace SyncEngine
                     aCalendar.Interval = oCalendar.GetRecurrencePattern().Interval;
                 }
 
-                //# Translate occurrence exceptions to exceptions in TalvaLin
-                List<TalvaLin.RecurrenceException> lstExceptions = new List<TalvaLin.RecurrenceException>();
+                //# Translate occurrence exceptions to exceptions in CalendarRecord
+                List<CalendarRecord.RecurrenceException> lstExceptions = new List<CalendarRecord.RecurrenceException>();
                 // The master item is passed so that each exception can take the master's start
                 // time of day and its AllDayEvent flag.
-                TranslateOutlookException2TalvaLinException(version, oCalendar.GetRecurrencePattern().Exceptions, ref oCalendar, ref lstExceptions);
+                TranslateOutlookException2CalendarRecordException(version, oCalendar.GetRecurrencePattern().Exceptions, ref oCalendar, ref lstExceptions);
                 aCalendar.RecurrenceExceptions = lstExceptions;
             }
             else
@@ -480,8 +480,8 @@ namespace SyncEngine
         /// bIsHandleRecurrenceException is true, oCalendar is a single occurrence. In that case the
         /// pattern, categories and sensitivity are left alone, because they belong to the series.
         /// </summary>
-        public static bool TalvaLin2OutlookCalendar(Microsoft.Office.Interop.Outlook.Application outlookApp, 
-            OutlookVersion version, TalvaLin aCalendar, ref AppointmentItem oCalendar, bool bIsHandleRecurrenceException)
+        public static bool CalendarRecord2OutlookCalendar(Microsoft.Office.Interop.Outlook.Application outlookApp, 
+            OutlookVersion version, CalendarRecord aCalendar, ref AppointmentItem oCalendar, bool bIsHandleRecurrenceException)
         {
             
             if (bIsHandleRecurrenceException == false) // If it is not an exception
@@ -811,14 +811,14 @@ namespace SyncEngine
         }
 
         /// <summary>
-        /// Apply the ExceptionTalvaLin to the Outlook's occurrence event.
+        /// Apply the ExceptionCalendarRecord to the Outlook's occurrence event.
         /// </summary>
         /// <param name="outlookApp"></param>
         /// <param name="version"></param>
         /// <param name="aCalendar"></param>
         /// <param name="oCalendar"></param>
-        public static void TalvaLinException2OutlookCalendarException(Microsoft.Office.Interop.Outlook.Application outlookApp,
-            OutlookVersion version, TalvaLin aCalendar, AppointmentItem oCalendar)
+        public static void CalendarRecordException2OutlookCalendarException(Microsoft.Office.Interop.Outlook.Application outlookApp,
+            OutlookVersion version, CalendarRecord aCalendar, AppointmentItem oCalendar)
         {
             // Deletes or rewrites each occurrence listed in aCalendar.RecurrenceExceptions.
             // Entries whose occurrence cannot be found are removed from that list, and
@@ -831,7 +831,7 @@ namespace SyncEngine
                 // Start from the end to the front
                 for (int i = nLenException - 1; i > -1; i--)
                 {
-                    TalvaLin.RecurrenceException exceptionEvent = aCalendar.RecurrenceExceptions[i];
+                    CalendarRecord.RecurrenceException exceptionEvent = aCalendar.RecurrenceExceptions[i];
 
                     DateTime dtOriginalTime;
                     /* When time value of the PIM's local time and Outlook's local time had the different value of the 1st exception, 
@@ -889,7 +889,7 @@ namespace SyncEngine
                     {
                         // Modify the occurrence event 
                         // Convert all fields of the exception time to the Outlook's occurrence as if the master event.                       
-                        if (OutlookCalendarConverter.TalvaLin2OutlookCalendar(outlookApp, version, exceptionEvent.ExceptionTalvaLin, ref oOccurrenceCalendar, true))
+                        if (OutlookCalendarConverter.CalendarRecord2OutlookCalendar(outlookApp, version, exceptionEvent.ExceptionCalendarRecord, ref oOccurrenceCalendar, true))
                         {
                             oOccurrenceCalendar.Save();
                         }
@@ -919,15 +919,15 @@ namespace SyncEngine
         /// <param name="exs"></param>
         /// <param name="lstExceptions"></param>
         /// <returns>NOT Modify the base time base event;</returns>
-        public static bool TranslateOutlookException2TalvaLinException(
-            OutlookVersion version, Microsoft.Office.Interop.Outlook.Exceptions exs, ref AppointmentItem oCalendar, ref List<TalvaLin.RecurrenceException> lstTalvaLinExceptions)
+        public static bool TranslateOutlookException2CalendarRecordException(
+            OutlookVersion version, Microsoft.Office.Interop.Outlook.Exceptions exs, ref AppointmentItem oCalendar, ref List<CalendarRecord.RecurrenceException> lstCalendarRecordExceptions)
         {
             // Becomes true when any modified exception's original time of day in UTC differs from
             // the master's UTC start time of day. This is what the method returns.
             bool bIsBaseTimeOccurred = false;
             foreach (Microsoft.Office.Interop.Outlook.Exception e in exs)
             {
-                TalvaLin.RecurrenceException alririoException = new TalvaLin.RecurrenceException();
+                CalendarRecord.RecurrenceException alririoException = new CalendarRecord.RecurrenceException();
 
                 if (e.Deleted)
                 {
@@ -935,7 +935,7 @@ namespace SyncEngine
                     if (oCalendar.AllDayEvent)
                     {
                         // For all-day series, only the date is kept, with no UTC conversion.
-                        // TalvaLinException2OutlookCalendarException looks these up by date in the
+                        // CalendarRecordException2OutlookCalendarException looks these up by date in the
                         // same way.
                         alririoException.OriginalDateTime = e.OriginalDate.Date;
                     }
@@ -990,12 +990,12 @@ namespace SyncEngine
                                 + alririoException.OriginalDateTime.ToString("hh:mm:ss"));
                         }
                     }                    
-                    TalvaLin aExceptionCalendar = new TalvaLin();
+                    CalendarRecord aExceptionCalendar = new CalendarRecord();
                     // Passing true makes the occurrence keep its own UTC start and end, and skips
                     // the series fields.
-                    if (OutlookCalendarConverter.OutlookCalendar2TalvaLin(version, e.AppointmentItem, ref aExceptionCalendar, true))
+                    if (OutlookCalendarConverter.OutlookCalendar2CalendarRecord(version, e.AppointmentItem, ref aExceptionCalendar, true))
                     {
-                        alririoException.ExceptionTalvaLin = aExceptionCalendar;
+                        alririoException.ExceptionCalendarRecord = aExceptionCalendar;
                     }
                     else
                     {
@@ -1004,8 +1004,8 @@ namespace SyncEngine
                     }
                 }
                 // Every exception is added, including one whose conversion failed. In that case
-                // ExceptionTalvaLin stays null.
-                lstTalvaLinExceptions.Add(alririoException);
+                // ExceptionCalendarRecord stays null.
+                lstCalendarRecordExceptions.Add(alririoException);
             }
             return bIsBaseTimeOccurred;
         }
@@ -1014,11 +1014,11 @@ namespace SyncEngine
         /// Adds the given exceptions to aCalendar unless one with the same original time already
         /// exists. Matching is to the minute. Existing entries win, and seconds are ignored.
         /// </summary>
-        public static void MergeOriginalException2TalvaLin(ref List<TalvaLin.RecurrenceException> lstTalvaLinExceptions, ref TalvaLin aCalendar)
+        public static void MergeOriginalException2CalendarRecord(ref List<CalendarRecord.RecurrenceException> lstCalendarRecordExceptions, ref CalendarRecord aCalendar)
         {
-            if (lstTalvaLinExceptions.Count == 0)
+            if (lstCalendarRecordExceptions.Count == 0)
                 return;
-            foreach (TalvaLin.RecurrenceException re in lstTalvaLinExceptions)
+            foreach (CalendarRecord.RecurrenceException re in lstCalendarRecordExceptions)
             {
                 if (!aCalendar.RecurrenceExceptions.Exists(compareItem => compareItem.OriginalDateTime.ToString("yyyyMMddTHHmm") == re.OriginalDateTime.ToString("yyyyMMddTHHmm")))
                 {
@@ -1032,7 +1032,7 @@ namespace SyncEngine
         /// The checks run in this order: categories, class, recurrence, reminder, the base fields,
         /// then each exception.
         /// </summary>
-        public static bool IsDirty(TalvaLin original, TalvaLin updated)
+        public static bool IsDirty(CalendarRecord original, CalendarRecord updated)
         {
             if (original == null || updated == null)
             {
@@ -1060,11 +1060,11 @@ namespace SyncEngine
              * when the value is set to 'PRIVATE', the original value 'PUBLIC' is return from server;
              * but, if the value is not empty, and the user set it to 'PUBLIC' directly, the server
              * could return with the value 'DEFAULT'. */
-            if (updated.FromApp != TalvaLin.FromApplication.AlririoPIM) 
+            if (updated.FromApp != CalendarRecord.FromApplication.AlririoPIM) 
             {
                 if (!string.Equals(original.Class, updated.Class, StringComparison.InvariantCultureIgnoreCase))
                 {
-                    if (!(updated.FromApp == TalvaLin.FromApplication.Google &&
+                    if (!(updated.FromApp == CalendarRecord.FromApplication.Google &&
                         original.Class == "PUBLIC" && updated.Class == "DEFAULT"))
                     {
                         Log.WriteLog("OutlookCalendarConverter", Level.Debug, "Not equal=>original.Class: " + original.Class + ",updated.Class: " + updated.Class);
@@ -1128,7 +1128,7 @@ namespace SyncEngine
             for (int i = 0; i < updated.RecurrenceExceptions.Count; i++)
             {
                 // Exceptions are paired by original time to the minute, using the same key as
-                // MergeOriginalException2TalvaLin.
+                // MergeOriginalException2CalendarRecord.
                 int origOneIndex = original.RecurrenceExceptions.FindIndex(compareItem => compareItem.OriginalDateTime.ToString("yyyyMMddTHHmm") == updated.RecurrenceExceptions[i].OriginalDateTime.ToString("yyyyMMddTHHmm"));
                 if (origOneIndex < 0) // Not found!
                 {
@@ -1150,7 +1150,7 @@ namespace SyncEngine
                 {
                     /* comparing occurence time has ready been done in the for condition. */
                     if (original.RecurrenceExceptions[origOneIndex].Deleted
-                        || IsOccurrenceDirty(original.RecurrenceExceptions[origOneIndex].ExceptionTalvaLin, updated.RecurrenceExceptions[i].ExceptionTalvaLin))
+                        || IsOccurrenceDirty(original.RecurrenceExceptions[origOneIndex].ExceptionCalendarRecord, updated.RecurrenceExceptions[i].ExceptionCalendarRecord))
                     {
                         return true;
                     }
@@ -1165,7 +1165,7 @@ namespace SyncEngine
         /// Compares the per-occurrence fields shared by masters and exceptions. Optional fields
         /// count only when the updated side provides them.
         /// </summary>
-        private static bool IsOccurrenceDirty(TalvaLin original, TalvaLin updated)
+        private static bool IsOccurrenceDirty(CalendarRecord original, CalendarRecord updated)
         {
             if (!original.EqualsStringValue(original.Summary, updated.Summary))
             {

@@ -19,7 +19,7 @@ namespace SyncEngine
         /// Maps weekdays to the record mask: Sunday 1, Monday 2 and so on up to Saturday 64. For
         /// example, Monday plus Friday gives 2 + 32 = 34.
         /// </summary>
-        private static void XtraSchedulerWeekDays2TalvaLinDayOfWeek(DevExpress.XtraScheduler.WeekDays weekDays, ref int nDayOfWeekMask)
+        private static void XtraSchedulerWeekDays2CalendarRecordDayOfWeek(DevExpress.XtraScheduler.WeekDays weekDays, ref int nDayOfWeekMask)
         {
             nDayOfWeekMask = 0;
             if((weekDays & DevExpress.XtraScheduler.WeekDays.Sunday) > 0)
@@ -42,7 +42,7 @@ namespace SyncEngine
         /// The reverse of the mask mapping; bits above 64 are ignored. A mask of -1 sets every bit,
         /// so it gives all seven days.
         /// </summary>
-        private static void TalvaLinDayOfWeek2XtraSchedulerWeekDays(int nDayOfWeekMask, ref DevExpress.XtraScheduler.WeekDays weekDays)
+        private static void CalendarRecordDayOfWeek2XtraSchedulerWeekDays(int nDayOfWeekMask, ref DevExpress.XtraScheduler.WeekDays weekDays)
         {
             weekDays = 0;
             if((nDayOfWeekMask & 1) > 0)
@@ -65,9 +65,9 @@ namespace SyncEngine
         /// Fills a record from an appointment; times are converted to UTC. Returns false only when
         /// a recurrence exception cannot be converted.
         /// </summary>
-        public static bool XtraScheduler2TalvaLin(DevExpress.XtraScheduler.Appointment xCalendar, string xCalUID, DateTime xCalLMT, ref TalvaLin aCalendar)
+        public static bool XtraScheduler2CalendarRecord(DevExpress.XtraScheduler.Appointment xCalendar, string xCalUID, DateTime xCalLMT, ref CalendarRecord aCalendar)
         {
-            aCalendar.FromApp = TalvaLin.FromApplication.AlririoPIM;
+            aCalendar.FromApp = CalendarRecord.FromApplication.AlririoPIM;
 
             if( xCalendar.Start != DateTime.MinValue)
                 aCalendar.StartTimeUTC = xCalendar.Start.ToUniversalTime();
@@ -143,14 +143,14 @@ namespace SyncEngine
                                                           DevExpress.XtraScheduler.WeekDays.Saturday |
                                                           DevExpress.XtraScheduler.WeekDays.Sunday))
                         {
-                            XtraSchedulerWeekDays2TalvaLinDayOfWeek(pRecurrenceInfo.WeekDays, ref DayOfWeekMask);
+                            XtraSchedulerWeekDays2CalendarRecordDayOfWeek(pRecurrenceInfo.WeekDays, ref DayOfWeekMask);
                             aCalendar.DayOfWeekMask = DayOfWeekMask;
                         }
                         break;
                     case DevExpress.XtraScheduler.RecurrenceType.Weekly:
                         aCalendar.RecurrenceType = FREQ_WEEKLY;
                         aCalendar.Interval = pRecurrenceInfo.Periodicity;
-                        XtraSchedulerWeekDays2TalvaLinDayOfWeek(pRecurrenceInfo.WeekDays, ref DayOfWeekMask);
+                        XtraSchedulerWeekDays2CalendarRecordDayOfWeek(pRecurrenceInfo.WeekDays, ref DayOfWeekMask);
                         aCalendar.DayOfWeekMask = DayOfWeekMask;
                         // Start and pattern start move forward to the first day that matches the
                         // weekday mask, so the first instance lies on an allowed day.
@@ -167,7 +167,7 @@ namespace SyncEngine
                         else
                         {
                             aCalendar.RecurrenceType = FREQ_MONTHNTH;
-                            XtraSchedulerWeekDays2TalvaLinDayOfWeek(pRecurrenceInfo.WeekDays, ref DayOfWeekMask);
+                            XtraSchedulerWeekDays2CalendarRecordDayOfWeek(pRecurrenceInfo.WeekDays, ref DayOfWeekMask);
                             aCalendar.DayOfWeekMask = DayOfWeekMask;
                             switch (pRecurrenceInfo.WeekOfMonth)
                             {
@@ -187,7 +187,7 @@ namespace SyncEngine
                                     break;
                                 case DevExpress.XtraScheduler.WeekOfMonth.Last:
                                     // The last week of the month is stored as Instance -1;
-                                    // TalvaLin2XtraScheduler reads -1 back as Last.
+                                    // CalendarRecord2XtraScheduler reads -1 back as Last.
                                     aCalendar.Instance = -1;    // Instance=-1 is before (My code convention)
                                     break;
                             }
@@ -205,7 +205,7 @@ namespace SyncEngine
                         else
                         {
                             aCalendar.RecurrenceType = FREQ_YEARNTH;
-                            XtraSchedulerWeekDays2TalvaLinDayOfWeek(pRecurrenceInfo.WeekDays, ref DayOfWeekMask);
+                            XtraSchedulerWeekDays2CalendarRecordDayOfWeek(pRecurrenceInfo.WeekDays, ref DayOfWeekMask);
                             aCalendar.DayOfWeekMask = DayOfWeekMask;
                             switch (pRecurrenceInfo.WeekOfMonth)
                             {
@@ -238,23 +238,23 @@ namespace SyncEngine
                     foreach (Appointment appExceptionBase in appointments)
                     {
 
-                        TalvaLin aCalenarException = new TalvaLin();
+                        CalendarRecord aCalenarException = new CalendarRecord();
                         // Each exception is converted with an empty UID and MinValue modified
                         // time; if any fails, the whole conversion returns false.
-                        if (!XtraScheduler2TalvaLin(appExceptionBase, string.Empty, DateTime.MinValue, ref aCalenarException))
+                        if (!XtraScheduler2CalendarRecord(appExceptionBase, string.Empty, DateTime.MinValue, ref aCalenarException))
                         {
-                            TelriRen.Log.WriteLog("XtraScheduler2TalvaLin", TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + @", Fail to XtraScheduler2TalvaLin with AppointmentException.");
+                            TelriRen.Log.WriteLog("XtraScheduler2CalendarRecord", TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + @", Fail to XtraScheduler2CalendarRecord with AppointmentException.");
                             return false;
                         }
                         aCalenarException.IsRecurring = false;
-                        TalvaLin.RecurrenceException recurrenceException = new TalvaLin.RecurrenceException();
-                        recurrenceException.ExceptionTalvaLin = aCalenarException;
+                        CalendarRecord.RecurrenceException recurrenceException = new CalendarRecord.RecurrenceException();
+                        recurrenceException.ExceptionCalendarRecord = aCalenarException;
                         recurrenceException.Deleted = appExceptionBase.Type == AppointmentType.DeletedOccurrence ? true : false;
                         // The original start comes from the occurrence index in the pattern, since
                         // the exception's own start may have moved.
                         OccurrenceCalculator occCalc = OccurrenceCalculator.CreateInstance(appExceptionBase.RecurrencePattern.RecurrenceInfo);
                         // All-day exceptions keep the local date with no time; timed ones are kept
-                        // in UTC. TalvaLinExcep2XtraScheduler and IsDirty rely on this rule.
+                        // in UTC. CalendarRecordExcep2XtraScheduler and IsDirty rely on this rule.
                         if (xCalendar.AllDay)
                         {
                             recurrenceException.OriginalDateTime = occCalc.CalcOccurrenceStartTime(appExceptionBase.RecurrenceIndex).Date;
@@ -308,7 +308,7 @@ namespace SyncEngine
         /// record needs the appointment to already have RecurrenceInfo; otherwise the method
         /// returns false.
         /// </summary>
-        public static bool TalvaLin2XtraScheduler(TalvaLin aCalendar, ref DevExpress.XtraScheduler.Appointment xCalendar)
+        public static bool CalendarRecord2XtraScheduler(CalendarRecord aCalendar, ref DevExpress.XtraScheduler.Appointment xCalendar)
         {
             xCalendar.BeginUpdate();
             xCalendar.AllDay = aCalendar.AllDayEvent;
@@ -355,7 +355,7 @@ namespace SyncEngine
                         pRecurrenceInfo.Type = DevExpress.XtraScheduler.RecurrenceType.Daily;
                         // An interval of zero or less becomes 1 in every pattern type.
                         pRecurrenceInfo.Periodicity = (aCalendar.Interval <= 0 ? 1 : aCalendar.Interval);
-                        TalvaLinDayOfWeek2XtraSchedulerWeekDays(aCalendar.DayOfWeekMask, ref WeekDaysPatern);
+                        CalendarRecordDayOfWeek2XtraSchedulerWeekDays(aCalendar.DayOfWeekMask, ref WeekDaysPatern);
                         // A daily mask is rounded to one of the three daily forms: only weekend
                         // days give Saturday and Sunday, weekday-only values give Monday to
                         // Friday, and anything else gives every day.
@@ -384,7 +384,7 @@ namespace SyncEngine
                     case FREQ_WEEKLY:
                         pRecurrenceInfo.Type = DevExpress.XtraScheduler.RecurrenceType.Weekly;
                         pRecurrenceInfo.Periodicity = (aCalendar.Interval <= 0 ? 1 : aCalendar.Interval);
-                        TalvaLinDayOfWeek2XtraSchedulerWeekDays(aCalendar.DayOfWeekMask, ref WeekDaysPatern);
+                        CalendarRecordDayOfWeek2XtraSchedulerWeekDays(aCalendar.DayOfWeekMask, ref WeekDaysPatern);
                         pRecurrenceInfo.WeekDays = WeekDaysPatern;
                         break;
                     case FREQ_MONTHNTH:
@@ -415,7 +415,7 @@ namespace SyncEngine
                                     pRecurrenceInfo.WeekOfMonth = DevExpress.XtraScheduler.WeekOfMonth.None;
                                     break;
                             }
-                            TalvaLinDayOfWeek2XtraSchedulerWeekDays(aCalendar.DayOfWeekMask, ref WeekDaysPatern);
+                            CalendarRecordDayOfWeek2XtraSchedulerWeekDays(aCalendar.DayOfWeekMask, ref WeekDaysPatern);
                             pRecurrenceInfo.WeekDays = WeekDaysPatern;
                         }
                         break;
@@ -458,7 +458,7 @@ namespace SyncEngine
                                     pRecurrenceInfo.WeekOfMonth = DevExpress.XtraScheduler.WeekOfMonth.None;
                                     break;
                             }
-                            TalvaLinDayOfWeek2XtraSchedulerWeekDays(aCalendar.DayOfWeekMask, ref WeekDaysPatern);
+                            CalendarRecordDayOfWeek2XtraSchedulerWeekDays(aCalendar.DayOfWeekMask, ref WeekDaysPatern);
                             pRecurrenceInfo.WeekDays = WeekDaysPatern;
                         }
                         break;
@@ -501,9 +501,9 @@ namespace SyncEngine
         /// its pattern. May remove entries from aCalendar.RecurrenceExceptions and set
         /// ForceSyncBack.
         /// </summary>
-        public static bool TalvaLinExcep2XtraScheduler(ref TalvaLin aCalendar, ref DevExpress.XtraScheduler.Appointment xCalendar)
+        public static bool CalendarRecordExcep2XtraScheduler(ref CalendarRecord aCalendar, ref DevExpress.XtraScheduler.Appointment xCalendar)
         {
-            List<TalvaLin.RecurrenceException> exceptionList = aCalendar.RecurrenceExceptions;
+            List<CalendarRecord.RecurrenceException> exceptionList = aCalendar.RecurrenceExceptions;
             if (exceptionList.Count > 0)
             {
                 // BeginUpdate is matched by EndUpdate only at the end of the loop; the early false
@@ -515,7 +515,7 @@ namespace SyncEngine
                 for (int i = exceptionList.Count - 1; i > -1; i--)
                 {
 
-                    TalvaLin.RecurrenceException recurrenceException = exceptionList[i];
+                    CalendarRecord.RecurrenceException recurrenceException = exceptionList[i];
                     // Exceptions from the record are replayed on the appointment by occurrence
                     // index; an existing exception at the same occurrence is restored first, so
                     // the new one replaces it and is not added twice.
@@ -531,7 +531,7 @@ namespace SyncEngine
                             if (xCalendar.AllDay)
                             {
                                 // All-day exceptions are keyed by local date, timed ones by UTC
-                                // start, the same way XtraScheduler2TalvaLin fills
+                                // start, the same way XtraScheduler2CalendarRecord fills
                                 // OriginalDateTime; both sides must keep this rule or no match is
                                 // found.
                                 isSameOccurence = recurrenceException.OriginalDateTime == occCalucator.CalcOccurrenceStartTime(appExceptionBase.RecurrenceIndex).Date;
@@ -556,7 +556,7 @@ namespace SyncEngine
                     // ForceSyncBack is set so the corrected state is sent back.
                     if (eIndex == -1)
                     {
-                        TelriRen.Log.WriteLog("TalvaLinExcep2XtraScheduler", TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + @", Cannot find the occurrence index with the start time: " + recurrenceException.OriginalDateTime.ToLocalTime().ToString());
+                        TelriRen.Log.WriteLog("CalendarRecordExcep2XtraScheduler", TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + @", Cannot find the occurrence index with the start time: " + recurrenceException.OriginalDateTime.ToLocalTime().ToString());
                         #region restore deleted exception if exception is already exist
                         if (xCalendar.HasExceptions)
                         {
@@ -594,7 +594,7 @@ namespace SyncEngine
                             Appointment deletedException = xCalendar.CreateException(AppointmentType.DeletedOccurrence, eIndex);
                             if (deletedException == null)
                             {
-                                TelriRen.Log.WriteLog("TalvaLinExcep2XtraScheduler", TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + @", Cannot create the deleted exception with index: " + eIndex);
+                                TelriRen.Log.WriteLog("CalendarRecordExcep2XtraScheduler", TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + @", Cannot create the deleted exception with index: " + eIndex);
                                 return false;
                             }
                             // The description is set to "Deleted" and then set back, so it ends
@@ -608,23 +608,23 @@ namespace SyncEngine
                             Appointment occException = xCalendar.CreateException(AppointmentType.ChangedOccurrence, eIndex);
                             if (occException == null)
                             {
-                                TelriRen.Log.WriteLog("TalvaLinExcep2XtraScheduler", TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + @", Cannot create the exception with index: " + eIndex);
+                                TelriRen.Log.WriteLog("CalendarRecordExcep2XtraScheduler", TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + @", Cannot create the exception with index: " + eIndex);
                                 return false;
                             }
                             // The changed occurrence takes its fields through the same conversion
                             // as a master, so its own recurrence flag has to be false or the
                             // conversion would try to give it a pattern.
-                            if (false == TalvaLin2XtraScheduler(recurrenceException.ExceptionTalvaLin, ref occException))
+                            if (false == CalendarRecord2XtraScheduler(recurrenceException.ExceptionCalendarRecord, ref occException))
                             {
-                                TelriRen.Log.WriteLog("TalvaLinExcep2XtraScheduler", TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + @", Fail to TalvaLin2XtraScheduler with ExceptionTalvaLin.");
+                                TelriRen.Log.WriteLog("CalendarRecordExcep2XtraScheduler", TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + @", Fail to CalendarRecord2XtraScheduler with ExceptionCalendarRecord.");
                                 return false;
                             }
                         }
                     }
                     catch (Exception ex)
                     {
-                        TelriRen.Log.WriteLog("TalvaLinExcep2XtraScheduler", TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + @", find the occurrence index: " + eIndex + @", but cannot create exception, start time: " + recurrenceException.OriginalDateTime.ToLocalTime().ToString());
-                        TelriRen.Log.WriteLog("TalvaLinExcep2XtraScheduler", TelriRen.Level.Error,
+                        TelriRen.Log.WriteLog("CalendarRecordExcep2XtraScheduler", TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + @", find the occurrence index: " + eIndex + @", but cannot create exception, start time: " + recurrenceException.OriginalDateTime.ToLocalTime().ToString());
+                        TelriRen.Log.WriteLog("CalendarRecordExcep2XtraScheduler", TelriRen.Level.Error,
                             MethodBase.GetCurrentMethod().Name + @", detailed Exception: " + ex.Message + "\r\n" +
                             "StackTrace: " + ex.StackTrace + "\r\n" +
                             "InnerException: " + (ex.InnerException == null ? "" : ex.InnerException.Message) + "\r\n" +
@@ -641,7 +641,7 @@ namespace SyncEngine
         /// Decides whether an event changed between two records. Throws on a null argument and
         /// returns true at the first difference found, after logging which field differed.
         /// </summary>
-        public static bool IsDirty(TalvaLin original, TalvaLin updated)
+        public static bool IsDirty(CalendarRecord original, CalendarRecord updated)
         {
             if (original == null || updated == null)
             {
@@ -707,9 +707,9 @@ namespace SyncEngine
 
             // Any exception list that comes from Google always counts as a change, even when it
             // equals the original list.
-            if (updated.RecurrenceExceptions.Count > 0 && updated.FromApp == TalvaLin.FromApplication.Google)
+            if (updated.RecurrenceExceptions.Count > 0 && updated.FromApp == CalendarRecord.FromApplication.Google)
             {
-                TelriRen.Log.WriteLog("XtraSchedulerConverter", TelriRen.Level.Error, @"Not equal=> updated.RecurrenceExceptions.Count: " + updated.RecurrenceExceptions.Count.ToString() + ", updated.FromApp == TalvaLin.FromApplication.Google");
+                TelriRen.Log.WriteLog("XtraSchedulerConverter", TelriRen.Level.Error, @"Not equal=> updated.RecurrenceExceptions.Count: " + updated.RecurrenceExceptions.Count.ToString() + ", updated.FromApp == CalendarRecord.FromApplication.Google");
                 return true;
             }
 
@@ -728,7 +728,7 @@ namespace SyncEngine
                 // Matches exceptions by their original occurrence time as text: to the minute
                 // ("yyyyMMddTHHmm") for timed events, by day only ("yyyyMMdd") for all-day ones,
                 // which follows the all-day flag of the original.
-                origOneIndex = original.RecurrenceExceptions.FindIndex(delegate(TalvaLin.RecurrenceException compareItem)
+                origOneIndex = original.RecurrenceExceptions.FindIndex(delegate(CalendarRecord.RecurrenceException compareItem)
                 {
                     if (!original.AllDayEvent)
                     {
@@ -756,7 +756,7 @@ namespace SyncEngine
                 }
                 else
                 {
-                    if (IsOccurrenceDirty(original.RecurrenceExceptions[origOneIndex].ExceptionTalvaLin, updated.RecurrenceExceptions[i].ExceptionTalvaLin))
+                    if (IsOccurrenceDirty(original.RecurrenceExceptions[origOneIndex].ExceptionCalendarRecord, updated.RecurrenceExceptions[i].ExceptionCalendarRecord))
                     {
                         return true;
                     }
@@ -766,7 +766,7 @@ namespace SyncEngine
             return false;
         }
 
-        private static bool IsOccurrenceDirty(TalvaLin original, TalvaLin updated)
+        private static bool IsOccurrenceDirty(CalendarRecord original, CalendarRecord updated)
         {
             // Compares only summary, description, location, all-day flag and start/end; reminders
             // and recurrence are checked by the caller, so this alone also serves for a single

@@ -32,12 +32,12 @@ namespace SyncEngine
         public static int acSevenDays = 127;
 
         /// <summary>
-        /// Convert TalvaLin data structure to iCalendar content
+        /// Convert CalendarRecord data structure to iCalendar content
         /// </summary>
-        /// <param name="TalvaLin aCalendar"></param>
+        /// <param name="CalendarRecord aCalendar"></param>
         /// <param name="ref List<string> slstICalContent"></param>
         /// <returns></returns>
-        public static bool TalvaLin2iCalendar(TalvaLin aCalendar, ref List<string> slstICalContent)
+        public static bool CalendarRecord2iCalendar(CalendarRecord aCalendar, ref List<string> slstICalContent)
         {
             slstICalContent.Clear();
             slstICalContent.Add("BEGIN:VCALENDAR");
@@ -344,7 +344,7 @@ namespace SyncEngine
                 if (aCalendar.RecurrenceExceptions.Count > 0)
                 {
                     StringBuilder sbEXDATELines = new StringBuilder();
-                    foreach (TalvaLin.RecurrenceException recExcpt in aCalendar.RecurrenceExceptions)
+                    foreach (CalendarRecord.RecurrenceException recExcpt in aCalendar.RecurrenceExceptions)
                     {
                         if (recExcpt.Deleted)
                         {
@@ -362,7 +362,7 @@ namespace SyncEngine
                         else
                         {
                             List<string> slstRecExcptLines = new List<string>();
-                            if (iCalendarConverter.EvreLinecExcpt2iCalendar(recExcpt.ExceptionTalvaLin, aCalendar, recExcpt.OriginalDateTime, ref slstRecExcptLines))
+                            if (iCalendarConverter.EvreLinecExcpt2iCalendar(recExcpt.ExceptionCalendarRecord, aCalendar, recExcpt.OriginalDateTime, ref slstRecExcptLines))
                             {
                                 foreach (string strRecExcptLine in slstRecExcptLines)
                                 {   slstUnsupported.Add(strRecExcptLine);   }
@@ -444,16 +444,16 @@ namespace SyncEngine
         }
 
         /// <summary>
-        /// Convert iCalendar content to TalvaLin data structure
+        /// Convert iCalendar content to CalendarRecord data structure
         /// USE iCalendar LIB TO PARSE
         /// </summary>
         /// <param name="string[] szICalContent"></param>
-        /// <param name="ref TalvaLin aCalendar"></param>
+        /// <param name="ref CalendarRecord aCalendar"></param>
         /// <returns></returns>
-        public static bool iCalendar2TalvaLin(string[] szICalContent, ref TalvaLin aCalendar)
+        public static bool iCalendar2CalendarRecord(string[] szICalContent, ref CalendarRecord aCalendar)
         {
             int i = 0;
-            List<TalvaLin> sTalvaLins = new List<TalvaLin>();
+            List<CalendarRecord> sCalendarRecords = new List<CalendarRecord>();
 
             List<string> slstVCal = new List<string>();
             // vCal header
@@ -491,31 +491,31 @@ namespace SyncEngine
                     foreach (string strLine in slstVEvent)
                     {   lstVEvent.Add(strLine); }
 
-                    TalvaLin m = new TalvaLin();
-                    if (_iCalendar2TalvaLin(lstVEvent.ToArray(), ref m))
-                    {   sTalvaLins.Add(m);  }
+                    CalendarRecord m = new CalendarRecord();
+                    if (_iCalendar2CalendarRecord(lstVEvent.ToArray(), ref m))
+                    {   sCalendarRecords.Add(m);  }
                 }
             }
 
 
             // Returns false if no event parsed. A single event is returned as is, recurring or
             // not.
-            if (sTalvaLins.Count == 0)
+            if (sCalendarRecords.Count == 0)
             {   return false;   }
-            else if (sTalvaLins.Count == 1)
+            else if (sCalendarRecords.Count == 1)
             {   
-                aCalendar = sTalvaLins[0];
+                aCalendar = sCalendarRecords[0];
                 return true;
             }
             //
             // Find master calendar
             //
-            for (i = 0; i < sTalvaLins.Count; i++)
+            for (i = 0; i < sCalendarRecords.Count; i++)
             {
-                if (sTalvaLins[i].IsRecurring)
+                if (sCalendarRecords[i].IsRecurring)
                 {
-                    aCalendar = sTalvaLins[i];
-                    sTalvaLins.RemoveAt(i);
+                    aCalendar = sCalendarRecords[i];
+                    sCalendarRecords.RemoveAt(i);
                     break;
                 }
             }
@@ -527,28 +527,28 @@ namespace SyncEngine
             //
             // Process RecurrenceExceptions
             //
-            for (i = 0; i < sTalvaLins.Count; i++)
+            for (i = 0; i < sCalendarRecords.Count; i++)
             {
-                TalvaLin.RecurrenceException Except = new TalvaLin.RecurrenceException();
+                CalendarRecord.RecurrenceException Except = new CalendarRecord.RecurrenceException();
                 // If an exception lacks RECURRENCE-ID, the original slot is rebuilt from the
                 // exception's local date and the master's local time of day. Example: a master at
                 // 09:00 and an exception starting 2 Mar 14:00 give 2 Mar 09:00 local, converted to
                 // UTC.
-                if (DateTime.MinValue == sTalvaLins[i].RecurrenceID)
+                if (DateTime.MinValue == sCalendarRecords[i].RecurrenceID)
                 {
-                    DateTime datetimelocal = sTalvaLins[i].StartTimeUTC.ToLocalTime();
+                    DateTime datetimelocal = sCalendarRecords[i].StartTimeUTC.ToLocalTime();
                     DateTime localdatetime = aCalendar.StartTimeUTC.ToLocalTime();
                     Except.OriginalDateTime = new DateTime(datetimelocal.Year, datetimelocal.Month, datetimelocal.Day, localdatetime.Hour, localdatetime.Minute, localdatetime.Second).ToUniversalTime();
                 }
                 else if (aCalendar.AllDayEvent)
-                {   Except.OriginalDateTime = sTalvaLins[i].RecurrenceID.ToUniversalTime().ToLocalTime(); }
+                {   Except.OriginalDateTime = sCalendarRecords[i].RecurrenceID.ToUniversalTime().ToLocalTime(); }
                 else
-                {   Except.OriginalDateTime = sTalvaLins[i].RecurrenceID.ToUniversalTime();   }
+                {   Except.OriginalDateTime = sCalendarRecords[i].RecurrenceID.ToUniversalTime();   }
 
                 // Events found here are moved occurrences. Cancelled ones arrive as EXDATE on the
                 // master.
                 Except.Deleted = false;
-                Except.ExceptionTalvaLin = sTalvaLins[i];
+                Except.ExceptionCalendarRecord = sCalendarRecords[i];
                 aCalendar.RecurrenceExceptions.Add(Except);
             }
 
@@ -561,7 +561,7 @@ namespace SyncEngine
         /// <param name="szICalContent"></param>
         /// <param name="aCalendar"></param>
         /// <returns></returns>
-        private static bool _iCalendar2TalvaLin(string[] szICalContent, ref TalvaLin aCalendar)
+        private static bool _iCalendar2CalendarRecord(string[] szICalContent, ref CalendarRecord aCalendar)
         {
             int i = 0;
             Stream fin = new MemoryStream();
@@ -628,25 +628,25 @@ namespace SyncEngine
             //
             iCalendar icalendar = iCalendar.LoadFromStream(fin);
             // Only the first VEVENT in the stream is converted. Callers pass one event at a time.
-            if (icalendar.Events.Count > 0 && iCalendar2TalvaLin(icalendar.Events[0], ref aCalendar, ref dictionaryUnsupportProperty))
+            if (icalendar.Events.Count > 0 && iCalendar2CalendarRecord(icalendar.Events[0], ref aCalendar, ref dictionaryUnsupportProperty))
             {   return true;    }
             else
             {   return false;   }
         }
 
         /// <summary>
-        /// Convert iCalendar content to TalvaLin data structure
+        /// Convert iCalendar content to CalendarRecord data structure
         /// USE iCal Library to Parse
         /// </summary>
         /// <param name="Event iCalEvent"></param>
-        /// <param name="TalvaLin aCalendar"></param>
+        /// <param name="CalendarRecord aCalendar"></param>
         /// <returns></returns>
-        public static bool iCalendar2TalvaLin(Event iCalEvent, ref TalvaLin aCalendar, ref Dictionary<string, string> dictionaryUnsupportProperty)
+        public static bool iCalendar2CalendarRecord(Event iCalEvent, ref CalendarRecord aCalendar, ref Dictionary<string, string> dictionaryUnsupportProperty)
         {
             // Marks every event parsed through this path as coming from Android.
-            aCalendar.FromApp = TalvaLin.FromApplication.Android;
+            aCalendar.FromApp = CalendarRecord.FromApplication.Android;
         
-            if (!DDayiCalendar2TalvaLin(iCalEvent, ref aCalendar))
+            if (!DDayiCalendar2CalendarRecord(iCalEvent, ref aCalendar))
             {   return false;   }
 
             // Values saved from X- properties before parsing are applied after the library
@@ -664,7 +664,7 @@ namespace SyncEngine
             return true;
         }
 
-        public static bool DDayiCalendar2TalvaLin(iCalendar cal, ref TalvaLin aCalendar)
+        public static bool DDayiCalendar2CalendarRecord(iCalendar cal, ref CalendarRecord aCalendar)
         {
             // iCalendar Name
             if (cal.Properties["X-WR-CALNAME"] != null)
@@ -684,7 +684,7 @@ namespace SyncEngine
             return true;
         }
 
-        public static bool DDayiCalendar2TalvaLin(Event iCalEvent, ref TalvaLin aCalendar)
+        public static bool DDayiCalendar2CalendarRecord(Event iCalEvent, ref CalendarRecord aCalendar)
         {
             // iCalendar Name
             if (iCalEvent.iCalendar.Properties["X-WR-CALNAME"] != null)
@@ -875,7 +875,7 @@ namespace SyncEngine
                     {
                         foreach (Period period in recurrenceDate.Periods)
                         {
-                            TalvaLin.RecurrenceException excpt = new TalvaLin.RecurrenceException();
+                            CalendarRecord.RecurrenceException excpt = new CalendarRecord.RecurrenceException();
                             if (aCalendar.AllDayEvent)
                             {   excpt.OriginalDateTime = period.StartTime.Date; }
                             else
@@ -925,13 +925,13 @@ namespace SyncEngine
 
 
         /// <summary>
-        /// Convert TalvaLin data structure to iCalendar content
+        /// Convert CalendarRecord data structure to iCalendar content
         /// USE iCal Library to Convert
         /// </summary>
         /// <param name="aCalendar"></param>
         /// <param name="ref DDay.iCal.iCalendar cal"></param>
         /// <returns></returns>
-        public static bool TalvaLin2DDayiCalendar_cal(TalvaLin aCalendar, ref iCalendar cal)
+        public static bool CalendarRecord2DDayiCalendar_cal(CalendarRecord aCalendar, ref iCalendar cal)
         {
             //
             // iCalendar Properties
@@ -954,7 +954,7 @@ namespace SyncEngine
         /// Copies record fields onto an existing library event. Empty values leave the event's
         /// current values unchanged, and the result is always true.
         /// </summary>
-        public static bool TalvaLin2DDayiCalendar(TalvaLin aCalendar, ref Event iCalEvent)
+        public static bool CalendarRecord2DDayiCalendar(CalendarRecord aCalendar, ref Event iCalEvent)
         {
             // IsAllDay
             iCalEvent.IsAllDay = aCalendar.AllDayEvent;
@@ -1229,33 +1229,33 @@ namespace SyncEngine
         {
             // Maps the mask to comma-separated two-letter day codes in the order ExtractDaysOfWeek
             // returns them. Returns null when no day matches.
-            TalvaLin.acDaysOfWeek[] daysOfWeeks = TalvaLin.ExtractDaysOfWeek(nDayOfWeekMask);
+            CalendarRecord.acDaysOfWeek[] daysOfWeeks = CalendarRecord.ExtractDaysOfWeek(nDayOfWeekMask);
             if (daysOfWeeks != null && daysOfWeeks.Length > 0)
             {
                 string strBYDAY = "";
-                foreach (TalvaLin.acDaysOfWeek dayOfWeek in daysOfWeeks)
+                foreach (CalendarRecord.acDaysOfWeek dayOfWeek in daysOfWeeks)
                 {
                     switch (dayOfWeek)
                     {
-                        case TalvaLin.acDaysOfWeek.acSunday:
+                        case CalendarRecord.acDaysOfWeek.acSunday:
                             strBYDAY += "SU,";
                             break;
-                        case TalvaLin.acDaysOfWeek.acMonday:
+                        case CalendarRecord.acDaysOfWeek.acMonday:
                             strBYDAY += "MO,";
                             break;
-                        case TalvaLin.acDaysOfWeek.acTuesday:
+                        case CalendarRecord.acDaysOfWeek.acTuesday:
                             strBYDAY += "TU,";
                             break;
-                        case TalvaLin.acDaysOfWeek.acWednesday:
+                        case CalendarRecord.acDaysOfWeek.acWednesday:
                             strBYDAY += "WE,";
                             break;
-                        case TalvaLin.acDaysOfWeek.acThursday:
+                        case CalendarRecord.acDaysOfWeek.acThursday:
                             strBYDAY += "TH,";
                             break;
-                        case TalvaLin.acDaysOfWeek.acFriday:
+                        case CalendarRecord.acDaysOfWeek.acFriday:
                             strBYDAY += "FR,";
                             break;
-                        case TalvaLin.acDaysOfWeek.acSaturday:
+                        case CalendarRecord.acDaysOfWeek.acSaturday:
                             strBYDAY += "SA,";
                             break;
                         default:
@@ -1282,19 +1282,19 @@ namespace SyncEngine
                 foreach (DaySpecifier daySpecifier in recurrencePattern.ByDay)
                 {
                     if (System.DayOfWeek.Sunday == daySpecifier.DayOfWeek)
-                    {   acDayOfWeekMask |= (int)TalvaLin.acDaysOfWeek.acSunday; }
+                    {   acDayOfWeekMask |= (int)CalendarRecord.acDaysOfWeek.acSunday; }
                     else if (System.DayOfWeek.Monday == daySpecifier.DayOfWeek)
-                    {   acDayOfWeekMask |= (int)TalvaLin.acDaysOfWeek.acMonday; }
+                    {   acDayOfWeekMask |= (int)CalendarRecord.acDaysOfWeek.acMonday; }
                     else if (System.DayOfWeek.Tuesday == daySpecifier.DayOfWeek)
-                    {   acDayOfWeekMask |= (int)TalvaLin.acDaysOfWeek.acTuesday;    }
+                    {   acDayOfWeekMask |= (int)CalendarRecord.acDaysOfWeek.acTuesday;    }
                     else if (System.DayOfWeek.Wednesday == daySpecifier.DayOfWeek)
-                    {   acDayOfWeekMask |= (int)TalvaLin.acDaysOfWeek.acWednesday;  }
+                    {   acDayOfWeekMask |= (int)CalendarRecord.acDaysOfWeek.acWednesday;  }
                     else if (System.DayOfWeek.Thursday == daySpecifier.DayOfWeek)
-                    {   acDayOfWeekMask |= (int)TalvaLin.acDaysOfWeek.acThursday; }
+                    {   acDayOfWeekMask |= (int)CalendarRecord.acDaysOfWeek.acThursday; }
                     else if (System.DayOfWeek.Friday == daySpecifier.DayOfWeek)
-                    {   acDayOfWeekMask |= (int)TalvaLin.acDaysOfWeek.acFriday;   }
+                    {   acDayOfWeekMask |= (int)CalendarRecord.acDaysOfWeek.acFriday;   }
                     else if (System.DayOfWeek.Saturday == daySpecifier.DayOfWeek)
-                    {   acDayOfWeekMask |= (int)TalvaLin.acDaysOfWeek.acSaturday; }
+                    {   acDayOfWeekMask |= (int)CalendarRecord.acDaysOfWeek.acSaturday; }
                 }
             }
 
@@ -1305,19 +1305,19 @@ namespace SyncEngine
         {
             // Clears ByDay so the mask fully replaces earlier days instead of adding to them.
             recurrencePattern.ByDay.Clear();
-            if ((nDayOfWeekMask & (int)TalvaLin.acDaysOfWeek.acSunday) == (int)TalvaLin.acDaysOfWeek.acSunday)
+            if ((nDayOfWeekMask & (int)CalendarRecord.acDaysOfWeek.acSunday) == (int)CalendarRecord.acDaysOfWeek.acSunday)
             {   recurrencePattern.ByDay.Add(new DaySpecifier(System.DayOfWeek.Sunday));  }
-            if ((nDayOfWeekMask & (int)TalvaLin.acDaysOfWeek.acMonday) == (int)TalvaLin.acDaysOfWeek.acMonday)
+            if ((nDayOfWeekMask & (int)CalendarRecord.acDaysOfWeek.acMonday) == (int)CalendarRecord.acDaysOfWeek.acMonday)
             {   recurrencePattern.ByDay.Add(new DaySpecifier(System.DayOfWeek.Monday)); }
-            if ((nDayOfWeekMask & (int)TalvaLin.acDaysOfWeek.acTuesday) == (int)TalvaLin.acDaysOfWeek.acTuesday)
+            if ((nDayOfWeekMask & (int)CalendarRecord.acDaysOfWeek.acTuesday) == (int)CalendarRecord.acDaysOfWeek.acTuesday)
             {   recurrencePattern.ByDay.Add(new DaySpecifier(System.DayOfWeek.Tuesday));   }
-            if ((nDayOfWeekMask & (int)TalvaLin.acDaysOfWeek.acWednesday) == (int)TalvaLin.acDaysOfWeek.acWednesday)
+            if ((nDayOfWeekMask & (int)CalendarRecord.acDaysOfWeek.acWednesday) == (int)CalendarRecord.acDaysOfWeek.acWednesday)
             {   recurrencePattern.ByDay.Add(new DaySpecifier(System.DayOfWeek.Wednesday));   }
-            if ((nDayOfWeekMask & (int)TalvaLin.acDaysOfWeek.acThursday) == (int)TalvaLin.acDaysOfWeek.acThursday)
+            if ((nDayOfWeekMask & (int)CalendarRecord.acDaysOfWeek.acThursday) == (int)CalendarRecord.acDaysOfWeek.acThursday)
             {   recurrencePattern.ByDay.Add(new DaySpecifier(System.DayOfWeek.Thursday));    }
-            if ((nDayOfWeekMask & (int)TalvaLin.acDaysOfWeek.acFriday) == (int)TalvaLin.acDaysOfWeek.acFriday)
+            if ((nDayOfWeekMask & (int)CalendarRecord.acDaysOfWeek.acFriday) == (int)CalendarRecord.acDaysOfWeek.acFriday)
             {   recurrencePattern.ByDay.Add(new DaySpecifier(System.DayOfWeek.Friday)); }
-            if ((nDayOfWeekMask & (int)TalvaLin.acDaysOfWeek.acSaturday) == (int)TalvaLin.acDaysOfWeek.acSaturday)
+            if ((nDayOfWeekMask & (int)CalendarRecord.acDaysOfWeek.acSaturday) == (int)CalendarRecord.acDaysOfWeek.acSaturday)
             {   recurrencePattern.ByDay.Add(new DaySpecifier(System.DayOfWeek.Saturday));   }
         }
 
@@ -1337,8 +1337,8 @@ namespace SyncEngine
                         reslst.Add(line);
                     }
                     reader.Close();
-                    TalvaLin talvalin = new TalvaLin();
-                    if (iCalendar2TalvaLin(reslst.ToArray(), ref talvalin))
+                    CalendarRecord talvalin = new CalendarRecord();
+                    if (iCalendar2CalendarRecord(reslst.ToArray(), ref talvalin))
                     {   Console.WriteLine("parse successful");    }
                     else
                     {   Console.WriteLine("parse failed");    }
@@ -1431,7 +1431,7 @@ namespace SyncEngine
         /// Writes a moved occurrence as its own VEVENT. RECURRENCE-ID uses the master's all-day
         /// flag, so it matches the master's EXDATE format.
         /// </summary>
-        public static bool EvreLinecExcpt2iCalendar(TalvaLin aCalendar, TalvaLin aCalendarBase, DateTime dtOrigDateTime, ref List<string> slstICalRecExcptContent)
+        public static bool EvreLinecExcpt2iCalendar(CalendarRecord aCalendar, CalendarRecord aCalendarBase, DateTime dtOrigDateTime, ref List<string> slstICalRecExcptContent)
         {
             slstICalRecExcptContent.Clear();
             slstICalRecExcptContent.Add("BEGIN:VEVENT");
@@ -1553,10 +1553,10 @@ namespace SyncEngine
         /// <param name="aCalendar"></param>
         /// <param name="strFileName"></param>
         /// <returns></returns>
-        public static bool TalvaLin2iCalendarFile(TalvaLin aCalendar, string strFilePath)
+        public static bool CalendarRecord2iCalendarFile(CalendarRecord aCalendar, string strFilePath)
         {
             List<string> slstICalContent = new List<string>();
-            if (!TalvaLin2iCalendar(aCalendar, ref slstICalContent))
+            if (!CalendarRecord2iCalendar(aCalendar, ref slstICalContent))
             {   return false;   }
             
             try

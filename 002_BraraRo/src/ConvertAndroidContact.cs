@@ -19,21 +19,21 @@ namespace BraraRo
         /// Convenience overload for callers that only need the success result; the dirty and
         /// source-changed flags are discarded.
         /// </summary>
-        public static bool BraraRo2AndroidContact(BraraRo acContact, ref BraraRo adContact)
+        public static bool ContactRecord2AndroidContact(ContactRecord acContact, ref ContactRecord adContact)
         {
             bool isDirty = false;
             bool isOriChanged = false;
 
-            return BraraRo2AndroidContact(acContact, ref adContact, out isDirty, out isOriChanged);
+            return ContactRecord2AndroidContact(acContact, ref adContact, out isDirty, out isOriChanged);
 
         }
 
 
         /// <summary>
-        /// here 'acContact' mean BraraRo
+        /// here 'acContact' mean ContactRecord
         /// here 'adCOntact' mean AndroidContact
         /// </summary>
-        public static bool BraraRo2AndroidContact(BraraRo acContact, ref BraraRo adContact, out bool dirty, out bool oriChanged)
+        public static bool ContactRecord2AndroidContact(ContactRecord acContact, ref ContactRecord adContact, out bool dirty, out bool oriChanged)
         {
             dirty = false;
             oriChanged = false;
@@ -44,11 +44,11 @@ namespace BraraRo
             // Only capabilities listed on the source are visited, so a capability the source lacks
             // leaves the matching target data untouched. A `continue` inside the switch below
             // moves on to the next capability, not the next label.
-            foreach (KeyValuePair<BraraRo.Capability, ArrayList> tmpCap in acContact.Capabilities)
+            foreach (KeyValuePair<ContactRecord.Capability, ArrayList> tmpCap in acContact.Capabilities)
             {
                 switch (tmpCap.Key)
                 {
-                    case BraraRo.Capability.PhysicalAddress:
+                    case ContactRecord.Capability.PhysicalAddress:
                         {
                             #region 02. Address
                             // These limits cap how many target entries may be trimmed or copied
@@ -60,7 +60,7 @@ namespace BraraRo
                             switch(acContact.FromApp)
                             {
                                 #region Case: AlririoPIM
-                                case BraraRo.FromApplication.AlririoPIM:
+                                case ContactRecord.FromApplication.AlririoPIM:
                                     {
                                         nAcTmpMax = 1;
                                         nAdTmpMax = 1;
@@ -69,7 +69,7 @@ namespace BraraRo
                                     }
                                 #endregion
                                 #region Case: Outlook2007
-                                case BraraRo.FromApplication.Outlook2007:
+                                case ContactRecord.FromApplication.Outlook2007:
                                     {
                                         nAcTmpMax = 1;
                                         nAdTmpMax = 1;
@@ -84,7 +84,7 @@ namespace BraraRo
                                 #region Default
                                 default:
                                     {
-                                        throw new System.NotImplementedException("Only Support BraraRo converter from AlririoPIM/Outlook to Android");
+                                        throw new System.NotImplementedException("Only Support ContactRecord converter from AlririoPIM/Outlook to Android");
                                     }
                                 #endregion
                             }
@@ -103,8 +103,8 @@ namespace BraraRo
                             // Contains. The Home test comes first, so a label that matches several
                             // search labels is assigned to Home before Work or Other.
                             if (adContact.Addresses != null && adContact.Addresses.Count > 0 &&
-                                adContact.Capabilities.ContainsKey(BraraRo.Capability.PhysicalAddress) &&
-                                adContact.Capabilities.TryGetValue(BraraRo.Capability.PhysicalAddress, out AdCapList))
+                                adContact.Capabilities.ContainsKey(ContactRecord.Capability.PhysicalAddress) &&
+                                adContact.Capabilities.TryGetValue(ContactRecord.Capability.PhysicalAddress, out AdCapList))
                             {
                                 //here we must just pick the contents that we have
                                 foreach (LabelProperty tmpLabelProperty in AdCapList)
@@ -154,7 +154,7 @@ namespace BraraRo
                                     if (acContact.Addresses.ContainsKey(tmpLabelProperty) &&
                                         acContact.Addresses.TryGetValue(tmpLabelProperty, out AcTmpHomeList))
                                     {
-                                        ConvertMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax, BraraRo.Capability.PhysicalAddress, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax, ContactRecord.Capability.PhysicalAddress, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (tmpLabelProperty.Contains(lpSearchWork))
@@ -162,7 +162,7 @@ namespace BraraRo
                                     if (acContact.Addresses.ContainsKey(tmpLabelProperty) &&
                                          acContact.Addresses.TryGetValue(tmpLabelProperty, out AcTmpWorkList))
                                     {
-                                        ConvertMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAdTmpMax, BraraRo.Capability.PhysicalAddress, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAdTmpMax, ContactRecord.Capability.PhysicalAddress, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (tmpLabelProperty.Contains(lpSearchOther))
@@ -170,7 +170,7 @@ namespace BraraRo
                                     if (acContact.Addresses.ContainsKey(tmpLabelProperty) &&
                                           acContact.Addresses.TryGetValue(tmpLabelProperty, out AcTmpOtherList))
                                     {
-                                        ConvertMultiItems(ref AcTmpOtherList, ref AdTmpOtherList, ref nAcertOtherOffset, ref nChangedIndex, BraraRo.Capability.PhysicalAddress, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpOtherList, ref AdTmpOtherList, ref nAcertOtherOffset, ref nChangedIndex, ContactRecord.Capability.PhysicalAddress, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else
@@ -185,20 +185,20 @@ namespace BraraRo
                             // ones are copied back into the source.
                             if (nAcertHomeOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax, BraraRo.Capability.PhysicalAddress, ref dirty, ref oriChanged, ref acContact, lpSearchHome);
+                                ClearMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax, ContactRecord.Capability.PhysicalAddress, ref dirty, ref oriChanged, ref acContact, lpSearchHome);
                             }
                             if (nAcertWorkOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAdTmpMax, BraraRo.Capability.PhysicalAddress, ref dirty, ref oriChanged, ref acContact, lpSearchWork);
+                                ClearMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAdTmpMax, ContactRecord.Capability.PhysicalAddress, ref dirty, ref oriChanged, ref acContact, lpSearchWork);
                             }
                             if (nAcertOtherOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpOtherList, ref AdTmpOtherList, ref nAcertOtherOffset, ref nChangedIndex, BraraRo.Capability.PhysicalAddress, ref dirty, ref oriChanged, ref acContact, lpSearchOther);
+                                ClearMultiItems(ref AcTmpOtherList, ref AdTmpOtherList, ref nAcertOtherOffset, ref nChangedIndex, ContactRecord.Capability.PhysicalAddress, ref dirty, ref oriChanged, ref acContact, lpSearchOther);
                             }
                             #endregion
                             break;
                         }
-                    case BraraRo.Capability.EmailAddress:
+                    case ContactRecord.Capability.EmailAddress:
                         {
                             #region 03. Email
                             int nAcTmpMax = -1;
@@ -207,7 +207,7 @@ namespace BraraRo
                             switch (acContact.FromApp)
                             {
                                 #region Case: AlririoPIM
-                                case BraraRo.FromApplication.AlririoPIM:
+                                case ContactRecord.FromApplication.AlririoPIM:
                                     {
                                         nAcTmpMax = 1;
                                         nAdTmpMax = 1;
@@ -216,7 +216,7 @@ namespace BraraRo
                                     }
                                 #endregion
                                 #region Case: Outlook2007
-                                case BraraRo.FromApplication.Outlook2007:
+                                case ContactRecord.FromApplication.Outlook2007:
                                     {
                                         nAcTmpMax = 1;
                                         nAdTmpMax = 1;
@@ -227,7 +227,7 @@ namespace BraraRo
                                 #region Default
                                 default:
                                     {
-                                        throw new System.NotImplementedException("Only Support BraraRo converter from AlririoPIM/Outlook to Android");
+                                        throw new System.NotImplementedException("Only Support ContactRecord converter from AlririoPIM/Outlook to Android");
                                     }
                                 #endregion
                             }
@@ -244,8 +244,8 @@ namespace BraraRo
                             ArrayList AdTmpOtherList = null;
                             ArrayList AdCapList = null;
                             if (adContact.EmailAddresses != null && adContact.EmailAddresses.Count > 0 &&
-                                adContact.Capabilities.ContainsKey(BraraRo.Capability.EmailAddress) &&
-                                adContact.Capabilities.TryGetValue(BraraRo.Capability.EmailAddress, out AdCapList))
+                                adContact.Capabilities.ContainsKey(ContactRecord.Capability.EmailAddress) &&
+                                adContact.Capabilities.TryGetValue(ContactRecord.Capability.EmailAddress, out AdCapList))
                             {
                                 //here we must just pick the contents that we have
                                 foreach (LabelProperty tmpLabelProperty in AdCapList)
@@ -294,7 +294,7 @@ namespace BraraRo
                                     if (acContact.EmailAddresses.ContainsKey(tmpLabelProperty) &&
                                         acContact.EmailAddresses.TryGetValue(tmpLabelProperty, out AcTmpHomeList))
                                     {
-                                        ConvertMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax, BraraRo.Capability.EmailAddress, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax, ContactRecord.Capability.EmailAddress, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (tmpLabelProperty.Contains(lpSearchWork))
@@ -302,7 +302,7 @@ namespace BraraRo
                                     if (acContact.EmailAddresses.ContainsKey(tmpLabelProperty) &&
                                          acContact.EmailAddresses.TryGetValue(tmpLabelProperty, out AcTmpWorkList))
                                     {
-                                        ConvertMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAdTmpMax, BraraRo.Capability.EmailAddress, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAdTmpMax, ContactRecord.Capability.EmailAddress, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (tmpLabelProperty.Contains(lpSearchOther))
@@ -310,7 +310,7 @@ namespace BraraRo
                                     if (acContact.EmailAddresses.ContainsKey(tmpLabelProperty) &&
                                           acContact.EmailAddresses.TryGetValue(tmpLabelProperty, out AcTmpOtherList))
                                     {
-                                        ConvertMultiItems(ref AcTmpOtherList, ref AdTmpOtherList, ref nAcertOtherOffset, ref nChangedIndex, BraraRo.Capability.EmailAddress, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpOtherList, ref AdTmpOtherList, ref nAcertOtherOffset, ref nChangedIndex, ContactRecord.Capability.EmailAddress, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else
@@ -321,20 +321,20 @@ namespace BraraRo
                             }
                             if (nAcertHomeOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax, BraraRo.Capability.EmailAddress, ref dirty, ref oriChanged, ref acContact, lpSearchHome);
+                                ClearMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax, ContactRecord.Capability.EmailAddress, ref dirty, ref oriChanged, ref acContact, lpSearchHome);
                             }
                             if (nAcertWorkOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAdTmpMax, BraraRo.Capability.EmailAddress, ref dirty, ref oriChanged, ref acContact, lpSearchWork);
+                                ClearMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAdTmpMax, ContactRecord.Capability.EmailAddress, ref dirty, ref oriChanged, ref acContact, lpSearchWork);
                             }
                             if (nAcertOtherOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpOtherList, ref AdTmpOtherList, ref nAcertOtherOffset, ref nChangedIndex, BraraRo.Capability.EmailAddress, ref dirty, ref oriChanged, ref acContact, lpSearchOther);
+                                ClearMultiItems(ref AcTmpOtherList, ref AdTmpOtherList, ref nAcertOtherOffset, ref nChangedIndex, ContactRecord.Capability.EmailAddress, ref dirty, ref oriChanged, ref acContact, lpSearchOther);
                             }
                             #endregion
                             break;
                         }
-                    case BraraRo.Capability.IMAddress:
+                    case ContactRecord.Capability.IMAddress:
                         {
                             #region 04. IM Address
                             // IM addresses have a single slot, so this one limit serves for both
@@ -343,14 +343,14 @@ namespace BraraRo
                             switch(acContact.FromApp)
                             {
                                 #region Case: AlririoPIM
-                                case BraraRo.FromApplication.AlririoPIM:
+                                case ContactRecord.FromApplication.AlririoPIM:
                                     {
                                         nChangedIndex = 0;
                                         break;
                                     }
                                 #endregion
                                 #region Case: Outlook2007
-                                case BraraRo.FromApplication.Outlook2007:
+                                case ContactRecord.FromApplication.Outlook2007:
                                     {
                                         nChangedIndex = 1;
                                         break;
@@ -359,7 +359,7 @@ namespace BraraRo
                                 #region Default
                                 default:
                                     {
-                                        throw new System.NotImplementedException("Only Support BraraRo converter from AlririoPIM/Outlook to Android");
+                                        throw new System.NotImplementedException("Only Support ContactRecord converter from AlririoPIM/Outlook to Android");
                                     }
                                 #endregion
                             }
@@ -389,20 +389,20 @@ namespace BraraRo
 
                             // Called unconditionally, unlike the per-label calls in the other
                             // capabilities, so both lists must be non-null here.
-                            ConvertMultiItems(ref AcTmpList, ref AdTmpList, ref nAcertOffset, ref nChangedIndex, BraraRo.Capability.IMAddress, ref dirty, ref oriChanged);
+                            ConvertMultiItems(ref AcTmpList, ref AdTmpList, ref nAcertOffset, ref nChangedIndex, ContactRecord.Capability.IMAddress, ref dirty, ref oriChanged);
                             if (nAcertOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpList, ref AdTmpList, ref nAcertOffset, ref nChangedIndex, BraraRo.Capability.IMAddress, ref dirty, ref oriChanged, ref acContact, lpSearchDefault);
+                                ClearMultiItems(ref AcTmpList, ref AdTmpList, ref nAcertOffset, ref nChangedIndex, ContactRecord.Capability.IMAddress, ref dirty, ref oriChanged, ref acContact, lpSearchDefault);
                             }
                             #endregion
                             break;
                         }
                     // Dates and Mailer are listed but deliberately left unconverted.
-                    case BraraRo.Capability.Date:
+                    case ContactRecord.Capability.Date:
                         {
                             break;
                         }
-                    case BraraRo.Capability.PhoneNumber:
+                    case ContactRecord.Capability.PhoneNumber:
                         {
                             #region 06. Phone Number
                             // One limit per phone slot. For AlririoPIM only home, work, work fax
@@ -417,7 +417,7 @@ namespace BraraRo
                             switch(acContact.FromApp)
                             {
                                 #region Case: AlririoPIM
-                                case BraraRo.FromApplication.AlririoPIM:
+                                case ContactRecord.FromApplication.AlririoPIM:
                                     {
                                         nAcTmpMax_Home = 15;
                                         nAcTmpMax_Work = 15;
@@ -425,20 +425,20 @@ namespace BraraRo
 
                                         nAcTmpMax_FaxWork = 15;
                                         nAcTmpMax_Cell = 15;
-                                        nAcTmpMax_Pager = 0;//braraRo doesn't support
+                                        nAcTmpMax_Pager = 0;//contactRecord doesn't support
 
-                                        nAcTmpMax_Voice = 0; //braraRo doesn't support
-                                        nAcTmpMax_FaxOnly = 0;//braraRo doesn't support
-                                        nAcTmpMax_Preferred = 0;//braraRo doesn't support
+                                        nAcTmpMax_Voice = 0; //contactRecord doesn't support
+                                        nAcTmpMax_FaxOnly = 0;//contactRecord doesn't support
+                                        nAcTmpMax_Preferred = 0;//contactRecord doesn't support
 
-                                        nAcTmpMax_Car = 0;//braraRo doesn't support
-                                        nAcTmpMax_TTY = 0;//braraRo doesn't support
-                                        nAcTmpMax_WorkCompany = 0;//braraRo doesn't support
-                                        nAcTmpMax_Assistant = 0;//braraRo doesn't support
-                                        nAcTmpMax_CallBack = 0;//braraRo doesn't support
-                                        nAcTmpMax_Radio = 0;//braraRo doesn't support
-                                        nAcTmpMax_Telex = 0;//braraRo doesn't support
-                                        nAcTmpMax_ISDN = 0;//braraRo doesn't support
+                                        nAcTmpMax_Car = 0;//contactRecord doesn't support
+                                        nAcTmpMax_TTY = 0;//contactRecord doesn't support
+                                        nAcTmpMax_WorkCompany = 0;//contactRecord doesn't support
+                                        nAcTmpMax_Assistant = 0;//contactRecord doesn't support
+                                        nAcTmpMax_CallBack = 0;//contactRecord doesn't support
+                                        nAcTmpMax_Radio = 0;//contactRecord doesn't support
+                                        nAcTmpMax_Telex = 0;//contactRecord doesn't support
+                                        nAcTmpMax_ISDN = 0;//contactRecord doesn't support
                                         break;
                                     }
                                 #endregion
@@ -447,7 +447,7 @@ namespace BraraRo
                                 // business and 1 for each other kind. For example, 3 target work
                                 // numbers against 1 source number lose index 1 and 2 from the
                                 // target.
-                                case BraraRo.FromApplication.Outlook2007:
+                                case ContactRecord.FromApplication.Outlook2007:
                                     {
                                         nAcTmpMax_Home = 2;
                                         nAcTmpMax_Work = 3;
@@ -475,7 +475,7 @@ namespace BraraRo
                                 #region Default
                                 default:
                                     {
-                                        throw new System.NotImplementedException("Only Support BraraRo converter from AlririoPIM/Outlook to Android");
+                                        throw new System.NotImplementedException("Only Support ContactRecord converter from AlririoPIM/Outlook to Android");
                                     }
                                 #endregion
                             }
@@ -516,8 +516,8 @@ namespace BraraRo
                             ArrayList AdTmpTelexList = null, AdTmpISDNList = null;
                             ArrayList AdCapList = null;
                             if (adContact.PhoneNumbers != null && adContact.PhoneNumbers.Count > 0 &&
-                                adContact.Capabilities.ContainsKey(BraraRo.Capability.PhoneNumber) &&
-                                adContact.Capabilities.TryGetValue(BraraRo.Capability.PhoneNumber, out AdCapList))
+                                adContact.Capabilities.ContainsKey(ContactRecord.Capability.PhoneNumber) &&
+                                adContact.Capabilities.TryGetValue(ContactRecord.Capability.PhoneNumber, out AdCapList))
                             {
                                 //here we must just pick the contents that we have
                                 foreach (LabelProperty tmpLabelProperty in AdCapList)
@@ -699,7 +699,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                         acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpHomeList))
                                     {
-                                        ConvertMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax_Home, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax_Home, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpWorkList == null && tmpLabelProperty.ToString() == lpSearchWork.ToString())
@@ -707,7 +707,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                          acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpWorkList))
                                     {
-                                        ConvertMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAcTmpMax_Work, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAcTmpMax_Work, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpVoiceList == null && tmpLabelProperty.ToString() == lpSearchVoice.ToString())
@@ -715,7 +715,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpVoiceList))
                                     {
-                                        ConvertMultiItems(ref AcTmpVoiceList, ref AdTmpVoiceList, ref nAcertVoiceOffset, ref nAcTmpMax_Voice, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpVoiceList, ref AdTmpVoiceList, ref nAcertVoiceOffset, ref nAcTmpMax_Voice, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpCellList == null && tmpLabelProperty.Contains(lpSearchCell))
@@ -723,7 +723,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpCellList))
                                     {
-                                        ConvertMultiItems(ref AcTmpCellList, ref AdTmpCellList, ref nAcertCellOffset, ref nAcTmpMax_Cell, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpCellList, ref AdTmpCellList, ref nAcertCellOffset, ref nAcTmpMax_Cell, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpFaxHomeList == null && tmpLabelProperty.ToString() == lpSearchFaxHome.ToString())
@@ -731,7 +731,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpFaxHomeList))
                                     {
-                                        ConvertMultiItems(ref AcTmpFaxHomeList, ref AdTmpFaxHomeList, ref nAcertFaxHomeOffset, ref nAcTmpMax_FaxHome, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpFaxHomeList, ref AdTmpFaxHomeList, ref nAcertFaxHomeOffset, ref nAcTmpMax_FaxHome, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpFaxWorkList == null && tmpLabelProperty.ToString() == lpSearchFaxWork.ToString())
@@ -739,7 +739,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpFaxWorkList))
                                     {
-                                        ConvertMultiItems(ref AcTmpFaxWorkList, ref AdTmpFaxWorkList, ref nAcertFaxWorkOffset, ref nAcTmpMax_FaxWork, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpFaxWorkList, ref AdTmpFaxWorkList, ref nAcertFaxWorkOffset, ref nAcTmpMax_FaxWork, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpPagerList == null && tmpLabelProperty.ToString() == lpSearchPager.ToString())
@@ -747,7 +747,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpPagerList))
                                     {
-                                        ConvertMultiItems(ref AcTmpPagerList, ref AdTmpPagerList, ref nAcertPagerOffset, ref nAcTmpMax_Pager, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpPagerList, ref AdTmpPagerList, ref nAcertPagerOffset, ref nAcTmpMax_Pager, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpPreferredList == null && tmpLabelProperty.ToString() == lpSearchPreferred.ToString())
@@ -755,7 +755,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpPreferredList))
                                     {
-                                        ConvertMultiItems(ref AcTmpPreferredList, ref AdTmpPreferredList, ref nAcertPreferredOffset, ref nAcTmpMax_Preferred, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpPreferredList, ref AdTmpPreferredList, ref nAcertPreferredOffset, ref nAcTmpMax_Preferred, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpCarList == null && tmpLabelProperty.ToString() == lpSearchCar.ToString())
@@ -763,7 +763,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpCarList))
                                     {
-                                        ConvertMultiItems(ref AcTmpCarList, ref AdTmpCarList, ref nAcertCarOffset, ref nAcTmpMax_Car, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpCarList, ref AdTmpCarList, ref nAcertCarOffset, ref nAcTmpMax_Car, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpFaxOnlyList == null && tmpLabelProperty.ToString() == lpSearchFaxOnly.ToString())
@@ -771,7 +771,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpFaxOnlyList))
                                     {
-                                        ConvertMultiItems(ref AcTmpFaxOnlyList, ref AdTmpFaxOnlyList, ref nAcertFaxOnlyOffset, ref nAcTmpMax_FaxOnly, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpFaxOnlyList, ref AdTmpFaxOnlyList, ref nAcertFaxOnlyOffset, ref nAcTmpMax_FaxOnly, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpTTYList == null && tmpLabelProperty.ToString() == lpSearchTTY.ToString())
@@ -779,7 +779,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpTTYList))
                                     {
-                                        ConvertMultiItems(ref AcTmpTTYList, ref AdTmpTTYList, ref nAcertTTYOffset, ref nAcTmpMax_TTY, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpTTYList, ref AdTmpTTYList, ref nAcertTTYOffset, ref nAcTmpMax_TTY, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpWorkCompanyList == null && tmpLabelProperty.ToString() == lpSearchWorkCompany.ToString())
@@ -787,7 +787,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpWorkCompanyList))
                                     {
-                                        ConvertMultiItems(ref AcTmpWorkCompanyList, ref AdTmpWorkCompanyList, ref nAcertWorkCompanyOffset, ref nAcTmpMax_WorkCompany, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpWorkCompanyList, ref AdTmpWorkCompanyList, ref nAcertWorkCompanyOffset, ref nAcTmpMax_WorkCompany, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpAssistantList == null && tmpLabelProperty.ToString() == lpSearchAssistant.ToString())
@@ -795,7 +795,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpAssistantList))
                                     {
-                                        ConvertMultiItems(ref AcTmpAssistantList, ref AdTmpAssistantList, ref nAcertAssistantOffset, ref nAcTmpMax_Assistant, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpAssistantList, ref AdTmpAssistantList, ref nAcertAssistantOffset, ref nAcTmpMax_Assistant, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpCallBackList == null && tmpLabelProperty.ToString() == lpSearchCallBack.ToString())
@@ -803,7 +803,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpCallBackList))
                                     {
-                                        ConvertMultiItems(ref AcTmpCallBackList, ref AdTmpCallBackList, ref nAcertCallBackOffset, ref nAcTmpMax_CallBack, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpCallBackList, ref AdTmpCallBackList, ref nAcertCallBackOffset, ref nAcTmpMax_CallBack, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpRadioList == null && tmpLabelProperty.ToString() == lpSearchRadio.ToString())
@@ -811,7 +811,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpRadioList))
                                     {
-                                        ConvertMultiItems(ref AcTmpRadioList, ref AdTmpRadioList, ref nAcertRadioOffset, ref nAcTmpMax_Radio, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpRadioList, ref AdTmpRadioList, ref nAcertRadioOffset, ref nAcTmpMax_Radio, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpTelexList == null && tmpLabelProperty.ToString() == lpSearchTelex.ToString())
@@ -819,7 +819,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpTelexList))
                                     {
-                                        ConvertMultiItems(ref AcTmpTelexList, ref AdTmpTelexList, ref nAcertTelexOffset, ref nAcTmpMax_Telex, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpTelexList, ref AdTmpTelexList, ref nAcertTelexOffset, ref nAcTmpMax_Telex, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (AcTmpISDNList == null && tmpLabelProperty.ToString() == lpSearchISDN.ToString())
@@ -827,7 +827,7 @@ namespace BraraRo
                                     if (acContact.PhoneNumbers.ContainsKey(tmpLabelProperty) &&
                                           acContact.PhoneNumbers.TryGetValue(tmpLabelProperty, out AcTmpISDNList))
                                     {
-                                        ConvertMultiItems(ref AcTmpISDNList, ref AdTmpISDNList, ref nAcertISDNOffset, ref nAcTmpMax_ISDN, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpISDNList, ref AdTmpISDNList, ref nAcertISDNOffset, ref nAcTmpMax_ISDN, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else
@@ -840,77 +840,77 @@ namespace BraraRo
                             // those, ClearMultiItems starts at index -1 and changes nothing.
                             if (nAcertHomeOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax_Home, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchHome);
+                                ClearMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax_Home, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchHome);
                             }
                             if (nAcertWorkOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAcTmpMax_Work, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchWork);
+                                ClearMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAcTmpMax_Work, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchWork);
                             }
                             if (nAcertVoiceOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpVoiceList, ref AdTmpVoiceList, ref nAcertVoiceOffset, ref nAcTmpMax_Voice, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchVoice);
+                                ClearMultiItems(ref AcTmpVoiceList, ref AdTmpVoiceList, ref nAcertVoiceOffset, ref nAcTmpMax_Voice, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchVoice);
                             }
                             if (nAcertCellOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpCellList, ref AdTmpCellList, ref nAcertCellOffset, ref nAcTmpMax_Cell, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchCell);
+                                ClearMultiItems(ref AcTmpCellList, ref AdTmpCellList, ref nAcertCellOffset, ref nAcTmpMax_Cell, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchCell);
                             }
                             if (nAcertFaxHomeOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpFaxHomeList, ref AdTmpFaxHomeList, ref nAcertFaxHomeOffset, ref nAcTmpMax_FaxHome, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchFaxHome);
+                                ClearMultiItems(ref AcTmpFaxHomeList, ref AdTmpFaxHomeList, ref nAcertFaxHomeOffset, ref nAcTmpMax_FaxHome, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchFaxHome);
                             }
                             if (nAcertFaxWorkOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpFaxWorkList, ref AdTmpFaxWorkList, ref nAcertFaxWorkOffset, ref nAcTmpMax_FaxWork, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchFaxWork);
+                                ClearMultiItems(ref AcTmpFaxWorkList, ref AdTmpFaxWorkList, ref nAcertFaxWorkOffset, ref nAcTmpMax_FaxWork, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchFaxWork);
                             }
                             if (nAcertPagerOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpPagerList, ref AdTmpPagerList, ref nAcertPagerOffset, ref nAcTmpMax_Pager, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchPager);
+                                ClearMultiItems(ref AcTmpPagerList, ref AdTmpPagerList, ref nAcertPagerOffset, ref nAcTmpMax_Pager, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchPager);
                             }
                             if (nAcertPreferredOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpPreferredList, ref AdTmpPreferredList, ref nAcertPreferredOffset, ref nAcTmpMax_Preferred, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchPreferred);
+                                ClearMultiItems(ref AcTmpPreferredList, ref AdTmpPreferredList, ref nAcertPreferredOffset, ref nAcTmpMax_Preferred, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchPreferred);
                             }
                             if (nAcertCarOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpCarList, ref AdTmpCarList, ref nAcertCarOffset, ref nAcTmpMax_Car, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchCar);
+                                ClearMultiItems(ref AcTmpCarList, ref AdTmpCarList, ref nAcertCarOffset, ref nAcTmpMax_Car, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchCar);
                             }
                             if (nAcertFaxOnlyOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpFaxOnlyList, ref AdTmpFaxOnlyList, ref nAcertFaxOnlyOffset, ref nAcTmpMax_FaxOnly, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchFaxOnly);
+                                ClearMultiItems(ref AcTmpFaxOnlyList, ref AdTmpFaxOnlyList, ref nAcertFaxOnlyOffset, ref nAcTmpMax_FaxOnly, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchFaxOnly);
                             }
                             if (nAcertTTYOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpTTYList, ref AdTmpTTYList, ref nAcertTTYOffset, ref nAcTmpMax_TTY, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchTTY);
+                                ClearMultiItems(ref AcTmpTTYList, ref AdTmpTTYList, ref nAcertTTYOffset, ref nAcTmpMax_TTY, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchTTY);
                             }
                             if (nAcertWorkCompanyOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpWorkCompanyList, ref AdTmpWorkCompanyList, ref nAcertWorkCompanyOffset, ref nAcTmpMax_WorkCompany, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchWorkCompany);
+                                ClearMultiItems(ref AcTmpWorkCompanyList, ref AdTmpWorkCompanyList, ref nAcertWorkCompanyOffset, ref nAcTmpMax_WorkCompany, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchWorkCompany);
                             }
                             if (nAcertAssistantOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpAssistantList, ref AdTmpAssistantList, ref nAcertAssistantOffset, ref nAcTmpMax_Assistant, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchAssistant);
+                                ClearMultiItems(ref AcTmpAssistantList, ref AdTmpAssistantList, ref nAcertAssistantOffset, ref nAcTmpMax_Assistant, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchAssistant);
                             }
                             if (nAcertCallBackOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpCallBackList, ref AdTmpCallBackList, ref nAcertCallBackOffset, ref nAcTmpMax_CallBack, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchCallBack);
+                                ClearMultiItems(ref AcTmpCallBackList, ref AdTmpCallBackList, ref nAcertCallBackOffset, ref nAcTmpMax_CallBack, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchCallBack);
                             }
                             if (nAcertRadioOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpRadioList, ref AdTmpRadioList, ref nAcertRadioOffset, ref nAcTmpMax_Radio, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchRadio);
+                                ClearMultiItems(ref AcTmpRadioList, ref AdTmpRadioList, ref nAcertRadioOffset, ref nAcTmpMax_Radio, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchRadio);
                             }
                             if (nAcertTelexOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpTelexList, ref AdTmpTelexList, ref nAcertTelexOffset, ref nAcTmpMax_Telex, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchTelex);
+                                ClearMultiItems(ref AcTmpTelexList, ref AdTmpTelexList, ref nAcertTelexOffset, ref nAcTmpMax_Telex, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchTelex);
                             }
                             if (nAcertISDNOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpISDNList, ref AdTmpISDNList, ref nAcertISDNOffset, ref nAcTmpMax_ISDN, BraraRo.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchISDN);
+                                ClearMultiItems(ref AcTmpISDNList, ref AdTmpISDNList, ref nAcertISDNOffset, ref nAcTmpMax_ISDN, ContactRecord.Capability.PhoneNumber, ref dirty, ref oriChanged, ref acContact, lpSearchISDN);
                             }
 
                             #endregion
                             break;
                         }
-                    case BraraRo.Capability.Photo:
+                    case ContactRecord.Capability.Photo:
                         {
                             #region 07. Photo
                             // Skipped only when both sides are empty. Any other case marks the
@@ -1018,7 +1018,7 @@ namespace BraraRo
 
                             break;
                         }
-                    case BraraRo.Capability.Name:
+                    case ContactRecord.Capability.Name:
                         {
                             #region 09. Name
 
@@ -1044,7 +1044,7 @@ namespace BraraRo
                             // For an Android target that already has a formatted name, the target
                             // keeps its own given, family, middle, prefix, suffix and nickname
                             // parts; only the formatted name is taken from the source.
-                            bool bSkipDetail = BraraRo.FromApplication.Android == adContact.FromApp &&
+                            bool bSkipDetail = ContactRecord.FromApplication.Android == adContact.FromApp &&
                                 false == string.IsNullOrEmpty(adContact.DefaultName.FormattedName);
                             if (!bSkipDetail)
                             {
@@ -1070,7 +1070,7 @@ namespace BraraRo
                                 strPrefix = acContact.DefaultName.Prefix;
                                 // The suffix is still copied for AlririoPIM sources, but a
                                 // difference alone does not mark the target dirty.
-                                if (BraraRo.FromApplication.AlririoPIM != acContact.FromApp)
+                                if (ContactRecord.FromApplication.AlririoPIM != acContact.FromApp)
                                 {
                                     if (strSuffix != acContact.DefaultName.Suffix && !dirty)
                                     {
@@ -1078,14 +1078,14 @@ namespace BraraRo
                                     }
                                 }
                                 strSuffix = acContact.DefaultName.Suffix;
-                                //1. android version, nickname just have one "braraRo.DefaultName.Nickname" that means nickname + braraRo.NickNameList[0]
+                                //1. android version, nickname just have one "contactRecord.DefaultName.Nickname" that means nickname + contactRecord.NickNameList[0]
                                 //2. twitter need a search.
                                 //3. sina need a search.
                                 //4. facebook no nickname.
-                                if (BraraRo.FromApplication.Android2_1 == adContact.FromApp)
+                                if (ContactRecord.FromApplication.Android2_1 == adContact.FromApp)
                                 {
-                                    //As the state shown, braraRo.DefaultName.Nickname is belong to nickname's owner,
-                                    //and android's Nickname is belong to braraRo has. 
+                                    //As the state shown, contactRecord.DefaultName.Nickname is belong to nickname's owner,
+                                    //and android's Nickname is belong to contactRecord has. 
                                     //So we just temp modified the nickname. Actually this is a little issue.
                                     if (string.IsNullOrEmpty(acContact.DefaultName.Nickname))
                                     {
@@ -1108,8 +1108,8 @@ namespace BraraRo
                                                 // Rebuilds the source name with the promoted
                                                 // nickname; this is the fill-back that sets
                                                 // oriChanged.
-                                                BraraRo NewBraraRo = acContact;
-                                                NewBraraRo.DefaultName = (Name)new NameBuilder
+                                                ContactRecord NewContactRecord = acContact;
+                                                NewContactRecord.DefaultName = (Name)new NameBuilder
                                                 {
                                                     FormattedName = acContact.DefaultName.FormattedName,
                                                     FamilyName = acContact.DefaultName.FamilyName,
@@ -1150,13 +1150,13 @@ namespace BraraRo
                             newNameCard.Prefix = strPrefix;
                             newNameCard.Suffix = strSuffix;
                             newNameCard.Nickname = strNickname;
-                            BraraRo NewBraraRo2 = adContact;
-                            NewBraraRo2.DefaultName = (Name)newNameCard;
+                            ContactRecord NewContactRecord2 = adContact;
+                            NewContactRecord2.DefaultName = (Name)newNameCard;
 
                             #endregion
                             break;
                         }
-                    case BraraRo.Capability.Notes:
+                    case ContactRecord.Capability.Notes:
                         {
                             #region 10. Notes
                             // Notes have one slot for both known sources, so the limit is 1 for
@@ -1165,10 +1165,10 @@ namespace BraraRo
                             switch(acContact.FromApp)
                             {
                                 #region Case: AlririoPIM
-                                case BraraRo.FromApplication.AlririoPIM:
+                                case ContactRecord.FromApplication.AlririoPIM:
                                 #endregion
                                 #region Case: Outlook2007
-                                case BraraRo.FromApplication.Outlook2007:
+                                case ContactRecord.FromApplication.Outlook2007:
                                     {
                                         nAcTmpMax = 1;
                                         break;
@@ -1177,7 +1177,7 @@ namespace BraraRo
                                 #region Default
                                 default:
                                     {
-                                        throw new System.NotImplementedException("Only Support BraraRo converter from AlririoPIM/Outlook to Android");
+                                        throw new System.NotImplementedException("Only Support ContactRecord converter from AlririoPIM/Outlook to Android");
                                     }
                                 #endregion
                             }
@@ -1201,20 +1201,20 @@ namespace BraraRo
                                     }
                                 }
                             }
-                            ConvertMultiItems(ref AcTmpList, ref AdTmpList, ref nAcertOffset, ref nAcTmpMax, BraraRo.Capability.Notes, ref dirty, ref oriChanged);
+                            ConvertMultiItems(ref AcTmpList, ref AdTmpList, ref nAcertOffset, ref nAcTmpMax, ContactRecord.Capability.Notes, ref dirty, ref oriChanged);
                             if (nAcertOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpList, ref AdTmpList, ref nAcertOffset, ref nAcTmpMax, BraraRo.Capability.Notes, ref dirty, ref oriChanged, ref acContact, lpSearchDefault);
+                                ClearMultiItems(ref AcTmpList, ref AdTmpList, ref nAcertOffset, ref nAcTmpMax, ContactRecord.Capability.Notes, ref dirty, ref oriChanged, ref acContact, lpSearchDefault);
                             }
 
                             #endregion
                             break;
                         }
-                    case BraraRo.Capability.Mailer:
+                    case ContactRecord.Capability.Mailer:
                         {
                             break;
                         }
-                    case BraraRo.Capability.Position:
+                    case ContactRecord.Capability.Position:
                         {
                             #region 13. Position
                             //Orgnazation , Title
@@ -1304,7 +1304,7 @@ namespace BraraRo
                             #endregion
                             break;
                         }
-                    case BraraRo.Capability.Url:
+                    case ContactRecord.Capability.Url:
                         {
                             #region 16. Url
                             //here we support home and work two different url, but actually alririo PIM sync page(need login status)
@@ -1314,7 +1314,7 @@ namespace BraraRo
                             switch(acContact.FromApp)
                             {
                                 #region Case: AlririoPIM
-                                case BraraRo.FromApplication.AlririoPIM:
+                                case ContactRecord.FromApplication.AlririoPIM:
                                     {
                                         nAcTmpMax_Home = 15;
                                         nAcTmpMax_Work = 15;
@@ -1322,7 +1322,7 @@ namespace BraraRo
                                     }
                                 #endregion
                                 #region Case: Outlook2007
-                                case BraraRo.FromApplication.Outlook2007:
+                                case ContactRecord.FromApplication.Outlook2007:
                                     {
                                         nAcTmpMax_Home = 1;
                                         nAcTmpMax_Work = 1;
@@ -1332,7 +1332,7 @@ namespace BraraRo
                                 #region Default
                                 default:
                                     {
-                                        throw new System.NotImplementedException("Only Support BraraRo converter from AlririoPIM/Outlook to Android");
+                                        throw new System.NotImplementedException("Only Support ContactRecord converter from AlririoPIM/Outlook to Android");
                                     }
                                 #endregion
                             }
@@ -1344,8 +1344,8 @@ namespace BraraRo
                             ArrayList AdTmpWorkList = null;
                             ArrayList AdCapList = null;
                             if (adContact.Urls != null && adContact.Urls.Count > 0 &&
-                                adContact.Capabilities.ContainsKey(BraraRo.Capability.Url) &&
-                                adContact.Capabilities.TryGetValue(BraraRo.Capability.Url, out AdCapList))
+                                adContact.Capabilities.ContainsKey(ContactRecord.Capability.Url) &&
+                                adContact.Capabilities.TryGetValue(ContactRecord.Capability.Url, out AdCapList))
                             {
                                 //here we must just pick the contents that we have
                                 foreach (LabelProperty tmpLabelProperty in AdCapList)
@@ -1381,7 +1381,7 @@ namespace BraraRo
                                     if (acContact.Urls.ContainsKey(tmpLabelProperty) &&
                                         acContact.Urls.TryGetValue(tmpLabelProperty, out AcTmpHomeList))
                                     {
-                                        ConvertMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax_Home, BraraRo.Capability.Url, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax_Home, ContactRecord.Capability.Url, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else if (tmpLabelProperty.Contains(lpSearchWork))
@@ -1389,7 +1389,7 @@ namespace BraraRo
                                     if (acContact.Urls.ContainsKey(tmpLabelProperty) &&
                                          acContact.Urls.TryGetValue(tmpLabelProperty, out AcTmpWorkList))
                                     {
-                                        ConvertMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAcTmpMax_Work, BraraRo.Capability.Url, ref dirty, ref oriChanged);
+                                        ConvertMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAcTmpMax_Work, ContactRecord.Capability.Url, ref dirty, ref oriChanged);
                                     }
                                 }
                                 else
@@ -1400,20 +1400,20 @@ namespace BraraRo
                             }
                             if (nAcertHomeOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax_Home, BraraRo.Capability.Url, ref dirty, ref oriChanged, ref acContact, lpSearchHome);
+                                ClearMultiItems(ref AcTmpHomeList, ref AdTmpHomeList, ref nAcertHomeOffset, ref nAcTmpMax_Home, ContactRecord.Capability.Url, ref dirty, ref oriChanged, ref acContact, lpSearchHome);
                             }
                             if (nAcertWorkOffset == 0)
                             {
-                                ClearMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAcTmpMax_Work, BraraRo.Capability.Url, ref dirty, ref oriChanged, ref acContact, lpSearchWork);
+                                ClearMultiItems(ref AcTmpWorkList, ref AdTmpWorkList, ref nAcertWorkOffset, ref nAcTmpMax_Work, ContactRecord.Capability.Url, ref dirty, ref oriChanged, ref acContact, lpSearchWork);
                             }
                             #endregion
                             break;
                         }
                     // These capabilities, and any unknown ones, are only logged; the target keeps
                     // its values.
-                    case BraraRo.Capability.Gender:
-                    case BraraRo.Capability.Certificate:
-                    case BraraRo.Capability.Revision:
+                    case ContactRecord.Capability.Gender:
+                    case ContactRecord.Capability.Certificate:
+                    case ContactRecord.Capability.Revision:
                     default:
                         TelriRen.Log.WriteLog("ConvertAndroidContact", Level.Level1, MethodBase.GetCurrentMethod().Name + ", invalid key: " + tmpCap.Key.ToString());
                         break;
@@ -1428,7 +1428,7 @@ namespace BraraRo
         /// processed, which callers test against 0. Both lists must be non-null; only the
         /// capability types handled below are accepted, and any other throws.
         /// </summary>
-        private static void ConvertMultiItems(ref ArrayList acTmpList, ref ArrayList adTmpList, ref int nTmp, ref int nMaxTmp, BraraRo.Capability enumType, ref bool dirty, ref bool oriChanged)
+        private static void ConvertMultiItems(ref ArrayList acTmpList, ref ArrayList adTmpList, ref int nTmp, ref int nMaxTmp, ContactRecord.Capability enumType, ref bool dirty, ref bool oriChanged)
         {
             // When the source has at least as many entries, it wins outright: differing pairs are
             // overwritten, and extra source entries are appended. For example, source [a,b,c]
@@ -1441,37 +1441,37 @@ namespace BraraRo
                     #region Multi-items convert
                     switch(enumType)
                     {
-                        case BraraRo.Capability.EmailAddress:
+                        case ContactRecord.Capability.EmailAddress:
                         {
                             IsEquals = ((EmailAddress)adTmpList[nTmp]).Address == ((EmailAddress)acTmpList[nTmp]).Address;
                             break;
                         }
-                        case BraraRo.Capability.PhysicalAddress:
+                        case ContactRecord.Capability.PhysicalAddress:
                             {
                                 // This relies on the == operator defined for PhysicalAddress
                                 // rather than on reference identity.
                                 IsEquals = (PhysicalAddress)adTmpList[nTmp] == (PhysicalAddress)acTmpList[nTmp]; //just compare the address, fixed in 2010.12.17.
                                 break;
                             }
-                        case BraraRo.Capability.PhoneNumber:
+                        case ContactRecord.Capability.PhoneNumber:
                             {
                                 // Only the number text is compared, so a change in a number's
                                 // labels alone does not mark the target dirty.
                                 IsEquals = ((PhoneNumber)adTmpList[nTmp]).Number == ((PhoneNumber)acTmpList[nTmp]).Number;   //phone number, actually should be uri
                                 break;
                             }
-                        case BraraRo.Capability.IMAddress:
+                        case ContactRecord.Capability.IMAddress:
                             {
                                 IsEquals = ((IMAddress)adTmpList[nTmp]).Handle == ((IMAddress)acTmpList[nTmp]).Handle &&
                                                      ((IMAddress)adTmpList[nTmp]).Protocol == ((IMAddress)acTmpList[nTmp]).Protocol; //handle and protocol
                                 break;
                             }
-                        case BraraRo.Capability.Url:
+                        case ContactRecord.Capability.Url:
                             {
                                 IsEquals = (string)adTmpList[nTmp] == (string)acTmpList[nTmp];
                                 break;
                             }
-                        case BraraRo.Capability.Notes:
+                        case ContactRecord.Capability.Notes:
                             {
                                 IsEquals = (string)adTmpList[nTmp] == (string)acTmpList[nTmp];
                                 break;
@@ -1510,7 +1510,7 @@ namespace BraraRo
                 // the target tail is handled below.
                 switch(enumType)
                 {
-                    case BraraRo.Capability.EmailAddress:
+                    case ContactRecord.Capability.EmailAddress:
                         {
                             for (nTmp = 0; nTmp < acTmpList.Count; ++nTmp)
                             {
@@ -1523,7 +1523,7 @@ namespace BraraRo
                             }
                             break;
                         }
-                    case BraraRo.Capability.PhysicalAddress:
+                    case ContactRecord.Capability.PhysicalAddress:
                         {
                             for (nTmp = 0; nTmp < acTmpList.Count; ++nTmp)
                             {
@@ -1536,7 +1536,7 @@ namespace BraraRo
                             }
                             break;
                         }
-                    case BraraRo.Capability.PhoneNumber:
+                    case ContactRecord.Capability.PhoneNumber:
                         {
                             for (nTmp = 0; nTmp < acTmpList.Count; ++nTmp)
                             {
@@ -1549,7 +1549,7 @@ namespace BraraRo
                             }
                             break;
                         }
-                    case BraraRo.Capability.IMAddress:
+                    case ContactRecord.Capability.IMAddress:
                         {
                             for (nTmp = 0; nTmp < acTmpList.Count; ++nTmp)
                             {
@@ -1563,7 +1563,7 @@ namespace BraraRo
                             }
                             break;
                         }
-                    case BraraRo.Capability.Url:
+                    case ContactRecord.Capability.Url:
                         {
                             for (nTmp = 0; nTmp < acTmpList.Count; ++nTmp)
                             {
@@ -1576,7 +1576,7 @@ namespace BraraRo
                             }
                             break;
                         }
-                    case BraraRo.Capability.Notes:
+                    case ContactRecord.Capability.Notes:
                         {
                             for (nTmp = 0; nTmp < acTmpList.Count; ++nTmp)
                             {
@@ -1635,7 +1635,7 @@ namespace BraraRo
         /// source. A limit of 0 or below makes both loops do nothing. For example, with limit 1 and
         /// target [p,q], p is removed and q moves into the source.
         /// </summary>
-        private static void ClearMultiItems(ref ArrayList acTmpList, ref ArrayList adTmpList, ref int nTmp, ref int nMaxTmp, BraraRo.Capability enumType, ref bool dirty, ref bool oriChanged, ref BraraRo acContact, LabelProperty TmpLabel)
+        private static void ClearMultiItems(ref ArrayList acTmpList, ref ArrayList adTmpList, ref int nTmp, ref int nMaxTmp, ContactRecord.Capability enumType, ref bool dirty, ref bool oriChanged, ref ContactRecord acContact, LabelProperty TmpLabel)
         {
             // The upper-bound test keeps the start index inside the list when the limit exceeds
             // its length, and a start of -1 skips the loop.
@@ -1650,32 +1650,32 @@ namespace BraraRo
             {
                 switch(enumType)
                 {
-                    case BraraRo.Capability.EmailAddress:
+                    case ContactRecord.Capability.EmailAddress:
                         {
                             acContact.GetEmailAddressList(TmpLabel, out acTmpList);
                             break;
                         }
-                    case BraraRo.Capability.PhoneNumber:
+                    case ContactRecord.Capability.PhoneNumber:
                         {
                             acContact.GetPhoneNumberList(TmpLabel, out acTmpList);
                             break;
                         }
-                    case BraraRo.Capability.PhysicalAddress:
+                    case ContactRecord.Capability.PhysicalAddress:
                         {
                             acContact.GetPhysicalAddressList(TmpLabel, out acTmpList);
                             break;
                         }
-                    case BraraRo.Capability.IMAddress:
+                    case ContactRecord.Capability.IMAddress:
                         {
                             acContact.GetIMAddressList(TmpLabel, out acTmpList);
                             break;
                         }
-                    case BraraRo.Capability.Url:
+                    case ContactRecord.Capability.Url:
                         {
                             acContact.GetUrlList(TmpLabel, out acTmpList);
                             break;
                         }
-                    case BraraRo.Capability.Notes:
+                    case ContactRecord.Capability.Notes:
                         {
                             acContact.GetNotesList(TmpLabel, out acTmpList);
                             break;

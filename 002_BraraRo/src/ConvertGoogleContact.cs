@@ -12,15 +12,15 @@ using Microsoft.Communications.Contacts;
 using ContactsRelationships = Google.GData.Extensions.ContactsRelationships;
 using PhoneNumber = Google.GData.Extensions.PhoneNumber;
 using IMAddress = Google.GData.Extensions.IMAddress;
-using Capability = BraraRo.BraraRo.Capability;
-using FromApplication = BraraRo.BraraRo.FromApplication;
+using Capability = BraraRo.ContactRecord.Capability;
+using FromApplication = BraraRo.ContactRecord.FromApplication;
 using PimSync;
 
 namespace BraraRo
 {
     /// <summary>
     /// Converts contacts in both directions between the Google Data contact entry wrapped by
-    /// CGoogleContact and the BraraRo contact. All members are static, and no state is kept between
+    /// CGoogleContact and the ContactRecord contact. All members are static, and no state is kept between
     /// calls.
     /// </summary>
     public class ConvertGoogleContact
@@ -30,21 +30,21 @@ namespace BraraRo
         const string GOOGLE_IM_PROTOCOL_PREFIX = "http://schemas.google.com/g/2005#";
         #endregion
 
-        #region CGoogleContact2BraraRo
+        #region CGoogleContact2ContactRecord
         /// <summary>
         /// Fills acontact from the Google entry, replacing e-mails, addresses, IM addresses, URLs,
         /// dates, phones and photos. It always returns true. Exceptions from date parsing or a bad
         /// photo URI propagate to the caller.
         /// </summary>
-        public static bool CGoogleContact2BraraRo(
+        public static bool CGoogleContact2ContactRecord(
             PimSync.CGoogleContact gcontact,
-            ref BraraRo acontact)
+            ref ContactRecord acontact)
         {
             // Capabilities is cleared first. The Add calls are then expected to record which
             // fields this contact carries.
             acontact.Capabilities.Clear();
             // FromApp is set to Google, while the reverse direction accepts only the local source
-            // or Outlook. An BraraRo produced here makes those limit switches throw if it is
+            // or Outlook. An ContactRecord produced here makes those limit switches throw if it is
             // passed back.
             acontact.FromApp = FromApplication.Google;
 
@@ -229,7 +229,7 @@ namespace BraraRo
 
             if (null != gcontact.m_ContactEntry.IMs)
             {
-                string[] sLabel = { BraraRo.DefaultIMAddressLabel };
+                string[] sLabel = { ContactRecord.DefaultIMAddressLabel };
                 LabelProperty labelKey = new LabelProperty(sLabel);
 
                 foreach (IMAddress ia in gcontact.m_ContactEntry.IMs)
@@ -526,17 +526,17 @@ namespace BraraRo
         }
         #endregion
 
-        #region BraraRo2CGoogleContact
+        #region ContactRecord2CGoogleContact
         /// <summary>
         /// Overload for callers that do not need the change flag. The initial value of dirty is
         /// discarded, because the out parameter is always assigned by the call.
         /// </summary>
-        public static bool BraraRo2CGoogleContact(
-        BraraRo acontact,
+        public static bool ContactRecord2CGoogleContact(
+        ContactRecord acontact,
         ref PimSync.CGoogleContact gcontact)
         {
             bool dirty = true;
-            return BraraRo2CGoogleContact(acontact, ref gcontact, out dirty);
+            return ContactRecord2CGoogleContact(acontact, ref gcontact, out dirty);
         }
 
         /// <summary>
@@ -545,8 +545,8 @@ namespace BraraRo
         /// capabilities. The e-mail, address and phone branches throw NotImplementedException for
         /// any FromApp other than the local source or Outlook.
         /// </summary>
-        public static bool BraraRo2CGoogleContact(
-            BraraRo acontact,
+        public static bool ContactRecord2CGoogleContact(
+            ContactRecord acontact,
             ref PimSync.CGoogleContact gcontact,
             out bool dirty)
         {
@@ -604,7 +604,7 @@ namespace BraraRo
                                 break;
 
                             default:
-                                throw new NotImplementedException("Only Support BraraRo converter from AlririoPIM/Outlook to Google");
+                                throw new NotImplementedException("Only Support ContactRecord converter from AlririoPIM/Outlook to Google");
                         }
                         #endregion
 
@@ -1037,7 +1037,7 @@ namespace BraraRo
                                 break;
 
                             default:
-                                throw new NotImplementedException("Only Support BraraRo converter from AlririoPIM/Outlook to Google");
+                                throw new NotImplementedException("Only Support ContactRecord converter from AlririoPIM/Outlook to Google");
                         }
 
                         int nHome = 0;
@@ -1113,7 +1113,7 @@ namespace BraraRo
                                         // The local address is flattened to one string and stored
                                         // as FormattedAddress. When that string is empty, the
                                         // address is treated as a removal.
-                                        string strValue = BraraRo.TranslatePhysicalAddressToString(value);
+                                        string strValue = ContactRecord.TranslatePhysicalAddressToString(value);
 
                                         if (string.IsNullOrEmpty(strValue))
                                         {
@@ -1190,7 +1190,7 @@ namespace BraraRo
                                             }
                                         }
 
-                                        string strValue = BraraRo.TranslatePhysicalAddressToString(value);
+                                        string strValue = ContactRecord.TranslatePhysicalAddressToString(value);
 
                                         if (string.IsNullOrEmpty(strValue))
                                         {
@@ -1261,7 +1261,7 @@ namespace BraraRo
                                             }
                                         }
 
-                                        string strValue = BraraRo.TranslatePhysicalAddressToString(value);
+                                        string strValue = ContactRecord.TranslatePhysicalAddressToString(value);
 
                                         if (string.IsNullOrEmpty(strValue))
                                         {
@@ -1383,7 +1383,7 @@ namespace BraraRo
                         {
                             // The alririo write the default type "DefaultIMAddressLabel"
                             if (key.Equals(new LabelProperty(
-                                new string[] { BraraRo.DefaultIMAddressLabel })))
+                                new string[] { ContactRecord.DefaultIMAddressLabel })))
                             {
                                 if (acontact.IMAddresses.ContainsKey(key) &&
                                     acontact.IMAddresses.TryGetValue(key, out ArrayList values))
@@ -1711,7 +1711,7 @@ namespace BraraRo
                                 TelriRen.Log.WriteLog(
                                         "ConvertGoogleContact",
                                         TelriRen.Level.high,
-                                        "BraraRo.Capability.Date: remove m_ContactEntry.Birthday");
+                                        "ContactRecord.Capability.Date: remove m_ContactEntry.Birthday");
 
                                 SetSame(false, ref same, "date(Birthday) not exist in m_ContactEntry.Birthday");
 
@@ -1731,7 +1731,7 @@ namespace BraraRo
                             TelriRen.Log.WriteLog(
                                     "ConvertGoogleContact",
                                     TelriRen.Level.high,
-                                    "BraraRo.Capability.Date: remove 1st anniversary in m_ContactEntry.Events");
+                                    "ContactRecord.Capability.Date: remove 1st anniversary in m_ContactEntry.Events");
 
                             for (idx = 0; idx < gcontact.m_ContactEntry.Events.Count; ++idx)
                             {
@@ -1789,7 +1789,7 @@ namespace BraraRo
                                 break;
 
                             default:
-                                throw new NotImplementedException("Only Support BraraRo converter from AlririoPIM/Outlook to Google");
+                                throw new NotImplementedException("Only Support ContactRecord converter from AlririoPIM/Outlook to Google");
                         }
                         #endregion// Setup limit
 
@@ -2711,7 +2711,7 @@ namespace BraraRo
         /// updated.Capabilities only, so a capability present only in original is never compared.
         /// Spouse is checked last.
         /// </summary>
-        public static bool IsDirty(BraraRo original, BraraRo updated)
+        public static bool IsDirty(ContactRecord original, ContactRecord updated)
         {
             if (null == original || null == updated)
             {
@@ -2744,7 +2744,7 @@ namespace BraraRo
                             }
                         }
 
-                        // These caps repeat the ones in BraraRo2CGoogleContact so that only the
+                        // These caps repeat the ones in ContactRecord2CGoogleContact so that only the
                         // fields that will reach Google are compared. Changing one table without
                         // the other makes change detection and the write disagree.
                         int nMaxHome = -1;
@@ -2768,7 +2768,7 @@ namespace BraraRo
                                 break;
 
                             default:
-                                throw new NotImplementedException("Only Support BraraRo converter from AlririoPIM/Outlook to Google");
+                                throw new NotImplementedException("Only Support ContactRecord converter from AlririoPIM/Outlook to Google");
                         }
 
                         bool bHome = false;
@@ -2787,7 +2787,7 @@ namespace BraraRo
                                     continue;
                                 }
 
-                                if (!BraraRo.PhysicalAddressEqual(original.Addresses,
+                                if (!ContactRecord.PhysicalAddressEqual(original.Addresses,
                                                       updated.Addresses,
                                                       key,
                                                       nMaxHome))
@@ -2808,7 +2808,7 @@ namespace BraraRo
                                     continue;
                                 }
 
-                                if (!BraraRo.PhysicalAddressEqual(original.Addresses,
+                                if (!ContactRecord.PhysicalAddressEqual(original.Addresses,
                                                       updated.Addresses,
                                                       key,
                                                       nMaxWork))
@@ -2829,7 +2829,7 @@ namespace BraraRo
                                     continue;
                                 }
 
-                                if (!BraraRo.PhysicalAddressEqual(original.Addresses,
+                                if (!ContactRecord.PhysicalAddressEqual(original.Addresses,
                                                       updated.Addresses,
                                                       key,
                                                       nMaxOther))
@@ -2895,7 +2895,7 @@ namespace BraraRo
                                 break;
 
                             default:
-                                throw new NotImplementedException("Only Support BraraRo converter from AlririoPIM/Outlook to Google");
+                                throw new NotImplementedException("Only Support ContactRecord converter from AlririoPIM/Outlook to Google");
                         }
 
                         bool bPersonal = false;
@@ -2912,7 +2912,7 @@ namespace BraraRo
                                     continue;
                                 }
 
-                                if (!BraraRo.EMailEqual(original.EmailAddresses,
+                                if (!ContactRecord.EMailEqual(original.EmailAddresses,
                                                     updated.EmailAddresses,
                                                     key,
                                                     nMaxPersonal))
@@ -2933,7 +2933,7 @@ namespace BraraRo
                                     continue;
                                 }
 
-                                if (!BraraRo.EMailEqual(original.EmailAddresses,
+                                if (!ContactRecord.EMailEqual(original.EmailAddresses,
                                                     updated.EmailAddresses,
                                                     key,
                                                     nMaxBusiness))
@@ -2954,7 +2954,7 @@ namespace BraraRo
                                     continue;
                                 }
 
-                                if (!BraraRo.EMailEqual(original.EmailAddresses,
+                                if (!ContactRecord.EMailEqual(original.EmailAddresses,
                                                         updated.EmailAddresses,
                                                         key,
                                                         nMaxPrefer))
@@ -3017,12 +3017,12 @@ namespace BraraRo
                                 break;
 
                             default:
-                                throw new NotImplementedException("Only Support BraraRo converter from AlririoPIM/Outlook to Google");
+                                throw new NotImplementedException("Only Support ContactRecord converter from AlririoPIM/Outlook to Google");
                         }
 
                         // im address "IsOther".
                         // Only in Outlook contact
-                        if (!BraraRo.IMAddressEqual(original.IMAddresses,
+                        if (!ContactRecord.IMAddressEqual(original.IMAddresses,
                                             updated.IMAddresses,
                                             "X-MSN",
                                             nMaxMSN))
@@ -3054,7 +3054,7 @@ namespace BraraRo
 
                         // Birthday and anniversary are compared by their fixed label names,
                         // independent of the keys listed in the capability.
-                        if (!BraraRo.DateEqual(original.Dates,
+                        if (!ContactRecord.DateEqual(original.Dates,
                                         updated.Dates,
                                         "wab:Birthday"))
                         {
@@ -3065,7 +3065,7 @@ namespace BraraRo
                             return true;
                         }
 
-                        if (!BraraRo.DateEqual(original.Dates,
+                        if (!ContactRecord.DateEqual(original.Dates,
                                         updated.Dates,
                                         "wab:Anniversary"))
                         {
@@ -3128,7 +3128,7 @@ namespace BraraRo
                                 break;
 
                             default:
-                                throw new NotImplementedException("Only Support BraraRo converter from AlririoPIM/Outlook to Google");
+                                throw new NotImplementedException("Only Support ContactRecord converter from AlririoPIM/Outlook to Google");
                         }
                         #endregion // Setup limit
 
@@ -3152,7 +3152,7 @@ namespace BraraRo
                                     continue;
                                 }
 
-                                if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers,
+                                if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers,
                                                       updated.PhoneNumbers,
                                                       key,
                                                       nMaxHomePhone))
@@ -3174,7 +3174,7 @@ namespace BraraRo
                                     continue;
                                 }
 
-                                if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers,
+                                if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers,
                                                       updated.PhoneNumbers,
                                                       key,
                                                       nMaxHomeFax))
@@ -3197,7 +3197,7 @@ namespace BraraRo
                                     continue;
                                 }
 
-                                if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers,
+                                if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers,
                                                       updated.PhoneNumbers,
                                                       key,
                                                       nMaxMobile))
@@ -3219,7 +3219,7 @@ namespace BraraRo
                                     continue;
                                 }
 
-                                if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers,
+                                if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers,
                                                       updated.PhoneNumbers,
                                                       key,
                                                       nMaxWorkPhone))
@@ -3241,7 +3241,7 @@ namespace BraraRo
                                     continue;
                                 }
 
-                                if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers,
+                                if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers,
                                                       updated.PhoneNumbers,
                                                       key,
                                                       nMaxWorkFax))
@@ -3262,7 +3262,7 @@ namespace BraraRo
                                     continue;
                                 }
 
-                                if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers,
+                                if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers,
                                                       updated.PhoneNumbers,
                                                       key,
                                                       nMaxPager))
@@ -3283,7 +3283,7 @@ namespace BraraRo
                                     continue;
                                 }
 
-                                if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers,
+                                if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers,
                                                       updated.PhoneNumbers,
                                                       key,
                                                       nMaxOth))
@@ -3537,11 +3537,11 @@ namespace BraraRo
                                 break;
 
                             default:
-                                throw new NotImplementedException("Only Support BraraRo converter from AlririoPIM/Outlook to Google");
+                                throw new NotImplementedException("Only Support ContactRecord converter from AlririoPIM/Outlook to Google");
                         }
 
                         // 1st Personal 
-                        if (!BraraRo.UrlEqual(original.Urls,
+                        if (!ContactRecord.UrlEqual(original.Urls,
                                       updated.Urls,
                                       Microsoft.Communications.Contacts.Labels.Url.Personal,
                                       nMaxP))
@@ -3554,7 +3554,7 @@ namespace BraraRo
                         }
 
                         // 1st Business
-                        if (!BraraRo.UrlEqual(original.Urls,
+                        if (!ContactRecord.UrlEqual(original.Urls,
                                       updated.Urls,
                                       Microsoft.Communications.Contacts.Labels.Url.Business,
                                         nMaxB))
@@ -3943,7 +3943,7 @@ namespace BraraRo
 
         /// <summary>
         /// Only ever called with false here. It marks the contact as changed and logs the reason,
-        /// so a single call makes BraraRo2CGoogleContact report dirty. Nothing in this class sets
+        /// so a single call makes ContactRecord2CGoogleContact report dirty. Nothing in this class sets
         /// same back to true.
         /// </summary>
         public static void SetSame(bool value, ref bool same, string strReason)
@@ -4134,10 +4134,10 @@ namespace BraraRo
         /// Converts into a fresh CGoogleContact, prints it, and then blocks on Console.ReadLine. It
         /// is only suited to console runs.
         /// </summary>
-        public static void BraraRo2CGoogleContactTest(BraraRo acontact)
+        public static void ContactRecord2CGoogleContactTest(ContactRecord acontact)
         {
             PimSync.CGoogleContact gcontact = new PimSync.CGoogleContact();
-            if (BraraRo2CGoogleContact(acontact, ref gcontact))
+            if (ContactRecord2CGoogleContact(acontact, ref gcontact))
             {
                 ShowGoogleContact(gcontact);
             }
@@ -4153,7 +4153,7 @@ namespace BraraRo
         /// <summary>
         /// Builds a "year-MM-DD" string with the month and day zero-padded to two digits. The year
         /// is not padded. For example, 1948-2-5 gives "1948-02-05", and year 5, month 11, day 3
-        /// gives "5-11-03". The birthday comparison in BraraRo2CGoogleContact compares this text
+        /// gives "5-11-03". The birthday comparison in ContactRecord2CGoogleContact compares this text
         /// against the stored Google birthday string, so a change to the format makes every
         /// birthday look changed.
         /// </summary>

@@ -30,7 +30,7 @@ namespace BraraRo
         /// Fills acontact from the mail client item. Each capability collection is cleared first
         /// and then gets a placeholder entry so it is never empty. Always returns true.
         /// </summary>
-        public static bool OutlookContact2BraraRo(Microsoft.Office.Interop.Outlook.ContactItem ocontact, ref BraraRo acontact)
+        public static bool OutlookContact2ContactRecord(Microsoft.Office.Interop.Outlook.ContactItem ocontact, ref ContactRecord acontact)
         {            
                 // Capabilities is cleared before anything is added, so only what this conversion
                 // adds is reported afterwards.
@@ -50,7 +50,7 @@ namespace BraraRo
 
                 // FromApp is set before anything else, because the reverse conversion and IsDirty
                 // branch on it.
-                acontact.FromApp = BraraRo.FromApplication.Outlook;
+                acontact.FromApp = ContactRecord.FromApplication.Outlook;
                 acontact.EmailAddresses.Clear();
                 string emailDisplayName = "";
                 // An unlabelled null entry is added first, so the e-mail capability exists even
@@ -845,7 +845,7 @@ namespace BraraRo
         /// Writes acontact into ocontact, one capability at a time, in the order of
         /// acontact.Capabilities. Returns false only when Capabilities is null; otherwise true.
         /// </summary>
-        public static bool BraraRo2OutlookContact(OutlookVersion version, BraraRo acontact, ref Microsoft.Office.Interop.Outlook.ContactItem ocontact)
+        public static bool ContactRecord2OutlookContact(OutlookVersion version, ContactRecord acontact, ref Microsoft.Office.Interop.Outlook.ContactItem ocontact)
         {
                 if (acontact.Capabilities == null)
                 {
@@ -854,11 +854,11 @@ namespace BraraRo
 
                 // Only listed capabilities are written; fields of unlisted capabilities keep their
                 // current values in the mail client item.
-                foreach (KeyValuePair<BraraRo.Capability, ArrayList> element in acontact.Capabilities)
+                foreach (KeyValuePair<ContactRecord.Capability, ArrayList> element in acontact.Capabilities)
                 {
                     switch (element.Key)
                     {
-                        case BraraRo.Capability.EmailAddress:
+                        case ContactRecord.Capability.EmailAddress:
                             #region "Convert EmailAddress"
                             if (acontact.EmailAddresses == null)
                             {
@@ -977,12 +977,12 @@ namespace BraraRo
                             break;
                             #endregion
 
-                        case BraraRo.Capability.Name:
+                        case ContactRecord.Capability.Name:
                             #region "Convert Name"
 
                             // For sources other than Android2_1, an unchanged full name skips the
                             // name capability, leaving the mail client's name parts as they are.
-                            if (acontact.FromApp != BraraRo.FromApplication.Android2_1)
+                            if (acontact.FromApp != ContactRecord.FromApplication.Android2_1)
                             {
                                 if ((Microsoft.Communications.Contacts.Name)null != acontact.DefaultName)
                                 {
@@ -1002,7 +1002,7 @@ namespace BraraRo
                             {
                                 ocontact.Suffix = name.Suffix;
                             }
-                            else if(acontact.FromApp == BraraRo.FromApplication.Android2_1)
+                            else if(acontact.FromApp == ContactRecord.FromApplication.Android2_1)
                             {
                                 ocontact.Suffix = "";
                             }
@@ -1012,7 +1012,7 @@ namespace BraraRo
                             {
                                 ocontact.Title = name.Prefix;
                             }
-                            else if(acontact.FromApp == BraraRo.FromApplication.Android2_1)
+                            else if(acontact.FromApp == ContactRecord.FromApplication.Android2_1)
                             {
                                 ocontact.Title = "";
                             }
@@ -1022,7 +1022,7 @@ namespace BraraRo
                             {
                                 ocontact.NickName = name.Nickname;
                             }
-                            else if (acontact.FromApp == BraraRo.FromApplication.Android2_1 || acontact.FromApp == BraraRo.FromApplication.Google)
+                            else if (acontact.FromApp == ContactRecord.FromApplication.Android2_1 || acontact.FromApp == ContactRecord.FromApplication.Google)
                             {
                                 ocontact.NickName = "";
                             }
@@ -1049,7 +1049,7 @@ namespace BraraRo
                             break;
                             #endregion
 
-                        case BraraRo.Capability.PhysicalAddress:
+                        case ContactRecord.Capability.PhysicalAddress:
                             #region "Convert PhysicalAddress"
                             if (acontact.Addresses == null)
                             {
@@ -1080,7 +1080,7 @@ namespace BraraRo
                                         // cleared.
                                         if (alHome.Count > 0)
                                         {
-                                            temp = BraraRo.TranslatePhysicalAddressToString((PhysicalAddress)alHome[0]);                                            
+                                            temp = ContactRecord.TranslatePhysicalAddressToString((PhysicalAddress)alHome[0]);                                            
                                         }
                                         if (alHome.Count > 0 && !string.IsNullOrEmpty(temp))
                                         {
@@ -1169,7 +1169,7 @@ namespace BraraRo
 
                                         if (alWork.Count > 0)
                                         {
-                                            temp = BraraRo.TranslatePhysicalAddressToString((PhysicalAddress)alWork[0]);
+                                            temp = ContactRecord.TranslatePhysicalAddressToString((PhysicalAddress)alWork[0]);
                                         }
                                         if (!string.IsNullOrEmpty(temp))
                                         {
@@ -1254,7 +1254,7 @@ namespace BraraRo
 
                                         if (alOther.Count > 0)
                                         {
-                                            temp = BraraRo.TranslatePhysicalAddressToString((PhysicalAddress)alOther[0]);
+                                            temp = ContactRecord.TranslatePhysicalAddressToString((PhysicalAddress)alOther[0]);
                                         }
                                         if (!string.IsNullOrEmpty(temp))
                                         {
@@ -1341,7 +1341,7 @@ namespace BraraRo
                             break;
                             #endregion
 
-                        case BraraRo.Capability.IMAddress:
+                        case ContactRecord.Capability.IMAddress:
                             #region "Convert IMAddress"
                             if (acontact.IMAddresses == null)
                             {
@@ -1393,7 +1393,7 @@ namespace BraraRo
                             break;
                             #endregion
 
-                        case BraraRo.Capability.Date:
+                        case ContactRecord.Capability.Date:
                             #region "Convert Date"
                             LabelProperty rlabelDate;
                             rlabelDate = new LabelProperty(new string[] { "wab:Birthday" });
@@ -1430,7 +1430,7 @@ namespace BraraRo
                             break;
                             #endregion
 
-                        case BraraRo.Capability.PhoneNumber:
+                        case ContactRecord.Capability.PhoneNumber:
                             #region "Convert PhoneNumber"
                             if (acontact.PhoneNumbers == null)
                             {
@@ -1950,8 +1950,8 @@ namespace BraraRo
 
                             // Numbers whose label was absent are cleared only for the sources
                             // listed here; for other sources the mail client keeps them.
-                            if (acontact.FromApp == BraraRo.FromApplication.AlririoPIM || acontact.FromApp == BraraRo.FromApplication.Android || acontact.FromApp == BraraRo.FromApplication.Android2_1
-                                || acontact.FromApp == BraraRo.FromApplication.Google || acontact.FromApp == BraraRo.FromApplication.Outlook)
+                            if (acontact.FromApp == ContactRecord.FromApplication.AlririoPIM || acontact.FromApp == ContactRecord.FromApplication.Android || acontact.FromApp == ContactRecord.FromApplication.Android2_1
+                                || acontact.FromApp == ContactRecord.FromApplication.Google || acontact.FromApp == ContactRecord.FromApplication.Outlook)
                             {
                                 if (!hasPhoneHomeDone)
                                 {
@@ -1989,8 +1989,8 @@ namespace BraraRo
 
                             // Other and pager numbers are cleared for a smaller set of sources;
                             // AlririoPIM is not in it.
-                            if (acontact.FromApp == BraraRo.FromApplication.Android || acontact.FromApp == BraraRo.FromApplication.Android2_1 
-                                || acontact.FromApp == BraraRo.FromApplication.Google || acontact.FromApp == BraraRo.FromApplication.Outlook)
+                            if (acontact.FromApp == ContactRecord.FromApplication.Android || acontact.FromApp == ContactRecord.FromApplication.Android2_1 
+                                || acontact.FromApp == ContactRecord.FromApplication.Google || acontact.FromApp == ContactRecord.FromApplication.Outlook)
                             {
                                 if (!hasPhoneOtherDone)
                                 {
@@ -2005,7 +2005,7 @@ namespace BraraRo
 
                             // Other fax, car and primary are cleared only for Android, Android2_1
                             // and Outlook sources.
-                            if (acontact.FromApp == BraraRo.FromApplication.Android || acontact.FromApp == BraraRo.FromApplication.Android2_1 || acontact.FromApp == BraraRo.FromApplication.Outlook)
+                            if (acontact.FromApp == ContactRecord.FromApplication.Android || acontact.FromApp == ContactRecord.FromApplication.Android2_1 || acontact.FromApp == ContactRecord.FromApplication.Outlook)
                             {
                                 if (!hasPhoneFaxDone)
                                 {
@@ -2025,7 +2025,7 @@ namespace BraraRo
 
                             // The remaining kinds are cleared only for Android2_1 and Outlook
                             // sources; for others they keep their values.
-                            if (acontact.FromApp == BraraRo.FromApplication.Android2_1 || acontact.FromApp == BraraRo.FromApplication.Outlook)
+                            if (acontact.FromApp == ContactRecord.FromApplication.Android2_1 || acontact.FromApp == ContactRecord.FromApplication.Outlook)
                             {
                                 if (!hasPhoneTtyDone)
                                 {
@@ -2066,7 +2066,7 @@ namespace BraraRo
                             break;
                             #endregion
 
-                        case BraraRo.Capability.Photo:
+                        case ContactRecord.Capability.Photo:
                             #region "Convert Photo"
                             if (acontact.Photos == null)
                             {
@@ -2169,7 +2169,7 @@ namespace BraraRo
                             break;
                             #endregion
 
-                        case BraraRo.Capability.Notes:
+                        case ContactRecord.Capability.Notes:
                             #region "Convert Notes"
 
                             // 有些情況不適用 outLook 的方式
@@ -2191,7 +2191,7 @@ namespace BraraRo
                             break;
                             #endregion
 
-                        case BraraRo.Capability.Position:
+                        case ContactRecord.Capability.Position:
                             #region "Convert Position"
                             if (acontact.Positions == null)
                             {
@@ -2206,7 +2206,7 @@ namespace BraraRo
                             if (null != alAlririoPos && alAlririoPos.Count > 0)
                             {
                                 // only handle the frist position
-                                if (acontact.FromApp == BraraRo.FromApplication.Android || acontact.FromApp == BraraRo.FromApplication.Android2_1 || acontact.FromApp == BraraRo.FromApplication.Google)
+                                if (acontact.FromApp == ContactRecord.FromApplication.Android || acontact.FromApp == ContactRecord.FromApplication.Android2_1 || acontact.FromApp == ContactRecord.FromApplication.Google)
                                 {
                                     // Android doesn't contain Position Label.
                                     ocontact.JobTitle = ((Microsoft.Communications.Contacts.Position)alAlririoPos[0]).JobTitle;
@@ -2228,7 +2228,7 @@ namespace BraraRo
                             {
                                 
                                 // clean contact
-                                if (acontact.FromApp == BraraRo.FromApplication.Android || acontact.FromApp == BraraRo.FromApplication.Android2_1 || acontact.FromApp == BraraRo.FromApplication.Google)
+                                if (acontact.FromApp == ContactRecord.FromApplication.Android || acontact.FromApp == ContactRecord.FromApplication.Android2_1 || acontact.FromApp == ContactRecord.FromApplication.Google)
                                 {
                                     ocontact.JobTitle = string.Empty;
                                     ocontact.CompanyName = string.Empty;
@@ -2251,7 +2251,7 @@ namespace BraraRo
                             break;
                             #endregion
 
-                        case BraraRo.Capability.Gender:
+                        case ContactRecord.Capability.Gender:
                             #region "Convert Gender"
                             switch (acontact.Gender)
                             {
@@ -2271,7 +2271,7 @@ namespace BraraRo
                             break;
                             #endregion
 
-                        case BraraRo.Capability.Url:
+                        case ContactRecord.Capability.Url:
                             #region "Convert Url"
                             if (acontact.Urls == null)
                             {
@@ -2309,7 +2309,7 @@ namespace BraraRo
                             break;
                             #endregion
 
-                        case BraraRo.Capability.Mailer:
+                        case ContactRecord.Capability.Mailer:
                             #region "Convert Mailer - not support"
                             // Mailer has no matching field in the mail client item and is not
                             // written.
@@ -2324,7 +2324,7 @@ namespace BraraRo
 
                 // Spouse is written only for Google and Outlook sources; null and "" both clear
                 // it.
-                if (acontact.FromApp == BraraRo.FromApplication.Google || acontact.FromApp == BraraRo.FromApplication.Outlook) {
+                if (acontact.FromApp == ContactRecord.FromApplication.Google || acontact.FromApp == ContactRecord.FromApplication.Outlook) {
 
                     if (acontact.Spouse == null || acontact.Spouse.Equals("")) {
                         ocontact.Spouse = "";
@@ -2341,7 +2341,7 @@ namespace BraraRo
         /// <summary>
         /// For optimize contact sync.
         /// </summary>
-        public static bool IsDirty(BraraRo original, BraraRo updated)
+        public static bool IsDirty(ContactRecord original, ContactRecord updated)
         {
             /**
              *  1. if updated dirty, update from android end to window domail and outlook
@@ -2367,11 +2367,11 @@ namespace BraraRo
 
             // Only capabilities listed on updated are examined; a capability present only on
             // original is never compared.
-            foreach (KeyValuePair<BraraRo.Capability, ArrayList> element in updated.Capabilities)
+            foreach (KeyValuePair<ContactRecord.Capability, ArrayList> element in updated.Capabilities)
             {
                 switch (element.Key)
                 {
-                    case BraraRo.Capability.EmailAddress:
+                    case ContactRecord.Capability.EmailAddress:
 
                         // Special Case
                         if (original.EmailAddresses != null && updated.EmailAddresses != null)
@@ -2399,7 +2399,7 @@ namespace BraraRo
                             // For this source the Preferred slot is compared with 0, because the
                             // example shows the contact never carries a Preferred e-mail while the
                             // mail client keeps an empty one.
-                            case BraraRo.FromApplication.AlririoPIM:
+                            case ContactRecord.FromApplication.AlririoPIM:
                                 // original     : webos email 1"android_personal" email 2"outlook_work"
                                 // updated      : android email 1"android_personal" email 2"outlook_work"
                                 // outlook      : outlook email 1"android_personal" email 2"outlook_work" email"empty-preferred"                                
@@ -2409,7 +2409,7 @@ namespace BraraRo
                                 break;
                             // A contact read from the mail client carries all three slots, so each
                             // is compared with 1.
-                            case BraraRo.FromApplication.Outlook:
+                            case ContactRecord.FromApplication.Outlook:
                                 // original     : {outlook, android} email 1"android_personal" email 2"outlook_work"
                                 // updated      : outlook email 1"android_personal" email 2"outlook_work" email"empty-preferred"
                                 // outlook      : outlook email 1"android_personal" email 2"outlook_work" email"empty-preferred"
@@ -2436,7 +2436,7 @@ namespace BraraRo
                             {
                                 if(!eCheckPerDone)
                                 {
-                                    if (!BraraRo.EMailEqual(original.EmailAddresses, updated.EmailAddresses, innerLabel, perOutlookCount))
+                                    if (!ContactRecord.EMailEqual(original.EmailAddresses, updated.EmailAddresses, innerLabel, perOutlookCount))
                                     {                                        
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info, "Not equal => original.EmailAddresses[Personal] != updated.EmailAddresses[Personal]");
                                         return true;
@@ -2449,7 +2449,7 @@ namespace BraraRo
                             {
                                 if(!eCheckBusDone)
                                 {
-                                    if (!BraraRo.EMailEqual(original.EmailAddresses, updated.EmailAddresses, innerLabel, busOutlookCount))
+                                    if (!ContactRecord.EMailEqual(original.EmailAddresses, updated.EmailAddresses, innerLabel, busOutlookCount))
                                     {                                        
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info , "Not equal => original.EmailAddresses[Business] != updated.EmailAddresses[Business]");
                                         return true;
@@ -2462,7 +2462,7 @@ namespace BraraRo
                             {
                                 if (!eCheckPrefDone)
                                 {
-                                    if (!BraraRo.EMailEqual(original.EmailAddresses, updated.EmailAddresses, innerLabel, prefOutlookCount))
+                                    if (!ContactRecord.EMailEqual(original.EmailAddresses, updated.EmailAddresses, innerLabel, prefOutlookCount))
                                     {                                        
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info, "Not equal => original.EmailAddresses[Preferred] != updated.EmailAddresses[Preferred]");
                                         return true;
@@ -2481,7 +2481,7 @@ namespace BraraRo
                         // Preferred have each been compared, so later labels carrying the same
                         // kind are ignored.
                         break;
-                    case BraraRo.Capability.Name:
+                    case ContactRecord.Capability.Name:
                         Microsoft.Communications.Contacts.Name name = updated.DefaultName;
 
                         // FormattedName is read from original.DefaultName without a null check, so
@@ -2494,7 +2494,7 @@ namespace BraraRo
 
                         // For Android and Google sources only the formatted name is compared; the
                         // structured parts are skipped.
-                        if (updated.FromApp != BraraRo.FromApplication.Android && updated.FromApp != BraraRo.FromApplication.Google) 
+                        if (updated.FromApp != ContactRecord.FromApplication.Android && updated.FromApp != ContactRecord.FromApplication.Google) 
                         {
 
                             if (!EqualsStringValue(original.DefaultName.FamilyName, name.FamilyName))
@@ -2530,7 +2530,7 @@ namespace BraraRo
                             // Suffix is compared only when the original did not come from
                             // AlririoPIM, since the comment below says that source returns no
                             // suffix and every such contact would otherwise look changed.
-                            if (BraraRo.FromApplication.AlririoPIM != original.FromApp)
+                            if (ContactRecord.FromApplication.AlririoPIM != original.FromApp)
                             {
                                 // window domain don't support and return null data
                                 if (!EqualsStringValue(original.DefaultName.Suffix, name.Suffix))
@@ -2542,7 +2542,7 @@ namespace BraraRo
                         }
 
                         break;
-                    case BraraRo.Capability.PhysicalAddress:
+                    case ContactRecord.Capability.PhysicalAddress:
 
                         // Special Case
                         if (original.Addresses != null && updated.Addresses != null)
@@ -2570,14 +2570,14 @@ namespace BraraRo
 
                         switch (updated.FromApp)
                         {
-                            case BraraRo.FromApplication.AlririoPIM:
+                            case ContactRecord.FromApplication.AlririoPIM:
                                 homeAddressOutlookCount = 1;
                                 workAddressOutlookCount = 1;
                                 // For AlririoPIM the Postal address is compared with 0, matching
                                 // the 0 used for the Preferred e-mail.
                                 otherAddressOutlookCount = 0;
                                 break;
-                            case BraraRo.FromApplication.Outlook:
+                            case ContactRecord.FromApplication.Outlook:
                                 homeAddressOutlookCount = 1;
                                 workAddressOutlookCount = 1;
                                 otherAddressOutlookCount = 1;
@@ -2601,7 +2601,7 @@ namespace BraraRo
                             {
                                 if(!hCheckHomeAddrDone)
                                 {
-                                    if (!BraraRo.PhysicalAddressEqual(original.Addresses, updated.Addresses, innerLabel, homeAddressOutlookCount))
+                                    if (!ContactRecord.PhysicalAddressEqual(original.Addresses, updated.Addresses, innerLabel, homeAddressOutlookCount))
                                     {                                        
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info, "Not equal => original.Addresses[Personal] != updated.Addresses[Personal]");
                                         return true;
@@ -2614,7 +2614,7 @@ namespace BraraRo
                             {
                                 if(!hCheckWorkAddrDone)
                                 {
-                                    if (!BraraRo.PhysicalAddressEqual(original.Addresses, updated.Addresses, innerLabel, workAddressOutlookCount))
+                                    if (!ContactRecord.PhysicalAddressEqual(original.Addresses, updated.Addresses, innerLabel, workAddressOutlookCount))
                                     {                                        
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info , "Not equal => original.Addresses[Business] != updated.Addresses[Business]");
                                         return true;
@@ -2627,7 +2627,7 @@ namespace BraraRo
                             {
                                 if(!hCheckOtherAddrDone)
                                 {
-                                    if (!BraraRo.PhysicalAddressEqual(original.Addresses, updated.Addresses, innerLabel, otherAddressOutlookCount))
+                                    if (!ContactRecord.PhysicalAddressEqual(original.Addresses, updated.Addresses, innerLabel, otherAddressOutlookCount))
                                     {                                        
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info , "Not equal => original.Addresses[Other] != updated.Addresses[Other]");
                                         return true;
@@ -2643,7 +2643,7 @@ namespace BraraRo
 
                         }
                         break;
-                    case BraraRo.Capability.IMAddress:
+                    case ContactRecord.Capability.IMAddress:
                         
                         // Special Case
                         if (original.IMAddresses != null && updated.IMAddresses != null)
@@ -2661,28 +2661,28 @@ namespace BraraRo
                         int imAddressOutlookCount = 1;
                         switch (updated.FromApp)
                         {
-                            case BraraRo.FromApplication.AlririoPIM:
+                            case ContactRecord.FromApplication.AlririoPIM:
                                 imAddressOutlookCount = 0;
                                 break;
-                            case BraraRo.FromApplication.Outlook:
+                            case ContactRecord.FromApplication.Outlook:
                                 imAddressOutlookCount = 1;
                                 break;
                         }
 
                         // The IM check is one comparison over the whole collection, not a loop
                         // over labels.
-                        if (!BraraRo.IMAddressEqual(original.IMAddresses, updated.IMAddresses, "X-MSN", imAddressOutlookCount))
+                        if (!ContactRecord.IMAddressEqual(original.IMAddresses, updated.IMAddresses, "X-MSN", imAddressOutlookCount))
                         {                            
                             TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info , "Not equal => original.IMAddresses[X-MSN] != updated.IMAddresses[X-MSN]");
                             return true;
                         }
 
                         break;
-                    case BraraRo.Capability.Date:
+                    case ContactRecord.Capability.Date:
 
 
                         // Android and Android2_1 sources skip the date comparison entirely.
-                        if (updated.FromApp != BraraRo.FromApplication.Android && updated.FromApp != BraraRo.FromApplication.Android2_1)
+                        if (updated.FromApp != ContactRecord.FromApplication.Android && updated.FromApp != ContactRecord.FromApplication.Android2_1)
                         {
                             if (original.Dates != null && updated.Dates != null)
                             {
@@ -2726,7 +2726,7 @@ namespace BraraRo
                             }
                         }
                         break;
-                    case BraraRo.Capability.PhoneNumber:
+                    case ContactRecord.Capability.PhoneNumber:
 
                         // Special Case
                         if (original.PhoneNumbers != null && updated.PhoneNumbers != null)
@@ -2781,7 +2781,7 @@ namespace BraraRo
 
                         switch (updated.FromApp)
                         {
-                            case BraraRo.FromApplication.AlririoPIM:
+                            case ContactRecord.FromApplication.AlririoPIM:
                                 // original     : webos home "1, android person"
                                 //              : webos homeFax "2, android homeFax"
                                 //              : webos mobile "3, android mobile"
@@ -2836,7 +2836,7 @@ namespace BraraRo
                                 phoneTelexOutlookCount = 0;
                                 phoneIsdnOutlookCount = 0;
                                 break;
-                            case BraraRo.FromApplication.Outlook:
+                            case ContactRecord.FromApplication.Outlook:
                                 // original         :{outlook, webos} home.No2 "1, android person"
                                 //                  :{outlook, webos} homeFax "2, android homeFax"
                                 //                  :{outlook, webos} mobile "3, android mobile"
@@ -2881,7 +2881,7 @@ namespace BraraRo
                                 phoneTelexOutlookCount = 1;
                                 phoneIsdnOutlookCount = 1;
                                 break;
-                            case BraraRo.FromApplication.Google:
+                            case ContactRecord.FromApplication.Google:
                                 // Google and Android use -1 for the kinds they carry and 0 for the
                                 // rest; the meaning of -1 is decided inside PhoneNumberEqual.
                                 phoneHomeOutlookCount =  -1;
@@ -2902,7 +2902,7 @@ namespace BraraRo
                                 phoneTelexOutlookCount = 0;
                                 phoneIsdnOutlookCount = 0;
                                 break;
-                            case BraraRo.FromApplication.Android:
+                            case ContactRecord.FromApplication.Android:
                                 phoneHomeOutlookCount = -1;
                                 phoneHomeFaxOutlookCount = -1;
                                 phoneMobileOutlookCount = -1;
@@ -2957,7 +2957,7 @@ namespace BraraRo
                             {
                                 if (!pCheckHomeDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneHomeOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneHomeOutlookCount))
                                     {
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info , "Not equal => original.PhoneNumbers[Home] != updated.PhoneNumbers[Home]");                                    
                                         return true;
@@ -2970,7 +2970,7 @@ namespace BraraRo
                             {
                                 if (!pCheckHomeFaxDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneHomeFaxOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneHomeFaxOutlookCount))
                                     {                                    
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info , "Not equal => original.PhoneNumbers[HomeFax] != updated.PhoneNumbers[HomeFax]");
                                         return true;
@@ -2983,7 +2983,7 @@ namespace BraraRo
                             {
                                 if (!pCheckMobileDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneMobileOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneMobileOutlookCount))
                                     {
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info , "Not equal => original.PhoneNumbers[Mobile] != updated.PhoneNumbers[Mobile]");
                                         return true;
@@ -2996,7 +2996,7 @@ namespace BraraRo
                             {
                                 if (!pCheckWorkDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneWorkOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneWorkOutlookCount))
                                     {
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info , "Not equal => original.PhoneNumbers[Work] != updated.PhoneNumbers[Work]");
                                         return true;
@@ -3009,7 +3009,7 @@ namespace BraraRo
                             {
                                 if (!pCheckCompanyDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneCompanyOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneCompanyOutlookCount))
                                     {                                    
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info, "Not equal => original.PhoneNumbers[Company] != updated.PhoneNumbers[Company]");
                                         return true;
@@ -3022,7 +3022,7 @@ namespace BraraRo
                             {
                                 if (!pCheckWorkFaxDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneWorkFaxOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneWorkFaxOutlookCount))
                                     {                                    
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info , "Not equal => original.PhoneNumbers[WorkFax] != updated.PhoneNumbers[WorkFax]");
                                         return true;
@@ -3035,7 +3035,7 @@ namespace BraraRo
                             {
                                 if (!pCheckPagerDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phonePagerOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phonePagerOutlookCount))
                                     {
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info , "Not equal => original.PhoneNumbers[Pager] != updated.PhoneNumbers[Pager]");
                                         return true;
@@ -3048,7 +3048,7 @@ namespace BraraRo
                             {
                                 if (!pCheckCarDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneCarOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneCarOutlookCount))
                                     {
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info, "Not equal => original.PhoneNumbers[Car] != updated.PhoneNumbers[Car]");
                                         return true;
@@ -3061,7 +3061,7 @@ namespace BraraRo
                             {
                                 if (!pCheckPrefDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phonePrefOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phonePrefOutlookCount))
                                     {                                    
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info, "Not equal => original.PhoneNumbers[General] != updated.PhoneNumbers[General]");
                                         return true;
@@ -3074,7 +3074,7 @@ namespace BraraRo
                             {
                                 if (!pCheckOtherDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneOtherOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneOtherOutlookCount))
                                     {
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info, "Not equal => original.PhoneNumbers[Other] != updated.PhoneNumbers[Other]");
                                         return true;
@@ -3087,7 +3087,7 @@ namespace BraraRo
                             {
                                 if (!pCheckTtyDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneTtyOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneTtyOutlookCount))
                                     {                                    
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info , "Not equal => original.PhoneNumbers[Tty] != updated.PhoneNumbers[Tty]");
                                         return true;
@@ -3100,7 +3100,7 @@ namespace BraraRo
                             {
                                 if (!pCheckFaxDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneFaxOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneFaxOutlookCount))
                                     {
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info , "Not equal => original.PhoneNumbers[OtherFax] != updated.PhoneNumbers[OtherFax]");
                                         return true;
@@ -3113,7 +3113,7 @@ namespace BraraRo
                             {
                                 if (!pCheckAssistantDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneAssistantOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneAssistantOutlookCount))
                                     {
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info, "Not equal => original.PhoneNumbers[Assistant] != updated.PhoneNumbers[Assistant]");
                                         return true;
@@ -3126,7 +3126,7 @@ namespace BraraRo
                             {
                                 if (!pCheckCallbackDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneCallbackOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneCallbackOutlookCount))
                                     {
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info, "Not equal => original.PhoneNumbers[Callback] != updated.PhoneNumbers[Callback]");
                                         return true;
@@ -3139,7 +3139,7 @@ namespace BraraRo
                             {
                                 if (!pCheckRadioDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneRadioOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneRadioOutlookCount))
                                     {                                    
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info , "Not equal => original.PhoneNumbers[Radio] != updated.PhoneNumbers[Radio]");
                                         return true;
@@ -3152,7 +3152,7 @@ namespace BraraRo
                             {
                                 if (!pCheckTelexDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneTelexOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneTelexOutlookCount))
                                     {                                    
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info , "Not equal => original.PhoneNumbers[Telex] != updated.PhoneNumbers[Telex]");
                                         return true;
@@ -3165,7 +3165,7 @@ namespace BraraRo
                             {
                                 if (!pCheckIsdnDone)
                                 {
-                                    if (!BraraRo.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneIsdnOutlookCount))
+                                    if (!ContactRecord.PhoneNumberEqual(original.PhoneNumbers, updated.PhoneNumbers, innerLabel, phoneIsdnOutlookCount))
                                     {
                                         TelriRen.Log.WriteLog("ConvertOutlookContact", TelriRen.Level.Info, "Not equal => original.PhoneNumbers[Isdn] != updated.PhoneNumbers[Isdn]");
                                         return true;
@@ -3181,7 +3181,7 @@ namespace BraraRo
                         }
 
                         break;
-                    case BraraRo.Capability.Photo:
+                    case ContactRecord.Capability.Photo:
 
                         // Special Case
                         if (original.Photos != null && updated.Photos != null)
@@ -3215,7 +3215,7 @@ namespace BraraRo
                         }
 
                         break;
-                    case BraraRo.Capability.Notes:
+                    case ContactRecord.Capability.Notes:
                         ArrayList alOriNotes, alUpdNotes;
                         original.GetNotesList(null, out alOriNotes);
                         updated.GetNotesList(null, out alUpdNotes);
@@ -3246,10 +3246,10 @@ namespace BraraRo
                             return true;
                         }
                         break;
-                    case BraraRo.Capability.Mailer:
+                    case ContactRecord.Capability.Mailer:
                         // Mailer is compared only for AlririoPIM sources; conversion from the mail
                         // client always sets it to "".
-                        if (updated.FromApp == BraraRo.FromApplication.AlririoPIM)
+                        if (updated.FromApp == ContactRecord.FromApplication.AlririoPIM)
                         {
                             if (!EqualsStringValue(original.Mailer, updated.Mailer))
                             {
@@ -3257,7 +3257,7 @@ namespace BraraRo
                             }
                         }
                         break;
-                    case BraraRo.Capability.Position:
+                    case ContactRecord.Capability.Position:
 
 
                         ArrayList alOriPos, alUpdPos;
@@ -3289,7 +3289,7 @@ namespace BraraRo
                          * Android doesn't support profession, department....
                          * so just compare jobtitle and company
                          */
-                        if (updated.FromApp == BraraRo.FromApplication.Google || updated.FromApp == BraraRo.FromApplication.Android || updated.FromApp == BraraRo.FromApplication.Android2_1)
+                        if (updated.FromApp == ContactRecord.FromApplication.Google || updated.FromApp == ContactRecord.FromApplication.Android || updated.FromApp == ContactRecord.FromApplication.Android2_1)
                         {
                             if (!EqualsStringValue(oriPos.JobTitle, updPos.JobTitle))
                             {
@@ -3302,7 +3302,7 @@ namespace BraraRo
                                 return true;
                             }
                         }
-                        else if (updated.FromApp == BraraRo.FromApplication.Outlook || updated.FromApp == BraraRo.FromApplication.AlririoPIM)
+                        else if (updated.FromApp == ContactRecord.FromApplication.Outlook || updated.FromApp == ContactRecord.FromApplication.AlririoPIM)
                         {
                             if (!EqualsStringValue(oriPos.JobTitle, updPos.JobTitle))
                             {
@@ -3343,7 +3343,7 @@ namespace BraraRo
 
 
                         break;
-                    case BraraRo.Capability.Url:
+                    case ContactRecord.Capability.Url:
                         // If either side has no Urls collection the capability is skipped, not
                         // counted as a change.
                         if (original.Urls == null || updated.Urls == null)
@@ -3423,7 +3423,7 @@ namespace BraraRo
             }
 
             // Spouse is compared after all capabilities and only for Outlook and Google sources.
-            if (updated.FromApp == BraraRo.FromApplication.Outlook || updated.FromApp == BraraRo.FromApplication.Google)
+            if (updated.FromApp == ContactRecord.FromApplication.Outlook || updated.FromApp == ContactRecord.FromApplication.Google)
             {
                 if (!EqualsStringValue(original.Spouse, updated.Spouse)) {
                     return true;
@@ -3441,7 +3441,7 @@ namespace BraraRo
         /// Although this contact doesn't dirty, but we must overwrite ^_^ .
         /// Request: SRS_ALRIRIO_PI_5_0_0_0009 & SRS_ALRIRIO_PI_5_0_0_0010
         /// </summary>
-        public static bool OverwriteContactFirstPhoto(ref BraraRo aContact, BraraRo bContact)
+        public static bool OverwriteContactFirstPhoto(ref ContactRecord aContact, ContactRecord bContact)
         {
             // If either side has no photos nothing is changed, yet true is returned.
             if (aContact.Photos.Count > 0 && bContact.Photos.Count > 0) // has photo
@@ -3821,7 +3821,7 @@ namespace BraraRo
         /// <summary>
         /// Takes acontact but only waits for a line on the console.
         /// </summary>
-        public static void BraraRo2OutlookContactTest(BraraRo acontact)
+        public static void ContactRecord2OutlookContactTest(ContactRecord acontact)
         {
             Console.ReadLine();
 

@@ -11,8 +11,8 @@ using Microsoft.Communications.Contacts;
 namespace BraraRo
 {
     /// <summary>
-    /// Converts contacts between the Windows address book and the BraraRo model, and compares two
-    /// BraraRo versions to decide whether a write-back is needed.
+    /// Converts contacts between the Windows address book and the ContactRecord model, and compares two
+    /// ContactRecord versions to decide whether a write-back is needed.
     /// </summary>
     public class ConvertWindowContact
     {
@@ -20,9 +20,9 @@ namespace BraraRo
         /// Alririo's contact
         /// 
         /// Syntax
-        /// public static bool WindowContact2BraraRo (
+        /// public static bool WindowContact2ContactRecord (
         ///      Microsoft.Communications.Contacts.Contact  wcontact,
-        ///      ref BraraRo.BraraRo    acontact
+        ///      ref BraraRo.ContactRecord    acontact
         /// );
         /// 
         /// Parameters
@@ -33,7 +33,7 @@ namespace BraraRo
         /// 
         /// acontact
         /// 
-        /// Type: BraraRo.BraraRo
+        /// Type: BraraRo.ContactRecord
         /// The container to save outputs that contact success transform.
         /// 
         /// Remark:
@@ -42,15 +42,15 @@ namespace BraraRo
         /// Return Value
         /// Type: bool
         /// True if the conversion successes. False if the conversion fails.
-        public static bool WindowContact2BraraRo(Microsoft.Communications.Contacts.Contact wcontact, ref BraraRo acontact)
+        public static bool WindowContact2ContactRecord(Microsoft.Communications.Contacts.Contact wcontact, ref ContactRecord acontact)
         {
             /*
              * Clear the list to avoid value overwrited.
              */
             acontact.Capabilities.Clear();
             // The model is marked as coming from the Windows address book. Later steps in
-            // BraraRo2WindowContact and IsDirty branch on FromApp.
-            acontact.FromApp = BraraRo.FromApplication.AlririoPIM;
+            // ContactRecord2WindowContact and IsDirty branch on FromApp.
+            acontact.FromApp = ContactRecord.FromApplication.AlririoPIM;
 
             // This flag is reused for every list below. It becomes true once a non-empty entry is
             // added. When it stays false, a placeholder entry with null labels is added, so each
@@ -105,7 +105,7 @@ namespace BraraRo
                         name = new NameBuilder(wcontact.Names[0]);
                     }
                     // The Windows PersonalTitle is moved into Prefix on the way in. The Android2_1
-                    // branch of BraraRo2WindowContact moves Prefix back into PersonalTitle, so
+                    // branch of ContactRecord2WindowContact moves Prefix back into PersonalTitle, so
                     // both sides must keep this mapping.
                     name.Prefix = name.PersonalTitle;
                     name.PersonalTitle = String.Empty;
@@ -126,7 +126,7 @@ namespace BraraRo
                 {
                     ILabelCollection labels = wcontact.Addresses.GetLabelsAt(i);
                     PhysicalAddress address = wcontact.Addresses[i];
-                    if (!String.IsNullOrEmpty(BraraRo.TranslatePhysicalAddressToString(address)))
+                    if (!String.IsNullOrEmpty(ContactRecord.TranslatePhysicalAddressToString(address)))
                     {
                         b_isAddrNull = true;
                         List<String> labelProperties = new List<String>();
@@ -419,15 +419,15 @@ namespace BraraRo
         /// Window's contact
         /// 
         /// Syntax
-        /// public static bool BraraRo2WindowContact (
-        ///      BraraRo.BraraRo        acontact,
+        /// public static bool ContactRecord2WindowContact (
+        ///      BraraRo.ContactRecord        acontact,
         ///      ref Microsoft.Communications.Contacts.Contact  wcontact
         /// );
         /// 
         /// Parameters
         /// acontact
         /// 
-        /// Type: BraraRo.BraraRo
+        /// Type: BraraRo.ContactRecord
         /// The contact of Alririo
         /// 
         /// wcontact
@@ -441,8 +441,8 @@ namespace BraraRo
         /// Return Value
         /// Type: bool
         /// True if the conversion successes. False if the conversion fails.
-        public static bool BraraRo2WindowContact(
-            BraraRo    acontact,
+        public static bool ContactRecord2WindowContact(
+            ContactRecord    acontact,
             ref Microsoft.Communications.Contacts.Contact  wcontact)
         {
             // Without a capability map there is nothing to drive the per-field copy, so the
@@ -454,7 +454,7 @@ namespace BraraRo
 
             // Only the capabilities listed in acontact are written. Fields whose capability is
             // absent are left as they are in wcontact.
-            foreach (KeyValuePair<BraraRo.Capability, ArrayList> item in acontact.Capabilities)
+            foreach (KeyValuePair<ContactRecord.Capability, ArrayList> item in acontact.Capabilities)
             {
                 /**
                  * Advance Feature
@@ -464,8 +464,8 @@ namespace BraraRo
 
                 switch (item.Key)
                 {
-                #region BraraRo.Capability.EmailAddress
-                    case BraraRo.Capability.EmailAddress:
+                #region ContactRecord.Capability.EmailAddress
+                    case ContactRecord.Capability.EmailAddress:
                         {
                             if ((acontact.EmailAddresses == null) || (acontact.EmailAddresses.Count == 0))
                             {
@@ -527,8 +527,8 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.Name
-                    case BraraRo.Capability.Name:
+                #region ContactRecord.Capability.Name
+                    case ContactRecord.Capability.Name:
                         {
                             bool defName = false;
                             bool bempty = false;
@@ -588,7 +588,7 @@ namespace BraraRo
                                 // Each source adjusts DefaultName first, starting from the current
                                 // Windows default name. The common block below then copies the
                                 // adjusted parts into a fresh NameBuilder.
-                                if (acontact.FromApp == BraraRo.FromApplication.Android)
+                                if (acontact.FromApp == ContactRecord.FromApplication.Android)
                                 {
                                     NameBuilder androidName = new NameBuilder(wcontact.Names.Default);
                                     
@@ -612,7 +612,7 @@ namespace BraraRo
 
                                     acontact.DefaultName = androidName;
                                 }
-                                else if (acontact.FromApp == BraraRo.FromApplication.Google)
+                                else if (acontact.FromApp == ContactRecord.FromApplication.Google)
                                 {
                                     NameBuilder googleName = new NameBuilder(wcontact.Names.Default);
                                     googleName.FormattedName = acontact.DefaultName.FormattedName;
@@ -623,7 +623,7 @@ namespace BraraRo
 
                                     acontact.DefaultName = googleName;
                                 }
-                                else if (acontact.FromApp == BraraRo.FromApplication.Android2_1)
+                                else if (acontact.FromApp == ContactRecord.FromApplication.Android2_1)
                                 {
                                     NameBuilder android21Name = new NameBuilder(wcontact.Names.Default);
 
@@ -686,7 +686,7 @@ namespace BraraRo
                                     android21Name.MiddleName = acontact.DefaultName.MiddleName;
                                     android21Name.GivenName = acontact.DefaultName.GivenName;
                                     // Reverses the PersonalTitle-to-Prefix move made in
-                                    // WindowContact2BraraRo.
+                                    // WindowContact2ContactRecord.
                                     android21Name.PersonalTitle = acontact.DefaultName.Prefix;
                                     android21Name.Prefix = String.Empty;
                                     android21Name.Suffix = acontact.DefaultName.Suffix;
@@ -715,8 +715,8 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.PhysicalAddress
-                    case BraraRo.Capability.PhysicalAddress:
+                #region ContactRecord.Capability.PhysicalAddress
+                    case ContactRecord.Capability.PhysicalAddress:
                         {
 
                             if ((acontact.Addresses == null) || (acontact.Addresses.Count == 0))
@@ -767,8 +767,8 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.IMAddress
-                case BraraRo.Capability.IMAddress:
+                #region ContactRecord.Capability.IMAddress
+                case ContactRecord.Capability.IMAddress:
                         {
                             if ((acontact.IMAddresses == null))
                             {
@@ -779,7 +779,7 @@ namespace BraraRo
                             foreach (LabelProperty labelProperty in item.Value)
                             {
                                 // Only entries stored under the default IM label that
-                                // WindowContact2BraraRo uses are written back; other labels are
+                                // WindowContact2ContactRecord uses are written back; other labels are
                                 // only logged.
                                 if (labelProperty.Equals(new LabelProperty(new String[] {"DefaultIMAddressLabel"})))
                                 {
@@ -818,16 +818,16 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.Date
-                    case BraraRo.Capability.Date:
+                #region ContactRecord.Capability.Date
+                    case ContactRecord.Capability.Date:
                         {
                             TelriRen.Log.WriteLog(
-                                "ConvertWindowContact", Level.Verbose, MethodBase.GetCurrentMethod().Name + ", <BraraRo.Capability.Date> ");
+                                "ConvertWindowContact", Level.Verbose, MethodBase.GetCurrentMethod().Name + ", <ContactRecord.Capability.Date> ");
 
                             // Dates are written back only for Google contacts, and only birthday
                             // and anniversary. Other dates on the contact are removed by the Clear
                             // above them.
-                            if (acontact.FromApp == BraraRo.FromApplication.Google)
+                            if (acontact.FromApp == ContactRecord.FromApplication.Google)
                             {
                                 // clear origianl date
                                 wcontact.Dates.Clear();
@@ -871,8 +871,8 @@ namespace BraraRo
                         }
                 #endregion
 
-                #region BraraRo.Capability.PhoneNumber
-                    case BraraRo.Capability.PhoneNumber:
+                #region ContactRecord.Capability.PhoneNumber
+                    case ContactRecord.Capability.PhoneNumber:
                         {
                             if ((acontact.PhoneNumbers == null) || (acontact.PhoneNumbers.Count == 0))
                             {
@@ -937,8 +937,8 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.Photo
-                    case BraraRo.Capability.Photo:
+                #region ContactRecord.Capability.Photo
+                    case ContactRecord.Capability.Photo:
                         {
                             if ((acontact.Photos == null))
                             {
@@ -992,11 +992,11 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.Notes
-                    case BraraRo.Capability.Notes:
+                #region ContactRecord.Capability.Notes
+                    case ContactRecord.Capability.Notes:
                         // Notes are copied only for the listed sources. The first note replaces
                         // the Windows notes; no note clears them.
-                        if ((acontact.FromApp == BraraRo.FromApplication.AlririoPIM) || (acontact.FromApp == BraraRo.FromApplication.Android) || (acontact.FromApp == BraraRo.FromApplication.Android2_1) || (acontact.FromApp == BraraRo.FromApplication.Google) || (acontact.FromApp == BraraRo.FromApplication.Outlook))
+                        if ((acontact.FromApp == ContactRecord.FromApplication.AlririoPIM) || (acontact.FromApp == ContactRecord.FromApplication.Android) || (acontact.FromApp == ContactRecord.FromApplication.Android2_1) || (acontact.FromApp == ContactRecord.FromApplication.Google) || (acontact.FromApp == ContactRecord.FromApplication.Outlook))
                         {
                             acontact.GetNotesList(null, out valueList);
                             if (valueList.Count > 0)
@@ -1012,8 +1012,8 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.Mailer
-                    case BraraRo.Capability.Mailer:
+                #region ContactRecord.Capability.Mailer
+                    case ContactRecord.Capability.Mailer:
                     // An empty mailer never overwrites the Windows value.
                     if (!String.IsNullOrEmpty(acontact.Mailer))
                         {
@@ -1023,8 +1023,8 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.profession
-                    case BraraRo.Capability.Position:
+                #region ContactRecord.Capability.profession
+                    case ContactRecord.Capability.Position:
                         if (acontact.Positions == null)
                         {
                             Console.WriteLine("{0}, Position is null", MethodBase.GetCurrentMethod().Name);
@@ -1041,9 +1041,9 @@ namespace BraraRo
                             {
                                 // Android and Google contacts carry only job title and company;
                                 // the other position fields are left unchanged for them.
-                                if (acontact.FromApp == BraraRo.FromApplication.Android ||
-                                    acontact.FromApp == BraraRo.FromApplication.Android2_1 ||
-                                    acontact.FromApp == BraraRo.FromApplication.Google)
+                                if (acontact.FromApp == ContactRecord.FromApplication.Android ||
+                                    acontact.FromApp == ContactRecord.FromApplication.Android2_1 ||
+                                    acontact.FromApp == ContactRecord.FromApplication.Google)
                                 {
                                     positionBuilder.JobTitle = ((Microsoft.Communications.Contacts.Position)value[0]).JobTitle;
                                     positionBuilder.Company = ((Microsoft.Communications.Contacts.Position)value[0]).Company;
@@ -1063,9 +1063,9 @@ namespace BraraRo
                             {
                                 // With no source position, the fields this source owns are
                                 // blanked.
-                                if (acontact.FromApp == BraraRo.FromApplication.Android ||
-                                    acontact.FromApp == BraraRo.FromApplication.Android2_1 ||
-                                    acontact.FromApp == BraraRo.FromApplication.Google)
+                                if (acontact.FromApp == ContactRecord.FromApplication.Android ||
+                                    acontact.FromApp == ContactRecord.FromApplication.Android2_1 ||
+                                    acontact.FromApp == ContactRecord.FromApplication.Google)
                                 {
                                     positionBuilder.JobTitle = String.Empty;
                                     positionBuilder.Company = String.Empty;
@@ -1088,9 +1088,9 @@ namespace BraraRo
                         break;
                 #endregion
                        
-                #region BraraRo.Capability.url
+                #region ContactRecord.Capability.url
 
-                    case BraraRo.Capability.Url:
+                    case ContactRecord.Capability.Url:
                             // URLs are cleared before the empty check, so an empty source list
                             // removes all URLs.
                             wcontact.Urls.Clear();
@@ -1192,7 +1192,7 @@ namespace BraraRo
 
             // Spouse is written back only for Google contacts. An empty spouse is written as a
             // person with an empty name.
-            if (acontact.FromApp == BraraRo.FromApplication.Google)
+            if (acontact.FromApp == ContactRecord.FromApplication.Google)
             {
                 if (acontact.Spouse.Equals(""))
                 {
@@ -1208,23 +1208,23 @@ namespace BraraRo
         }
 
         /// This function is to compare and find weather the origianl
-        /// BraraRo is dirty compared to the updated BraraRo.
+        /// ContactRecord is dirty compared to the updated ContactRecord.
         /// 
         /// Syntax
         /// public static bool IsDirty(
-        ///      BraraRo.BraraRo        original,
-        ///      BraraRo.BraraRo        updated
+        ///      BraraRo.ContactRecord        original,
+        ///      BraraRo.ContactRecord        updated
         /// );
         /// 
         /// Parameters
         /// original
         /// 
-        /// Type: BraraRo.BraraRo
+        /// Type: BraraRo.ContactRecord
         /// The contact of original
         /// 
         /// updated
         /// 
-        /// Type: BraraRo.BraraRo
+        /// Type: BraraRo.ContactRecord
         /// The contact of updated
         /// 
         /// Remark:
@@ -1234,8 +1234,8 @@ namespace BraraRo
         /// Type: bool
         /// True if the updated contact differs from the original. False otherwise.
         public static bool IsDirty(
-            BraraRo    original,
-            BraraRo    updated)
+            ContactRecord    original,
+            ContactRecord    updated)
         {
             /*
              * Check the input is valid.
@@ -1245,7 +1245,7 @@ namespace BraraRo
                 throw new ArgumentNullException("Input original or updated is null.");
             }
 
-            // A missing capability map is an argument error here, unlike BraraRo2WindowContact,
+            // A missing capability map is an argument error here, unlike ContactRecord2WindowContact,
             // which returns false.
             if ((original.Capabilities == null) || (updated.Capabilities == null))
             {
@@ -1254,7 +1254,7 @@ namespace BraraRo
 
             // Only capabilities listed in the updated contact are compared. A field present only
             // in original's map is never checked.
-            foreach (KeyValuePair<BraraRo.Capability, ArrayList> item in updated.Capabilities)
+            foreach (KeyValuePair<ContactRecord.Capability, ArrayList> item in updated.Capabilities)
             {
                 /**
                  * Advance Feature
@@ -1263,8 +1263,8 @@ namespace BraraRo
 
                 switch (item.Key)
                 {
-                #region BraraRo.Capability.EmailAddress
-                    case BraraRo.Capability.EmailAddress:
+                #region ContactRecord.Capability.EmailAddress
+                    case ContactRecord.Capability.EmailAddress:
                             if ((original.EmailAddresses != null) && (updated.EmailAddresses != null))
                             {
                                 // The count test only catches a change between empty and
@@ -1293,7 +1293,7 @@ namespace BraraRo
                             // other source it stays -1.
                             switch (updated.FromApp)
                             {
-                                case BraraRo.FromApplication.Outlook:
+                                case ContactRecord.FromApplication.Outlook:
                                     personalTargetVal = 1;
                                     businessTargetVal = 1;
                                     prederTargetVal = 1;
@@ -1319,7 +1319,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.EMailEqual(original.EmailAddresses, updated.EmailAddresses, labelProperty, personalTargetVal))
+                                    if (!ContactRecord.EMailEqual(original.EmailAddresses, updated.EmailAddresses, labelProperty, personalTargetVal))
                                     {
                                         TelriRen.Log.WriteLog(
                                             "ConvertWindowContact", 
@@ -1344,7 +1344,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.EMailEqual(original.EmailAddresses, updated.EmailAddresses, labelProperty, businessTargetVal))
+                                    if (!ContactRecord.EMailEqual(original.EmailAddresses, updated.EmailAddresses, labelProperty, businessTargetVal))
                                     {
                                         TelriRen.Log.WriteLog(
                                             "ConvertWindowContact", 
@@ -1369,7 +1369,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.EMailEqual(original.EmailAddresses, updated.EmailAddresses, labelProperty, prederTargetVal))
+                                    if (!ContactRecord.EMailEqual(original.EmailAddresses, updated.EmailAddresses, labelProperty, prederTargetVal))
                                     {
                                         TelriRen.Log.WriteLog(
                                             "ConvertWindowContact", 
@@ -1402,8 +1402,8 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.Name
-                    case BraraRo.Capability.Name:
+                #region ContactRecord.Capability.Name
+                    case ContactRecord.Capability.Name:
                             Microsoft.Communications.Contacts.Name updatedName = updated.DefaultName;
                             
                             if (!ConvertWindowContact.EqualsStringValue(
@@ -1423,7 +1423,7 @@ namespace BraraRo
 
                             // For Android only the formatted name decides whether the name
                             // changed.
-                            if (updated.FromApp == BraraRo.FromApplication.Android)
+                            if (updated.FromApp == ContactRecord.FromApplication.Android)
                             {
                                 break;
                             }
@@ -1506,7 +1506,7 @@ namespace BraraRo
 
                         // The suffix is ignored when the original came from the Windows address
                         // book.
-                        if (BraraRo.FromApplication.AlririoPIM != original.FromApp)
+                        if (ContactRecord.FromApplication.AlririoPIM != original.FromApp)
                         {
                             if (!ConvertWindowContact.EqualsStringValue(
                                 original.DefaultName.Suffix,
@@ -1528,8 +1528,8 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.PhysicalAddress
-                    case BraraRo.Capability.PhysicalAddress:
+                #region ContactRecord.Capability.PhysicalAddress
+                    case ContactRecord.Capability.PhysicalAddress:
                             if ((original.Addresses != null) && (updated.Addresses != null))
                             {
                                 if (((original.Addresses.Count != 0) && (updated.Addresses.Count == 0))
@@ -1553,7 +1553,7 @@ namespace BraraRo
 
                             switch (updated.FromApp)
                             {
-                                case BraraRo.FromApplication.Outlook:
+                                case ContactRecord.FromApplication.Outlook:
                                     personalTargetVal = 1;
                                     businessTargetVal = 1;
                                     prederTargetVal = 1;
@@ -1573,7 +1573,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.PhysicalAddressEqual(original.Addresses, updated.Addresses, labelProperty, personalTargetVal))
+                                    if (!ContactRecord.PhysicalAddressEqual(original.Addresses, updated.Addresses, labelProperty, personalTargetVal))
                                     {
                                         TelriRen.Log.WriteLog(
                                             "ConvertWindowContact", 
@@ -1595,7 +1595,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.PhysicalAddressEqual(original.Addresses, updated.Addresses, labelProperty, businessTargetVal))
+                                    if (!ContactRecord.PhysicalAddressEqual(original.Addresses, updated.Addresses, labelProperty, businessTargetVal))
                                     {
                                         TelriRen.Log.WriteLog(
                                             "ConvertWindowContact", 
@@ -1616,7 +1616,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.PhysicalAddressEqual(original.Addresses, updated.Addresses, labelProperty, prederTargetVal))
+                                    if (!ContactRecord.PhysicalAddressEqual(original.Addresses, updated.Addresses, labelProperty, prederTargetVal))
                                     {
                                         TelriRen.Log.WriteLog(
                                             "ConvertWindowContact", 
@@ -1648,18 +1648,18 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.IMAddress
-                    case BraraRo.Capability.IMAddress:
+                #region ContactRecord.Capability.IMAddress
+                    case ContactRecord.Capability.IMAddress:
                         // Because Outlook doesn't support custom IM Address protocol
                         //   Thus IMAddress doesn't need to be compared
                         break;
                 #endregion
 
-                #region BraraRo.Capability.Date
-                    case BraraRo.Capability.Date:
+                #region ContactRecord.Capability.Date
+                    case ContactRecord.Capability.Date:
 
                         // Dates are never compared for Android sources.
-                        if ((updated.FromApp == BraraRo.FromApplication.Android) || (updated.FromApp == BraraRo.FromApplication.Android2_1))
+                        if ((updated.FromApp == ContactRecord.FromApplication.Android) || (updated.FromApp == ContactRecord.FromApplication.Android2_1))
                         {
                             break;
                         }
@@ -1716,8 +1716,8 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.PhoneNumber
-                    case BraraRo.Capability.PhoneNumber:
+                #region ContactRecord.Capability.PhoneNumber
+                    case ContactRecord.Capability.PhoneNumber:
                             if ((original.PhoneNumbers != null) && (updated.PhoneNumbers != null))
                             {
                                 if (((original.PhoneNumbers.Count != 0) && (updated.PhoneNumbers.Count == 0))
@@ -1750,7 +1750,7 @@ namespace BraraRo
                             // and -1 elsewhere. Any other source uses -1 throughout.
                             switch (updated.FromApp)
                             {
-                                case BraraRo.FromApplication.Outlook:
+                                case ContactRecord.FromApplication.Outlook:
                                     homeTargetVal = 2;
                                     homeFaxTargetVal = 1;
                                     mobileTargetVal = 1;
@@ -1762,7 +1762,7 @@ namespace BraraRo
                                     otherTargetVal = 1;
                                     break;
 
-                                case BraraRo.FromApplication.Google:
+                                case ContactRecord.FromApplication.Google:
                                     homeTargetVal = -1;
                                     homeFaxTargetVal = -1;
                                     mobileTargetVal = -1;
@@ -1797,7 +1797,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.PhoneNumberEqual(
+                                    if (!ContactRecord.PhoneNumberEqual(
                                         original.PhoneNumbers,
                                         updated.PhoneNumbers,
                                         labelProperty,
@@ -1823,7 +1823,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.PhoneNumberEqual(
+                                    if (!ContactRecord.PhoneNumberEqual(
                                         original.PhoneNumbers,
                                         updated.PhoneNumbers,
                                         labelProperty,
@@ -1851,7 +1851,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.PhoneNumberEqual(
+                                    if (!ContactRecord.PhoneNumberEqual(
                                         original.PhoneNumbers,
                                         updated.PhoneNumbers,
                                         labelProperty,
@@ -1877,7 +1877,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.PhoneNumberEqual(
+                                    if (!ContactRecord.PhoneNumberEqual(
                                         original.PhoneNumbers,
                                         updated.PhoneNumbers,
                                         labelProperty,
@@ -1903,7 +1903,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.PhoneNumberEqual(
+                                    if (!ContactRecord.PhoneNumberEqual(
                                         original.PhoneNumbers,
                                         updated.PhoneNumbers,
                                         labelProperty,
@@ -1929,7 +1929,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.PhoneNumberEqual(
+                                    if (!ContactRecord.PhoneNumberEqual(
                                         original.PhoneNumbers,
                                         updated.PhoneNumbers,
                                         labelProperty,
@@ -1955,7 +1955,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.PhoneNumberEqual(
+                                    if (!ContactRecord.PhoneNumberEqual(
                                         original.PhoneNumbers,
                                         updated.PhoneNumbers,
                                         labelProperty,
@@ -1981,7 +1981,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.PhoneNumberEqual(
+                                    if (!ContactRecord.PhoneNumberEqual(
                                         original.PhoneNumbers,
                                         updated.PhoneNumbers,
                                         labelProperty,
@@ -2007,7 +2007,7 @@ namespace BraraRo
                                         continue;
                                     }
 
-                                    if (!BraraRo.PhoneNumberEqual(
+                                    if (!ContactRecord.PhoneNumberEqual(
                                         original.PhoneNumbers,
                                         updated.PhoneNumbers,
                                         labelProperty,
@@ -2045,8 +2045,8 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.Photo
-                    case BraraRo.Capability.Photo:
+                #region ContactRecord.Capability.Photo
+                    case ContactRecord.Capability.Photo:
                             if ((original.Photos != null) && (updated.Photos != null))
                             {
                                 if (((original.Photos.Count != 0) && (updated.Photos.Count == 0))
@@ -2087,10 +2087,10 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.Notes
+                #region ContactRecord.Capability.Notes
                     // Only the first note on each side is compared. A missing note counts as
                     // empty.
-                    case BraraRo.Capability.Notes:
+                    case ContactRecord.Capability.Notes:
                         ArrayList originList;
                         ArrayList updatedList;
 
@@ -2126,11 +2126,11 @@ namespace BraraRo
 
                 #endregion
 
-                #region BraraRo.Capability.Mailer
-                case BraraRo.Capability.Mailer:
+                #region ContactRecord.Capability.Mailer
+                case ContactRecord.Capability.Mailer:
                     // The mailer is compared only when the updated contact came from the Windows
                     // address book.
-                    if ((BraraRo.FromApplication.AlririoPIM == updated.FromApp) &&
+                    if ((ContactRecord.FromApplication.AlririoPIM == updated.FromApp) &&
                         !ConvertWindowContact.EqualsStringValue(
                         original.Mailer,
                         updated.Mailer))
@@ -2140,8 +2140,8 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.Position
-                    case BraraRo.Capability.Position:
+                #region ContactRecord.Capability.Position
+                    case ContactRecord.Capability.Position:
 
                             ArrayList originPosList;
                             ArrayList updatedPosList;
@@ -2175,9 +2175,9 @@ namespace BraraRo
                             // Each source compares only the position fields it carries: job title
                             // and company for Google and Android. Outlook also compares office,
                             // department, organization and profession, but not role.
-                            if ((BraraRo.FromApplication.Google == updated.FromApp) ||
-                                (BraraRo.FromApplication.Android == updated.FromApp) ||
-                                (BraraRo.FromApplication.Android2_1 == updated.FromApp))
+                            if ((ContactRecord.FromApplication.Google == updated.FromApp) ||
+                                (ContactRecord.FromApplication.Android == updated.FromApp) ||
+                                (ContactRecord.FromApplication.Android2_1 == updated.FromApp))
                             {
                                 if (!ConvertWindowContact.EqualsStringValue(oriPos.JobTitle, updPos.JobTitle))
                                 {
@@ -2201,7 +2201,7 @@ namespace BraraRo
                                    return true;
                                 }
                             }
-                            else if (BraraRo.FromApplication.Outlook == updated.FromApp)
+                            else if (ContactRecord.FromApplication.Outlook == updated.FromApp)
                             {
                                 if (!ConvertWindowContact.EqualsStringValue(oriPos.JobTitle, updPos.JobTitle))
                                 {
@@ -2269,7 +2269,7 @@ namespace BraraRo
                                    return true;
                                 }
                             }
-                            else if (BraraRo.FromApplication.AlririoPIM == updated.FromApp)
+                            else if (ContactRecord.FromApplication.AlririoPIM == updated.FromApp)
                             {
                                 // For the Windows address book, the positions are compared with
                                 // the Position type's own != operator.
@@ -2288,8 +2288,8 @@ namespace BraraRo
                         break;
                 #endregion
 
-                #region BraraRo.Capability.url
-                    case BraraRo.Capability.Url:
+                #region ContactRecord.Capability.url
+                    case ContactRecord.Capability.Url:
 
                             if ((original.Urls == null) || (updated.Urls == null))
                             {
@@ -2392,9 +2392,9 @@ namespace BraraRo
                 #endregion
 
                     // These capabilities are not compared and never make a contact dirty.
-                    case BraraRo.Capability.Gender:
-                    case BraraRo.Capability.Certificate:
-                    case BraraRo.Capability.Revision:
+                    case ContactRecord.Capability.Gender:
+                    case ContactRecord.Capability.Certificate:
+                    case ContactRecord.Capability.Revision:
                     default:
                         TelriRen.Log.WriteLog(
                             "ConvertWindowContact", 
@@ -2405,8 +2405,8 @@ namespace BraraRo
             }
 
             // Spouse is compared only for Google, matching the write-back in
-            // BraraRo2WindowContact.
-            if ((updated.FromApp == BraraRo.FromApplication.Google))
+            // ContactRecord2WindowContact.
+            if ((updated.FromApp == ContactRecord.FromApplication.Google))
             {
                 if (!ConvertWindowContact.EqualsStringValue(
                     original.Spouse,
@@ -2823,7 +2823,7 @@ namespace BraraRo
                 for (int i = 0; i < wcontact.Addresses.Count; i++)
                 {
                     Microsoft.Communications.Contacts.PhysicalAddress address = wcontact.Addresses[i];
-                    Console.WriteLine("{0}, addr:{1}", i, BraraRo.TranslatePhysicalAddressToString(address));
+                    Console.WriteLine("{0}, addr:{1}", i, ContactRecord.TranslatePhysicalAddressToString(address));
                 }
             }
             else
@@ -2854,7 +2854,7 @@ namespace BraraRo
                 for (int i = 0; i < wcontact.Dates.Count; i++)
                 {
                     // The cast assumes every date entry has a value. A null entry would throw
-                    // here, unlike the guarded read in WindowContact2BraraRo.
+                    // here, unlike the guarded read in WindowContact2ContactRecord.
                     DateTime date = (DateTime)wcontact.Dates[i];
                     Console.WriteLine("{0}, date:{1}", i, date);
                 }
@@ -2928,11 +2928,11 @@ namespace BraraRo
         /// <summary>
         /// Converts into a fresh Windows contact, prints it, then waits for Enter on the console.
         /// </summary>
-        public static void BraraRo2WindowContactTest(BraraRo acontact)
+        public static void ContactRecord2WindowContactTest(ContactRecord acontact)
         {
             Microsoft.Communications.Contacts.Contact wcontact = new Microsoft.Communications.Contacts.Contact();
 
-            if (BraraRo2WindowContact(acontact, ref wcontact))
+            if (ContactRecord2WindowContact(acontact, ref wcontact))
             {
                 ShowWindowContact(wcontact);
             }

@@ -69,13 +69,13 @@ namespace BraraRo
         }
 
         #region Reading
-        public static bool VCard2BraraRo(string[] vcard, ref BraraRo contact)
+        public static bool VCard2ContactRecord(string[] vcard, ref ContactRecord contact)
         {
             try
             {
                 if (contact == null)
                 {
-                    contact = new BraraRo();
+                    contact = new ContactRecord();
                 }
                 bool inCard = false;
                 foreach (_Property property in Parse(vcard))
@@ -97,7 +97,7 @@ namespace BraraRo
             }
             catch (Exception ex)
             {
-                TelriRen.Log.WriteLog("VCard21", TelriRen.Level.Error, "VCard2BraraRo, Exception: " + ex.Message + "\r\nStackTrace: " + ex.StackTrace);
+                TelriRen.Log.WriteLog("VCard21", TelriRen.Level.Error, "VCard2ContactRecord, Exception: " + ex.Message + "\r\nStackTrace: " + ex.StackTrace);
                 return false;
             }
         }
@@ -193,7 +193,7 @@ namespace BraraRo
             return parts.ToArray();
         }
 
-        private static void Read(BraraRo contact, _Property property)
+        private static void Read(ContactRecord contact, _Property property)
         {
             string value = property.Value;
             switch (property.Name)
@@ -265,7 +265,7 @@ namespace BraraRo
                 case "ROLE":
                 case "X-PROFESSION":
                     {
-                        LabelProperty label = new LabelProperty(BraraRo.DefaultPositionLabel);
+                        LabelProperty label = new LabelProperty(ContactRecord.DefaultPositionLabel);
                         ArrayList positions;
                         PositionBuilder position = new PositionBuilder(contact.Positions.TryGetValue(label, out positions) && positions.Count > 0 ? (Position)positions[0] : default(Position));
                         if (property.Name == "ORG")
@@ -304,7 +304,7 @@ namespace BraraRo
                     }
                     break;
                 case "X-IM":
-                    contact.AddIMAddress(new LabelProperty(BraraRo.DefaultIMAddressLabel), new IMAddress(value, property.Parameters.FirstOrDefault() ?? string.Empty));
+                    contact.AddIMAddress(new LabelProperty(ContactRecord.DefaultIMAddressLabel), new IMAddress(value, property.Parameters.FirstOrDefault() ?? string.Empty));
                     break;
                 case "MAILER":
                     contact.Mailer = value;
@@ -327,7 +327,7 @@ namespace BraraRo
         #endregion
 
         #region Writing
-        public static bool BraraRo2VCard(BraraRo contact, ref List<string> vcard)
+        public static bool ContactRecord2VCard(ContactRecord contact, ref List<string> vcard)
         {
             try
             {
@@ -432,15 +432,15 @@ namespace BraraRo
             }
             catch (Exception ex)
             {
-                TelriRen.Log.WriteLog("VCard21", TelriRen.Level.Error, "BraraRo2VCard, Exception: " + ex.Message + "\r\nStackTrace: " + ex.StackTrace);
+                TelriRen.Log.WriteLog("VCard21", TelriRen.Level.Error, "ContactRecord2VCard, Exception: " + ex.Message + "\r\nStackTrace: " + ex.StackTrace);
                 return false;
             }
         }
 
-        public static bool BraraRo2VCardFile(BraraRo contact, string path)
+        public static bool ContactRecord2VCardFile(ContactRecord contact, string path)
         {
             List<string> vcard = new List<string>();
-            if (!BraraRo2VCard(contact, ref vcard))
+            if (!ContactRecord2VCard(contact, ref vcard))
             {
                 return false;
             }

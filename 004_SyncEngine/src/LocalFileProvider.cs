@@ -143,7 +143,7 @@ namespace SyncEngine
                                         continue;
                                 }
 
-                                CallaTo.CallaTo afs_item = new CallaTo.CallaTo();
+                                CallaTo.FileRecord afs_item = new CallaTo.FileRecord();
                                 afs_item.bIsDir = false;
                                 afs_item.strPathName = fi.FullName.Substring(strRootPath.Length + 1).Replace('/', '\\'); // keys use "\\" under Mono too
                                 afs_item.strFullPath = fi.FullName;
@@ -232,7 +232,7 @@ namespace SyncEngine
                             //For avoiding confliction with recycle bin, skip system attribute files. These folders can be made hidden as well.
                             if (((fi.Attributes & FileAttributes.System) != FileAttributes.System) && IsSupportedType(fi.Extension) != -1)
                             {
-                                CallaTo.CallaTo afs_item = new CallaTo.CallaTo();
+                                CallaTo.FileRecord afs_item = new CallaTo.FileRecord();
                                 afs_item.bIsDir = false;
                                 // Root-level files get a leading backslash in their key, but files
                                 // found by WalkDirectoryTree and folders do not. Other code
@@ -249,7 +249,7 @@ namespace SyncEngine
                                 //For avoiding conflict with recycle bin, skip system attribute files. These folders can be made hidden as well.
                                 && (fi.Attributes & FileAttributes.System) != FileAttributes.System)
                             {
-                                CallaTo.CallaTo afs_item = new CallaTo.CallaTo();
+                                CallaTo.FileRecord afs_item = new CallaTo.FileRecord();
                                 afs_item.bIsDir = true;
                                 afs_item.strPathName = fi.FullName.Substring(strRootPath.Length + 1).Replace('/', '\\');
                                 // Folder keys have no leading or trailing backslash.
@@ -278,7 +278,7 @@ namespace SyncEngine
         /// otherwise it returns null with code 17/23 (missing) or 19/18 (modified). An unknown
         /// itemUri throws KeyNotFoundException.
         /// </summary>
-        override protected CallaTo.CallaTo GetLocalItem(string itemUri, ref int errorCode)
+        override protected CallaTo.FileRecord GetLocalItem(string itemUri, ref int errorCode)
         {
             errorCode = 0;
             if (localItems[itemUri].bIsDir)
@@ -319,7 +319,7 @@ namespace SyncEngine
             return localItems[itemUri];
         }
 
-        override protected bool SaveLocalItem(ItemMetadata savingItem, CallaTo.CallaTo aFS, out DateTime newLastWriteTimeUtc, ref int errorCode)
+        override protected bool SaveLocalItem(ItemMetadata savingItem, CallaTo.FileRecord aFS, out DateTime newLastWriteTimeUtc, ref int errorCode)
         {
             errorCode = 0;
 

@@ -1,38 +1,38 @@
 namespace SyncEngine
 {
-    public abstract class CalendarProvider : GenericSyncProvider<TalvaLin>
+    public abstract class CalendarProvider : GenericSyncProvider<CalendarRecord>
     {
         public CalendarProvider(string uri)
             : base(uri)
         {
         }
 
-        protected override string GetItemUri(TalvaLin talvaLin)
+        protected override string GetItemUri(CalendarRecord calendarRecord)
         {
             string itemUrl = string.Empty;
 
             // The calendar name wins whenever the flag is set, even if it is null or empty; the
             // summary, description and location fallbacks apply only when the flag is off.
-            if (talvaLin.OnlyCalName)
+            if (calendarRecord.OnlyCalName)
             {
-                itemUrl = talvaLin.CalName;
+                itemUrl = calendarRecord.CalName;
             }
-            else if (!string.IsNullOrEmpty(talvaLin.Summary))
+            else if (!string.IsNullOrEmpty(calendarRecord.Summary))
             {
-                itemUrl = talvaLin.Summary;
+                itemUrl = calendarRecord.Summary;
             }
-            else if (!string.IsNullOrEmpty(talvaLin.Description))
+            else if (!string.IsNullOrEmpty(calendarRecord.Description))
             {
-                itemUrl = talvaLin.Description;
+                itemUrl = calendarRecord.Description;
             }
-            else if (!string.IsNullOrEmpty(talvaLin.Location))
+            else if (!string.IsNullOrEmpty(calendarRecord.Location))
             {
-                itemUrl = talvaLin.Location;
+                itemUrl = calendarRecord.Location;
             }
             else
             {
                 // Reached when summary, description and location are all null or empty.
-                itemUrl = talvaLin.UID;
+                itemUrl = calendarRecord.UID;
             }
 
             return itemUrl;

@@ -5,15 +5,15 @@ namespace SyncEngine
   /// <summary>
   /// Abstract base that keys every synced item by its path name, so both sides match items by path.
   /// </summary>
-  public abstract class FileProvider : GenericSyncProvider<CallaTo.CallaTo>
+  public abstract class FileProvider : GenericSyncProvider<CallaTo.FileRecord>
   {
     public FileProvider(string uri): base(uri)
     {}
 
-    protected override string GetItemUri(CallaTo.CallaTo callaTo)
+    protected override string GetItemUri(CallaTo.FileRecord fileRecord)
     {
       // Two items with the same path name get the same URI and are treated as one item.
-      return callaTo.strPathName.ToString();
+      return fileRecord.strPathName.ToString();
     }
   }
 }

@@ -203,10 +203,10 @@ namespace SyncEngine
                         {
                             recordedLastSyncTime = calentry.Updated;
                         }
-                        TalvaLin calendarCal = new TalvaLin();
-                        if (!GoogleCalendarConverter.GoogleCalendar2TalvaLin(calentry, null, ref calendarCal))
+                        CalendarRecord calendarCal = new CalendarRecord();
+                        if (!GoogleCalendarConverter.GoogleCalendar2CalendarRecord(calentry, null, ref calendarCal))
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an TalvaLin!"));
+                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
                         }
 
                         // Set PrimaryCalendar, Fake Google to let the CalendarSyncProvider has only one default calendar.
@@ -258,20 +258,20 @@ namespace SyncEngine
                     for (i = baseEntries.Count - 1; i >= 0; i--)
                     {
                         EventEntry eventEntry = baseEntries[i];
-                        TalvaLin localCal = new TalvaLin();
-                        if (!GoogleCalendarConverter.GoogleCalendar2TalvaLin(calentry, eventEntry, ref localCal))
+                        CalendarRecord localCal = new CalendarRecord();
+                        if (!GoogleCalendarConverter.GoogleCalendar2CalendarRecord(calentry, eventEntry, ref localCal))
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an TalvaLin!"));
+                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
                         }
 
-                        // Add exception event to TalvaLin
+                        // Add exception event to CalendarRecord
                         if (eventEntry.Recurrence != null)
                         {
                             for (int j = exceptionEvents.Count - 1; j >= 0; j--)
                             {
                                 if (eventEntry.SelfUri.Content == exceptionEvents[j].OriginalEvent.Href)
                                 {
-                                    TalvaLin.RecurrenceException re = new TalvaLin.RecurrenceException();
+                                    CalendarRecord.RecurrenceException re = new CalendarRecord.RecurrenceException();
                                     // An exception without an original start time is still removed
                                     // from the list but attached to nothing.
                                     if (exceptionEvents[j].OriginalEvent.OriginalStartTime != null)
@@ -295,15 +295,15 @@ namespace SyncEngine
                                         else
                                         {
                                             re.Deleted = false;
-                                            TalvaLin exceptionCal = new TalvaLin();
-                                            if (GoogleCalendarConverter.GoogleCalendar2TalvaLin(calentry, exceptionEvents[j], ref exceptionCal))
+                                            CalendarRecord exceptionCal = new CalendarRecord();
+                                            if (GoogleCalendarConverter.GoogleCalendar2CalendarRecord(calentry, exceptionEvents[j], ref exceptionCal))
                                             {
-                                                re.ExceptionTalvaLin = exceptionCal;
+                                                re.ExceptionCalendarRecord = exceptionCal;
                                                 localCal.RecurrenceExceptions.Add(re);
                                             }
                                             else
                                             {
-                                                SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an TalvaLin while handling recurrence exception!"));
+                                                SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord while handling recurrence exception!"));
                                             }
                                         }
                                     }
@@ -393,10 +393,10 @@ namespace SyncEngine
                             recordedLastSyncTime = calentry.Updated;
                         }
 
-                        TalvaLin calendarCal = new TalvaLin();
-                        if (!GoogleCalendarConverter.GoogleCalendar2TalvaLin(calentry, null, ref calendarCal))
+                        CalendarRecord calendarCal = new CalendarRecord();
+                        if (!GoogleCalendarConverter.GoogleCalendar2CalendarRecord(calentry, null, ref calendarCal))
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an TalvaLin!"));
+                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
                         }
 
                         // Set PrimaryCalendar, Fake Google to let the CalendarSyncProvider has only one default calendar.
@@ -502,10 +502,10 @@ namespace SyncEngine
                         // each attached exception, so a changed exception makes the whole series
                         // count as changed.
                         latestModifiedOfBatch = eventEntry.Updated;
-                        TalvaLin localCal = new TalvaLin();
-                        if (!GoogleCalendarConverter.GoogleCalendar2TalvaLin(calentry, eventEntry, ref localCal))
+                        CalendarRecord localCal = new CalendarRecord();
+                        if (!GoogleCalendarConverter.GoogleCalendar2CalendarRecord(calentry, eventEntry, ref localCal))
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an TalvaLin!"));
+                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
                         }
 
                         // If exception event exists and event has changed, update it.
@@ -517,14 +517,14 @@ namespace SyncEngine
                             exceptionBaseEventId.Remove(eventEntry.SelfUri.Content);
                         }
 
-                        // Add exception event to TalvaLin
+                        // Add exception event to CalendarRecord
                         if (eventEntry.Recurrence != null)
                         {
                             for (int j = exceptEntries.Count - 1; j >= 0; j--)
                             {
                                 if (eventEntry.SelfUri.Content == exceptEntries[j].OriginalEvent.Href)
                                 {
-                                    TalvaLin.RecurrenceException re = new TalvaLin.RecurrenceException();
+                                    CalendarRecord.RecurrenceException re = new CalendarRecord.RecurrenceException();
                                     if (exceptEntries[j].OriginalEvent.OriginalStartTime != null)
                                     {
                                         if (exceptEntries[j].Updated > latestModifiedOfBatch)
@@ -548,15 +548,15 @@ namespace SyncEngine
                                         else
                                         {
                                             re.Deleted = false;
-                                            TalvaLin exceptionCal = new TalvaLin();
-                                            if (GoogleCalendarConverter.GoogleCalendar2TalvaLin(calentry, exceptEntries[j], ref exceptionCal))
+                                            CalendarRecord exceptionCal = new CalendarRecord();
+                                            if (GoogleCalendarConverter.GoogleCalendar2CalendarRecord(calentry, exceptEntries[j], ref exceptionCal))
                                             {
-                                                re.ExceptionTalvaLin = exceptionCal;
+                                                re.ExceptionCalendarRecord = exceptionCal;
                                                 localCal.RecurrenceExceptions.Add(re);
                                             }
                                             else
                                             {
-                                                SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an TalvaLin while handling recurrence exception!"));
+                                                SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord while handling recurrence exception!"));
                                             }
                                         }
                                     }
@@ -626,7 +626,7 @@ namespace SyncEngine
             // Verify the existence of calendar
             //-------------------------------------------------------------------------------------
             string eventURI = string.Empty;
-            foreach (KeyValuePair<string, TalvaLin> keyValue in localItems)
+            foreach (KeyValuePair<string, CalendarRecord> keyValue in localItems)
             {
                 if (!string.IsNullOrEmpty(keyValue.Key))
                 {
@@ -656,7 +656,7 @@ namespace SyncEngine
         /// feed, and null entries are fetched and converted. Returns null when the server copy is
         /// newer than the cached time. Throws if itemUri is not cached.
         /// </summary>
-        protected override TalvaLin GetLocalItem(string itemUri, ref int errorCode)
+        protected override CalendarRecord GetLocalItem(string itemUri, ref int errorCode)
         {
             errorCode = (int)SyncErrorCode.Success;
             string message = "";
@@ -716,10 +716,10 @@ namespace SyncEngine
 
                 if ((localItems[itemUri] == null) || (localItems[itemUri].CalMetadataId == null))
                 {
-                    TalvaLin localCal = new TalvaLin();
-                    if (!GoogleCalendarConverter.GoogleCalendar2TalvaLin(null, eventEntry, ref localCal))
+                    CalendarRecord localCal = new CalendarRecord();
+                    if (!GoogleCalendarConverter.GoogleCalendar2CalendarRecord(null, eventEntry, ref localCal))
                     {
-                        SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an TalvaLin!"));
+                        SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
                     }
 
                     if (!OnlyDefaultFolder)
@@ -727,8 +727,8 @@ namespace SyncEngine
                         // The event takes its calendar fields from the last calendar-only item met
                         // before itemUri while enumerating localItems, so it relies on each
                         // calendar being enumerated before its events.
-                        TalvaLin preCal = null;
-                        foreach (KeyValuePair<string, TalvaLin> record in localItems)
+                        CalendarRecord preCal = null;
+                        foreach (KeyValuePair<string, CalendarRecord> record in localItems)
                         {
                             if (record.Key == itemUri)
                             {
@@ -767,7 +767,7 @@ namespace SyncEngine
         /// newLastWriteTimeUtc holds the server's Updated stamp, and savingItem.Uri may be changed
         /// to the server's URI.
         /// </summary>
-        protected override bool SaveLocalItem(ItemMetadata savingItem, TalvaLin tc, out DateTime newLastWriteTimeUtc, ref int errorCode)
+        protected override bool SaveLocalItem(ItemMetadata savingItem, CalendarRecord tc, out DateTime newLastWriteTimeUtc, ref int errorCode)
         {
             newLastWriteTimeUtc = DateTime.MinValue;
 
@@ -861,16 +861,16 @@ namespace SyncEngine
 
                     if (localItems[syncUri] == null)
                     {
-                        TalvaLin localCal = new TalvaLin();
-                        if (!GoogleCalendarConverter.GoogleCalendar2TalvaLin(null, eventEntry, ref localCal))
+                        CalendarRecord localCal = new CalendarRecord();
+                        if (!GoogleCalendarConverter.GoogleCalendar2CalendarRecord(null, eventEntry, ref localCal))
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an TalvaLin!"));
+                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
                         }
 
                         if (!OnlyDefaultFolder)
                         {
-                            TalvaLin preCal = null;
-                            foreach (KeyValuePair<string, TalvaLin> record in localItems)
+                            CalendarRecord preCal = null;
+                            foreach (KeyValuePair<string, CalendarRecord> record in localItems)
                             {
                                 if (record.Key == syncUri)
                                 {
@@ -937,15 +937,15 @@ namespace SyncEngine
             {
                 try
                 {
-                    if( !GoogleCalendarConverter.TalvaLin2GoogleCalendar(tc, ref calEntry, ref eventEntry) )
+                    if( !GoogleCalendarConverter.CalendarRecord2GoogleCalendar(tc, ref calEntry, ref eventEntry) )
                     {
-                        throw new Exception("Cannot convert the TalvaLin to a Google Evevnt!");
+                        throw new Exception("Cannot convert the CalendarRecord to a Google Evevnt!");
                     }
                 }
                 catch ( Exception ex )
                 {
                     Log.WriteLog("GoogleCalendarProvider", Level.Error,
-                        MethodBase.GetCurrentMethod().Name + ", Fail in TalvaLin2GoogleCalendar, Exception: "
+                        MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: "
                         + ex.Message + ", StackTrace: " + ex.StackTrace);
 
                     errorCode = (int)SyncErrorCode.UnsupportedDataOperation;
@@ -1049,7 +1049,7 @@ namespace SyncEngine
                     {
                         string strBaseEventID = eventEntry.SelfUri.Content;
 
-                        foreach (TalvaLin.RecurrenceException re in tc.RecurrenceExceptions)
+                        foreach (CalendarRecord.RecurrenceException re in tc.RecurrenceExceptions)
                         {
                             if (re.Deleted)
                             {
@@ -1140,15 +1140,15 @@ namespace SyncEngine
                                 
                                 try
                                 {
-                                    if (!GoogleCalendarConverter.TalvaLin2GoogleCalendar(re.ExceptionTalvaLin, ref calEntry, ref exceptionEvent))
+                                    if (!GoogleCalendarConverter.CalendarRecord2GoogleCalendar(re.ExceptionCalendarRecord, ref calEntry, ref exceptionEvent))
                                     {
-                                        throw new Exception("<SaveLocalItem> Cannot convert the TalvaLin to a Google Evevnt!");
+                                        throw new Exception("<SaveLocalItem> Cannot convert the CalendarRecord to a Google Evevnt!");
                                     }
                                 }
                                 catch (Exception ex)
                                 {
                                     Log.WriteLog("GoogleCalendarProvider", Level.Error,
-                                        MethodBase.GetCurrentMethod().Name + ", Fail in TalvaLin2GoogleCalendar, Exception: "
+                                        MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: "
                                         + ex.Message + ", StackTrace: " + ex.StackTrace);
                                     errorCode = (int)SyncErrorCode.UnsupportedDataOperation;
                                     return false;
@@ -1333,7 +1333,7 @@ namespace SyncEngine
                             savingItem.Uri = strBaseEventID;
                         }
 
-                        foreach (TalvaLin.RecurrenceException re in tc.RecurrenceExceptions)
+                        foreach (CalendarRecord.RecurrenceException re in tc.RecurrenceExceptions)
                         {
                             if (re.Deleted)
                             {
@@ -1427,15 +1427,15 @@ namespace SyncEngine
 
                                 try
                                 {
-                                    if (!GoogleCalendarConverter.TalvaLin2GoogleCalendar(re.ExceptionTalvaLin, ref calEntry, ref exceptionCalEvent))
+                                    if (!GoogleCalendarConverter.CalendarRecord2GoogleCalendar(re.ExceptionCalendarRecord, ref calEntry, ref exceptionCalEvent))
                                     {
-                                        throw new Exception("<SaveLocalItem> Cannot convert the TalvaLin to a Google Evevnt!");
+                                        throw new Exception("<SaveLocalItem> Cannot convert the CalendarRecord to a Google Evevnt!");
                                     }
                                 }
                                 catch (Exception ex)
                                 {
                                     Log.WriteLog("GoogleCalendarProvider", Level.Error, 
-                                        MethodBase.GetCurrentMethod().Name + ", Fail in TalvaLin2GoogleCalendar, Exception: " 
+                                        MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: " 
                                         + ex.Message + ", StackTrace: " + ex.StackTrace);
                                     errorCode = (int)SyncErrorCode.UnsupportedDataOperation;
                                     return false;
@@ -1702,9 +1702,9 @@ namespace SyncEngine
                                 CalendarEntry calEntry = new CalendarEntry();
                                 EventEntry eventEntry = new EventEntry();
                                 operationTime = DateTime.Now;
-                                if (!GoogleCalendarConverter.TalvaLin2GoogleCalendar(item.Data, ref calEntry, ref eventEntry))
+                                if (!GoogleCalendarConverter.CalendarRecord2GoogleCalendar(item.Data, ref calEntry, ref eventEntry))
                                 {
-                                    throw new Exception("Cannot convert the TalvaLin to a CGoogleCalEvent!");
+                                    throw new Exception("Cannot convert the CalendarRecord to a CGoogleCalEvent!");
                                 }
 
                                 calEntry = googlePimSync.InsertCalendar(calEntry, ref message, ref nReturnCode);
@@ -1734,9 +1734,9 @@ namespace SyncEngine
                                 CGoogleCalEvent googleCalEvent = new CGoogleCalEvent();
                                 try
                                 {
-                                    if (!GoogleCalendarConverter.TalvaLin2GoogleCalendar(item.Data, ref calEntry, ref googleCalEvent.m_EventEntry))
+                                    if (!GoogleCalendarConverter.CalendarRecord2GoogleCalendar(item.Data, ref calEntry, ref googleCalEvent.m_EventEntry))
                                     {
-                                        throw new Exception("Cannot convert the TalvaLin to a CGoogleCalEvent!");
+                                        throw new Exception("Cannot convert the CalendarRecord to a CGoogleCalEvent!");
                                     }
                                     googleCalEvent.m_OperateType = ENUM_ALRIRIO_OPERATE_TYPE.ENUM_ALRIRIO_OPERATE_CREATE_ENTRY;
 
@@ -1751,7 +1751,7 @@ namespace SyncEngine
                                 catch (Exception ex)
                                 {
                                     Log.WriteLog("GoogleCalendarProvider", Level.Error,
-                                        MethodBase.GetCurrentMethod().Name + ", Fail in TalvaLin2GoogleCalendar, Exception: "
+                                        MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: "
                                         + ex.Message + ", StackTrace: " + ex.StackTrace);
                                     dicUpdateItems[syncUri].ErrorCode = (int)SyncErrorCode.UnsupportedDataOperation;
                                 }
@@ -1792,9 +1792,9 @@ namespace SyncEngine
                                 try
                                 {
                                     CalendarEntry calEntry = new CalendarEntry();
-                                    if (!GoogleCalendarConverter.TalvaLin2GoogleCalendar(item.Data, ref calEntry, ref googleCalEvent.m_EventEntry))
+                                    if (!GoogleCalendarConverter.CalendarRecord2GoogleCalendar(item.Data, ref calEntry, ref googleCalEvent.m_EventEntry))
                                     {
-                                        throw new Exception("Cannot convert the TalvaLin to a CGoogleCalEvent!");
+                                        throw new Exception("Cannot convert the CalendarRecord to a CGoogleCalEvent!");
                                     }
 
                                     // A cached item with exceptions is created as a new entry. The
@@ -1821,7 +1821,7 @@ namespace SyncEngine
                                 catch (Exception ex)
                                 {
                                     Log.WriteLog("GoogleCalendarProvider.cs", Level.Error,
-                                        MethodBase.GetCurrentMethod().Name + ", Fail in TalvaLin2GoogleCalendar, Exception: "
+                                        MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: "
                                         + ex.Message + ", StackTrace: " + ex.StackTrace);
                                     dicUpdateItems[syncUri].ErrorCode = (int)SyncErrorCode.UnsupportedDataOperation;
                                     continue;
@@ -1842,9 +1842,9 @@ namespace SyncEngine
                                     try
                                     {
                                         CalendarEntry calEntry = new CalendarEntry();
-                                        if (!GoogleCalendarConverter.TalvaLin2GoogleCalendar(item.Data, ref calEntry, ref googleCalEvent.m_EventEntry))
+                                        if (!GoogleCalendarConverter.CalendarRecord2GoogleCalendar(item.Data, ref calEntry, ref googleCalEvent.m_EventEntry))
                                         {
-                                            throw new Exception("Cannot convert the TalvaLin to a CGoogleCalEvent!");
+                                            throw new Exception("Cannot convert the CalendarRecord to a CGoogleCalEvent!");
                                         }
 
                                         googleCalEvent.m_OperateType = ENUM_ALRIRIO_OPERATE_TYPE.ENUM_ALRIRIO_OPERATE_CREATE_ENTRY;
@@ -1858,7 +1858,7 @@ namespace SyncEngine
                                     catch (Exception ex)
                                     {
                                         Log.WriteLog("GoogleCalendarProvider", Level.Error,
-                                            MethodBase.GetCurrentMethod().Name + ", Fail in TalvaLin2GoogleCalendar, Exception: "
+                                            MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: "
                                             + ex.Message + ", StackTrace: " + ex.StackTrace);
                                         dicUpdateItems[syncUri].ErrorCode = (int)SyncErrorCode.UnsupportedDataOperation;
                                     }
@@ -1951,9 +1951,9 @@ namespace SyncEngine
                             // This overload fills in the fetched server entry and reports through
                             // bDirty whether anything differs. An unchanged item keeps its cached
                             // time and is not sent again.
-                            if (!GoogleCalendarConverter.TalvaLin2GoogleCalendar(dicUpdateItems[syncUri].Data, ref calEntry, ref googleCalEvent.m_EventEntry, out bDirty))
+                            if (!GoogleCalendarConverter.CalendarRecord2GoogleCalendar(dicUpdateItems[syncUri].Data, ref calEntry, ref googleCalEvent.m_EventEntry, out bDirty))
                             {
-                                throw new Exception("Cannot convert the TalvaLin to a CGoogleCalEvent!");
+                                throw new Exception("Cannot convert the CalendarRecord to a CGoogleCalEvent!");
                             }
                             if (!bDirty)
                             {
@@ -1970,7 +1970,7 @@ namespace SyncEngine
                         catch (Exception ex)
                         {
                             Log.WriteLog("GoogleCalendarProvider.cs", Level.Error,
-                                MethodBase.GetCurrentMethod().Name + ", Fail in TalvaLin2GoogleCalendar, Exception: "
+                                MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: "
                                 + ex.Message + ", StackTrace: " + ex.StackTrace);
                             dicUpdateItems[syncUri].ErrorCode = (int)SyncErrorCode.UnsupportedDataOperation;
                         }
@@ -2125,7 +2125,7 @@ namespace SyncEngine
             lstGoogleCreateOrUpdateBatch = new List<CGoogleCalEvent>();
             createOrUpdateLocalID = new List<string>();
             lstGoogleBatch = new List<CGoogleCalEvent>();
-            Dictionary<string, TalvaLin> dctBatchExcepEvent = new Dictionary<string, TalvaLin>();
+            Dictionary<string, CalendarRecord> dctBatchExcepEvent = new Dictionary<string, CalendarRecord>();
             // Only items that came through the earlier batches with success get their occurrences
             // written. syncUri is read from Item.Uri, which now holds the new base entry's URI.
             foreach (KeyValuePair<string, UpdateItem> item in dicNeedCheckResult)
@@ -2133,10 +2133,10 @@ namespace SyncEngine
                 if (item.Value.ErrorCode == ERR_SUCCESS)
                 {
                     string syncUri = item.Value.Item.Uri;
-                    TalvaLin talvaLin = item.Value.Data;
+                    CalendarRecord calendarRecord = item.Value.Data;
                     dctBatchExcepEvent.Clear();
                     DateTime latestModifiedOfBatch = item.Value.LastWriteTimeUtc;
-                    foreach (TalvaLin.RecurrenceException re in talvaLin.RecurrenceExceptions)
+                    foreach (CalendarRecord.RecurrenceException re in calendarRecord.RecurrenceExceptions)
                     {
                         CGoogleCalEvent googleCalEvent = new CGoogleCalEvent();
 
@@ -2145,11 +2145,11 @@ namespace SyncEngine
                             #region for delete exception events
 
                             When eventTime = new When();
-                            eventTime.AllDay = talvaLin.AllDayEvent;
+                            eventTime.AllDay = calendarRecord.AllDayEvent;
                             eventTime.StartTime = re.OriginalDateTime;
 
                             string exceptionEventID = string.Empty;
-                            if (talvaLin.AllDayEvent)
+                            if (calendarRecord.AllDayEvent)
                             {
                                 exceptionEventID = syncUri + "_" + re.OriginalDateTime.ToString("yyyyMMdd");
                             }
@@ -2172,11 +2172,11 @@ namespace SyncEngine
                             #region for create or edit exception events
 
                             When eventTime = new When();
-                            eventTime.AllDay = talvaLin.AllDayEvent;
+                            eventTime.AllDay = calendarRecord.AllDayEvent;
                             eventTime.StartTime = re.OriginalDateTime;
 
                             string exceptionEventID = string.Empty;
-                            if (talvaLin.AllDayEvent)
+                            if (calendarRecord.AllDayEvent)
                             {
                                 exceptionEventID = syncUri + "_" + re.OriginalDateTime.ToString("yyyyMMdd");
                             }
@@ -2189,7 +2189,7 @@ namespace SyncEngine
                             googleCalEvent.m_EventEntry.Id = new AtomId(exceptionEventID);
                             googleCalEvent.m_OperateType = ENUM_ALRIRIO_OPERATE_TYPE.ENUM_ALRIRIO_OPERATE_INSERT_CANCEL;
                             lstGoogleQueryBatch.Add(googleCalEvent);
-                            dctBatchExcepEvent.Add(exceptionEventID, re.ExceptionTalvaLin);
+                            dctBatchExcepEvent.Add(exceptionEventID, re.ExceptionCalendarRecord);
                             #endregion
 
                         }
@@ -2246,7 +2246,7 @@ namespace SyncEngine
         /// The only special case is an item with recurrence exceptions. Such items need the base
         /// entry and its occurrences written in separate steps. eventEntry is not used.
         /// </summary>
-        public bool CheckSpecialCaseEvent(TalvaLin tc, EventEntry eventEntry)
+        public bool CheckSpecialCaseEvent(CalendarRecord tc, EventEntry eventEntry)
         {
             // Special case that must be completed with two rights, occurrence event and exception entry.
             if (tc.RecurrenceExceptions.Count > 0)
@@ -2263,7 +2263,7 @@ namespace SyncEngine
         /// dctBatchExcepEvent by their SelfUri, so that URI must equal the ID built by the caller.
         /// </summary>
         public bool ProcessExceptionBatch(List<CGoogleCalEvent> lstQueryBatchGoogleCalEvent,
-            Dictionary<string, TalvaLin> dctBatchExcepEvent, ref DateTime newLastWriteTimeUtc, ref int nReturnCode)
+            Dictionary<string, CalendarRecord> dctBatchExcepEvent, ref DateTime newLastWriteTimeUtc, ref int nReturnCode)
         {
             DateTime operationTime = DateTime.Now;
             List<CGoogleCalEvent> lstUpdateWriteBatchGoogleCalEvent = new List<CGoogleCalEvent>();
@@ -2313,10 +2313,10 @@ namespace SyncEngine
                     {
                         string syncUri = googleCalEvent.m_EventEntry.SelfUri.Content;
                         CalendarEntry calendarEntry = new CalendarEntry();
-                        if (!GoogleCalendarConverter.TalvaLin2GoogleCalendar(dctBatchExcepEvent[syncUri],
+                        if (!GoogleCalendarConverter.CalendarRecord2GoogleCalendar(dctBatchExcepEvent[syncUri],
                             ref calendarEntry, ref googleCalEvent.m_EventEntry))
                         {
-                            throw new Exception("<SaveLocalItem> Cannot convert the TalvaLin to a Google Evevnt!");
+                            throw new Exception("<SaveLocalItem> Cannot convert the CalendarRecord to a Google Evevnt!");
                         }
                         googleCalEvent.m_OperateType = ENUM_ALRIRIO_OPERATE_TYPE.ENUM_ALRIRIO_OPERATE_UPDATE_ENTRY;
                         lstUpdateWriteBatchGoogleCalEvent.Add(googleCalEvent);
@@ -2324,7 +2324,7 @@ namespace SyncEngine
                     catch (Exception ex)
                     {
                         Log.WriteLog("GoogleCalendarProvider", Level.Error,
-                            MethodBase.GetCurrentMethod().Name + ", Fail in TalvaLin2GoogleCalendar, Exception: "
+                            MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: "
                             + ex.Message + ", StackTrace: " + ex.StackTrace);
                     }
                 }

@@ -122,7 +122,7 @@ namespace SyncEngine
             {
                 foreach (PicasaEntry album in albums)
                 {
-                    CallaTo.CallaTo fsInfo = new CallaTo.CallaTo();
+                    CallaTo.FileRecord fsInfo = new CallaTo.FileRecord();
                     fsInfo.bIsDir = true;
                     string key = GetPureSelfUri(album.SelfUri.Content);
                     // Album key is the self URI without the authkey query plus a tab and the raw
@@ -174,7 +174,7 @@ namespace SyncEngine
                             else 
                                 key = key + "\t" + album.Title.Text + "\t" + photo.Title.Text; // photoUri + AlbumTitle + PhotoTitle
 
-                            CallaTo.CallaTo fsInfo = new CallaTo.CallaTo();
+                            CallaTo.FileRecord fsInfo = new CallaTo.FileRecord();
                             fsInfo.bIsDir = false;
                             if (strDefaultAlbumSelfUri.CompareTo(album.SelfUri.Content) == 0)
                                 fsInfo.strPathName = "\\" + GetWindowsName(photo.Title.Text);
@@ -193,10 +193,10 @@ namespace SyncEngine
             }
         }
 
-        protected override CallaTo.CallaTo GetLocalItem(string itemUri, ref int errorCode)
+        protected override CallaTo.FileRecord GetLocalItem(string itemUri, ref int errorCode)
         {
             ENUM_ALRIRIO_RETURN_CODE ret = ENUM_ALRIRIO_RETURN_CODE.OK;
-            CallaTo.CallaTo aFS = new CallaTo.CallaTo();
+            CallaTo.FileRecord aFS = new CallaTo.FileRecord();
             PicasaEntry hitEntry = new PicasaEntry();
             string entryUri = itemUri.Split('\t')[0];
 
@@ -270,7 +270,7 @@ namespace SyncEngine
             return aFS;
         }
 
-        protected override bool SaveLocalItem(ItemMetadata savingItem, CallaTo.CallaTo aFS, out DateTime newLastWriteTimeUtc, ref int errorCode)
+        protected override bool SaveLocalItem(ItemMetadata savingItem, CallaTo.FileRecord aFS, out DateTime newLastWriteTimeUtc, ref int errorCode)
         {
             ItemMetadata orig = new ItemMetadata();
             newLastWriteTimeUtc = DateTime.MinValue;
@@ -312,7 +312,7 @@ namespace SyncEngine
             else
             {
                 // Check no sync before rename local
-                foreach (KeyValuePair<string, CallaTo.CallaTo> info in localItems)
+                foreach (KeyValuePair<string, CallaTo.FileRecord> info in localItems)
                 {
                     if (info.Value.strPathName == aFS.strPathName && aFS.bIsDir == true && info.Value.bIsDir == true)
                     {

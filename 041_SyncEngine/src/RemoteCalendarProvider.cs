@@ -431,12 +431,12 @@ namespace SyncEngine
 
                             if (pErrorCode[j] == RemoteDeviceError.RemoteDeviceError_Success)
                             {
-                                TalvaLin newEvent = new TalvaLin();
-                                if (!iCalendarConverter.iCalendar2TalvaLin(pIcsData[j], ref newEvent))
+                                CalendarRecord newEvent = new CalendarRecord();
+                                if (!iCalendarConverter.iCalendar2CalendarRecord(pIcsData[j], ref newEvent))
                                 {
-                                    Log.WriteLog("RemoteCalendarProvider", Level.Error, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an TalvaLin! event id:" + createList[j]);
+                                    Log.WriteLog("RemoteCalendarProvider", Level.Error, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an CalendarRecord! event id:" + createList[j]);
                                 }
-                                //iCalendarConverter.iCalendar2TalvaLin get UID from ICs
+                                //iCalendarConverter.iCalendar2CalendarRecord get UID from ICs
                                 //but remote return UID from remote api in DLNA
                                 newEvent.UID = createList[j];
                                 // An entry that already holds data is never overwritten, so the
@@ -466,7 +466,7 @@ namespace SyncEngine
             dictionaryChangeList.Clear();
         }
 
-        protected override TalvaLin GetLocalItem(string itemUri, ref int errorCode)
+        protected override CalendarRecord GetLocalItem(string itemUri, ref int errorCode)
         {
             // Once a connection-level error is recorded, every later item call fails straight away
             // with that code.
@@ -488,7 +488,7 @@ namespace SyncEngine
             // A null entry is loaded from the phone on demand. Null with bConvertFailed set means
             // the conversion failed; null without it means the item is unknown or the fetch
             // failed.
-            TalvaLin newEvent = GetCachedCalendar(itemUri, ref bConvertFailed);
+            CalendarRecord newEvent = GetCachedCalendar(itemUri, ref bConvertFailed);
             if (null != newEvent)
                 return newEvent;
 
@@ -500,7 +500,7 @@ namespace SyncEngine
             return null;
         }
 
-        protected override bool SaveLocalItem(ItemMetadata savingItem, TalvaLin tc, out DateTime newLastWriteTimeUtc, ref int errorCode)
+        protected override bool SaveLocalItem(ItemMetadata savingItem, CalendarRecord tc, out DateTime newLastWriteTimeUtc, ref int errorCode)
         {
             errorCode = (int)SyncErrorCodes.SyncErrorCodes_Success;
             newLastWriteTimeUtc = DateTime.MinValue;
@@ -528,7 +528,7 @@ namespace SyncEngine
                 if (null == _bIsSupportTimeStamp || (Boolean)_bIsSupportTimeStamp)
                 {
                     bool containConvertFailed = false;
-                    TalvaLin remoteItem = GetRemoteCalendar(savingUID, ref containConvertFailed);
+                    CalendarRecord remoteItem = GetRemoteCalendar(savingUID, ref containConvertFailed);
                     if (null == remoteItem)
                     {
                         if (RemoteDeviceError.RemoteDeviceError_Success != _errorGlobal)
@@ -558,7 +558,7 @@ namespace SyncEngine
             if (isCreatedItem)
             {
                 List<String> icsList = new List<String>();
-                if (!iCalendarConverter.TalvaLin2iCalendar(tc, ref icsList))
+                if (!iCalendarConverter.CalendarRecord2iCalendar(tc, ref icsList))
                     throw new System.IO.IOException("0x6003 Cannot recognize the information got from remote device!");
                 String newUri = _remoteSyncCmdMgr.CreateItemData(_strPairID, _syncType, icsList.ToArray(), ref remoteErrorCode);
                 if (string.IsNullOrEmpty(newUri))
@@ -579,7 +579,7 @@ namespace SyncEngine
             else
             {
                 bool bConvertFailed = false;
-                TalvaLin savingEvent = GetCachedCalendar(savingUID, ref bConvertFailed);
+                CalendarRecord savingEvent = GetCachedCalendar(savingUID, ref bConvertFailed);
                 if (null == savingEvent)
                 {
                     if (RemoteDeviceError.RemoteDeviceError_Success != _errorGlobal)
@@ -593,9 +593,9 @@ namespace SyncEngine
                 bool isItemNeedUpdate = false;
                 // Local changes are merged into the cached phone copy. If the merge reports no
                 // update is needed, no call goes to the phone.
-                if (!ConvertAndroidCalendar.TalvaLin2AndroidCalendar(tc, ref savingEvent, out isItemNeedUpdate))
+                if (!ConvertAndroidCalendar.CalendarRecord2AndroidCalendar(tc, ref savingEvent, out isItemNeedUpdate))
                 {
-                    Log.WriteLog("RemoteCalendarProvider", Level.Error, MethodBase.GetCurrentMethod().Name + ", TalvaLin2AndroidCalendar failed! " + savingUID);
+                    Log.WriteLog("RemoteCalendarProvider", Level.Error, MethodBase.GetCurrentMethod().Name + ", CalendarRecord2AndroidCalendar failed! " + savingUID);
                     errorCode = (int)RemoteDeviceError.RemoteDeviceError_ConvertDataToErrorCodeFail;
                     return false;
                 }
@@ -609,7 +609,7 @@ namespace SyncEngine
                 }
 
                 List<String> icsList = new List<String>();
-                if (!iCalendarConverter.TalvaLin2iCalendar(savingEvent, ref icsList))
+                if (!iCalendarConverter.CalendarRecord2iCalendar(savingEvent, ref icsList))
                     throw new System.IO.IOException("0x6003 Cannot recognize the information got from remote device!");
 
                 // savingUID is passed by ref because the phone may change the id, and that id is
@@ -669,7 +669,7 @@ namespace SyncEngine
             else
             {
                 bool containConvertFailed = false;
-                TalvaLin remoteItem = GetRemoteCalendar(itemUri, ref containConvertFailed);
+                CalendarRecord remoteItem = GetRemoteCalendar(itemUri, ref containConvertFailed);
                 if (null == remoteItem)
                 {
                     if (RemoteDeviceError.RemoteDeviceError_Success != _errorGlobal)
@@ -722,7 +722,7 @@ namespace SyncEngine
             return true;
         }
 
-        private TalvaLin GetRemoteCalendar(String strEventID, ref bool bConvertFailed)
+        private CalendarRecord GetRemoteCalendar(String strEventID, ref bool bConvertFailed)
         {
             bConvertFailed = false;
             RemoteDeviceError remoteErrorCode = RemoteDeviceError.RemoteDeviceError_Success;
@@ -740,10 +740,10 @@ namespace SyncEngine
 
             try
             {
-                TalvaLin newEvent = new TalvaLin();
-                if (!iCalendarConverter.iCalendar2TalvaLin(icsData, ref newEvent))
+                CalendarRecord newEvent = new CalendarRecord();
+                if (!iCalendarConverter.iCalendar2CalendarRecord(icsData, ref newEvent))
                 {
-                    Log.WriteLog("RemoteCalendarProvider", Level.Error, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(ICS format) to an TalvaLin! event id:" + strEventID);
+                    Log.WriteLog("RemoteCalendarProvider", Level.Error, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(ICS format) to an CalendarRecord! event id:" + strEventID);
                     bConvertFailed = true;
                     return null;
                 }
@@ -754,7 +754,7 @@ namespace SyncEngine
             catch (Exception ex)
             {
                 Log.WriteLog("RemoteCalendarProvider", Level.Error,
-                            MethodBase.GetCurrentMethod().Name + "iCalendar2TalvaLin, has Exception: " + ex.Message +
+                            MethodBase.GetCurrentMethod().Name + "iCalendar2CalendarRecord, has Exception: " + ex.Message +
                             "\r\nStackTrace: " + ex.StackTrace +
                             "\r\nInnerException: " + (ex.InnerException != null ? ex.InnerException.Message : "NONE") +
                             "\r\nInnerStackTrace: " + (ex.InnerException != null ? ex.InnerException.StackTrace : "NONE"));
@@ -766,7 +766,7 @@ namespace SyncEngine
         /// <summary>
         /// Returns null both for keys not in localItems and for items whose lazy load failed.
         /// </summary>
-        private TalvaLin GetCachedCalendar(String strEventID, ref bool bConvertFailed)
+        private CalendarRecord GetCachedCalendar(String strEventID, ref bool bConvertFailed)
         {
             if (localItems.ContainsKey(strEventID))
             {
@@ -842,9 +842,9 @@ namespace SyncEngine
                             }
                             else
                             {
-                                TalvaLin mergedEvent = localItems[itemUri];
+                                CalendarRecord mergedEvent = localItems[itemUri];
                                 bool needUpdate = false;
-                                if (ConvertAndroidCalendar.TalvaLin2AndroidCalendar(newUpdateItem.Data, ref mergedEvent, out needUpdate))
+                                if (ConvertAndroidCalendar.CalendarRecord2AndroidCalendar(newUpdateItem.Data, ref mergedEvent, out needUpdate))
                                     localItems[itemUri] = mergedEvent;
                                 else
                                     modifiedList.Remove(itemUri);   // keeps its starting error code
@@ -928,16 +928,16 @@ namespace SyncEngine
                                 // of i above this mapping shifts.
                                 updatesDic[refreshList[i - BatchCounter_values + j]].ErrorCode = (int)pErrorCode[j];
 
-                                TalvaLin tce = new TalvaLin();
-                                if (!iCalendarConverter.iCalendar2TalvaLin(icsData[j], ref tce))
+                                CalendarRecord tce = new CalendarRecord();
+                                if (!iCalendarConverter.iCalendar2CalendarRecord(icsData[j], ref tce))
                                 {
-                                    Log.WriteLog("RemoteCalendarProvider", Level.Error, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an TalvaLin! event id:" + refreshEvents[j]);
+                                    Log.WriteLog("RemoteCalendarProvider", Level.Error, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an CalendarRecord! event id:" + refreshEvents[j]);
                                 }
 
                                 bool bSuccessAndNeedUpdate = false;
-                                if (!ConvertAndroidCalendar.TalvaLin2AndroidCalendar(updatesDic[refreshList[i - BatchCounter_values + j]].Data, ref tce, out bSuccessAndNeedUpdate))
+                                if (!ConvertAndroidCalendar.CalendarRecord2AndroidCalendar(updatesDic[refreshList[i - BatchCounter_values + j]].Data, ref tce, out bSuccessAndNeedUpdate))
                                 {
-                                    Log.WriteLog("RemoteCalendarProvider", Level.Error, MethodBase.GetCurrentMethod().Name + ", TalvaLin2AndroidCalendar merge failed! " + refreshList[i - BatchCounter_values + j]);
+                                    Log.WriteLog("RemoteCalendarProvider", Level.Error, MethodBase.GetCurrentMethod().Name + ", CalendarRecord2AndroidCalendar merge failed! " + refreshList[i - BatchCounter_values + j]);
                                     updatesDic[refreshList[i - BatchCounter_values + j]].ErrorCode = (Int32)RemoteDeviceError.RemoteDeviceError_ConvertDataToErrorCodeFail;
                                 }
                                 tce.UID = refreshEvents[j];
@@ -987,7 +987,7 @@ namespace SyncEngine
                             ++i)
                         {
                             List<string> icsList = new List<string>();
-                            if (iCalendarConverter.TalvaLin2iCalendar(updatesDic[createList[i]].Data, ref icsList))
+                            if (iCalendarConverter.CalendarRecord2iCalendar(updatesDic[createList[i]].Data, ref icsList))
                             {
                                 string[] icsArray = icsList.ToArray();
                                 icsDataList.Add(icsArray);
@@ -1066,7 +1066,7 @@ namespace SyncEngine
                             List<string> icsList = new List<string>();
                             // This encodes the merged copy in localItems. An entry left null by a
                             // failed refresh is skipped.
-                            if (null != localItems[modifiedList[i]] && iCalendarConverter.TalvaLin2iCalendar(localItems[modifiedList[i]], ref icsList))
+                            if (null != localItems[modifiedList[i]] && iCalendarConverter.CalendarRecord2iCalendar(localItems[modifiedList[i]], ref icsList))
                             {
                                 string[] icsArray = icsList.ToArray();
                                 icsDataList.Add(icsArray);

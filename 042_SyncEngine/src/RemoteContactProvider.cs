@@ -500,19 +500,19 @@ namespace SyncEngine
                             }
                             if (remoteresults[i] == RemoteDeviceError.E_DEVICE_ERROR_NONE)
                             {
-                                BraraRo.BraraRo braraRo = new BraraRo.BraraRo();
+                                BraraRo.ContactRecord contactRecord = new BraraRo.ContactRecord();
                                 // Even when conversion fails, the partly filled contact is still
                                 // cached.
-                                if (!BraraRo.VCard21.VCard2BraraRo(results[i], ref braraRo))
+                                if (!BraraRo.VCard21.VCard2ContactRecord(results[i], ref contactRecord))
                                 {
                                     Log.WriteLog("RemoteContactProvider", Level.INFO,
-                                    System.Reflection.MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an BraraRo! event id:" + batchIDs[i]);
+                                    System.Reflection.MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an ContactRecord! event id:" + batchIDs[i]);
                                 }
-                                braraRo.ContactID = batchIDs[i];
+                                contactRecord.ContactID = batchIDs[i];
                                 // A contact that is already loaded is never overwritten.
                                 if (localItems[batchIDs[i]] == null)
                                 {
-                                    localItems[batchIDs[i]] = braraRo;
+                                    localItems[batchIDs[i]] = contactRecord;
                                 }
                             }
                             else
@@ -533,7 +533,7 @@ namespace SyncEngine
             dictionaryChangeList.Clear();
         }
 
-        protected override BraraRo.BraraRo GetLocalItem(string itemUri, ref int errorCode)
+        protected override BraraRo.ContactRecord GetLocalItem(string itemUri, ref int errorCode)
         {
             // A sticky device error makes every later item operation fail at once with the same
             // code.
@@ -550,10 +550,10 @@ namespace SyncEngine
                 throw new IOException("0x0004 Cannot connect to remote device");
             }
             bool bConvertFailed = false;
-            BraraRo.BraraRo braraRo = GetCachedContact(itemUri, ref bConvertFailed);
-            if (null != braraRo)
+            BraraRo.ContactRecord contactRecord = GetCachedContact(itemUri, ref bConvertFailed);
+            if (null != contactRecord)
             {
-                return braraRo;
+                return contactRecord;
             }
             if (bConvertFailed)
             {
@@ -574,7 +574,7 @@ namespace SyncEngine
         /// <param name="newLastWriteTimeUtc">The last modify time of the new saved item</param>
         /// <param name="errorCode">If there is any error, the error code should be specified</param>
         /// <returns>True if the item is successfully saved, False is a fatal error happens</returns>
-        protected override bool SaveLocalItem(ItemMetadata savingItem, BraraRo.BraraRo tc, out DateTime newLastWriteTimeUtc, ref int errorCode)
+        protected override bool SaveLocalItem(ItemMetadata savingItem, BraraRo.ContactRecord tc, out DateTime newLastWriteTimeUtc, ref int errorCode)
         {
             errorCode = (int)RemoteDeviceError.E_DEVICE_ERROR_NONE;
             newLastWriteTimeUtc = DateTime.MinValue;
@@ -603,8 +603,8 @@ namespace SyncEngine
                 if (_bIsSupportTimeStamp == null || _bIsSupportTimeStamp.Value == true)
                 {
                     bool bConvertFailed = false;
-                    BraraRo.BraraRo braraRo = GetRemoteContact(strEventID, ref bConvertFailed);
-                    if (null == braraRo)
+                    BraraRo.ContactRecord contactRecord = GetRemoteContact(strEventID, ref bConvertFailed);
+                    if (null == contactRecord)
                     {
                         if (_errorGlobal != RemoteDeviceError.E_DEVICE_ERROR_NONE)
                         {
@@ -620,11 +620,11 @@ namespace SyncEngine
                     }
                     if (localItems[strEventID] == null)
                     {
-                        localItems[strEventID] = braraRo;
+                        localItems[strEventID] = contactRecord;
                     }
                     // A revision that differs from the recorded modification time means the device
                     // changed the item after the last scan, so the save is refused.
-                    if (braraRo.Revision.HasValue && (braraRo.Revision != localLastModificationTimesUtc[strEventID]))
+                    if (contactRecord.Revision.HasValue && (contactRecord.Revision != localLastModificationTimesUtc[strEventID]))
                     {
                         return false;
                     }
@@ -635,7 +635,7 @@ namespace SyncEngine
             if (bCreate)
             {
                 List<string> lstReceivedVCard = new List<string>();
-                if (!BraraRo.VCard21.BraraRo2VCard(tc, ref lstReceivedVCard))
+                if (!BraraRo.VCard21.ContactRecord2VCard(tc, ref lstReceivedVCard))
                 {
                     throw new IOException("0x6003 Cannot recognize the information got from remote device!");
                 }
@@ -659,8 +659,8 @@ namespace SyncEngine
             else
             {
                 bool bTmpConvertFailed = false;
-                BraraRo.BraraRo braraRo = GetCachedContact(strEventID, ref bTmpConvertFailed);
-                if (null == braraRo)
+                BraraRo.ContactRecord contactRecord = GetCachedContact(strEventID, ref bTmpConvertFailed);
+                if (null == contactRecord)
                 {
                     if (_errorGlobal != RemoteDeviceError.E_DEVICE_ERROR_NONE)
                     {
@@ -679,14 +679,14 @@ namespace SyncEngine
                 bool bAllContactsNewlyAdded = false;
                 // Merges the incoming contact into the device copy. The merge result decides
                 // whether a write to the device is needed.
-                if (!ConvertAndroidContact.BraraRo2AndroidContact(tc, ref braraRo, out bAllGroupsNewlyAdded, out bAllContactsNewlyAdded))
+                if (!ConvertAndroidContact.ContactRecord2AndroidContact(tc, ref contactRecord, out bAllGroupsNewlyAdded, out bAllContactsNewlyAdded))
                 {
                     Log.WriteLog("RemoteContactProvider", Level.INFO, System.Reflection.MethodBase.GetCurrentMethod().Name +
-                                    ", BraraRo2AndroidContact failed! " + strEventID);
+                                    ", ContactRecord2AndroidContact failed! " + strEventID);
                     errorCode = (int)RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
                     return false;
                 }
-                localItems[strEventID] = braraRo;
+                localItems[strEventID] = contactRecord;
                 // When bAllGroupsNewlyAdded is false, the merged copy is cached and reported as
                 // saved without sending UpdateItemData.
                 if (!bAllGroupsNewlyAdded)
@@ -697,7 +697,7 @@ namespace SyncEngine
                 }
 
                 List<string> lstReceivedVCard = new List<string>();
-                if (!BraraRo.VCard21.BraraRo2VCard(localItems[strEventID], ref lstReceivedVCard))
+                if (!BraraRo.VCard21.ContactRecord2VCard(localItems[strEventID], ref lstReceivedVCard))
                 {
                     throw new IOException("0x6003 Cannot recognize the information got from remote device!");
                 }
@@ -763,8 +763,8 @@ namespace SyncEngine
             else
             {
                 bool bConvertFailed = false;
-                BraraRo.BraraRo braraRo = GetRemoteContact(itemUri, ref bConvertFailed);
-                if (null == braraRo)
+                BraraRo.ContactRecord contactRecord = GetRemoteContact(itemUri, ref bConvertFailed);
+                if (null == contactRecord)
                 {
                     if (_errorGlobal != RemoteDeviceError.E_DEVICE_ERROR_NONE)
                     {
@@ -781,7 +781,7 @@ namespace SyncEngine
                 }
 
                 // A contact with no revision cannot be compared, so it is deleted unconditionally.
-                if (braraRo.Revision == null)
+                if (contactRecord.Revision == null)
                 {
                     Log.WriteLog("RemoteContactProvider", Level.INFO, System.Reflection.MethodBase.GetCurrentMethod().Name +
                                 ", can not get the contact's revision, event id:" + itemUri);
@@ -802,7 +802,7 @@ namespace SyncEngine
                         }
                     }
                 }
-                else if (braraRo.Revision != null && braraRo.Revision == localLastModificationTimesUtc[itemUri])
+                else if (contactRecord.Revision != null && contactRecord.Revision == localLastModificationTimesUtc[itemUri])
                 {
                     if (!_remoteSyncCmdMgr.DeleteItem(_strPairID, _syncType, itemUri, ref error))
                     {
@@ -829,7 +829,7 @@ namespace SyncEngine
             return true;
         }
 
-        private BraraRo.BraraRo GetRemoteContact(string strEventID, ref bool bConvertFailed)
+        private BraraRo.ContactRecord GetRemoteContact(string strEventID, ref bool bConvertFailed)
         {
             bConvertFailed = false;
             RemoteDeviceError error = RemoteDeviceError.E_DEVICE_ERROR_NONE;
@@ -847,21 +847,21 @@ namespace SyncEngine
 
             try
             {
-                BraraRo.BraraRo braraRo = new BraraRo.BraraRo();
-                if (!BraraRo.VCard21.VCard2BraraRo(strAndroidData, ref braraRo))
+                BraraRo.ContactRecord contactRecord = new BraraRo.ContactRecord();
+                if (!BraraRo.VCard21.VCard2ContactRecord(strAndroidData, ref contactRecord))
                 {
                     Log.WriteLog("RemoteContactProvider", Level.INFO,
-                    System.Reflection.MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an BraraRo! event id:" + strEventID);
+                    System.Reflection.MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an ContactRecord! event id:" + strEventID);
                     bConvertFailed = true;
                     return null;
                 }
-                braraRo.ContactID = strEventID;
-                return braraRo;
+                contactRecord.ContactID = strEventID;
+                return contactRecord;
             }
             catch (Exception ex)
             {
                 Log.WriteLog("RemoteContactProvider", Level.INFO, System.Reflection.MethodBase.GetCurrentMethod().Name +
-                    "VCard2BraraRo, has Exception: " + ex.Message
+                    "VCard2ContactRecord, has Exception: " + ex.Message
                     + "\r\nStackTrace: " + ex.StackTrace
                     + "\r\nInnerException: " + (ex.InnerException == null ? "NONE" : ex.InnerException.Message)
                     + "\r\nInnerStackTrace: " + (ex.InnerException == null ? "NONE" : ex.InnerException.StackTrace));
@@ -874,7 +874,7 @@ namespace SyncEngine
         /// Loads lazily: the first access fetches the contact from the device and caches it,
         /// including a null result. A null return also means the ID is unknown or the fetch failed.
         /// </summary>
-        private BraraRo.BraraRo GetCachedContact(string strEventID, ref bool bConvertFailed)
+        private BraraRo.ContactRecord GetCachedContact(string strEventID, ref bool bConvertFailed)
         {
             if (localItems.ContainsKey(strEventID))
             {
@@ -893,7 +893,7 @@ namespace SyncEngine
         /// contacts from localItems. A failure of a whole batch call returns true early, and the
         /// remaining items keep their current ErrorCode.
         /// </summary>
-        protected override bool UpdateLocalBatchItems(List<GenericSyncProvider<BraraRo.BraraRo>.UpdateItem> updateItems)
+        protected override bool UpdateLocalBatchItems(List<GenericSyncProvider<BraraRo.ContactRecord>.UpdateItem> updateItems)
         {
             Log.WriteLog("RemoteContactProvider", Level.INFO, "*******UpdateLocalBatchItems Start*******");
             if (null == _remoteSyncCmdMgr)
@@ -904,12 +904,12 @@ namespace SyncEngine
             }
 
             RemoteDeviceError[] results;
-            Dictionary<string, GenericSyncProvider<BraraRo.BraraRo>.UpdateItem> IDRemap = new Dictionary<string, GenericSyncProvider<BraraRo.BraraRo>.UpdateItem>();
+            Dictionary<string, GenericSyncProvider<BraraRo.ContactRecord>.UpdateItem> IDRemap = new Dictionary<string, GenericSyncProvider<BraraRo.ContactRecord>.UpdateItem>();
             DateTime generationTime = DateTime.UtcNow;
             List<string> lstUpdateIDs = new List<string>(), lstCreateIDs = new List<string>(), lstDeleteIDs = new List<string>(), lstInvalidIDs = new List<string>();
             for (int i = 0; i < updateItems.Count; ++i)
             {
-                GenericSyncProvider<BraraRo.BraraRo>.UpdateItem ci = updateItems[i];
+                GenericSyncProvider<BraraRo.ContactRecord>.UpdateItem ci = updateItems[i];
                 string id = ci.Item.Uri;
                 // Each item starts out as failed and is set to a real result only when a device
                 // reply covers it.
@@ -942,12 +942,12 @@ namespace SyncEngine
                         }
                         else
                         {
-                            BraraRo.BraraRo mergedContact = localItems[id];
+                            BraraRo.ContactRecord mergedContact = localItems[id];
                             bool bGroupsAdded = false, bContactsAdded = false;
-                            if (!ConvertAndroidContact.BraraRo2AndroidContact(ci.Data, ref mergedContact, out bGroupsAdded, out bContactsAdded))
+                            if (!ConvertAndroidContact.ContactRecord2AndroidContact(ci.Data, ref mergedContact, out bGroupsAdded, out bContactsAdded))
                             {
                                 Log.WriteLog("RemoteContactProvider", Level.INFO, System.Reflection.MethodBase.GetCurrentMethod().Name +
-                                                ", BraraRo2AndroidContact merge failed! " + id);
+                                                ", ContactRecord2AndroidContact merge failed! " + id);
                                 ci.ErrorCode = (int)RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
                                 lstInvalidIDs.Remove(id);
                             }
@@ -1015,11 +1015,11 @@ namespace SyncEngine
                             IDRemap[lstUpdateIDs[batchProcessedIndex - BatchCounter_Count + i]].ErrorCode = (int)results[i];
                             if (results[i] == RemoteDeviceError.E_DEVICE_ERROR_NONE)
                             {
-                                BraraRo.BraraRo braraRo = new BraraRo.BraraRo();
-                                if (!BraraRo.VCard21.VCard2BraraRo(itemDatas[i], ref braraRo))
+                                BraraRo.ContactRecord contactRecord = new BraraRo.ContactRecord();
+                                if (!BraraRo.VCard21.VCard2ContactRecord(itemDatas[i], ref contactRecord))
                                 {
                                     Log.WriteLog("RemoteContactProvider", Level.INFO,
-                                    System.Reflection.MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an BraraRo! event id:" + batchIDs[i]);
+                                    System.Reflection.MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an ContactRecord! event id:" + batchIDs[i]);
                                     IDRemap[lstUpdateIDs[batchProcessedIndex - BatchCounter_Count + i]].ErrorCode = (int)RemoteDeviceError.E_DEVICE_ERROR_CONVERT_FAILED;
                                     lstInvalidIDs.Remove(batchIDs[i]);
                                     continue;
@@ -1029,17 +1029,17 @@ namespace SyncEngine
                                 bool bAllContactsNewlyAdded = false;
                                 // Merges the PC data into the fetched device contact. A failed
                                 // merge marks the item, but the contact is still cached below.
-                                if (!ConvertAndroidContact.BraraRo2AndroidContact(IDRemap[lstUpdateIDs[batchProcessedIndex - BatchCounter_Count + i]].Data, ref braraRo, out bAllGroupsNewlyAdded, out bAllContactsNewlyAdded))
+                                if (!ConvertAndroidContact.ContactRecord2AndroidContact(IDRemap[lstUpdateIDs[batchProcessedIndex - BatchCounter_Count + i]].Data, ref contactRecord, out bAllGroupsNewlyAdded, out bAllContactsNewlyAdded))
                                 {
                                     Log.WriteLog("RemoteContactProvider", Level.INFO, System.Reflection.MethodBase.GetCurrentMethod().Name +
-                                                    ", BraraRo2AndroidContact merge failed! " + lstUpdateIDs[batchProcessedIndex - BatchCounter_Count + i]);
+                                                    ", ContactRecord2AndroidContact merge failed! " + lstUpdateIDs[batchProcessedIndex - BatchCounter_Count + i]);
                                     IDRemap[lstUpdateIDs[batchProcessedIndex - BatchCounter_Count + i]].ErrorCode = (int)RemoteDeviceError.E_DEVICE_ERROR_INSERT_PIM_DB;
                                 }
 
-                                braraRo.ContactID = batchIDs[i];
+                                contactRecord.ContactID = batchIDs[i];
                                 if (localItems[batchIDs[i]] == null)
                                 {
-                                    localItems[batchIDs[i]] = braraRo;
+                                    localItems[batchIDs[i]] = contactRecord;
                                 }
                             }
                             else
@@ -1083,7 +1083,7 @@ namespace SyncEngine
                     for (; batchProcessedIndex < lstCreateIDs.Count && BatchCounter_Count < MAX_BATCH_COUNT && BatchCounter_Size < MAX_BATCH_SIZE; ++batchProcessedIndex)
                     {
                         List<string> lstReceivedVCard = new List<string>();
-                        if (BraraRo.VCard21.BraraRo2VCard(IDRemap[lstCreateIDs[batchProcessedIndex]].Data, ref lstReceivedVCard))
+                        if (BraraRo.VCard21.ContactRecord2VCard(IDRemap[lstCreateIDs[batchProcessedIndex]].Data, ref lstReceivedVCard))
                         {
                             string[] vCardLines = lstReceivedVCard.ToArray();
                             batchReqIDs.Add(vCardLines);
@@ -1155,7 +1155,7 @@ namespace SyncEngine
                     for (; batchProcessedIndex < lstInvalidIDs.Count && BatchCounter_Count < MAX_BATCH_COUNT && BatchCounter_Size < MAX_BATCH_SIZE; ++batchProcessedIndex)
                     {
                         List<string> lstReceivedVCard = new List<string>();
-                        if (BraraRo.VCard21.BraraRo2VCard(localItems[lstInvalidIDs[batchProcessedIndex]], ref lstReceivedVCard))
+                        if (BraraRo.VCard21.ContactRecord2VCard(localItems[lstInvalidIDs[batchProcessedIndex]], ref lstReceivedVCard))
                         {
                             string[] vCardLines = lstReceivedVCard.ToArray();
                             batchIDs.Add(lstInvalidIDs[batchProcessedIndex]);

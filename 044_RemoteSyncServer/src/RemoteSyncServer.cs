@@ -57,8 +57,8 @@ namespace RemoteSyncServer
                 sp.Release();
 
             // Cleared only after release, so a later call for the same file loads it again.
-            _BraraRoSyncProviders.Clear();
-            _TalvaLinSyncProviders.Clear();
+            _ContactRecordSyncProviders.Clear();
+            _CalendarRecordSyncProviders.Clear();
             SyncProviders.Clear();
         }
 
@@ -69,11 +69,11 @@ namespace RemoteSyncServer
         /// </summary>
         public static SyncProvider GetSyncProviderInstance(string file_name)
         {
-            if (_BraraRoSyncProviders.ContainsKey(file_name))
-                return _BraraRoSyncProviders[file_name];
+            if (_ContactRecordSyncProviders.ContainsKey(file_name))
+                return _ContactRecordSyncProviders[file_name];
 
-            if (_TalvaLinSyncProviders.ContainsKey(file_name))
-                return _TalvaLinSyncProviders[file_name];
+            if (_CalendarRecordSyncProviders.ContainsKey(file_name))
+                return _CalendarRecordSyncProviders[file_name];
 
             try
             {
@@ -90,40 +90,40 @@ namespace RemoteSyncServer
                     // and caught.
                     if (type.FullName == "RemoteSyncServer.WindowsContactsProvider")
                     {
-                        SyncProvider<BraraRo.BraraRo> sp =
-                            (SyncProvider<BraraRo.BraraRo>)Activator.CreateInstance(type);
+                        SyncProvider<BraraRo.ContactRecord> sp =
+                            (SyncProvider<BraraRo.ContactRecord>)Activator.CreateInstance(type);
 
                         // The file entry is added before the kind entry. If a provider of the same
                         // kind is already registered, the second Add throws, and the method
                         // returns null.
-                        _BraraRoSyncProviders.Add(file_name, sp);
+                        _ContactRecordSyncProviders.Add(file_name, sp);
                         SyncProviders.Add(SyncProviderType.AlririoPIMContacts, sp);
                         return sp;
                     }
                     else if (type.FullName == "RemoteSyncServer.OutlookContactProvider")
                     {
-                        SyncProvider<BraraRo.BraraRo> sp =
-                            (SyncProvider<BraraRo.BraraRo>)Activator.CreateInstance(type);
+                        SyncProvider<BraraRo.ContactRecord> sp =
+                            (SyncProvider<BraraRo.ContactRecord>)Activator.CreateInstance(type);
 
-                        _BraraRoSyncProviders.Add(file_name, sp);
+                        _ContactRecordSyncProviders.Add(file_name, sp);
                         SyncProviders.Add(SyncProviderType.OutlookContacts, sp);
                         return sp;
                     }
-                    if (type.FullName == "RemoteSyncServer.SelsaZo")
+                    if (type.FullName == "RemoteSyncServer.AlririoPIMCalendarProvider")
                     {
-                        SyncProvider<SyncEngine.TalvaLin> sp =
-                            (SyncProvider<SyncEngine.TalvaLin>)Activator.CreateInstance(type);
+                        SyncProvider<SyncEngine.CalendarRecord> sp =
+                            (SyncProvider<SyncEngine.CalendarRecord>)Activator.CreateInstance(type);
 
-                        _TalvaLinSyncProviders.Add(file_name, sp);
+                        _CalendarRecordSyncProviders.Add(file_name, sp);
                         SyncProviders.Add(SyncProviderType.AlririoPIMCalendar, sp);
                         return sp;
                     }
                     else if (type.FullName == "RemoteSyncServer.OutlookCalendarProvider")
                     {
-                        SyncProvider<SyncEngine.TalvaLin> sp =
-                            (SyncProvider<SyncEngine.TalvaLin>)Activator.CreateInstance(type);
+                        SyncProvider<SyncEngine.CalendarRecord> sp =
+                            (SyncProvider<SyncEngine.CalendarRecord>)Activator.CreateInstance(type);
 
-                        _TalvaLinSyncProviders.Add(file_name, sp);
+                        _CalendarRecordSyncProviders.Add(file_name, sp);
                         SyncProviders.Add(SyncProviderType.OutlookCalendar, sp);
                         return sp;
                     }
@@ -137,11 +137,11 @@ namespace RemoteSyncServer
             return null;
         }
 
-        private static Dictionary<string, SyncProvider<BraraRo.BraraRo>> _BraraRoSyncProviders
-            = new Dictionary<string, SyncProvider<BraraRo.BraraRo>>();
+        private static Dictionary<string, SyncProvider<BraraRo.ContactRecord>> _ContactRecordSyncProviders
+            = new Dictionary<string, SyncProvider<BraraRo.ContactRecord>>();
 
-        private static Dictionary<string, SyncProvider<SyncEngine.TalvaLin>> _TalvaLinSyncProviders
-            = new Dictionary<string, SyncProvider<SyncEngine.TalvaLin>>();
+        private static Dictionary<string, SyncProvider<SyncEngine.CalendarRecord>> _CalendarRecordSyncProviders
+            = new Dictionary<string, SyncProvider<SyncEngine.CalendarRecord>>();
 
         /// <summary>
         /// Holds one provider per kind. Values are object because contact and calendar providers

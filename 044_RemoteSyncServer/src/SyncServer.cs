@@ -707,20 +707,20 @@ namespace RemoteSyncServer
             string[] szRecords = ParseResponse(args.ItemData);
             if (args.Type == SyncType.Contact)
             {
-                SyncProvider<BraraRo.BraraRo> velriRia = syncProvider as SyncProvider<BraraRo.BraraRo>;
-                BraraRo.BraraRo contact = new BraraRo.BraraRo();
+                SyncProvider<BraraRo.ContactRecord> contactProvider = syncProvider as SyncProvider<BraraRo.ContactRecord>;
+                BraraRo.ContactRecord contact = new BraraRo.ContactRecord();
                 try
                 {
-                    if (!VCard21.VCard2BraraRo(szRecords, ref contact))
+                    if (!VCard21.VCard2ContactRecord(szRecords, ref contact))
                     {
-                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an BraraRo! item id: " + args.ItemID);
+                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an ContactRecord! item id: " + args.ItemID);
                         error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
                         return;
                     }
 
-                    if (!velriRia.SaveItem(ref s, contact))
+                    if (!contactProvider.SaveItem(ref s, contact))
                     {
-                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot save the BraraRo!: " + contact.DefaultName.FormattedName);
+                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot save the ContactRecord!: " + contact.DefaultName.FormattedName);
                         error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
                     }
                     else
@@ -731,27 +731,27 @@ namespace RemoteSyncServer
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot save the BraraRo!, Exception: " + e.Message + "\r\nStackTrace: " + e.StackTrace);
+                    Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot save the ContactRecord!, Exception: " + e.Message + "\r\nStackTrace: " + e.StackTrace);
                     error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
                     return;
                 }
             }
             else if (args.Type == SyncType.Calendar)
             {
-                SyncProvider<SyncEngine.TalvaLin> fenroVan = syncProvider as SyncProvider<SyncEngine.TalvaLin>;
-                SyncEngine.TalvaLin calendar = new SyncEngine.TalvaLin();
+                SyncProvider<SyncEngine.CalendarRecord> calendarProvider = syncProvider as SyncProvider<SyncEngine.CalendarRecord>;
+                SyncEngine.CalendarRecord calendar = new SyncEngine.CalendarRecord();
                 try
                 {
-                    if (!iCalendarConverter.iCalendar2TalvaLin(szRecords, ref calendar))
+                    if (!iCalendarConverter.iCalendar2CalendarRecord(szRecords, ref calendar))
                     {
-                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(iCalendar format) to an TalvaLin! item id: " + args.ItemID);
+                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(iCalendar format) to an CalendarRecord! item id: " + args.ItemID);
                         error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
                         return;
                     }
 
-                    if (!fenroVan.SaveItem(ref s, calendar))
+                    if (!calendarProvider.SaveItem(ref s, calendar))
                     {
-                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot save the TalvaLin!: " + calendar.Summary);
+                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot save the CalendarRecord!: " + calendar.Summary);
                         error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
                     }
                     else
@@ -766,7 +766,7 @@ namespace RemoteSyncServer
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot save the TalvaLin!, Exception: " + e.Message + "\r\nStackTrace: " + e.StackTrace);
+                    Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot save the CalendarRecord!, Exception: " + e.Message + "\r\nStackTrace: " + e.StackTrace);
                     error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
                     return;
                 }
@@ -963,15 +963,15 @@ namespace RemoteSyncServer
 
             if (args.Type == SyncType.Contact)
             {
-                SyncProvider<BraraRo.BraraRo> velriRia = syncProvider as SyncProvider<BraraRo.BraraRo>;
+                SyncProvider<BraraRo.ContactRecord> contactProvider = syncProvider as SyncProvider<BraraRo.ContactRecord>;
                 try
                 {
-                    BraraRo.BraraRo contact = velriRia.GetItem(args.ItemID);
+                    BraraRo.ContactRecord contact = contactProvider.GetItem(args.ItemID);
                     List<string> vcardStrings = new List<string>();
 
-                    if (!VCard21.BraraRo2VCard(contact, ref vcardStrings))
+                    if (!VCard21.ContactRecord2VCard(contact, ref vcardStrings))
                     {
-                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot convert the BraraRo to a VCardContent! ItemID: " + args.ItemID);
+                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ContactRecord to a VCardContent! ItemID: " + args.ItemID);
                         error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
                         return;
                     }
@@ -990,15 +990,15 @@ namespace RemoteSyncServer
             }
             else if (args.Type == SyncType.Calendar)
             {
-                SyncProvider<SyncEngine.TalvaLin> fenroVan = syncProvider as SyncProvider<SyncEngine.TalvaLin>;
+                SyncProvider<SyncEngine.CalendarRecord> calendarProvider = syncProvider as SyncProvider<SyncEngine.CalendarRecord>;
                 try
                 {
-                    SyncEngine.TalvaLin calendar = fenroVan.GetItem(args.ItemID);
+                    SyncEngine.CalendarRecord calendar = calendarProvider.GetItem(args.ItemID);
                     List<string> vICalendarStrings = new List<string>();
 
-                    if (!iCalendarConverter.TalvaLin2iCalendar(calendar, ref vICalendarStrings))
+                    if (!iCalendarConverter.CalendarRecord2iCalendar(calendar, ref vICalendarStrings))
                     {
-                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot convert the TalvaLin to a iCalContent! ItemID: " + args.ItemID);
+                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot convert the CalendarRecord to a iCalContent! ItemID: " + args.ItemID);
                         error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
                         return;
                     }
@@ -1084,8 +1084,8 @@ namespace RemoteSyncServer
 
             if (args.Type == SyncType.Contact)
             {
-                SyncProvider<BraraRo.BraraRo> velriRia = syncProvider as SyncProvider<BraraRo.BraraRo>;
-                changeList = velriRia.GetChange(pnInfo.LastSyncTime, pnInfo.ExistItems);
+                SyncProvider<BraraRo.ContactRecord> contactProvider = syncProvider as SyncProvider<BraraRo.ContactRecord>;
+                changeList = contactProvider.GetChange(pnInfo.LastSyncTime, pnInfo.ExistItems);
 
                 if (null == changeList)
                 {
@@ -1093,15 +1093,15 @@ namespace RemoteSyncServer
                     return;
                 }
 
-                velriRia.GetDataStatus(ref pnInfo.LastSyncTime, ref pnInfo.ExistItems);
+                contactProvider.GetDataStatus(ref pnInfo.LastSyncTime, ref pnInfo.ExistItems);
                 //save sync data status
                 _partnerStore.SetPartnerInfo(pnInfo);
                 error = ErrorCode.SUCCESS;
             }
             else if (args.Type == SyncType.Calendar)
             {
-                SyncProvider<SyncEngine.TalvaLin> fenroVan = syncProvider as SyncProvider<SyncEngine.TalvaLin>;
-                changeList = fenroVan.GetChange(pnInfo.LastSyncTime, pnInfo.ExistItems);
+                SyncProvider<SyncEngine.CalendarRecord> calendarProvider = syncProvider as SyncProvider<SyncEngine.CalendarRecord>;
+                changeList = calendarProvider.GetChange(pnInfo.LastSyncTime, pnInfo.ExistItems);
 
                 if (null == changeList)
                 {
@@ -1109,7 +1109,7 @@ namespace RemoteSyncServer
                     return;
                 }
 
-                fenroVan.GetDataStatus(ref pnInfo.LastSyncTime, ref pnInfo.ExistItems);
+                calendarProvider.GetDataStatus(ref pnInfo.LastSyncTime, ref pnInfo.ExistItems);
                 //save sync data status
                 _partnerStore.SetPartnerInfo(pnInfo);
                 error = ErrorCode.SUCCESS;
@@ -1184,18 +1184,18 @@ namespace RemoteSyncServer
 
             if (SyncingPartner.ItemType == SyncType.Contact)
             {
-                SyncProvider<BraraRo.BraraRo> velriRia = syncProvider as SyncProvider<BraraRo.BraraRo>;
+                SyncProvider<BraraRo.ContactRecord> contactProvider = syncProvider as SyncProvider<BraraRo.ContactRecord>;
 
-                velriRia.GetDataStatus(ref SyncingPartner.LastSyncTime, ref SyncingPartner.ExistItems);
+                contactProvider.GetDataStatus(ref SyncingPartner.LastSyncTime, ref SyncingPartner.ExistItems);
                 //save sync data status
                 _partnerStore.SetPartnerInfo(SyncingPartner);
                 error = ErrorCode.SUCCESS;
             }
             else if (SyncingPartner.ItemType == SyncType.Calendar)
             {
-                SyncProvider<SyncEngine.TalvaLin> fenroVan = syncProvider as SyncProvider<SyncEngine.TalvaLin>;
+                SyncProvider<SyncEngine.CalendarRecord> calendarProvider = syncProvider as SyncProvider<SyncEngine.CalendarRecord>;
 
-                fenroVan.GetDataStatus(ref SyncingPartner.LastSyncTime, ref SyncingPartner.ExistItems);
+                calendarProvider.GetDataStatus(ref SyncingPartner.LastSyncTime, ref SyncingPartner.ExistItems);
                 //save sync data status
                 _partnerStore.SetPartnerInfo(SyncingPartner);
                 error = ErrorCode.SUCCESS;
@@ -1252,8 +1252,8 @@ namespace RemoteSyncServer
 
             if (args.Type == SyncType.Contact)
             {
-                SyncProvider<BraraRo.BraraRo> velriRia = syncProvider as SyncProvider<BraraRo.BraraRo>;
-                if (velriRia.DeleteItem(args.ItemID))
+                SyncProvider<BraraRo.ContactRecord> contactProvider = syncProvider as SyncProvider<BraraRo.ContactRecord>;
+                if (contactProvider.DeleteItem(args.ItemID))
                 {
                     error = ErrorCode.SUCCESS;
                 }
@@ -1264,8 +1264,8 @@ namespace RemoteSyncServer
             }
             else if (args.Type == SyncType.Calendar)
             {
-                SyncProvider<SyncEngine.TalvaLin> fenroVan = syncProvider as SyncProvider<SyncEngine.TalvaLin>;
-                if (fenroVan.DeleteItem(args.ItemID))
+                SyncProvider<SyncEngine.CalendarRecord> calendarProvider = syncProvider as SyncProvider<SyncEngine.CalendarRecord>;
+                if (calendarProvider.DeleteItem(args.ItemID))
                 {
                     error = ErrorCode.SUCCESS;
                 }
@@ -1328,18 +1328,18 @@ namespace RemoteSyncServer
             string[] szRecords = ParseResponse(args.ItemData);
             if (args.Type == SyncType.Contact)
             {
-                SyncProvider<BraraRo.BraraRo> velriRia = syncProvider as SyncProvider<BraraRo.BraraRo>;
-                BraraRo.BraraRo contact = new BraraRo.BraraRo();
+                SyncProvider<BraraRo.ContactRecord> contactProvider = syncProvider as SyncProvider<BraraRo.ContactRecord>;
+                BraraRo.ContactRecord contact = new BraraRo.ContactRecord();
                 try
                 {
-                    if (!VCard21.VCard2BraraRo(szRecords, ref contact))
+                    if (!VCard21.VCard2ContactRecord(szRecords, ref contact))
                     {
-                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an BraraRo! item id: " + args.ItemID);
+                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(VCard format) to an ContactRecord! item id: " + args.ItemID);
                         error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
                         return;
                     }
 
-                    id = velriRia.CreateItem(contact);
+                    id = contactProvider.CreateItem(contact);
                     if (String.IsNullOrEmpty(id))
                     {
                         error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
@@ -1357,18 +1357,18 @@ namespace RemoteSyncServer
             }
             else if (args.Type == SyncType.Calendar)
             {
-                SyncProvider<SyncEngine.TalvaLin> fenroVan = syncProvider as SyncProvider<SyncEngine.TalvaLin>;
-                SyncEngine.TalvaLin calendar = new SyncEngine.TalvaLin();
+                SyncProvider<SyncEngine.CalendarRecord> calendarProvider = syncProvider as SyncProvider<SyncEngine.CalendarRecord>;
+                SyncEngine.CalendarRecord calendar = new SyncEngine.CalendarRecord();
                 try
                 {
-                    if (!iCalendarConverter.iCalendar2TalvaLin(szRecords, ref calendar))
+                    if (!iCalendarConverter.iCalendar2CalendarRecord(szRecords, ref calendar))
                     {
-                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(iCalendar format) to an TalvaLin! item id: " + args.ItemID);
+                        Log.WriteLog("SyncServer", (Level)Verbose.NORMAL, MethodBase.GetCurrentMethod().Name + ", Cannot convert the ItemData(iCalendar format) to an CalendarRecord! item id: " + args.ItemID);
                         error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;
                         return;
                     }
 
-                    id = fenroVan.CreateItem(calendar);
+                    id = calendarProvider.CreateItem(calendar);
                     if (String.IsNullOrEmpty(id))
                     {
                         error = ErrorCode.SYNCSERVER_INTERNAL_ERROR;

@@ -12,7 +12,7 @@ using System.Xml.Serialization;
 
 namespace RemoteSyncServer
 {
-    public class OutlookCalendarProvider : SyncProvider<TalvaLin>
+    public class OutlookCalendarProvider : SyncProvider<CalendarRecord>
     {
         public OutlookCalendarProvider()
             : base()
@@ -113,7 +113,7 @@ namespace RemoteSyncServer
             return changeList;
         }
 
-        public override TalvaLin GetItem(string Id)
+        public override CalendarRecord GetItem(string Id)
         {
             // Lookup by ID is a linear scan of the whole folder, and the first item whose
             // GlobalAppointmentID matches wins.
@@ -121,21 +121,21 @@ namespace RemoteSyncServer
             {
                 if (appItem.GlobalAppointmentID == Id)
                 {
-                    TalvaLin ac = new TalvaLin();
-                    if (OutlookCalendarConverter.OutlookCalendar2TalvaLin(_version, appItem, ref ac, false))
+                    CalendarRecord ac = new CalendarRecord();
+                    if (OutlookCalendarConverter.OutlookCalendar2CalendarRecord(_version, appItem, ref ac, false))
                         return ac;
                     else
-                        throw new Exception("Cannot convert the OutlookCalendar to an TalvaLin!");
+                        throw new Exception("Cannot convert the OutlookCalendar to an CalendarRecord!");
                 }
             }
 
             throw new Exception("Cannot find the calendar event with Id: " + Id);
         }
 
-        public override string CreateItem(TalvaLin tc)
+        public override string CreateItem(CalendarRecord tc)
         {
             Outlook.AppointmentItem appItem = (Outlook.AppointmentItem)outlookApp.CreateItem(Outlook.OlItemType.olAppointmentItem);
-            if (OutlookCalendarConverter.TalvaLin2OutlookCalendar(outlookApp, _version, tc, ref appItem, false))
+            if (OutlookCalendarConverter.CalendarRecord2OutlookCalendar(outlookApp, _version, tc, ref appItem, false))
             {
                 // GlobalAppointmentID is read only after Save, so the returned ID is the one of
                 // the stored item.
@@ -143,10 +143,10 @@ namespace RemoteSyncServer
                 return appItem.GlobalAppointmentID;
             }
             else
-                throw new Exception("Cannot convert the TalvaLin to an OutlookCalendar!");
+                throw new Exception("Cannot convert the CalendarRecord to an OutlookCalendar!");
         }
 
-        public override bool SaveItem(string Id, TalvaLin tc)
+        public override bool SaveItem(string Id, CalendarRecord tc)
         {
             Outlook.AppointmentItem appItem = null;
 
@@ -155,13 +155,13 @@ namespace RemoteSyncServer
                 if (appItem2.GlobalAppointmentID == Id)
                 {
                     appItem = appItem2;
-                    if (OutlookCalendarConverter.TalvaLin2OutlookCalendar(outlookApp, _version, tc, ref appItem, false))
+                    if (OutlookCalendarConverter.CalendarRecord2OutlookCalendar(outlookApp, _version, tc, ref appItem, false))
                     {
                         appItem.Save();
                         return true;
                     }
                     else
-                        throw new Exception("Cannot convert the TalvaLin to an OutlookCalendar!");
+                        throw new Exception("Cannot convert the CalendarRecord to an OutlookCalendar!");
                 }
             }
 

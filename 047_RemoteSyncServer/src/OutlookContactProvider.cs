@@ -5,7 +5,7 @@ using BraraRo;
 
 namespace RemoteSyncServer
 {
-    public class OutlookContactProvider : SyncProvider<BraraRo.BraraRo>
+    public class OutlookContactProvider : SyncProvider<BraraRo.ContactRecord>
     {
         Microsoft.Office.Interop.Outlook.Application _outlookApp = null;
         Microsoft.Office.Interop.Outlook.NameSpace _outlookNS = null;
@@ -96,7 +96,7 @@ namespace RemoteSyncServer
             return cil;
         }
 
-        public override BraraRo.BraraRo GetItem(string Id)
+        public override BraraRo.ContactRecord GetItem(string Id)
         {
             foreach (object o in outlookFolder.Items)
             {
@@ -105,27 +105,27 @@ namespace RemoteSyncServer
                     continue;
                 if (cItem.EntryID == Id)
                 {
-                    BraraRo.BraraRo lct = new BraraRo.BraraRo();
-                    if (ConvertOutlookContact.OutlookContact2BraraRo(cItem, ref lct) == false)
-                        throw (new System.Exception("Cannot convert the Outlook Contact to an BraraRo!"));
+                    BraraRo.ContactRecord lct = new BraraRo.ContactRecord();
+                    if (ConvertOutlookContact.OutlookContact2ContactRecord(cItem, ref lct) == false)
+                        throw (new System.Exception("Cannot convert the Outlook Contact to an ContactRecord!"));
                     return lct;
                 }
             }
             throw (new System.Exception("Cannot find the contact with Id: " + Id));
         }
 
-        public override string CreateItem(BraraRo.BraraRo tc)
+        public override string CreateItem(BraraRo.ContactRecord tc)
         {
             ContactItem cItem = (ContactItem)outlookFolder.Items.Add(OlItemType.olContactItem);
-            if (ConvertOutlookContact.BraraRo2OutlookContact(this._version, tc, ref cItem) == false)
-                throw (new System.Exception("Cannot convert the BraraRo to an OutlookContact!"));
+            if (ConvertOutlookContact.ContactRecord2OutlookContact(this._version, tc, ref cItem) == false)
+                throw (new System.Exception("Cannot convert the ContactRecord to an OutlookContact!"));
             // EntryID is read only after Save, so the ID returned is the one the store assigned to
             // the new item.
             cItem.Save();
             return cItem.EntryID;
         }
 
-        public override bool SaveItem(string Id, BraraRo.BraraRo tc)
+        public override bool SaveItem(string Id, BraraRo.ContactRecord tc)
         {
             ContactItem cItem = null;
             foreach (object o in outlookFolder.Items)
@@ -136,8 +136,8 @@ namespace RemoteSyncServer
                 if (ci.EntryID == Id)
                 {
                     cItem = ci;
-                    if (ConvertOutlookContact.BraraRo2OutlookContact(this._version,tc, ref cItem) == false)
-                        throw (new System.Exception("Cannot convert the BraraRo to an OutlookContact!"));
+                    if (ConvertOutlookContact.ContactRecord2OutlookContact(this._version,tc, ref cItem) == false)
+                        throw (new System.Exception("Cannot convert the ContactRecord to an OutlookContact!"));
                     cItem.Save();
                     return true;
                 }

@@ -14,7 +14,7 @@ namespace RemoteSyncServer
         None = 0, GetChange, GetItem, CreateItem, SaveItem, Remove, GetDataStatus
     }
 
-    public class WindowsContactsProvider : SyncProvider<BraraRo.BraraRo>
+    public class WindowsContactsProvider : SyncProvider<BraraRo.ContactRecord>
     {
         #region Private Data
         ContactManager _mgr
@@ -34,7 +34,7 @@ namespace RemoteSyncServer
         string _wContactID = string.Empty;
         IEnumerable<Contact> _wContacts;
         Contact _wContact;
-        BraraRo.BraraRo _aContact;
+        BraraRo.ContactRecord _aContact;
 
         DateTime _lastTime = DateTime.MinValue;
         List<String> _oldTable;
@@ -150,12 +150,12 @@ namespace RemoteSyncServer
                         _wContact = new Contact();
                         try
                         {
-                            if (!BraraRo.ConvertWindowContact.BraraRo2WindowContact(_aContact, ref _wContact))
-                                throw new Exception("Cannot convert the BraraRo to a WindowsContacts!");
+                            if (!BraraRo.ConvertWindowContact.ContactRecord2WindowContact(_aContact, ref _wContact))
+                                throw new Exception("Cannot convert the ContactRecord to a WindowsContacts!");
                         }
                         catch (Exception e)
                         {
-                            Log.WriteLog("rssWindowsContactsProvider", Level.ERROR, MethodBase.GetCurrentMethod().Name + ", Fail in BraraRo2WindowContact, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                            Log.WriteLog("rssWindowsContactsProvider", Level.ERROR, MethodBase.GetCurrentMethod().Name + ", Fail in ContactRecord2WindowContact, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
                             SendSPError(25);
                             // Leaves _retBool false, so CreateItem returns an empty string.
                             break;
@@ -171,15 +171,15 @@ namespace RemoteSyncServer
                         _retBool = _mgr.TryGetContact(_wContactID, out _wContact);
                         if (_retBool)
                         {
-                            _aContact = new BraraRo.BraraRo();
+                            _aContact = new BraraRo.ContactRecord();
                             try
                             {
-                                if (!BraraRo.ConvertWindowContact.WindowContact2BraraRo(_wContact, ref _aContact))
-                                    throw new Exception("Cannot convert the WindowsContacts to an BraraRo!");
+                                if (!BraraRo.ConvertWindowContact.WindowContact2ContactRecord(_wContact, ref _aContact))
+                                    throw new Exception("Cannot convert the WindowsContacts to an ContactRecord!");
                             }
                             catch (Exception e)
                             {
-                                Log.WriteLog("rssWindowsContactsProvider", Level.ERROR, MethodBase.GetCurrentMethod().Name + ", Fail in WindowContact2BraraRo, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                                Log.WriteLog("rssWindowsContactsProvider", Level.ERROR, MethodBase.GetCurrentMethod().Name + ", Fail in WindowContact2ContactRecord, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
                                 SendSPError(7);
                                 // Null tells GetItem's caller that the contact could not be
                                 // returned, whether lookup or conversion failed.
@@ -200,12 +200,12 @@ namespace RemoteSyncServer
                         {
                             try
                             {
-                                if (!BraraRo.ConvertWindowContact.BraraRo2WindowContact(_aContact, ref _wContact))
-                                    throw new Exception("Cannot convert the BraraRo to a WindowsContacts!");
+                                if (!BraraRo.ConvertWindowContact.ContactRecord2WindowContact(_aContact, ref _wContact))
+                                    throw new Exception("Cannot convert the ContactRecord to a WindowsContacts!");
                             }
                             catch (Exception e)
                             {
-                                Log.WriteLog("rssWindowsContactsProvider", Level.ERROR, MethodBase.GetCurrentMethod().Name + ", Fail in BraraRo2WindowContact, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                                Log.WriteLog("rssWindowsContactsProvider", Level.ERROR, MethodBase.GetCurrentMethod().Name + ", Fail in ContactRecord2WindowContact, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
                                 SendSPError(25);
                                 _retBool = false;
                                 // Skips CommitChanges, so a contact that fails conversion is never
@@ -280,7 +280,7 @@ namespace RemoteSyncServer
             return _changes;
         }
         
-        public override BraraRo.BraraRo GetItem(string Id)
+        public override BraraRo.ContactRecord GetItem(string Id)
         {
             _action = WorkAction.GetItem;
             _wContactID = Id;
@@ -293,7 +293,7 @@ namespace RemoteSyncServer
             return _aContact;
         }
         
-        public override string CreateItem(BraraRo.BraraRo tc)
+        public override string CreateItem(BraraRo.ContactRecord tc)
         {
             _action = WorkAction.CreateItem;
             _aContact = tc;
@@ -311,7 +311,7 @@ namespace RemoteSyncServer
                 return string.Empty;
         }
         
-        public override bool SaveItem(string Id, BraraRo.BraraRo tc)
+        public override bool SaveItem(string Id, BraraRo.ContactRecord tc)
         {
             return SaveItem(ref Id, tc);
         }
@@ -320,7 +320,7 @@ namespace RemoteSyncServer
         /// On success Id is updated from the saved contact, so callers using the ref overload get
         /// back the Id as the store reports it.
         /// </summary>
-        public override bool SaveItem(ref string Id, BraraRo.BraraRo tc)
+        public override bool SaveItem(ref string Id, BraraRo.ContactRecord tc)
         {
             _action = WorkAction.SaveItem;
             _wContactID = Id;

@@ -30,8 +30,8 @@ namespace SyncEngine
         public enum ErrorCode
         {
             Success = 0,
-            UnSucceededXtraScheduler2TalvaLinConversion = 0x4001,
-            UnSucceededTalvaLin2XtraSchedulerConversion = 0x4002
+            UnSucceededXtraScheduler2CalendarRecordConversion = 0x4001,
+            UnSucceededCalendarRecord2XtraSchedulerConversion = 0x4002
         }
 
         public delegate void ErrorReportHandler(object sender, int error, Exception excep);

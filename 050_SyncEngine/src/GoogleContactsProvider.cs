@@ -102,10 +102,10 @@ namespace SyncEngine
 
         private void Remember(CGoogleContact contact)
         {
-            BraraRo.BraraRo tc = new BraraRo.BraraRo();
-            if (!ConvertGoogleContact.CGoogleContact2BraraRo(contact, ref tc))
+            BraraRo.ContactRecord tc = new BraraRo.ContactRecord();
+            if (!ConvertGoogleContact.CGoogleContact2ContactRecord(contact, ref tc))
             {
-                SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the Google contact to an BraraRo!"));
+                SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the Google contact to an ContactRecord!"));
             }
             string id = contact.m_ContactEntry.SelfUri.Content;
             tc.ContactID = id;
@@ -119,14 +119,14 @@ namespace SyncEngine
             IndexKeyField(id, tc);
         }
 
-        protected override BraraRo.BraraRo GetLocalItem(string itemUri, ref int errorCode)
+        protected override BraraRo.ContactRecord GetLocalItem(string itemUri, ref int errorCode)
         {
             errorCode = SyncErrorCode.Success;
-            BraraRo.BraraRo item;
+            BraraRo.ContactRecord item;
             return localItems.TryGetValue(itemUri, out item) ? item : null;
         }
 
-        protected override bool SaveLocalItem(ItemMetadata savingItem, BraraRo.BraraRo tc, out DateTime newLastWriteTimeUtc, ref int errorCode)
+        protected override bool SaveLocalItem(ItemMetadata savingItem, BraraRo.ContactRecord tc, out DateTime newLastWriteTimeUtc, ref int errorCode)
         {
             newLastWriteTimeUtc = DateTime.MinValue;
             errorCode = SyncErrorCode.Success;
@@ -139,7 +139,7 @@ namespace SyncEngine
                 contact = new CGoogleContact();
             }
             bool dirty;
-            if (!ConvertGoogleContact.BraraRo2CGoogleContact(tc, ref contact, out dirty))
+            if (!ConvertGoogleContact.ContactRecord2CGoogleContact(tc, ref contact, out dirty))
             {
                 errorCode = SyncErrorCode.UnsupportedDataOperation;
                 return false;

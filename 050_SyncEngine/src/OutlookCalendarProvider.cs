@@ -74,12 +74,12 @@ namespace SyncEngine
             }
         }
 
-        private TalvaLin Remember(Outlook.AppointmentItem appointment)
+        private CalendarRecord Remember(Outlook.AppointmentItem appointment)
         {
-            TalvaLin ac = new TalvaLin();
-            if (!OutlookCalendarConverter.OutlookCalendar2TalvaLin(version, appointment, ref ac, false))
+            CalendarRecord ac = new CalendarRecord();
+            if (!OutlookCalendarConverter.OutlookCalendar2CalendarRecord(version, appointment, ref ac, false))
             {
-                SendErrorReport(this, (int)GenericSyncProvider.Message.ERROR_GETITEM_FAIL, new Exception("Cannot convert the Outlook appointment to an TalvaLin!"));
+                SendErrorReport(this, (int)GenericSyncProvider.Message.ERROR_GETITEM_FAIL, new Exception("Cannot convert the Outlook appointment to an CalendarRecord!"));
             }
             string id = appointment.EntryID;
             localItems[id] = ac;
@@ -89,7 +89,7 @@ namespace SyncEngine
         }
 
         /// <summary>The appointment as read, or null when it is gone or changed since.</summary>
-        protected override TalvaLin GetLocalItem(string itemUri, ref int errorCode)
+        protected override CalendarRecord GetLocalItem(string itemUri, ref int errorCode)
         {
             errorCode = 0;
             Outlook.AppointmentItem appointment = Find(itemUri);
@@ -101,7 +101,7 @@ namespace SyncEngine
             return localItems[itemUri];
         }
 
-        protected override bool SaveLocalItem(ItemMetadata savingItem, TalvaLin ac, out DateTime newLastWriteTimeUtc, ref int errorCode)
+        protected override bool SaveLocalItem(ItemMetadata savingItem, CalendarRecord ac, out DateTime newLastWriteTimeUtc, ref int errorCode)
         {
             newLastWriteTimeUtc = DateTime.MinValue;
             errorCode = 0;
@@ -138,14 +138,14 @@ namespace SyncEngine
             }
             try
             {
-                if (!OutlookCalendarConverter.TalvaLin2OutlookCalendar(outlookApp, version, ac, ref appointment, false))
+                if (!OutlookCalendarConverter.CalendarRecord2OutlookCalendar(outlookApp, version, ac, ref appointment, false))
                 {
-                    throw new Exception("Cannot convert the TalvaLin to an Outlook appointment!");
+                    throw new Exception("Cannot convert the CalendarRecord to an Outlook appointment!");
                 }
                 appointment.Save();
                 if (ac.IsRecurring && ac.RecurrenceExceptions.Count > 0)
                 {
-                    OutlookCalendarConverter.TalvaLinException2OutlookCalendarException(outlookApp, version, ac, appointment);
+                    OutlookCalendarConverter.CalendarRecordException2OutlookCalendarException(outlookApp, version, ac, appointment);
                     appointment = Find(appointment.EntryID);
                 }
             }

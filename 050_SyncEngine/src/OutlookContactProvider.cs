@@ -70,10 +70,10 @@ namespace SyncEngine
                 {
                     continue;
                 }
-                BraraRo.BraraRo tc = new BraraRo.BraraRo();
-                if (!ConvertOutlookContact.OutlookContact2BraraRo(contact, ref tc))
+                BraraRo.ContactRecord tc = new BraraRo.ContactRecord();
+                if (!ConvertOutlookContact.OutlookContact2ContactRecord(contact, ref tc))
                 {
-                    SendErrorReport(this, (int)GenericSyncProvider.Message.ERROR_GETITEM_FAIL, new Exception("Cannot convert the Outlook contact to an BraraRo!"));
+                    SendErrorReport(this, (int)GenericSyncProvider.Message.ERROR_GETITEM_FAIL, new Exception("Cannot convert the Outlook contact to an ContactRecord!"));
                 }
                 tc.ContactID = contact.EntryID;
                 Remember(contact, tc);
@@ -81,7 +81,7 @@ namespace SyncEngine
             }
         }
 
-        private void Remember(Outlook.ContactItem contact, BraraRo.BraraRo tc)
+        private void Remember(Outlook.ContactItem contact, BraraRo.ContactRecord tc)
         {
             string id = contact.EntryID;
             localItems[id] = tc;
@@ -90,7 +90,7 @@ namespace SyncEngine
         }
 
         /// <summary>The contact as read, or null when it is gone or changed since.</summary>
-        protected override BraraRo.BraraRo GetLocalItem(string itemUri, ref int errorCode)
+        protected override BraraRo.ContactRecord GetLocalItem(string itemUri, ref int errorCode)
         {
             errorCode = 0;
             Outlook.ContactItem contact = Find(itemUri);
@@ -102,7 +102,7 @@ namespace SyncEngine
             return localItems[itemUri];
         }
 
-        protected override bool SaveLocalItem(ItemMetadata savingItem, BraraRo.BraraRo tc, out DateTime newLastWriteTimeUtc, ref int errorCode)
+        protected override bool SaveLocalItem(ItemMetadata savingItem, BraraRo.ContactRecord tc, out DateTime newLastWriteTimeUtc, ref int errorCode)
         {
             newLastWriteTimeUtc = DateTime.MinValue;
             errorCode = 0;
@@ -134,9 +134,9 @@ namespace SyncEngine
             }
             try
             {
-                if (!ConvertOutlookContact.BraraRo2OutlookContact(version, tc, ref contact))
+                if (!ConvertOutlookContact.ContactRecord2OutlookContact(version, tc, ref contact))
                 {
-                    throw new Exception("Cannot convert the BraraRo to an Outlook contact!");
+                    throw new Exception("Cannot convert the ContactRecord to an Outlook contact!");
                 }
                 contact.Save();
             }
@@ -147,8 +147,8 @@ namespace SyncEngine
                 return false;
             }
             savingItem.Uri = contact.EntryID;
-            BraraRo.BraraRo saved = new BraraRo.BraraRo();
-            ConvertOutlookContact.OutlookContact2BraraRo(contact, ref saved);
+            BraraRo.ContactRecord saved = new BraraRo.ContactRecord();
+            ConvertOutlookContact.OutlookContact2ContactRecord(contact, ref saved);
             saved.ContactID = contact.EntryID;
             Remember(contact, saved);
             newLastWriteTimeUtc = localLastModificationTimesUtc[contact.EntryID];

@@ -1263,13 +1263,13 @@ namespace SyncEngine
                 {
                     // SyncStart must be paired with SyncEnd. The failure branch and the success
                     // branch below each call SyncEnd for the same provider types.
-                    if (pp.Local is SelsaZo)
+                    if (pp.Local is AlririoPIMCalendarProvider)
                     {
-                        (pp.Local as SelsaZo).SyncStart();
+                        (pp.Local as AlririoPIMCalendarProvider).SyncStart();
                     }
-                    if (pp.Remote is SelsaZo)
+                    if (pp.Remote is AlririoPIMCalendarProvider)
                     {
-                        (pp.Remote as SelsaZo).SyncStart();
+                        (pp.Remote as AlririoPIMCalendarProvider).SyncStart();
                     }
 
                     // A cancel that arrives before Synchronize starts is turned into
@@ -1351,9 +1351,9 @@ namespace SyncEngine
                         }
                     }
 
-                    if (pp.Local is SelsaZo)
+                    if (pp.Local is AlririoPIMCalendarProvider)
                     {
-                        (pp.Local as SelsaZo).SyncEnd();
+                        (pp.Local as AlririoPIMCalendarProvider).SyncEnd();
                     }
                     else if (pp.Local is GoogleContactsProvider)
                     {
@@ -1368,9 +1368,9 @@ namespace SyncEngine
                         (pp.Local as OutlookCalendarProvider).Dispose();
                     }
 
-                    if (pp.Remote is SelsaZo)
+                    if (pp.Remote is AlririoPIMCalendarProvider)
                     {
-                        (pp.Remote as SelsaZo).SyncEnd();
+                        (pp.Remote as AlririoPIMCalendarProvider).SyncEnd();
                     }
                     else if (pp.Remote is GoogleContactsProvider)
                     {
@@ -1448,9 +1448,9 @@ namespace SyncEngine
                     }
                 }
 
-                if (pp.Local is SelsaZo)
+                if (pp.Local is AlririoPIMCalendarProvider)
                 {
-                    (pp.Local as SelsaZo).SyncEnd();
+                    (pp.Local as AlririoPIMCalendarProvider).SyncEnd();
                 }
                 else if (pp.Local is GoogleContactsProvider)
                 {
@@ -1465,9 +1465,9 @@ namespace SyncEngine
                     (pp.Local as OutlookCalendarProvider).Dispose();
                 }
 
-                if (pp.Remote is SelsaZo)
+                if (pp.Remote is AlririoPIMCalendarProvider)
                 {
-                    (pp.Remote as SelsaZo).SyncEnd();
+                    (pp.Remote as AlririoPIMCalendarProvider).SyncEnd();
                 }
                 else if (pp.Remote is GoogleContactsProvider)
                 {
@@ -2094,7 +2094,7 @@ namespace SyncEngine
                     break;
                 // For AlririoPIM Calendar Provider
                 case "AlririoPIM-Calendar":
-                    typeUI = typeof(SelsaZo);
+                    typeUI = typeof(AlririoPIMCalendarProvider);
                     break;
                 // For Gmail Contacts Provider
                 case "Google-Contacts":
@@ -2161,7 +2161,7 @@ namespace SyncEngine
                         break;
                     case "AlririoPIM-Calendar":
                         {
-                            me = new SelsaZo(uri);
+                            me = new AlririoPIMCalendarProvider(uri);
                         }
                         break;
                     case "Google-Contacts":
@@ -2566,42 +2566,42 @@ namespace SyncEngine
                     {
                         // If the converter reports no real difference, the handler is not asked
                         // and the source wins.
-                        if (BraraRo.ConvertGoogleContact.IsDirty(localConflictObject as BraraRo.BraraRo, remoteConflictObject as BraraRo.BraraRo) == false)
+                        if (BraraRo.ConvertGoogleContact.IsDirty(localConflictObject as BraraRo.ContactRecord, remoteConflictObject as BraraRo.ContactRecord) == false)
                         {
                             isResolveConflictAsDetecting = false;
                         }
                     }
                     else if (syncOrchestrator.LocalProvider is OutlookContactProvider)
                     {
-                        if (BraraRo.ConvertOutlookContact.IsDirty(localConflictObject as BraraRo.BraraRo, remoteConflictObject as BraraRo.BraraRo) == false)
+                        if (BraraRo.ConvertOutlookContact.IsDirty(localConflictObject as BraraRo.ContactRecord, remoteConflictObject as BraraRo.ContactRecord) == false)
                         {
                             isResolveConflictAsDetecting = false;
                         }
                     }
                     else if (syncOrchestrator.LocalProvider is WindowsContactsProvider)
                     {
-                        if (BraraRo.ConvertWindowContact.IsDirty(localConflictObject as BraraRo.BraraRo, remoteConflictObject as BraraRo.BraraRo) == false)
+                        if (BraraRo.ConvertWindowContact.IsDirty(localConflictObject as BraraRo.ContactRecord, remoteConflictObject as BraraRo.ContactRecord) == false)
                         {
                             isResolveConflictAsDetecting = false;
                         }
                     }
                     else if (syncOrchestrator.LocalProvider is GoogleCalendarProvider)
                     {
-                        if (GoogleCalendarConverter.IsDirty(localConflictObject as TalvaLin, remoteConflictObject as TalvaLin) == false)
+                        if (GoogleCalendarConverter.IsDirty(localConflictObject as CalendarRecord, remoteConflictObject as CalendarRecord) == false)
                         {
                             isResolveConflictAsDetecting = false;
                         }
                     }
                     else if (syncOrchestrator.LocalProvider is OutlookCalendarProvider)
                     {
-                        if (OutlookCalendarConverter.IsDirty(localConflictObject as TalvaLin, remoteConflictObject as TalvaLin) == false)
+                        if (OutlookCalendarConverter.IsDirty(localConflictObject as CalendarRecord, remoteConflictObject as CalendarRecord) == false)
                         {
                             isResolveConflictAsDetecting = false;
                         }
                     }
-                    else if (syncOrchestrator.LocalProvider is SelsaZo)
+                    else if (syncOrchestrator.LocalProvider is AlririoPIMCalendarProvider)
                     {
-                        if (XtraSchedulerConverter.IsDirty(localConflictObject as TalvaLin, remoteConflictObject as TalvaLin) == false)
+                        if (XtraSchedulerConverter.IsDirty(localConflictObject as CalendarRecord, remoteConflictObject as CalendarRecord) == false)
                         {
                             isResolveConflictAsDetecting = false;
                         }
@@ -2721,12 +2721,12 @@ namespace SyncEngine
                             side = AlririoPIMString;
                             // At each report point, the Alririo PIM calendar session is closed and
                             // reopened so the changes made so far are saved in steps.
-                            if (this.syncingProviderPair.Local is SelsaZo)
+                            if (this.syncingProviderPair.Local is AlririoPIMCalendarProvider)
                             {
                                 if (beyondReportPoint)
                                 {
-                                    (this.syncingProviderPair.Local as SelsaZo).SyncEnd();
-                                    (this.syncingProviderPair.Local as SelsaZo).SyncStart();
+                                    (this.syncingProviderPair.Local as AlririoPIMCalendarProvider).SyncEnd();
+                                    (this.syncingProviderPair.Local as AlririoPIMCalendarProvider).SyncStart();
                                 }
                             }
                         }
@@ -2923,12 +2923,12 @@ namespace SyncEngine
                         if (syncingProviderPair.pairInfo.localApp == "AlririoPIM")
                         {
                             side = AlririoPIMString;
-                            if (this.syncingProviderPair.Local is SelsaZo)
+                            if (this.syncingProviderPair.Local is AlririoPIMCalendarProvider)
                             {
                                 if (beyondReportPoint)
                                 {
-                                    (this.syncingProviderPair.Local as SelsaZo).SyncEnd();
-                                    (this.syncingProviderPair.Local as SelsaZo).SyncStart();
+                                    (this.syncingProviderPair.Local as AlririoPIMCalendarProvider).SyncEnd();
+                                    (this.syncingProviderPair.Local as AlririoPIMCalendarProvider).SyncStart();
                                 }
                             }
                         }
@@ -3269,21 +3269,21 @@ namespace SyncEngine
                     {
                         bool newLocalContact = false;
                         bool newRemoteContact = false;
-                        BraraRo.BraraRo localContact = LocalObject as BraraRo.BraraRo;
-                        BraraRo.BraraRo remoteContact = RemoteObject as BraraRo.BraraRo;
+                        BraraRo.ContactRecord localContact = LocalObject as BraraRo.ContactRecord;
+                        BraraRo.ContactRecord remoteContact = RemoteObject as BraraRo.ContactRecord;
                         if (localContact == null)
                         {
                             // The empty item is only a comparison baseline. Its generated entries
                             // are removed below.
-                            localContact = new BraraRo.BraraRo();
+                            localContact = new BraraRo.ContactRecord();
                             newLocalContact = true;
                         }
                         if (remoteContact == null)
                         {
-                            remoteContact = new BraraRo.BraraRo();
+                            remoteContact = new BraraRo.ContactRecord();
                             newRemoteContact = true;
                         }
-                        BraraRo.BraraRo.GetBraraRoDifferenceInfo(localContact, remoteContact, ref LocalItemInfoList, ref RemoteItemInfoList);
+                        BraraRo.ContactRecord.GetContactRecordDifferenceInfo(localContact, remoteContact, ref LocalItemInfoList, ref RemoteItemInfoList);
                         if (newLocalContact)
                         {
                             LocalItemInfoList.Clear();
@@ -3307,19 +3307,19 @@ namespace SyncEngine
                     {
                         bool newLocalCalender = false;
                         bool newRemoteCalender = false;
-                        TalvaLin localCalender = LocalObject as TalvaLin;
-                        TalvaLin remoteCalender = RemoteObject as TalvaLin;
+                        CalendarRecord localCalender = LocalObject as CalendarRecord;
+                        CalendarRecord remoteCalender = RemoteObject as CalendarRecord;
                         if (localCalender == null)
                         {
-                            localCalender = new TalvaLin();
+                            localCalender = new CalendarRecord();
                             newLocalCalender = true;
                         }
                         if (remoteCalender == null)
                         {
-                            remoteCalender = new TalvaLin();
+                            remoteCalender = new CalendarRecord();
                             newRemoteCalender = true;
                         }
-                        TalvaLin.GetTalvaLinDifferenceInfo(localCalender, remoteCalender, ref LocalItemInfoList, ref RemoteItemInfoList);
+                        CalendarRecord.GetCalendarRecordDifferenceInfo(localCalender, remoteCalender, ref LocalItemInfoList, ref RemoteItemInfoList);
                         if (newLocalCalender)
                         {
                             LocalItemInfoList.Clear();

@@ -82,7 +82,7 @@ namespace SyncEngine
             // An account without videos gives no list.
             foreach (Video video in list ?? new List<Video>())
             {
-                CallaTo.CallaTo item = new CallaTo.CallaTo();
+                CallaTo.FileRecord item = new CallaTo.FileRecord();
                 item.strPathName = FileName(video);
                 videos[video.VideoId] = video;
                 localItems[video.VideoId] = item;
@@ -123,10 +123,10 @@ namespace SyncEngine
             return file;
         }
 
-        protected override CallaTo.CallaTo GetLocalItem(string itemUri, ref int errorCode)
+        protected override CallaTo.FileRecord GetLocalItem(string itemUri, ref int errorCode)
         {
             errorCode = 0;
-            CallaTo.CallaTo item;
+            CallaTo.FileRecord item;
             if (!localItems.TryGetValue(itemUri, out item))
             {
                 errorCode = 23;
@@ -150,7 +150,7 @@ namespace SyncEngine
         }
 
         /// <summary>Uploads the file; a video already there is left as it is.</summary>
-        protected override bool SaveLocalItem(ItemMetadata savingItem, CallaTo.CallaTo aFS, out DateTime newLastWriteTimeUtc, ref int errorCode)
+        protected override bool SaveLocalItem(ItemMetadata savingItem, CallaTo.FileRecord aFS, out DateTime newLastWriteTimeUtc, ref int errorCode)
         {
             newLastWriteTimeUtc = DateTime.MinValue;
             errorCode = 0;

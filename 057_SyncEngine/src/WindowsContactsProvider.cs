@@ -75,12 +75,12 @@ namespace SyncEngine
                 List<string> remo = new List<string>();
                 foreach (contactLib.Contact item in contacts)
                 {
-                    contactAlririo.BraraRo tc = new contactAlririo.BraraRo();
+                    contactAlririo.ContactRecord tc = new contactAlririo.ContactRecord();
                     // A failed conversion is only reported. The contact is still cached, using
                     // whatever tc holds.
-                    if (!contactAlririo.ConvertWindowContact.WindowContact2BraraRo(item, ref tc))
+                    if (!contactAlririo.ConvertWindowContact.WindowContact2ContactRecord(item, ref tc))
                     {
-                        SendErrorReport(this, (int)GenericSyncProvider.Message.ERROR_GETITEM_FAIL, new Exception("Cannot convert the WindowsContacts to an BraraRo!"));
+                        SendErrorReport(this, (int)GenericSyncProvider.Message.ERROR_GETITEM_FAIL, new Exception("Cannot convert the WindowsContacts to an ContactRecord!"));
                     }
                     string id = item.Id;
                     string keyField = tc.KeyField();
@@ -94,7 +94,7 @@ namespace SyncEngine
                             bool removeLater = false;
                             foreach (string itemid in localKeyFieldItems[keyField])
                             {
-                                contactAlririo.BraraRo backupItem = null;
+                                contactAlririo.ContactRecord backupItem = null;
                                
                                 if (localItems.TryGetValue(itemid, out backupItem))
                                 {
@@ -133,7 +133,7 @@ namespace SyncEngine
             }
         }
 
-        protected override contactAlririo.BraraRo GetLocalItem(string itemUri, ref int errorCode)
+        protected override contactAlririo.ContactRecord GetLocalItem(string itemUri, ref int errorCode)
         {
             errorCode = 0;
             contactLib.Contact contact;
@@ -156,7 +156,7 @@ namespace SyncEngine
 
         }
 
-        protected override bool SaveLocalItem(ItemMetadata savingItem, contactAlririo.BraraRo tc, out DateTime newLastWriteTimeUtc, ref int errorCode)
+        protected override bool SaveLocalItem(ItemMetadata savingItem, contactAlririo.ContactRecord tc, out DateTime newLastWriteTimeUtc, ref int errorCode)
         {
             newLastWriteTimeUtc = DateTime.MinValue;
             errorCode = 0;
@@ -227,14 +227,14 @@ namespace SyncEngine
             {
                 try
                 {
-                    if (!contactAlririo.ConvertWindowContact.BraraRo2WindowContact(tc, ref contact))
+                    if (!contactAlririo.ConvertWindowContact.ContactRecord2WindowContact(tc, ref contact))
                     {
-                        throw new Exception("Cannot convert the BraraRo to a WindowsContacts!");
+                        throw new Exception("Cannot convert the ContactRecord to a WindowsContacts!");
                     }
                 }
                 catch (Exception e) 
                 {
-                    TelriRen.Log.WriteLog("WindowsContactsProvider", TelriRen.Level.E_WARNING, MethodBase.GetCurrentMethod().Name + ", Fail in BraraRo2WindowContact, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                    TelriRen.Log.WriteLog("WindowsContactsProvider", TelriRen.Level.E_WARNING, MethodBase.GetCurrentMethod().Name + ", Fail in ContactRecord2WindowContact, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
                     errorCode = (int)GenericSyncProvider.Message.ERROR_SAVEITEM_FAIL;
                     return false;
                 }
@@ -361,24 +361,24 @@ namespace SyncEngine
 
                 try
                 {
-                    contactAlririo.BraraRo newBraraRo = new contactAlririo.BraraRo();
-                    if (!contactAlririo.ConvertWindowContact.WindowContact2BraraRo(contact, ref newBraraRo))
+                    contactAlririo.ContactRecord newContactRecord = new contactAlririo.ContactRecord();
+                    if (!contactAlririo.ConvertWindowContact.WindowContact2ContactRecord(contact, ref newContactRecord))
                     {
-                        throw new Exception("Cannot convert the WindowsContacts to an BraraRo!");
+                        throw new Exception("Cannot convert the WindowsContacts to an ContactRecord!");
                     }
 
                     if (localItems.ContainsKey(contact.Id))
                     {
-                        localItems[contact.Id] = newBraraRo;
+                        localItems[contact.Id] = newContactRecord;
                         localLastModificationTimesUtc[contact.Id] = newLastWriteTimeUtc;
                     }
                     else
                     {
                         if (EnableAutoMerge)
                         {
-                            if (newBraraRo != null)
+                            if (newContactRecord != null)
                             {
-                                string keyField = newBraraRo.KeyField();
+                                string keyField = newContactRecord.KeyField();
                                 if (localKeyFieldItems.ContainsKey(keyField))
                                 {
                                     localKeyFieldItems[keyField].Add(contact.Id);
@@ -391,13 +391,13 @@ namespace SyncEngine
                                 }
                             }
                         }
-                        localItems.Add(contact.Id, newBraraRo);
+                        localItems.Add(contact.Id, newContactRecord);
                         localLastModificationTimesUtc.Add(contact.Id, newLastWriteTimeUtc);
                     }
                 }
                 catch (Exception e)
                 {
-                    TelriRen.Log.WriteLog("WindowsContactsProvider", TelriRen.Level.E_WARNING, MethodBase.GetCurrentMethod().Name + ", Fail in WindowContact2BraraRo when update the dictionaries, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                    TelriRen.Log.WriteLog("WindowsContactsProvider", TelriRen.Level.E_WARNING, MethodBase.GetCurrentMethod().Name + ", Fail in WindowContact2ContactRecord when update the dictionaries, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
                     // The caches may now be out of step with disk. Setting this makes the next
                     // UpdateLocalItems rebuild them all.
                     dicAutoUpdateFailed = true;

@@ -6,7 +6,7 @@ using BraraRo;
 using Microsoft.Communications.Contacts;
 using SyncEngine;
 using Xunit;
-using Contact = BraraRo.BraraRo;
+using Contact = BraraRo.ContactRecord;
 
 public class ConverterTests
 {
@@ -36,13 +36,13 @@ public class ConverterTests
     public void AContactWithSeveralPhonesAndAddressesSurvivesAVCardRoundTrip()
     {
         List<string> lines = new List<string>();
-        Assert.True(VCard21.BraraRo2VCard(Ann(), ref lines));
+        Assert.True(VCard21.ContactRecord2VCard(Ann(), ref lines));
         Assert.Contains("TEL;CELL:0911 000 111", lines);
         Assert.Contains("TEL;WORK;VOICE:02 2700 1234", lines);
         Assert.Contains(lines, l => l.StartsWith("NOTE;CHARSET=UTF-8;ENCODING=QUOTED-PRINTABLE:"));
 
         Contact back = new Contact();
-        Assert.True(VCard21.VCard2BraraRo(lines.ToArray(), ref back));
+        Assert.True(VCard21.VCard2ContactRecord(lines.ToArray(), ref back));
         Assert.Equal("Ann Lee", back.DefaultName.FormattedName);
         Assert.Equal("Lee", back.DefaultName.FamilyName);
         Assert.Equal("Dr.", back.DefaultName.Prefix);
@@ -63,17 +63,17 @@ public class ConverterTests
     public void AnUnknownVCardPropertyIsKeptAndWrittenBack()
     {
         Contact contact = new Contact();
-        Assert.True(VCard21.VCard2BraraRo(new[] { "BEGIN:VCARD", "VERSION:2.1", "N:Wu;Bob;;;", "X-CUSTOM;TYPE=A:kept", "END:VCARD" }, ref contact));
+        Assert.True(VCard21.VCard2ContactRecord(new[] { "BEGIN:VCARD", "VERSION:2.1", "N:Wu;Bob;;;", "X-CUSTOM;TYPE=A:kept", "END:VCARD" }, ref contact));
         List<string> lines = new List<string>();
-        VCard21.BraraRo2VCard(contact, ref lines);
+        VCard21.ContactRecord2VCard(contact, ref lines);
         Assert.Contains("X-CUSTOM;TYPE=A:kept", lines);
-        Assert.False(VCard21.VCard2BraraRo(new[] { "N:no card" }, ref contact));
+        Assert.False(VCard21.VCard2ContactRecord(new[] { "N:no card" }, ref contact));
     }
 
     [Fact]
     public void AWeeklySeriesWithADeletedOccurrenceSurvivesAnICalendarRoundTrip()
     {
-        TalvaLin series = new TalvaLin();
+        CalendarRecord series = new CalendarRecord();
         series.UID = "series-1";
         series.Summary = "Standup";
         series.StartTimeUTC = new DateTime(2026, 3, 3, 1, 0, 0, DateTimeKind.Utc);
@@ -81,17 +81,17 @@ public class ConverterTests
         series.IsRecurring = true;
         series.RecurrenceType = "WEEKLY";
         series.Interval = 2;
-        series.DayOfWeekMask = (int)(TalvaLin.acDaysOfWeek.acTuesday | TalvaLin.acDaysOfWeek.acThursday);
+        series.DayOfWeekMask = (int)(CalendarRecord.acDaysOfWeek.acTuesday | CalendarRecord.acDaysOfWeek.acThursday);
         series.PatternStartDate = series.StartTimeUTC;
         series.Occurrences = 8;
-        series.RecurrenceExceptions.Add(new TalvaLin.RecurrenceException { Deleted = true, OriginalDateTime = new DateTime(2026, 3, 5, 1, 0, 0, DateTimeKind.Utc) });
+        series.RecurrenceExceptions.Add(new CalendarRecord.RecurrenceException { Deleted = true, OriginalDateTime = new DateTime(2026, 3, 5, 1, 0, 0, DateTimeKind.Utc) });
 
         List<string> lines = new List<string>();
-        Assert.True(iCalendarConverter.TalvaLin2iCalendar(series, ref lines));
+        Assert.True(iCalendarConverter.CalendarRecord2iCalendar(series, ref lines));
         Assert.Contains(lines, l => l.StartsWith("RRULE:") && l.Contains("FREQ=WEEKLY") && l.Contains("INTERVAL=2") && l.Contains("COUNT=8"));
 
-        TalvaLin back = new TalvaLin();
-        Assert.True(iCalendarConverter.iCalendar2TalvaLin(lines.ToArray(), ref back));
+        CalendarRecord back = new CalendarRecord();
+        Assert.True(iCalendarConverter.iCalendar2CalendarRecord(lines.ToArray(), ref back));
         Assert.True(back.IsRecurring);
         Assert.Equal("Standup", back.Summary);
         Assert.Equal("WEEKLY", back.RecurrenceType);
@@ -99,7 +99,7 @@ public class ConverterTests
         Assert.Equal(8, back.Occurrences);
         Assert.Equal(series.DayOfWeekMask, back.DayOfWeekMask);
         Assert.Equal(series.StartTimeUTC, back.StartTimeUTC);
-        TalvaLin.RecurrenceException deleted = back.RecurrenceExceptions.Single();
+        CalendarRecord.RecurrenceException deleted = back.RecurrenceExceptions.Single();
         Assert.True(deleted.Deleted);
         Assert.Equal(new DateTime(2026, 3, 5, 1, 0, 0), deleted.OriginalDateTime);
     }
@@ -123,8 +123,8 @@ public class ConverterTests
         merged.GetPositionList(null, out positions);
         Assert.Equal("Acme", ((Position)Assert.Single(positions)).Company);
 
-        TalvaLin a = new TalvaLin { Summary = "Lunch  with Bob", StartTimeUTC = new DateTime(2026, 1, 1, 4, 0, 0), EndTimeUTC = new DateTime(2026, 1, 1, 5, 0, 0) };
-        TalvaLin b = new TalvaLin { Summary = "Lunch with Bob", StartTimeUTC = a.StartTimeUTC, EndTimeUTC = a.EndTimeUTC };
+        CalendarRecord a = new CalendarRecord { Summary = "Lunch  with Bob", StartTimeUTC = new DateTime(2026, 1, 1, 4, 0, 0), EndTimeUTC = new DateTime(2026, 1, 1, 5, 0, 0) };
+        CalendarRecord b = new CalendarRecord { Summary = "Lunch with Bob", StartTimeUTC = a.StartTimeUTC, EndTimeUTC = a.EndTimeUTC };
         Assert.Equal(a.KeyField(), b.KeyField());
         b.StartTimeUTC = b.StartTimeUTC.AddHours(1);
         Assert.NotEqual(a.KeyField(), b.KeyField());
@@ -163,7 +163,7 @@ public class ConverterTests
         Contact phone = new Contact();
         phone.AddPhysicalAddress(new LabelProperty("Personal"), new PhysicalAddressBuilder { Street = "9 Old Rd", City = "Hsinchu" }.ToPhysicalAddress());
 
-        Assert.True(ConvertAndroidContact.BraraRo2AndroidContact(pc, ref phone));
+        Assert.True(ConvertAndroidContact.ContactRecord2AndroidContact(pc, ref phone));
         object home = Assert.Single(phone.Addresses[new LabelProperty("Personal")]);
         Assert.Equal("1 Main St", ((PhysicalAddress)home).Street);
     }
@@ -177,7 +177,7 @@ public class ConverterTests
         phone.AddPhoneNumber(new LabelProperty("COMPANY"), new PhoneNumber("02 2700 5555"));
         Microsoft.Office.Interop.Outlook.ContactItem item = new Microsoft.Office.Interop.Outlook.ContactItem();
 
-        Assert.True(ConvertOutlookContact.BraraRo2OutlookContact(ConvertOutlookContact.OutlookVersion.Outlook2007, phone, ref item));
+        Assert.True(ConvertOutlookContact.ContactRecord2OutlookContact(ConvertOutlookContact.OutlookVersion.Outlook2007, phone, ref item));
         Assert.Equal("02 2700 5555", item.CompanyMainTelephoneNumber);
     }
 
@@ -196,10 +196,10 @@ public class ConverterTests
     [Fact]
     public void ALowerCasePrivateEntryStaysPrivateOnThePhone()
     {
-        TalvaLin source = new TalvaLin { Summary = "Doctor", Class = "private" };
-        TalvaLin phone = new TalvaLin { Summary = "Doctor", Class = "PUBLIC" };
+        CalendarRecord source = new CalendarRecord { Summary = "Doctor", Class = "private" };
+        CalendarRecord phone = new CalendarRecord { Summary = "Doctor", Class = "PUBLIC" };
         bool dirty;
-        Assert.True(ConvertAndroidCalendar.TalvaLin2AndroidCalendar(source, ref phone, out dirty));
+        Assert.True(ConvertAndroidCalendar.CalendarRecord2AndroidCalendar(source, ref phone, out dirty));
         Assert.True(dirty);
         Assert.Equal("PRIVATE", phone.Class);
     }
@@ -207,38 +207,38 @@ public class ConverterTests
     [Fact]
     public void AnOutlookSeriesThatEndsOnADateKeepsItsEndDate_AndAnOccurrenceDeletedBeforeAndChangedNowMakesItDirty()
     {
-        TalvaLin series = new TalvaLin { Summary = "Sprint", IsRecurring = true, RecurrenceType = "WEEKLY", Interval = 1 };
+        CalendarRecord series = new CalendarRecord { Summary = "Sprint", IsRecurring = true, RecurrenceType = "WEEKLY", Interval = 1 };
         series.StartTimeUTC = new DateTime(2026, 3, 3, 9, 0, 0, DateTimeKind.Utc);
         series.EndTimeUTC = series.StartTimeUTC.AddMinutes(30);
-        series.DayOfWeekMask = (int)TalvaLin.acDaysOfWeek.acTuesday;
+        series.DayOfWeekMask = (int)CalendarRecord.acDaysOfWeek.acTuesday;
         series.PatternStartDate = series.StartTimeUTC;
         series.PatternEndDate = new DateTime(2026, 4, 28, 9, 0, 0, DateTimeKind.Utc);
         Microsoft.Office.Interop.Outlook.AppointmentItem item = new Microsoft.Office.Interop.Outlook.AppointmentItem();
-        Assert.True(OutlookCalendarConverter.TalvaLin2OutlookCalendar(new Microsoft.Office.Interop.Outlook.Application(),
+        Assert.True(OutlookCalendarConverter.CalendarRecord2OutlookCalendar(new Microsoft.Office.Interop.Outlook.Application(),
             OutlookCalendarConverter.OutlookVersion.Outlook2007, series, ref item, false));
         Microsoft.Office.Interop.Outlook.RecurrencePattern rp = item.GetRecurrencePattern();
         Assert.False(rp.NoEndDate);
         Assert.Equal(series.PatternEndDate.ToLocalTime().Date, rp.PatternEndDate);
 
         DateTime slot = new DateTime(2026, 3, 10, 9, 0, 0, DateTimeKind.Utc);
-        TalvaLin original = new TalvaLin { Summary = "Sprint" };
-        original.RecurrenceExceptions.Add(new TalvaLin.RecurrenceException { Deleted = true, OriginalDateTime = slot });
-        TalvaLin updated = new TalvaLin { Summary = "Sprint" };
-        updated.RecurrenceExceptions.Add(new TalvaLin.RecurrenceException { OriginalDateTime = slot,
-            ExceptionTalvaLin = new TalvaLin { Summary = "Sprint moved", StartTimeUTC = slot.AddHours(2), EndTimeUTC = slot.AddHours(3) } });
+        CalendarRecord original = new CalendarRecord { Summary = "Sprint" };
+        original.RecurrenceExceptions.Add(new CalendarRecord.RecurrenceException { Deleted = true, OriginalDateTime = slot });
+        CalendarRecord updated = new CalendarRecord { Summary = "Sprint" };
+        updated.RecurrenceExceptions.Add(new CalendarRecord.RecurrenceException { OriginalDateTime = slot,
+            ExceptionCalendarRecord = new CalendarRecord { Summary = "Sprint moved", StartTimeUTC = slot.AddHours(2), EndTimeUTC = slot.AddHours(3) } });
         Assert.True(OutlookCalendarConverter.IsDirty(original, updated));
     }
 
     [Fact]
     public void AMonthlyLastFridaySeriesKeepsItsLastWeekInThePimCalendar()
     {
-        TalvaLin series = new TalvaLin { Summary = "Close books", IsRecurring = true, RecurrenceType = "MONTHNTH", Interval = 1, Instance = -1, Occurrences = 6 };
+        CalendarRecord series = new CalendarRecord { Summary = "Close books", IsRecurring = true, RecurrenceType = "MONTHNTH", Interval = 1, Instance = -1, Occurrences = 6 };
         series.StartTimeUTC = new DateTime(2026, 3, 27, 1, 0, 0, DateTimeKind.Utc);
         series.EndTimeUTC = series.StartTimeUTC.AddHours(1);
         series.PatternStartDate = series.StartTimeUTC;
-        series.DayOfWeekMask = (int)TalvaLin.acDaysOfWeek.acFriday;
+        series.DayOfWeekMask = (int)CalendarRecord.acDaysOfWeek.acFriday;
         DevExpress.XtraScheduler.Appointment apt = new DevExpress.XtraScheduler.Appointment(DevExpress.XtraScheduler.AppointmentType.Pattern);
-        Assert.True(XtraSchedulerConverter.TalvaLin2XtraScheduler(series, ref apt));
+        Assert.True(XtraSchedulerConverter.CalendarRecord2XtraScheduler(series, ref apt));
         Assert.Equal(DevExpress.XtraScheduler.WeekOfMonth.Last, apt.RecurrenceInfo.WeekOfMonth);
         Assert.Equal(DevExpress.XtraScheduler.WeekDays.Friday, apt.RecurrenceInfo.WeekDays);
     }
@@ -248,8 +248,8 @@ public class ConverterTests
     {
         string[] lines = { "BEGIN:VCALENDAR", "VERSION:2.0", "X-WR-CALNAME:Work", "BEGIN:VEVENT", "UID:f-1", "SUMMARY:Plan",
             "DESCRIPTION:first half", "  and second half", "DTSTART:20260303T010000Z", "DTEND:20260303T020000Z", "END:VEVENT", "END:VCALENDAR" };
-        TalvaLin back = new TalvaLin();
-        Assert.True(iCalendarConverter.iCalendar2TalvaLin(lines, ref back));
+        CalendarRecord back = new CalendarRecord();
+        Assert.True(iCalendarConverter.iCalendar2CalendarRecord(lines, ref back));
         Assert.Equal("first half and second half", back.Description);
         Assert.Equal("Work", back.CalName);
     }

@@ -38,7 +38,7 @@ public class EngineRuleTests
         Assert.True(engine.SyncPair(pid, false, ref conflicts));
         ConflictDetectedEventArgs conflict = conflicts.Single();
         Assert.Equal(SyncData.TransferObjectType.Contact, conflict.ObjectType);
-        Assert.Equal("0944 111 111", ((BraraRo.BraraRo)conflict.LocalObject).PhoneNumbers.Values.SelectMany(l => l.Cast<PhoneNumber>()).Single().Number);
+        Assert.Equal("0944 111 111", ((BraraRo.ContactRecord)conflict.LocalObject).PhoneNumbers.Values.SelectMany(l => l.Cast<PhoneNumber>()).Single().Number);
         Assert.Equal("0944 222 222", PairSyncTests.PimContacts()["Dan Yu"].PhoneNumbers[0].Number);
 
         // The skipped conflict comes again; the saved resolution settles it for Outlook.

@@ -102,11 +102,11 @@ public class PhoneSyncTests : IDisposable
         Engine engine = Engine.Instance;
         LoadServerProviders();
         PairSyncTests.AddOutlookContact("Ann", "Lee", "0911 000 111");
-        SyncEngine.TalvaLin review = new SyncEngine.TalvaLin();
+        SyncEngine.CalendarRecord review = new SyncEngine.CalendarRecord();
         review.Summary = "Review";
         review.StartTimeUTC = new DateTime(2026, 3, 12, 1, 0, 0, DateTimeKind.Utc);
         review.EndTimeUTC = review.StartTimeUTC.AddHours(1);
-        SyncProvider<SyncEngine.TalvaLin> pimCalendar = (SyncProvider<SyncEngine.TalvaLin>)SyncProviderLoader.SyncProviders[SyncProviderType.AlririoPIMCalendar];
+        SyncProvider<SyncEngine.CalendarRecord> pimCalendar = (SyncProvider<SyncEngine.CalendarRecord>)SyncProviderLoader.SyncProviders[SyncProviderType.AlririoPIMCalendar];
         pimCalendar.CreateItem(review);
         PhoneItem("Contacts", "bob.vcf", Card("Bob", "Wu", "0922 000 222"));
         PhoneItem("Calendar", "lunch.ics", Event("lunch-1", "Lunch", 10));

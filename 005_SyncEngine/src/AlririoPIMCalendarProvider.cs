@@ -13,10 +13,10 @@ using TelriRen;
 namespace SyncEngine
 {
     /// <summary>
-    /// SelsaZo is a data provider for Calendar in Alririo PIM Engine(XtraScheduler).
+    /// AlririoPIMCalendarProvider is a data provider for Calendar in Alririo PIM Engine(XtraScheduler).
     /// It implements all the abstract methods in the base class CalendarProvider.
     /// </summary>
-    public class SelsaZo : CalendarProvider
+    public class AlririoPIMCalendarProvider : CalendarProvider
     {
         AlririoPIMCalendarAccess calAccess;
         bool dicAutoUpdateFailed;
@@ -29,7 +29,7 @@ namespace SyncEngine
         /// Constructor.
         /// </summary>
         /// <param name="providerUri">Name of the provider</param>
-        public SelsaZo(string providerUri)
+        public AlririoPIMCalendarProvider(string providerUri)
             : base(providerUri)
         {
             //  calAccess is an AlririoPIM's component for processing calendar item.
@@ -92,13 +92,13 @@ namespace SyncEngine
                     continue;
                 }
 
-                TalvaLin ac = new TalvaLin();
+                CalendarRecord ac = new CalendarRecord();
 
                 // A failed conversion is only reported; the loop goes on and still indexes the
                 // partly filled calendar under its key field.
-                if (!XtraSchedulerConverter.XtraScheduler2TalvaLin(apt, uid, lastModifiedTimeUTC, ref ac))
+                if (!XtraSchedulerConverter.XtraScheduler2CalendarRecord(apt, uid, lastModifiedTimeUTC, ref ac))
                 {
-                    SendErrorReport(this, (int)ErrorCode.UnSucceededXtraScheduler2TalvaLinConversion, new Exception("Cannot convert the XtraScheduler appointment to an TalvaLin!"));
+                    SendErrorReport(this, (int)ErrorCode.UnSucceededXtraScheduler2CalendarRecordConversion, new Exception("Cannot convert the XtraScheduler appointment to an CalendarRecord!"));
                 }
 
                 string keyField = ac.KeyField();
@@ -113,7 +113,7 @@ namespace SyncEngine
                         bool foundDuplicate = false;
                         foreach (string storedUid in localKeyFieldItems[keyField])
                         {
-                            TalvaLin storedAc = null;
+                            CalendarRecord storedAc = null;
                             // Not found, it should be an internal error!
                             if (localItems.TryGetValue(storedUid, out storedAc))
                             {
@@ -176,12 +176,12 @@ namespace SyncEngine
         }
 
         /// <summary>
-        /// Gets TalvaLin instance with the specified itemUri parameter.
+        /// Gets CalendarRecord instance with the specified itemUri parameter.
         /// </summary>
         /// <param name="itemUri">the specified itemUri</param>
         /// <param name="errorCode">errorCode, usually should be 0, nonzero represents error</param>
-        /// <returns>TalvaLin instance</returns>
-        protected override TalvaLin GetLocalItem(string itemUri, ref int errorCode)
+        /// <returns>CalendarRecord instance</returns>
+        protected override CalendarRecord GetLocalItem(string itemUri, ref int errorCode)
         {
             errorCode = 0;
 
@@ -201,7 +201,7 @@ namespace SyncEngine
         }
 
         /// <summary>
-        /// Save an TalvaLin item to our Local Database.
+        /// Save an CalendarRecord item to our Local Database.
         /// </summary>
         /// <param name="savingItem">the metadata of savingItem</param>
         /// <param name="ac">savingItem</param>
@@ -213,7 +213,7 @@ namespace SyncEngine
         /// Keep/Replace/Merge
         /// </remarks>
         /// <returns></returns>
-        protected override bool SaveLocalItem(ItemMetadata savingItem, TalvaLin ac, out DateTime newLastWriteTimeUtc, ref int errorCode)
+        protected override bool SaveLocalItem(ItemMetadata savingItem, CalendarRecord ac, out DateTime newLastWriteTimeUtc, ref int errorCode)
         {
             // Filled in only when the UID changes during an update, so that the new UID's metadata
             // entry can be rewritten.
@@ -226,11 +226,11 @@ namespace SyncEngine
             //We skip the appointment containing the invalid RecurrenceException
             if (ac.IsRecurrenceExceptionInvalid)
             {
-                errorCode = (int)ErrorCode.UnSucceededTalvaLin2XtraSchedulerConversion;
+                errorCode = (int)ErrorCode.UnSucceededCalendarRecord2XtraSchedulerConversion;
                 return false;
             }
 
-            TalvaLin ac2 = null;    //ac2: the saved appointment converted back, used to update the dictionaries
+            CalendarRecord ac2 = null;    //ac2: the saved appointment converted back, used to update the dictionaries
             Appointment apt = null;
 
             bool isNewProcess = true;       //是否為新增工作
@@ -267,10 +267,10 @@ namespace SyncEngine
                     //The appoinmtents sending to outlook need the Data which is original in PIM 讓這個要傳回Outlook的Appointment擁有原本不在PIM內的資料
                     if (localItems[uri] == null)
                     {
-                        ac2 = new TalvaLin();//暫存用
-                        if (!XtraSchedulerConverter.XtraScheduler2TalvaLin(apt, uri, localLastModificationTimesUtc[uri], ref ac2))
+                        ac2 = new CalendarRecord();//暫存用
+                        if (!XtraSchedulerConverter.XtraScheduler2CalendarRecord(apt, uri, localLastModificationTimesUtc[uri], ref ac2))
                         {
-                            SendErrorReport(this, (int)ErrorCode.UnSucceededXtraScheduler2TalvaLinConversion, new Exception("Cannot convert the XtraScheduler appointment to an TalvaLin!"));
+                            SendErrorReport(this, (int)ErrorCode.UnSucceededXtraScheduler2CalendarRecordConversion, new Exception("Cannot convert the XtraScheduler appointment to an CalendarRecord!"));
                         }
                         localItems[uri] = ac2;
                     }
@@ -293,19 +293,19 @@ namespace SyncEngine
 
                     try
                     {
-                        if (!XtraSchedulerConverter.TalvaLin2XtraScheduler(ac, ref apt))
+                        if (!XtraSchedulerConverter.CalendarRecord2XtraScheduler(ac, ref apt))
                         {
-                            throw new Exception("Cannot convert the TalvaLin to XtraScheduler appointment!");
+                            throw new Exception("Cannot convert the CalendarRecord to XtraScheduler appointment!");
                         }
                     }
                     catch (Exception e)
                     {
 
-                        Log.WriteLog("SelsaZo",
+                        Log.WriteLog("AlririoPIMCalendarProvider",
                             TelriRen.Level.Error,
                             MethodBase.GetCurrentMethod().Name
-                                + ", Fail in TalvaLin2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
-                        errorCode = (int)ErrorCode.UnSucceededTalvaLin2XtraSchedulerConversion;
+                                + ", Fail in CalendarRecord2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                        errorCode = (int)ErrorCode.UnSucceededCalendarRecord2XtraSchedulerConversion;
                         return false;
                     }
 
@@ -315,18 +315,18 @@ namespace SyncEngine
                     {
                         try
                         {
-                            if (!XtraSchedulerConverter.TalvaLinExcep2XtraScheduler(ref ac, ref apt))
+                            if (!XtraSchedulerConverter.CalendarRecordExcep2XtraScheduler(ref ac, ref apt))
                             {
-                                throw new Exception("Fail in TalvaLinExcep2XtraScheduler.");
+                                throw new Exception("Fail in CalendarRecordExcep2XtraScheduler.");
                             }
                         }
                         catch (Exception e)
                         {
-                            Log.WriteLog("SelsaZo",
+                            Log.WriteLog("AlririoPIMCalendarProvider",
                                 TelriRen.Level.Error,
                                 MethodBase.GetCurrentMethod().Name
-                                    + ", Fail in TalvaLinExcep2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
-                            errorCode = (int)ErrorCode.UnSucceededTalvaLin2XtraSchedulerConversion;
+                                    + ", Fail in CalendarRecordExcep2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                            errorCode = (int)ErrorCode.UnSucceededCalendarRecord2XtraSchedulerConversion;
                             return false;
                         }
                     }
@@ -334,20 +334,20 @@ namespace SyncEngine
                     //here we convert the appointment back to update the dictionaries
                     try
                     {
-                        ac2 = new TalvaLin();
+                        ac2 = new CalendarRecord();
                         // The copy read back feeds the cache; if it fails, the save goes on and
                         // the flag forces a full reload next time.
-                        if (!XtraSchedulerConverter.XtraScheduler2TalvaLin(apt, string.Empty, DateTime.MinValue, ref ac2))
+                        if (!XtraSchedulerConverter.XtraScheduler2CalendarRecord(apt, string.Empty, DateTime.MinValue, ref ac2))
                         {
-                            throw new Exception("Fail in XtraScheduler2TalvaLin.");
+                            throw new Exception("Fail in XtraScheduler2CalendarRecord.");
                         }
                     }
                     catch (Exception e)
                     {
-                        Log.WriteLog("SelsaZo",
+                        Log.WriteLog("AlririoPIMCalendarProvider",
                             TelriRen.Level.Error,
                             MethodBase.GetCurrentMethod().Name
-                                + ", Fail in XtraScheduler2TalvaLin for updating the dictionaries, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                                + ", Fail in XtraScheduler2CalendarRecord for updating the dictionaries, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
                         dicAutoUpdateFailed = true;
                     }
 
@@ -364,18 +364,18 @@ namespace SyncEngine
 
                         try
                         {
-                            if (!XtraSchedulerConverter.TalvaLinExcep2XtraScheduler(ref ac, ref apt))
+                            if (!XtraSchedulerConverter.CalendarRecordExcep2XtraScheduler(ref ac, ref apt))
                             {
-                                throw new Exception("Fail in TalvaLinExcep2XtraScheduler.");
+                                throw new Exception("Fail in CalendarRecordExcep2XtraScheduler.");
                             }
                         }
                         catch (Exception e)
                         {
-                            Log.WriteLog("SelsaZo",
+                            Log.WriteLog("AlririoPIMCalendarProvider",
                                 TelriRen.Level.Error,
                                 MethodBase.GetCurrentMethod().Name
-                                    + ", Fail in TalvaLinExcep2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
-                            errorCode = (int)ErrorCode.UnSucceededTalvaLin2XtraSchedulerConversion;
+                                    + ", Fail in CalendarRecordExcep2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                            errorCode = (int)ErrorCode.UnSucceededCalendarRecord2XtraSchedulerConversion;
                             return false;
                         }
                         calAccess.AppointmentSave(apt);
@@ -404,7 +404,7 @@ namespace SyncEngine
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLog("SelsaZo",
+                    Log.WriteLog("AlririoPIMCalendarProvider",
                         TelriRen.Level.Error,
                         MethodBase.GetCurrentMethod().Name
                             + ", Fail in IsDirty, Exception: " + e.Message + "\r\nStackTrace: " + e.StackTrace);
@@ -439,18 +439,18 @@ namespace SyncEngine
 
                         try
                         {
-                            if (!XtraSchedulerConverter.TalvaLin2XtraScheduler(ac, ref apt))
+                            if (!XtraSchedulerConverter.CalendarRecord2XtraScheduler(ac, ref apt))
                             {
-                                throw new Exception("Cannot convert the TalvaLin to XtraScheduler appointment!");
+                                throw new Exception("Cannot convert the CalendarRecord to XtraScheduler appointment!");
                             }
                         }
                         catch (Exception e)
                         {
-                            Log.WriteLog("SelsaZo",
+                            Log.WriteLog("AlririoPIMCalendarProvider",
                                 TelriRen.Level.Error,
                                 MethodBase.GetCurrentMethod().Name
-                                    + ", Fail in TalvaLin2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
-                            errorCode = (int)ErrorCode.UnSucceededTalvaLin2XtraSchedulerConversion;
+                                    + ", Fail in CalendarRecord2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                            errorCode = (int)ErrorCode.UnSucceededCalendarRecord2XtraSchedulerConversion;
                             return false;
                         }
 
@@ -458,18 +458,18 @@ namespace SyncEngine
                         {
                             try
                             {
-                                if (!XtraSchedulerConverter.TalvaLinExcep2XtraScheduler(ref ac, ref apt))
+                                if (!XtraSchedulerConverter.CalendarRecordExcep2XtraScheduler(ref ac, ref apt))
                                 {
-                                    throw new Exception("Fail in TalvaLinExcep2XtraScheduler.");
+                                    throw new Exception("Fail in CalendarRecordExcep2XtraScheduler.");
                                 }
                             }
                             catch (Exception e)
                             {
-                                Log.WriteLog("SelsaZo",
+                                Log.WriteLog("AlririoPIMCalendarProvider",
                                     TelriRen.Level.Error,
                                     MethodBase.GetCurrentMethod().Name
-                                        + ", Fail in TalvaLinExcep2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
-                                errorCode = (int)ErrorCode.UnSucceededTalvaLin2XtraSchedulerConversion;
+                                        + ", Fail in CalendarRecordExcep2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                                errorCode = (int)ErrorCode.UnSucceededCalendarRecord2XtraSchedulerConversion;
                                 return false;
                             }
                         }
@@ -481,18 +481,18 @@ namespace SyncEngine
                         //here we convert the appointment back to update the dictionaries
                         try
                         {
-                            ac2 = new TalvaLin();
-                            if (!XtraSchedulerConverter.XtraScheduler2TalvaLin(apt, string.Empty, DateTime.MinValue, ref ac2))
+                            ac2 = new CalendarRecord();
+                            if (!XtraSchedulerConverter.XtraScheduler2CalendarRecord(apt, string.Empty, DateTime.MinValue, ref ac2))
                             {
-                                throw new Exception("Fail in XtraScheduler2TalvaLin.");
+                                throw new Exception("Fail in XtraScheduler2CalendarRecord.");
                             }
                         }
                         catch (Exception e)
                         {
-                            Log.WriteLog("SelsaZo",
+                            Log.WriteLog("AlririoPIMCalendarProvider",
                                 TelriRen.Level.Error,
                                 MethodBase.GetCurrentMethod().Name
-                                    + ", Fail in XtraScheduler2TalvaLin for updating the dictionaries, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                                    + ", Fail in XtraScheduler2CalendarRecord for updating the dictionaries, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
                             dicAutoUpdateFailed = true;
                         }
 
@@ -510,7 +510,7 @@ namespace SyncEngine
                             if (!metadataStore.TryGetItem(newUid, out oldSavingItem))
                             {
                                 SendErrorReport(this,
-                                    (int)ErrorCode.UnSucceededXtraScheduler2TalvaLinConversion,
+                                    (int)ErrorCode.UnSucceededXtraScheduler2CalendarRecordConversion,
                                     new Exception("Dictionary and MetaData are mismatching! It is impossible!"));
                             }
 
@@ -622,10 +622,10 @@ namespace SyncEngine
                     }
                     catch (Exception e)
                     {
-                        Log.WriteLog("SelsaZo",
+                        Log.WriteLog("AlririoPIMCalendarProvider",
                             TelriRen.Level.Error,
                             MethodBase.GetCurrentMethod().Name
-                                + ", Fail in XtraScheduler2TalvaLin when update the dictionaries, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                                + ", Fail in XtraScheduler2CalendarRecord when update the dictionaries, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
                         dicAutoUpdateFailed = true;
                     }
                 }

@@ -11,14 +11,14 @@ using DevExpress.XtraScheduler;
 
 namespace RemoteSyncServer
 {
-    public class SelsaZo : SyncProvider<TalvaLin>
+    public class AlririoPIMCalendarProvider : SyncProvider<CalendarRecord>
     {
         private AlririoPIMCalendarAccess calAccess;
 
         /// <summary>
-        /// The constructor of SelsaZo
+        /// The constructor of AlririoPIMCalendarProvider
         /// </summary>
-        public SelsaZo()
+        public AlririoPIMCalendarProvider()
         {
             calAccess = new AlririoPIMCalendarAccess();         
         }
@@ -71,7 +71,7 @@ namespace RemoteSyncServer
         /// </summary>
         /// <param name="Id">The key of the Calendar to be got.</param>
         /// <returns>Null if the item is not found.</returns>
-        public override TalvaLin GetItem(string Id)
+        public override CalendarRecord GetItem(string Id)
         {
             // Returns null in two cases, a missing Id and a failed conversion, and each reports
             // its own error code.
@@ -85,18 +85,18 @@ namespace RemoteSyncServer
 
             string UID = calAccess.AppointmentUID(ap);
             DateTime lastModifiedTime = calAccess.AppointmentLastModifiedTimeUTC(ap);
-            TalvaLin tc = new TalvaLin();
+            CalendarRecord tc = new CalendarRecord();
             try
             {
-                // Convert XtraScheduler appointment to TalvaLin
-                if (false == XtraSchedulerConverter.XtraScheduler2TalvaLin(ap, UID, lastModifiedTime, ref tc))
+                // Convert XtraScheduler appointment to CalendarRecord
+                if (false == XtraSchedulerConverter.XtraScheduler2CalendarRecord(ap, UID, lastModifiedTime, ref tc))
                 {
-                    throw new Exception("Cannot convert the XtraScheduler appointment to an TalvaLin!");
+                    throw new Exception("Cannot convert the XtraScheduler appointment to an CalendarRecord!");
                 }
             }
             catch (Exception e)
             {
-                Log.WriteLog("rssSelsaZo", Level.Error, MethodBase.GetCurrentMethod().Name + ", Fail in XtraScheduler2TalvaLin, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                Log.WriteLog("rssSelsaZo", Level.Error, MethodBase.GetCurrentMethod().Name + ", Fail in XtraScheduler2CalendarRecord, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
                 SendSPError(8);
                 return null;
             }
@@ -108,7 +108,7 @@ namespace RemoteSyncServer
         /// Create a new item in the database.
         /// </summary>
         /// <param name="tc">The calendar object to be added.</param>
-        public override string CreateItem(TalvaLin tc)
+        public override string CreateItem(CalendarRecord tc)
         {
             // The appointment type is fixed here from tc.IsRecurring. SaveItem depends on this,
             // because the type cannot be changed later.
@@ -116,34 +116,34 @@ namespace RemoteSyncServer
 
             try
             {
-                // Convert the TalvaLin to an XtraScheduler object
-                if (false == XtraSchedulerConverter.TalvaLin2XtraScheduler(tc, ref ap))
+                // Convert the CalendarRecord to an XtraScheduler object
+                if (false == XtraSchedulerConverter.CalendarRecord2XtraScheduler(tc, ref ap))
                 {
-                    throw new Exception("Cannot convert the TalvaLin to XtraScheduler appointment!");
+                    throw new Exception("Cannot convert the CalendarRecord to XtraScheduler appointment!");
                 }
             }
             catch (Exception e)
             {
-                Log.WriteLog("rssSelsaZo", Level.Error, MethodBase.GetCurrentMethod().Name + ", Fail in TalvaLin2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                Log.WriteLog("rssSelsaZo", Level.Error, MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
                 SendSPError(25);
                 // On any conversion failure nothing is saved, and the caller gets an empty string
                 // instead of a UID.
                 return string.Empty;
             }
 
-            // Convert the TalvaLin exception to an XtraScheduler object
+            // Convert the CalendarRecord exception to an XtraScheduler object
             if (tc.IsRecurring && tc.RecurrenceExceptions.Count > 0)
             {
                 try
                 {
-                    if (false == XtraSchedulerConverter.TalvaLinExcep2XtraScheduler(ref tc, ref ap))
+                    if (false == XtraSchedulerConverter.CalendarRecordExcep2XtraScheduler(ref tc, ref ap))
                     {
-                        throw new Exception("Fail in TalvaLinExcep2XtraScheduler.");
+                        throw new Exception("Fail in CalendarRecordExcep2XtraScheduler.");
                     }
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLog("rssSelsaZo", Level.Error, MethodBase.GetCurrentMethod().Name + ", Fail in TalvaLinExcep2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                    Log.WriteLog("rssSelsaZo", Level.Error, MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecordExcep2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
                     SendSPError(25);
                     return string.Empty;
                 }
@@ -159,9 +159,9 @@ namespace RemoteSyncServer
         /// Save the data to the database.
         /// </summary>
         /// <param name="Id">The key of the item.</param>
-        /// <param name="tc">The TalvaLin object to be saved.</param>
+        /// <param name="tc">The CalendarRecord object to be saved.</param>
         /// <returns>True on success.</returns>
-        public override bool SaveItem(string Id, TalvaLin tc)
+        public override bool SaveItem(string Id, CalendarRecord tc)
         {
             // This overload drops any new Id that is produced when the recurring flag changes.
             // Callers that must track key changes need the ref overload.
@@ -172,9 +172,9 @@ namespace RemoteSyncServer
         /// Save the data to the database.
         /// </summary>
         /// <param name="Id">The key of the item.</param>
-        /// <param name="tc">The TalvaLin object to be saved.</param>
+        /// <param name="tc">The CalendarRecord object to be saved.</param>
         /// <returns>True on success.</returns>
-        public override bool SaveItem(ref string Id, TalvaLin tc)
+        public override bool SaveItem(ref string Id, CalendarRecord tc)
         {
             Boolean isUIDChanged = false;
 
@@ -201,37 +201,37 @@ namespace RemoteSyncServer
 
             try
             {
-                // Convert the TalvaLin to an XtraScheduler object
-                if (false == XtraSchedulerConverter.TalvaLin2XtraScheduler(tc, ref ap))
+                // Convert the CalendarRecord to an XtraScheduler object
+                if (false == XtraSchedulerConverter.CalendarRecord2XtraScheduler(tc, ref ap))
                 {
-                    throw new Exception("Cannot convert the TalvaLin to XtraScheduler appointment!");
+                    throw new Exception("Cannot convert the CalendarRecord to XtraScheduler appointment!");
                 }
             }
             catch (Exception e)
             {
-                Log.WriteLog("rssSelsaZo", Level.Error, MethodBase.GetCurrentMethod().Name + ", Fail in TalvaLin2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                Log.WriteLog("rssSelsaZo", Level.Error, MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
                 SendSPError(25);
                 return false;
             }
 
-            // Convert the TalvaLin exception to an XtraScheduler object
+            // Convert the CalendarRecord exception to an XtraScheduler object
             if (tc.IsRecurring && tc.RecurrenceExceptions.Count > 0)
             {
                 try
                 {
-                    if (false == XtraSchedulerConverter.TalvaLinExcep2XtraScheduler(ref tc, ref ap))
+                    if (false == XtraSchedulerConverter.CalendarRecordExcep2XtraScheduler(ref tc, ref ap))
                     {
-                        throw new Exception("Fail in TalvaLinExcep2XtraScheduler.");
+                        throw new Exception("Fail in CalendarRecordExcep2XtraScheduler.");
                     }
                 }
                 catch (Exception e)
                 {
-                    Log.WriteLog("rssSelsaZo", Level.Error, MethodBase.GetCurrentMethod().Name + ", Fail in TalvaLinExcep2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
+                    Log.WriteLog("rssSelsaZo", Level.Error, MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecordExcep2XtraScheduler, Exception: " + e.Message + ", StackTrace: " + e.StackTrace);
                     SendSPError(25);
                     return false;
                 }
             }
-            else if (ap.HasExceptions) // if there is any exception in the XtraScheduler appointment but not in TalvaLin, it should be removed
+            else if (ap.HasExceptions) // if there is any exception in the XtraScheduler appointment but not in CalendarRecord, it should be removed
             {
                 ap.DeleteExceptions();
             }

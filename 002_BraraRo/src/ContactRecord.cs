@@ -14,7 +14,7 @@ namespace BraraRo
     /// LabelProperty. Capabilities records which labels have been touched for each kind, and Merge
     /// walks that record.
     /// </summary>
-    public class BraraRo : SyncEngine.ITransferClass
+    public class ContactRecord : SyncEngine.ITransferClass
     {
         public enum FromApplication
         {
@@ -45,7 +45,7 @@ namespace BraraRo
             Url = 13
         }
 
-        private const string braraRoModuleName = "BraraRo";
+        private const string contactRecordModuleName = "ContactRecord";
 
         private System.Nullable<DateTime> _revision = null;
         public string Spouse = "";
@@ -192,7 +192,7 @@ namespace BraraRo
                 }
                 if (_nameDictionary == null)
                 {
-                    TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, "[setDefaultName] Error!! the _nameDictionary is null");
+                    TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, "[setDefaultName] Error!! the _nameDictionary is null");
                     return;
                 }
 
@@ -234,7 +234,7 @@ namespace BraraRo
                 {
                     // This branch is reached only if the "DefaultName" entry has disappeared from
                     // _nameDictionary. The getter call above normally prevents that.
-                    TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Status, "[setDefaultName] Error!! the related list for DefaultName is null in the _nameDictionary");
+                    TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Status, "[setDefaultName] Error!! the related list for DefaultName is null in the _nameDictionary");
                 }
             }
         }
@@ -1727,9 +1727,9 @@ namespace BraraRo
                 return false;
             }
 
-            // This is a direct cast, so passing a non-BraraRo object throws InvalidCastException
+            // This is a direct cast, so passing a non-ContactRecord object throws InvalidCastException
             // instead of returning false.
-            BraraRo tempObj = (BraraRo)obj;
+            ContactRecord tempObj = (ContactRecord)obj;
             bool hitTarget = false;
 
             if (this.EmailAddresses != null && tempObj.EmailAddresses != null)
@@ -1798,36 +1798,36 @@ namespace BraraRo
         }
 
         /// <summary>
-        /// Copies fields from srcBraraRo into srcBraraRo2 and returns srcBraraRo2 itself. The first
+        /// Copies fields from srcContactRecord into srcContactRecord2 and returns srcContactRecord2 itself. The first
         /// argument is changed in place. A Position conflict returns null after earlier
         /// capabilities have already been merged.
         /// </summary>
-        public static BraraRo Merge(BraraRo srcBraraRo2, BraraRo srcBraraRo)
+        public static ContactRecord Merge(ContactRecord srcContactRecord2, ContactRecord srcContactRecord)
         {
-            BraraRo tempContact = srcBraraRo2;
+            ContactRecord tempContact = srcContactRecord2;
 
-            if (null == srcBraraRo.Capabilities)
+            if (null == srcContactRecord.Capabilities)
             {
                 return tempContact;
             }
             // Only capabilities registered in the source are merged. A field set without
             // registering its label is skipped.
-            foreach (KeyValuePair<Capability, ArrayList> kpop in srcBraraRo.Capabilities)
+            foreach (KeyValuePair<Capability, ArrayList> kpop in srcContactRecord.Capabilities)
             {
                 Capability capa = kpop.Key;
                 switch (capa)
                 {
                     case Capability.EmailAddress:
-                        if (null == srcBraraRo.EmailAddresses)
+                        if (null == srcContactRecord.EmailAddresses)
                         {
-                            TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", no EmailAddresses");
+                            TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", no EmailAddresses");
                             break;
                         }
 
                         foreach (LabelProperty label in kpop.Value)
                         {
                             ArrayList emailAddresses;
-                            if (srcBraraRo.EmailAddresses.ContainsKey(label) && srcBraraRo.EmailAddresses.TryGetValue(label, out emailAddresses))
+                            if (srcContactRecord.EmailAddresses.ContainsKey(label) && srcContactRecord.EmailAddresses.TryGetValue(label, out emailAddresses))
                             {
                                 foreach (EmailAddress emailAddress in emailAddresses)
                                 {
@@ -1841,7 +1841,7 @@ namespace BraraRo
                             }
                             else
                             {
-                                TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, "<EmailAddress> failed to get list");
+                                TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, "<EmailAddress> failed to get list");
                             }
                         }
                         break;
@@ -1850,15 +1850,15 @@ namespace BraraRo
                         // branch never runs.
                         if (null == tempContact.DefaultName)
                         {
-                            tempContact.DefaultName = srcBraraRo.DefaultName;
+                            tempContact.DefaultName = srcContactRecord.DefaultName;
                         }
-                        else if (null != srcBraraRo.DefaultName)
+                        else if (null != srcContactRecord.DefaultName)
                         {
-                            if (false == tempContact.DefaultName.Equals(srcBraraRo.DefaultName, StringComparison.InvariantCultureIgnoreCase))
+                            if (false == tempContact.DefaultName.Equals(srcContactRecord.DefaultName, StringComparison.InvariantCultureIgnoreCase))
                             {
                                 // In each name field, a non-empty source value wins and an empty
                                 // one keeps the target value.
-                                string formatName = string.IsNullOrEmpty(srcBraraRo.DefaultName.FormattedName) ? tempContact.DefaultName.FormattedName : srcBraraRo.DefaultName.FormattedName;
+                                string formatName = string.IsNullOrEmpty(srcContactRecord.DefaultName.FormattedName) ? tempContact.DefaultName.FormattedName : srcContactRecord.DefaultName.FormattedName;
                                 string firstName = string.Empty, lastName = string.Empty;
                                 // When the target comes from Android, an identical non-empty
                                 // FormattedName leaves the name as it is. Otherwise the given and
@@ -1867,20 +1867,20 @@ namespace BraraRo
                                 if (tempContact.FromApp == FromApplication.Android)
                                 {
                                     if (false == string.IsNullOrEmpty(tempContact.DefaultName.FormattedName)
-                                            && tempContact.DefaultName.FormattedName.Equals(srcBraraRo.DefaultName.FormattedName))
+                                            && tempContact.DefaultName.FormattedName.Equals(srcContactRecord.DefaultName.FormattedName))
                                     {
                                         break;
                                     }
                                     else
                                     {
-                                        firstName = string.IsNullOrEmpty(srcBraraRo.DefaultName.GivenName) ? tempContact.DefaultName.FamilyName : srcBraraRo.DefaultName.GivenName;
-                                        lastName = string.IsNullOrEmpty(srcBraraRo.DefaultName.FamilyName) ? tempContact.DefaultName.GivenName : srcBraraRo.DefaultName.FamilyName;
+                                        firstName = string.IsNullOrEmpty(srcContactRecord.DefaultName.GivenName) ? tempContact.DefaultName.FamilyName : srcContactRecord.DefaultName.GivenName;
+                                        lastName = string.IsNullOrEmpty(srcContactRecord.DefaultName.FamilyName) ? tempContact.DefaultName.GivenName : srcContactRecord.DefaultName.FamilyName;
                                     }
                                 }
-                                else if (srcBraraRo.FromApp == FromApplication.Android)
+                                else if (srcContactRecord.FromApp == FromApplication.Android)
                                 {
-                                    if (false == string.IsNullOrEmpty(srcBraraRo.DefaultName.FormattedName)
-                                            && srcBraraRo.DefaultName.FormattedName.Equals(tempContact.DefaultName.FormattedName))
+                                    if (false == string.IsNullOrEmpty(srcContactRecord.DefaultName.FormattedName)
+                                            && srcContactRecord.DefaultName.FormattedName.Equals(tempContact.DefaultName.FormattedName))
                                     {
                                         break;
                                     }
@@ -1889,8 +1889,8 @@ namespace BraraRo
                                         // When the source comes from Android, FamilyName emptiness
                                         // picks firstName and GivenName emptiness picks lastName.
                                         // Each chosen value comes from the opposite field.
-                                        firstName = string.IsNullOrEmpty(srcBraraRo.DefaultName.FamilyName) ? tempContact.DefaultName.FamilyName : srcBraraRo.DefaultName.GivenName;
-                                        lastName = string.IsNullOrEmpty(srcBraraRo.DefaultName.GivenName) ? tempContact.DefaultName.GivenName : srcBraraRo.DefaultName.FamilyName;
+                                        firstName = string.IsNullOrEmpty(srcContactRecord.DefaultName.FamilyName) ? tempContact.DefaultName.FamilyName : srcContactRecord.DefaultName.GivenName;
+                                        lastName = string.IsNullOrEmpty(srcContactRecord.DefaultName.GivenName) ? tempContact.DefaultName.GivenName : srcContactRecord.DefaultName.FamilyName;
                                     }
                                 }
                                 else
@@ -1898,16 +1898,16 @@ namespace BraraRo
                                     // firstName is filled from FamilyName and lastName from
                                     // GivenName. The swap is undone by NameBuilder's argument
                                     // order, which takes the family slot before the given one.
-                                    firstName = string.IsNullOrEmpty(srcBraraRo.DefaultName.FamilyName) ? tempContact.DefaultName.FamilyName : srcBraraRo.DefaultName.FamilyName;
-                                    lastName = string.IsNullOrEmpty(srcBraraRo.DefaultName.GivenName) ? tempContact.DefaultName.GivenName : srcBraraRo.DefaultName.GivenName;
+                                    firstName = string.IsNullOrEmpty(srcContactRecord.DefaultName.FamilyName) ? tempContact.DefaultName.FamilyName : srcContactRecord.DefaultName.FamilyName;
+                                    lastName = string.IsNullOrEmpty(srcContactRecord.DefaultName.GivenName) ? tempContact.DefaultName.GivenName : srcContactRecord.DefaultName.GivenName;
                                 }
-                                string middleName = string.IsNullOrEmpty(srcBraraRo.DefaultName.MiddleName) ? tempContact.DefaultName.MiddleName : srcBraraRo.DefaultName.MiddleName;
-                                string nickName = string.IsNullOrEmpty(srcBraraRo.DefaultName.Nickname) ? tempContact.DefaultName.Nickname : srcBraraRo.DefaultName.Nickname;
-                                string phonetic = string.IsNullOrEmpty(srcBraraRo.DefaultName.Phonetic) ? tempContact.DefaultName.Phonetic : srcBraraRo.DefaultName.Phonetic;
-                                string prefix = string.IsNullOrEmpty(srcBraraRo.DefaultName.Prefix) ? tempContact.DefaultName.Prefix : srcBraraRo.DefaultName.Prefix;
-                                string personalTitle = string.IsNullOrEmpty(srcBraraRo.DefaultName.PersonalTitle) ? tempContact.DefaultName.PersonalTitle : srcBraraRo.DefaultName.PersonalTitle;
-                                string generation = string.IsNullOrEmpty(srcBraraRo.DefaultName.Generation) ? tempContact.DefaultName.Generation : srcBraraRo.DefaultName.Generation;
-                                string suffix = string.IsNullOrEmpty(srcBraraRo.DefaultName.Suffix) ? tempContact.DefaultName.Suffix : srcBraraRo.DefaultName.Suffix;
+                                string middleName = string.IsNullOrEmpty(srcContactRecord.DefaultName.MiddleName) ? tempContact.DefaultName.MiddleName : srcContactRecord.DefaultName.MiddleName;
+                                string nickName = string.IsNullOrEmpty(srcContactRecord.DefaultName.Nickname) ? tempContact.DefaultName.Nickname : srcContactRecord.DefaultName.Nickname;
+                                string phonetic = string.IsNullOrEmpty(srcContactRecord.DefaultName.Phonetic) ? tempContact.DefaultName.Phonetic : srcContactRecord.DefaultName.Phonetic;
+                                string prefix = string.IsNullOrEmpty(srcContactRecord.DefaultName.Prefix) ? tempContact.DefaultName.Prefix : srcContactRecord.DefaultName.Prefix;
+                                string personalTitle = string.IsNullOrEmpty(srcContactRecord.DefaultName.PersonalTitle) ? tempContact.DefaultName.PersonalTitle : srcContactRecord.DefaultName.PersonalTitle;
+                                string generation = string.IsNullOrEmpty(srcContactRecord.DefaultName.Generation) ? tempContact.DefaultName.Generation : srcContactRecord.DefaultName.Generation;
+                                string suffix = string.IsNullOrEmpty(srcContactRecord.DefaultName.Suffix) ? tempContact.DefaultName.Suffix : srcContactRecord.DefaultName.Suffix;
                                 // The NameBuilder order used is formatted, phonetic, prefix,
                                 // title, family (lastName), middle, given (firstName), generation,
                                 // suffix, nickname.
@@ -1917,16 +1917,16 @@ namespace BraraRo
                         }
                         break;
                     case Capability.PhysicalAddress:
-                        if (null == srcBraraRo.Addresses)
+                        if (null == srcContactRecord.Addresses)
                         {
-                            TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", no PhysicalAddress");
+                            TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", no PhysicalAddress");
                             break;
                         }
 
                         foreach (LabelProperty label in kpop.Value)
                         {
                             ArrayList physicalAddresses;
-                            if (srcBraraRo.Addresses.ContainsKey(label) && srcBraraRo.Addresses.TryGetValue(label, out physicalAddresses))
+                            if (srcContactRecord.Addresses.ContainsKey(label) && srcContactRecord.Addresses.TryGetValue(label, out physicalAddresses))
                             {
                                 foreach (PhysicalAddress physicalAddress in physicalAddresses)
                                 {
@@ -1936,14 +1936,14 @@ namespace BraraRo
                             }
                             else
                             {
-                                TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, "<PhysicalAddress> failed to get list");
+                                TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, "<PhysicalAddress> failed to get list");
                             }
                         }
                         break;
                     case Capability.IMAddress:
-                        if (null == srcBraraRo.IMAddresses)
+                        if (null == srcContactRecord.IMAddresses)
                         {
-                            TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", no IMAddresses");
+                            TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", no IMAddresses");
                             break;
                         }
 
@@ -1954,7 +1954,7 @@ namespace BraraRo
                             if (label.Equals(new LabelProperty(new string[] { DefaultIMAddressLabel })))
                             {
                                 ArrayList IMAddresses;
-                                if (srcBraraRo.IMAddresses.ContainsKey(label) && srcBraraRo.IMAddresses.TryGetValue(label, out IMAddresses))
+                                if (srcContactRecord.IMAddresses.ContainsKey(label) && srcContactRecord.IMAddresses.TryGetValue(label, out IMAddresses))
                                 {
                                     foreach (IMAddress IMAddress in IMAddresses)
                                     {
@@ -1968,46 +1968,46 @@ namespace BraraRo
                                 }
                                 else
                                 {
-                                    TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", <IMAddress> Empty IM");
+                                    TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", <IMAddress> Empty IM");
                                 }
                             }
                             else
                             {
-                                TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", <IMAddress> invalid label property: " + label.ToString());
+                                TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", <IMAddress> invalid label property: " + label.ToString());
                             }
                         }
                         break;
                     case Capability.Date:
-                        if (null == srcBraraRo.Dates)
+                        if (null == srcContactRecord.Dates)
                         {
-                            TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", no Dates");
+                            TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", no Dates");
                             break;
                         }
                         foreach (LabelProperty label in kpop.Value)
                         {
                             DateTime day;
-                            if (srcBraraRo.Dates.ContainsKey(label) && srcBraraRo.Dates.TryGetValue(label, out day))
+                            if (srcContactRecord.Dates.ContainsKey(label) && srcContactRecord.Dates.TryGetValue(label, out day))
                             {
                                 tempContact.AddDate(label, day);
                                 continue;
                             }
                             else
                             {
-                                TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, "<Dates> failed to get day");
+                                TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, "<Dates> failed to get day");
                             }
                         }
                         break;
                     case Capability.PhoneNumber:
-                        if (null == srcBraraRo.PhoneNumbers)
+                        if (null == srcContactRecord.PhoneNumbers)
                         {
-                            TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", no PhoneNumbers");
+                            TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", no PhoneNumbers");
                             break;
                         }
 
                         foreach (LabelProperty label in kpop.Value)
                         {
                             ArrayList phoneNumbers;
-                            if (srcBraraRo.PhoneNumbers.ContainsKey(label) && srcBraraRo.PhoneNumbers.TryGetValue(label, out phoneNumbers))
+                            if (srcContactRecord.PhoneNumbers.ContainsKey(label) && srcContactRecord.PhoneNumbers.TryGetValue(label, out phoneNumbers))
                             {
                                 foreach (PhoneNumber phoneNumber in phoneNumbers)
                                 {
@@ -2017,28 +2017,28 @@ namespace BraraRo
                             }
                             else
                             {
-                                TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, "<PhoneNumber> failed to get list");
+                                TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, "<PhoneNumber> failed to get list");
                             }
                         }
                         break;
                     case Capability.Photo:
-                        if (null == srcBraraRo.Photos)
+                        if (null == srcContactRecord.Photos)
                         {
-                            TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", no Photos");
+                            TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", no Photos");
                             break;
                         }
 
                         foreach (LabelProperty label in kpop.Value)
                         {
                             Photo photo;
-                            if (srcBraraRo.Photos.ContainsKey(label) && srcBraraRo.Photos.TryGetValue(label, out photo))
+                            if (srcContactRecord.Photos.ContainsKey(label) && srcContactRecord.Photos.TryGetValue(label, out photo))
                             {
                                 tempContact.AddPhoto(label, photo);
                                 continue;
                             }
                             else
                             {
-                                TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, "<Photo> failed to get list");
+                                TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, "<Photo> failed to get list");
                             }
                         }
                         break;
@@ -2047,7 +2047,7 @@ namespace BraraRo
                     case Capability.Notes:           //original Note              Merdeka
                         ArrayList notesFrom;
                         ArrayList notesTo;
-                        srcBraraRo.GetNotesList(null, out notesFrom);
+                        srcContactRecord.GetNotesList(null, out notesFrom);
                         tempContact.GetNotesList(null, out notesTo);
                         // For the PIM, Outlook and Google targets, the first source note replaces
                         // the first target note. For other targets, the source notes that are
@@ -2093,22 +2093,22 @@ namespace BraraRo
                         break;
 
                     case Capability.Mailer:
-                        if (string.IsNullOrEmpty(srcBraraRo.Mailer) == false)
+                        if (string.IsNullOrEmpty(srcContactRecord.Mailer) == false)
                         {
-                            tempContact.Mailer = srcBraraRo.Mailer;
+                            tempContact.Mailer = srcContactRecord.Mailer;
                         }
                         break;
 
                     case Capability.Position: //Position work info
                         ArrayList positionFrom;
                         ArrayList positionTo;
-                        srcBraraRo.GetPositionList(null, out positionFrom);
+                        srcContactRecord.GetPositionList(null, out positionFrom);
                         tempContact.GetPositionList(null, out positionTo);
                         // With an empty source, the target's positions are left unchanged and only
                         // a log line is written.
                         if (positionFrom == null || positionFrom.Count == 0)
                         {
-                            TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", Position is null");
+                            TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", Position is null");
                         }
                         else if (positionTo == null || positionTo.Count == 0 || positionFrom[0] == null)
                         {
@@ -2193,7 +2193,7 @@ namespace BraraRo
                         break;
 
                     default:
-                        TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", invalid key: " + capa.ToString());
+                        TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", invalid key: " + capa.ToString());
                         break;
                 }
             }
@@ -2206,7 +2206,7 @@ namespace BraraRo
         /// first entries differ. The lists are then tidied so differing rows come first and empty
         /// entries are dropped.
         /// </summary>
-        public static void GetBraraRoDifferenceInfo(BraraRo braraRo1, BraraRo braraRo2, ref List<string> Info1, ref List<string> Info2)
+        public static void GetContactRecordDifferenceInfo(ContactRecord contactRecord1, ContactRecord contactRecord2, ref List<string> Info1, ref List<string> Info2)
         {
             #region label=definition
             LabelProperty Personal = new LabelProperty(new string[] { "Personal" });
@@ -2228,28 +2228,28 @@ namespace BraraRo
             #endregion label=definition
 
             //Name
-            if (braraRo1.DefaultName != null)
+            if (contactRecord1.DefaultName != null)
             {
-                if (!string.IsNullOrEmpty(braraRo1.DefaultName.FormattedName))
-                    Info1.Add(braraRo1.DefaultName.FormattedName);
+                if (!string.IsNullOrEmpty(contactRecord1.DefaultName.FormattedName))
+                    Info1.Add(contactRecord1.DefaultName.FormattedName);
                 else
-                    Info1.Add(braraRo1.DefaultName.ToString());
+                    Info1.Add(contactRecord1.DefaultName.ToString());
             }
             else Info1.Add(string.Empty);
 
-            if (braraRo2.DefaultName != null)
+            if (contactRecord2.DefaultName != null)
             {
-                if (!string.IsNullOrEmpty(braraRo2.DefaultName.FormattedName))
-                    Info2.Add(braraRo2.DefaultName.FormattedName);
+                if (!string.IsNullOrEmpty(contactRecord2.DefaultName.FormattedName))
+                    Info2.Add(contactRecord2.DefaultName.FormattedName);
                 else
-                    Info2.Add(braraRo2.DefaultName.ToString());
+                    Info2.Add(contactRecord2.DefaultName.ToString());
             }
             else Info2.Add(string.Empty);
 
             // The check uses || but the body dereferences both sides. The property getters never
             // return null, so this does not throw.
-            if ((braraRo1.EmailAddresses != null && braraRo1.EmailAddresses.Count > 0) ||
-                (braraRo2.EmailAddresses != null && braraRo2.EmailAddresses.Count > 0))
+            if ((contactRecord1.EmailAddresses != null && contactRecord1.EmailAddresses.Count > 0) ||
+                (contactRecord2.EmailAddresses != null && contactRecord2.EmailAddresses.Count > 0))
             {
                 ArrayList emailList = null;
                 string tmpInfo1 = string.Empty;
@@ -2257,14 +2257,14 @@ namespace BraraRo
 
                 // Personal takes priority over INTERNET+Personal. When Personal exists but is
                 // empty, the INTERNET variant is tried.
-                if ((braraRo1.EmailAddresses.TryGetValue(Personal, out emailList) && emailList.Count > 0) ||
-                    (braraRo1.EmailAddresses.TryGetValue(INTERNETPersonal, out emailList) && emailList.Count > 0))
+                if ((contactRecord1.EmailAddresses.TryGetValue(Personal, out emailList) && emailList.Count > 0) ||
+                    (contactRecord1.EmailAddresses.TryGetValue(INTERNETPersonal, out emailList) && emailList.Count > 0))
                     tmpInfo1 = ((EmailAddress)emailList[0]).Address;
                 else
                     tmpInfo1 = string.Empty;
 
-                if ((braraRo2.EmailAddresses.TryGetValue(Personal, out emailList) && emailList.Count > 0) ||
-                    (braraRo2.EmailAddresses.TryGetValue(INTERNETPersonal, out emailList) && emailList.Count > 0))
+                if ((contactRecord2.EmailAddresses.TryGetValue(Personal, out emailList) && emailList.Count > 0) ||
+                    (contactRecord2.EmailAddresses.TryGetValue(INTERNETPersonal, out emailList) && emailList.Count > 0))
                     tmpInfo2 = ((EmailAddress)emailList[0]).Address;
                 else
                     tmpInfo2 = string.Empty;
@@ -2277,14 +2277,14 @@ namespace BraraRo
                 }
                 else
                 {
-                    if ((braraRo1.EmailAddresses.TryGetValue(Business, out emailList) && emailList.Count > 0) ||
-                        (braraRo1.EmailAddresses.TryGetValue(INTERNETBusiness, out emailList) && emailList.Count > 0))
+                    if ((contactRecord1.EmailAddresses.TryGetValue(Business, out emailList) && emailList.Count > 0) ||
+                        (contactRecord1.EmailAddresses.TryGetValue(INTERNETBusiness, out emailList) && emailList.Count > 0))
                         tmpInfo1 = ((EmailAddress)emailList[0]).Address;
                     else
                         tmpInfo1 = string.Empty;
 
-                    if ((braraRo2.EmailAddresses.TryGetValue(Business, out emailList) && emailList.Count > 0) ||
-                        (braraRo2.EmailAddresses.TryGetValue(INTERNETBusiness, out emailList) && emailList.Count > 0))
+                    if ((contactRecord2.EmailAddresses.TryGetValue(Business, out emailList) && emailList.Count > 0) ||
+                        (contactRecord2.EmailAddresses.TryGetValue(INTERNETBusiness, out emailList) && emailList.Count > 0))
                         tmpInfo2 = ((EmailAddress)emailList[0]).Address;
                     else
                         tmpInfo2 = string.Empty;
@@ -2295,14 +2295,14 @@ namespace BraraRo
                     }
                     else
                     {
-                        if ((braraRo1.EmailAddresses.TryGetValue(Preferred, out emailList) && emailList.Count > 0) ||
-                            (braraRo1.EmailAddresses.TryGetValue(INTERNETPreferred, out emailList) && emailList.Count > 0))
+                        if ((contactRecord1.EmailAddresses.TryGetValue(Preferred, out emailList) && emailList.Count > 0) ||
+                            (contactRecord1.EmailAddresses.TryGetValue(INTERNETPreferred, out emailList) && emailList.Count > 0))
                             tmpInfo1 = ((EmailAddress)emailList[0]).Address;
                         else
                             tmpInfo1 = string.Empty;
 
-                        if ((braraRo2.EmailAddresses.TryGetValue(Preferred, out emailList) && emailList.Count > 0) ||
-                            (braraRo2.EmailAddresses.TryGetValue(INTERNETPreferred, out emailList) && emailList.Count > 0))
+                        if ((contactRecord2.EmailAddresses.TryGetValue(Preferred, out emailList) && emailList.Count > 0) ||
+                            (contactRecord2.EmailAddresses.TryGetValue(INTERNETPreferred, out emailList) && emailList.Count > 0))
                             tmpInfo2 = ((EmailAddress)emailList[0]).Address;
                         else
                             tmpInfo2 = string.Empty;
@@ -2315,8 +2315,8 @@ namespace BraraRo
                 }
             }
 
-            if ((braraRo1.PhoneNumbers != null && braraRo1.PhoneNumbers.Count > 0) ||
-                (braraRo2.PhoneNumbers != null && braraRo2.PhoneNumbers.Count > 0))
+            if ((contactRecord1.PhoneNumbers != null && contactRecord1.PhoneNumbers.Count > 0) ||
+                (contactRecord2.PhoneNumbers != null && contactRecord2.PhoneNumbers.Count > 0))
             {
                 ArrayList numberList = null;
                 string tmpInfo1 = string.Empty;
@@ -2325,11 +2325,11 @@ namespace BraraRo
                 // The phone order is PersonalVoice, BusinessVoice, Cellular, PersonalFax,
                 // BusinessFax, Voice, PreferredVoice, Pager, Car. The first difference found ends
                 // the search.
-                if (braraRo1.PhoneNumbers.TryGetValue(PersonalVoice, out numberList) && numberList.Count > 0)
+                if (contactRecord1.PhoneNumbers.TryGetValue(PersonalVoice, out numberList) && numberList.Count > 0)
                     tmpInfo1 = ((PhoneNumber)numberList[0]).Number;
                 else
                     tmpInfo1 = string.Empty;
-                if (braraRo2.PhoneNumbers.TryGetValue(PersonalVoice, out numberList) && numberList.Count > 0)
+                if (contactRecord2.PhoneNumbers.TryGetValue(PersonalVoice, out numberList) && numberList.Count > 0)
                     tmpInfo2 = ((PhoneNumber)numberList[0]).Number;
                 else
                     tmpInfo2 = string.Empty;
@@ -2340,11 +2340,11 @@ namespace BraraRo
                 }
                 else
                 {
-                    if (braraRo1.PhoneNumbers.TryGetValue(BusinessVoice, out numberList) && numberList.Count > 0)
+                    if (contactRecord1.PhoneNumbers.TryGetValue(BusinessVoice, out numberList) && numberList.Count > 0)
                         tmpInfo1 = ((PhoneNumber)numberList[0]).Number;
                     else
                         tmpInfo1 = string.Empty;
-                    if (braraRo2.PhoneNumbers.TryGetValue(BusinessVoice, out numberList) && numberList.Count > 0)
+                    if (contactRecord2.PhoneNumbers.TryGetValue(BusinessVoice, out numberList) && numberList.Count > 0)
                         tmpInfo2 = ((PhoneNumber)numberList[0]).Number;
                     else
                         tmpInfo2 = string.Empty;
@@ -2355,11 +2355,11 @@ namespace BraraRo
                     }
                     else
                     {
-                        if (braraRo1.PhoneNumbers.TryGetValue(Cellular, out numberList) && numberList.Count > 0)
+                        if (contactRecord1.PhoneNumbers.TryGetValue(Cellular, out numberList) && numberList.Count > 0)
                             tmpInfo1 = ((PhoneNumber)numberList[0]).Number;
                         else
                             tmpInfo1 = string.Empty;
-                        if (braraRo2.PhoneNumbers.TryGetValue(Cellular, out numberList) && numberList.Count > 0)
+                        if (contactRecord2.PhoneNumbers.TryGetValue(Cellular, out numberList) && numberList.Count > 0)
                             tmpInfo2 = ((PhoneNumber)numberList[0]).Number;
                         else
                             tmpInfo2 = string.Empty;
@@ -2370,11 +2370,11 @@ namespace BraraRo
                         }
                         else
                         {
-                            if (braraRo1.PhoneNumbers.TryGetValue(PersonalFax, out numberList) && numberList.Count > 0)
+                            if (contactRecord1.PhoneNumbers.TryGetValue(PersonalFax, out numberList) && numberList.Count > 0)
                                 tmpInfo1 = ((PhoneNumber)numberList[0]).Number;
                             else
                                 tmpInfo1 = string.Empty;
-                            if (braraRo2.PhoneNumbers.TryGetValue(PersonalFax, out numberList) && numberList.Count > 0)
+                            if (contactRecord2.PhoneNumbers.TryGetValue(PersonalFax, out numberList) && numberList.Count > 0)
                                 tmpInfo2 = ((PhoneNumber)numberList[0]).Number;
                             else
                                 tmpInfo2 = string.Empty;
@@ -2385,11 +2385,11 @@ namespace BraraRo
                             }
                             else
                             {
-                                if (braraRo1.PhoneNumbers.TryGetValue(BusinessFax, out numberList) && numberList.Count > 0)
+                                if (contactRecord1.PhoneNumbers.TryGetValue(BusinessFax, out numberList) && numberList.Count > 0)
                                     tmpInfo1 = ((PhoneNumber)numberList[0]).Number;
                                 else
                                     tmpInfo1 = string.Empty;
-                                if (braraRo2.PhoneNumbers.TryGetValue(BusinessFax, out numberList) && numberList.Count > 0)
+                                if (contactRecord2.PhoneNumbers.TryGetValue(BusinessFax, out numberList) && numberList.Count > 0)
                                     tmpInfo2 = ((PhoneNumber)numberList[0]).Number;
                                 else
                                     tmpInfo2 = string.Empty;
@@ -2400,11 +2400,11 @@ namespace BraraRo
                                 }
                                 else
                                 {
-                                    if (braraRo1.PhoneNumbers.TryGetValue(Voice, out numberList) && numberList.Count > 0)
+                                    if (contactRecord1.PhoneNumbers.TryGetValue(Voice, out numberList) && numberList.Count > 0)
                                         tmpInfo1 = ((PhoneNumber)numberList[0]).Number;
                                     else
                                         tmpInfo1 = string.Empty;
-                                    if (braraRo2.PhoneNumbers.TryGetValue(Voice, out numberList) && numberList.Count > 0)
+                                    if (contactRecord2.PhoneNumbers.TryGetValue(Voice, out numberList) && numberList.Count > 0)
                                         tmpInfo2 = ((PhoneNumber)numberList[0]).Number;
                                     else
                                         tmpInfo2 = string.Empty;
@@ -2415,11 +2415,11 @@ namespace BraraRo
                                     }
                                     else
                                     {
-                                        if (braraRo1.PhoneNumbers.TryGetValue(PreferredVoice, out numberList) && numberList.Count > 0)
+                                        if (contactRecord1.PhoneNumbers.TryGetValue(PreferredVoice, out numberList) && numberList.Count > 0)
                                             tmpInfo1 = ((PhoneNumber)numberList[0]).Number;
                                         else
                                             tmpInfo1 = string.Empty;
-                                        if (braraRo2.PhoneNumbers.TryGetValue(PreferredVoice, out numberList) && numberList.Count > 0)
+                                        if (contactRecord2.PhoneNumbers.TryGetValue(PreferredVoice, out numberList) && numberList.Count > 0)
                                             tmpInfo2 = ((PhoneNumber)numberList[0]).Number;
                                         else
                                             tmpInfo2 = string.Empty;
@@ -2430,11 +2430,11 @@ namespace BraraRo
                                         }
                                         else
                                         {
-                                            if (braraRo1.PhoneNumbers.TryGetValue(Pager, out numberList) && numberList.Count > 0)
+                                            if (contactRecord1.PhoneNumbers.TryGetValue(Pager, out numberList) && numberList.Count > 0)
                                                 tmpInfo1 = ((PhoneNumber)numberList[0]).Number;
                                             else
                                                 tmpInfo1 = string.Empty;
-                                            if (braraRo2.PhoneNumbers.TryGetValue(Pager, out numberList) && numberList.Count > 0)
+                                            if (contactRecord2.PhoneNumbers.TryGetValue(Pager, out numberList) && numberList.Count > 0)
                                                 tmpInfo2 = ((PhoneNumber)numberList[0]).Number;
                                             else
                                                 tmpInfo2 = string.Empty;
@@ -2445,11 +2445,11 @@ namespace BraraRo
                                             }
                                             else
                                             {
-                                                if (braraRo1.PhoneNumbers.TryGetValue(Car, out numberList) && numberList.Count > 0)
+                                                if (contactRecord1.PhoneNumbers.TryGetValue(Car, out numberList) && numberList.Count > 0)
                                                     tmpInfo1 = ((PhoneNumber)numberList[0]).Number;
                                                 else
                                                     tmpInfo1 = string.Empty;
-                                                if (braraRo2.PhoneNumbers.TryGetValue(Car, out numberList) && numberList.Count > 0)
+                                                if (contactRecord2.PhoneNumbers.TryGetValue(Car, out numberList) && numberList.Count > 0)
                                                     tmpInfo2 = ((PhoneNumber)numberList[0]).Number;
                                                 else
                                                     tmpInfo2 = string.Empty;
@@ -2468,19 +2468,19 @@ namespace BraraRo
                 }
             }
 
-            if ((braraRo1.Addresses != null && braraRo1.Addresses.Count > 0) ||
-                (braraRo2.Addresses != null && braraRo2.Addresses.Count > 0))
+            if ((contactRecord1.Addresses != null && contactRecord1.Addresses.Count > 0) ||
+                (contactRecord2.Addresses != null && contactRecord2.Addresses.Count > 0))
             {
                 ArrayList addressList = null;
                 string tmpInfo1 = string.Empty;
                 string tmpInfo2 = string.Empty;
                 // The address order is Personal, Business, Postal, compared by their flattened
                 // text.
-                if (braraRo1.Addresses.TryGetValue(Personal, out addressList) && addressList.Count > 0)
+                if (contactRecord1.Addresses.TryGetValue(Personal, out addressList) && addressList.Count > 0)
                     tmpInfo1 = TranslatePhysicalAddressToString((PhysicalAddress)addressList[0]);
                 else
                     tmpInfo1 = string.Empty;
-                if (braraRo2.Addresses.TryGetValue(Personal, out addressList) && addressList.Count > 0)
+                if (contactRecord2.Addresses.TryGetValue(Personal, out addressList) && addressList.Count > 0)
                     tmpInfo2 = TranslatePhysicalAddressToString((PhysicalAddress)addressList[0]);
                 else
                     tmpInfo2 = string.Empty;
@@ -2491,11 +2491,11 @@ namespace BraraRo
                 }
                 else
                 {
-                    if (braraRo1.Addresses.TryGetValue(Business, out addressList) && addressList.Count > 0)
+                    if (contactRecord1.Addresses.TryGetValue(Business, out addressList) && addressList.Count > 0)
                         tmpInfo1 = TranslatePhysicalAddressToString((PhysicalAddress)addressList[0]);
                     else
                         tmpInfo1 = string.Empty;
-                    if (braraRo2.Addresses.TryGetValue(Business, out addressList) && addressList.Count > 0)
+                    if (contactRecord2.Addresses.TryGetValue(Business, out addressList) && addressList.Count > 0)
                         tmpInfo2 = TranslatePhysicalAddressToString((PhysicalAddress)addressList[0]);
                     else
                         tmpInfo2 = string.Empty;
@@ -2506,11 +2506,11 @@ namespace BraraRo
                     }
                     else
                     {
-                        if (braraRo1.Addresses.TryGetValue(Postal, out addressList) && addressList.Count > 0)
+                        if (contactRecord1.Addresses.TryGetValue(Postal, out addressList) && addressList.Count > 0)
                             tmpInfo1 = TranslatePhysicalAddressToString((PhysicalAddress)addressList[0]);
                         else
                             tmpInfo1 = string.Empty;
-                        if (braraRo2.Addresses.TryGetValue(Postal, out addressList) && addressList.Count > 0)
+                        if (contactRecord2.Addresses.TryGetValue(Postal, out addressList) && addressList.Count > 0)
                             tmpInfo2 = TranslatePhysicalAddressToString((PhysicalAddress)addressList[0]);
                         else
                             tmpInfo2 = string.Empty;
@@ -2855,7 +2855,7 @@ namespace BraraRo
                 return null;
             }
 
-            return Merge((BraraRo)tc, this);
+            return Merge((ContactRecord)tc, this);
         }
 
         /// <summary>
@@ -2910,11 +2910,11 @@ namespace BraraRo
                     }
                 }
 
-                VCard21.BraraRo2VCardFile(this, folderPath + "\\" + Guid.NewGuid() + ".vcf");
+                VCard21.ContactRecord2VCardFile(this, folderPath + "\\" + Guid.NewGuid() + ".vcf");
             }
             catch (Exception e)
             {
-                TelriRen.Log.WriteLog(braraRoModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", Fail in Backup, Exception: " + e.Message + "\r\nStackTrace: " + e.StackTrace);
+                TelriRen.Log.WriteLog(contactRecordModuleName, TelriRen.Level.Error, MethodBase.GetCurrentMethod().Name + ", Fail in Backup, Exception: " + e.Message + "\r\nStackTrace: " + e.StackTrace);
             }
         }
 
@@ -3067,26 +3067,26 @@ namespace BraraRo
             Console.WriteLine("role = {0}", position.Role);
         }
 
-        public static void ShowBraraRo(ref BraraRo braraRo)
+        public static void ShowContactRecord(ref ContactRecord contactRecord)
         {
             try
             {
                 Console.WriteLine("================= {0} =================", System.Reflection.MethodBase.GetCurrentMethod().Name);
                 // The "phonoe" key simply falls through to the generic dump.
-                braraRo.ShowProperty("phonoe", braraRo.PhoneNumbers);
-                braraRo.ShowProperty("address", braraRo.Addresses);
+                contactRecord.ShowProperty("phonoe", contactRecord.PhoneNumbers);
+                contactRecord.ShowProperty("address", contactRecord.Addresses);
                 // Reading Names creates the default name entry as a side effect.
-                braraRo.ShowProperty("name", braraRo.Names);
-                braraRo.ShowProperty("im", braraRo.IMAddresses);
-                braraRo.ShowProperty("email", braraRo.EmailAddresses);
-                braraRo.ShowDate();
-                braraRo.ShowString("mailer");
-                braraRo.ShowProperty("notes", braraRo.Notes);
-                braraRo.ShowProperty("position", braraRo.Positions);    //Position
-                Console.WriteLine("Gender, {0}", braraRo.Gender);
-                braraRo.ShowString("contactid");
+                contactRecord.ShowProperty("name", contactRecord.Names);
+                contactRecord.ShowProperty("im", contactRecord.IMAddresses);
+                contactRecord.ShowProperty("email", contactRecord.EmailAddresses);
+                contactRecord.ShowDate();
+                contactRecord.ShowString("mailer");
+                contactRecord.ShowProperty("notes", contactRecord.Notes);
+                contactRecord.ShowProperty("position", contactRecord.Positions);    //Position
+                Console.WriteLine("Gender, {0}", contactRecord.Gender);
+                contactRecord.ShowString("contactid");
                 // "certificate" matches no key in ShowString, so this call prints nothing.
-                braraRo.ShowString("certificate");
+                contactRecord.ShowString("certificate");
                 Console.WriteLine("==========================================================");
             }
             catch (Exception e)

@@ -3,7 +3,7 @@
 /// </summary>
 namespace CallaTo
 {
-    public class CallaTo
+    public class FileRecord
     {
         /// <summary>
         /// defaults to false, so an entry counts as a file until set.

@@ -12,7 +12,7 @@ using System.Runtime.InteropServices;
 
 namespace SyncEngine
 {
-    public class TalvaLin : ITransferClass
+    public class CalendarRecord : ITransferClass
     {
         #region "Constants"
         public const string tagBeginCalendar = "BEGIN:VCALENDAR";
@@ -633,7 +633,7 @@ namespace SyncEngine
             Android = 4
         }
         #region "Methods"
-        public TalvaLin()
+        public CalendarRecord()
         {
             Initialize();
         }
@@ -716,65 +716,65 @@ namespace SyncEngine
         /// Decides whether two events repeat in the same way. Two non-recurring events always
         /// match. Any exception inside the comparison makes the result false.
         /// </summary>
-        public bool EqualsRecurrence(TalvaLin srcTalvaLin, TalvaLin comTalvaLin)
+        public bool EqualsRecurrence(CalendarRecord srcCalendarRecord, CalendarRecord comCalendarRecord)
         {       
-            if (srcTalvaLin.IsRecurring == comTalvaLin.IsRecurring)
+            if (srcCalendarRecord.IsRecurring == comCalendarRecord.IsRecurring)
             {
-                if (srcTalvaLin.IsRecurring)
+                if (srcCalendarRecord.IsRecurring)
                 {
                     try
                     {
                         // An interval of 1 or less on both sides counts as equal, so an unset
                         // value (-1), 0 and 1 are treated alike.
-                        if ((srcTalvaLin.Interval == comTalvaLin.Interval) ||
-                            (srcTalvaLin.Interval <= 1 && comTalvaLin.Interval <= 1)
+                        if ((srcCalendarRecord.Interval == comCalendarRecord.Interval) ||
+                            (srcCalendarRecord.Interval <= 1 && comCalendarRecord.Interval <= 1)
                            )
                         {
-                            if (srcTalvaLin.Occurrences == comTalvaLin.Occurrences)
+                            if (srcCalendarRecord.Occurrences == comCalendarRecord.Occurrences)
                             {
-                                if (srcTalvaLin.RecurrenceType.Equals(comTalvaLin.RecurrenceType, StringComparison.InvariantCultureIgnoreCase))
+                                if (srcCalendarRecord.RecurrenceType.Equals(comCalendarRecord.RecurrenceType, StringComparison.InvariantCultureIgnoreCase))
                                 {
                                     // For YEARLY patterns only the type and counts are compared.
                                     // MonthOfYear and DayOfMonth are not checked here.
-                                    if (srcTalvaLin.RecurrenceType.Equals("YEARLY"))
+                                    if (srcCalendarRecord.RecurrenceType.Equals("YEARLY"))
                                     {
                                         return true;
                                     }
-                                    else if (srcTalvaLin.RecurrenceType.Equals("MONTHLY"))
+                                    else if (srcCalendarRecord.RecurrenceType.Equals("MONTHLY"))
                                     {
-                                        if (srcTalvaLin.DayOfMonth != comTalvaLin.DayOfMonth ||
-                                            (srcTalvaLin.Instance != comTalvaLin.Instance && (srcTalvaLin.Instance > 0 || comTalvaLin.Instance > 0)) ||
-                                            srcTalvaLin.DayOfWeekMask != comTalvaLin.DayOfWeekMask)
+                                        if (srcCalendarRecord.DayOfMonth != comCalendarRecord.DayOfMonth ||
+                                            (srcCalendarRecord.Instance != comCalendarRecord.Instance && (srcCalendarRecord.Instance > 0 || comCalendarRecord.Instance > 0)) ||
+                                            srcCalendarRecord.DayOfWeekMask != comCalendarRecord.DayOfWeekMask)
                                         {  }
                                         else
                                             return true;
                                     }
-                                    else if(srcTalvaLin.RecurrenceType.Equals("WEEKLY"))
+                                    else if(srcCalendarRecord.RecurrenceType.Equals("WEEKLY"))
                                     {
-                                        if (srcTalvaLin.DayOfWeekMask != comTalvaLin.DayOfWeekMask)
+                                        if (srcCalendarRecord.DayOfWeekMask != comCalendarRecord.DayOfWeekMask)
                                         {  }
                                         else
                                             return true;
                                     }
-                                    else if (srcTalvaLin.RecurrenceType.Equals("DAILY"))
+                                    else if (srcCalendarRecord.RecurrenceType.Equals("DAILY"))
                                     {
-                                        if (srcTalvaLin.DayOfWeekMask != comTalvaLin.DayOfWeekMask)
+                                        if (srcCalendarRecord.DayOfWeekMask != comCalendarRecord.DayOfWeekMask)
                                         {  }
                                         else
                                             return true;
                                     }
-                                    else if (srcTalvaLin.RecurrenceType.Equals("MONTHNTH"))
+                                    else if (srcCalendarRecord.RecurrenceType.Equals("MONTHNTH"))
                                     {
-                                        if ((srcTalvaLin.Instance != comTalvaLin.Instance && (srcTalvaLin.Instance > 0 || comTalvaLin.Instance > 0)) ||
-                                            (srcTalvaLin.DayOfWeekMask != comTalvaLin.DayOfWeekMask))
+                                        if ((srcCalendarRecord.Instance != comCalendarRecord.Instance && (srcCalendarRecord.Instance > 0 || comCalendarRecord.Instance > 0)) ||
+                                            (srcCalendarRecord.DayOfWeekMask != comCalendarRecord.DayOfWeekMask))
                                         { }
                                         else
                                             return true;
                                     }
-                                    else if (srcTalvaLin.RecurrenceType.Equals("YEARNTH"))
+                                    else if (srcCalendarRecord.RecurrenceType.Equals("YEARNTH"))
                                     {
-                                        if ((srcTalvaLin.Instance != comTalvaLin.Instance && (srcTalvaLin.Instance > 0 || comTalvaLin.Instance > 0)) ||
-                                            (srcTalvaLin.DayOfWeekMask != comTalvaLin.DayOfWeekMask))
+                                        if ((srcCalendarRecord.Instance != comCalendarRecord.Instance && (srcCalendarRecord.Instance > 0 || comCalendarRecord.Instance > 0)) ||
+                                            (srcCalendarRecord.DayOfWeekMask != comCalendarRecord.DayOfWeekMask))
                                         { }
                                         else
                                             return true;
@@ -785,44 +785,44 @@ namespace SyncEngine
                                     // DAILY and WEEKLY are accepted as the same pattern when the
                                     // DAILY side comes from AlririoPIM and both day masks are
                                     // equal.
-                                    if (srcTalvaLin.RecurrenceType.Equals("DAILY", StringComparison.InvariantCultureIgnoreCase) &&
-                                        comTalvaLin.RecurrenceType.Equals("WEEKLY", StringComparison.InvariantCultureIgnoreCase) &&
-                                        srcTalvaLin.FromApp == FromApplication.AlririoPIM)
+                                    if (srcCalendarRecord.RecurrenceType.Equals("DAILY", StringComparison.InvariantCultureIgnoreCase) &&
+                                        comCalendarRecord.RecurrenceType.Equals("WEEKLY", StringComparison.InvariantCultureIgnoreCase) &&
+                                        srcCalendarRecord.FromApp == FromApplication.AlririoPIM)
                                     {
-                                        if (srcTalvaLin.DayOfWeekMask == comTalvaLin.DayOfWeekMask)
+                                        if (srcCalendarRecord.DayOfWeekMask == comCalendarRecord.DayOfWeekMask)
                                             return true;
                                     }
-                                    else if (comTalvaLin.RecurrenceType.Equals("DAILY", StringComparison.InvariantCultureIgnoreCase) &&
-                                        srcTalvaLin.RecurrenceType.Equals("WEEKLY", StringComparison.InvariantCultureIgnoreCase) &&
-                                        comTalvaLin.FromApp == FromApplication.AlririoPIM)
+                                    else if (comCalendarRecord.RecurrenceType.Equals("DAILY", StringComparison.InvariantCultureIgnoreCase) &&
+                                        srcCalendarRecord.RecurrenceType.Equals("WEEKLY", StringComparison.InvariantCultureIgnoreCase) &&
+                                        comCalendarRecord.FromApp == FromApplication.AlririoPIM)
                                     {
-                                        if (srcTalvaLin.DayOfWeekMask == comTalvaLin.DayOfWeekMask)
+                                        if (srcCalendarRecord.DayOfWeekMask == comCalendarRecord.DayOfWeekMask)
                                             return true;
                                     }
                                 }
-                            }//if(srcTalvaLin.Occurrences == comTalvaLin.Occurrences)
+                            }//if(srcCalendarRecord.Occurrences == comCalendarRecord.Occurrences)
                         }
 
                         //From Oulook
-                        if (srcTalvaLin.FromApp == FromApplication.Outlook || comTalvaLin.FromApp == FromApplication.Outlook)
+                        if (srcCalendarRecord.FromApp == FromApplication.Outlook || comCalendarRecord.FromApp == FromApplication.Outlook)
                         {
-                            if (srcTalvaLin.RecurrenceType.Equals(comTalvaLin.RecurrenceType, StringComparison.InvariantCultureIgnoreCase))
+                            if (srcCalendarRecord.RecurrenceType.Equals(comCalendarRecord.RecurrenceType, StringComparison.InvariantCultureIgnoreCase))
                             {
-                                if (srcTalvaLin.RecurrenceType.Equals("YEARLY"))
+                                if (srcCalendarRecord.RecurrenceType.Equals("YEARLY"))
                                 {
                                     return true;
                                 }
-                                else if (srcTalvaLin.RecurrenceType.Equals("YEARNTH"))
+                                else if (srcCalendarRecord.RecurrenceType.Equals("YEARNTH"))
                                 {
-                                    if ((srcTalvaLin.Instance == comTalvaLin.Instance || (srcTalvaLin.Instance <= 0 && comTalvaLin.Instance <= 0)) &&
-                                        (srcTalvaLin.DayOfWeekMask == comTalvaLin.DayOfWeekMask))
+                                    if ((srcCalendarRecord.Instance == comCalendarRecord.Instance || (srcCalendarRecord.Instance <= 0 && comCalendarRecord.Instance <= 0)) &&
+                                        (srcCalendarRecord.DayOfWeekMask == comCalendarRecord.DayOfWeekMask))
                                     { return true; }
                                 }
                             }
-                        }//if (srcTalvaLin.FromApp == FromApplication.Outlook || comTalvaLin.FromApp == FromApplication.Outlook)
+                        }//if (srcCalendarRecord.FromApp == FromApplication.Outlook || comCalendarRecord.FromApp == FromApplication.Outlook)
                     }
                     catch { }
-                }//if (srcTalvaLin.IsRecurring)
+                }//if (srcCalendarRecord.IsRecurring)
                 else
                 {
                     return true;
@@ -843,16 +843,16 @@ namespace SyncEngine
             {
                 return false;
             }
-            TalvaLin comTalvaLin = (TalvaLin)obj;
+            CalendarRecord comCalendarRecord = (CalendarRecord)obj;
             // When both sides carry only a calendar name, only the names are compared. Two primary
             // calendars always match, because the user can rename a primary calendar.
-            if (OnlyCalName && comTalvaLin.OnlyCalName)
+            if (OnlyCalName && comCalendarRecord.OnlyCalName)
             {
-                if (PrimaryCalendar && comTalvaLin.PrimaryCalendar)//ignore check calendar name, for google primary calendar's name user can change
+                if (PrimaryCalendar && comCalendarRecord.PrimaryCalendar)//ignore check calendar name, for google primary calendar's name user can change
                 {
                     return true;
                 }
-                else if (CalName == comTalvaLin.CalName)
+                else if (CalName == comCalendarRecord.CalName)
                 {
                     return true;
                 }
@@ -860,12 +860,12 @@ namespace SyncEngine
             }
             
             DateTime returnStartTime = StartTimeUTC;
-            if (returnStartTime.CompareTo(comTalvaLin.StartTimeUTC) == 0)
+            if (returnStartTime.CompareTo(comCalendarRecord.StartTimeUTC) == 0)
             {
-                if (EndTimeUTC.CompareTo(comTalvaLin.EndTimeUTC) == 0 &&
-                    EqualsStringValue(Summary, comTalvaLin.Summary) &&
-                    EqualsStringValue(Location, comTalvaLin.Location) &&
-                    EqualsRecurrence(this, comTalvaLin))
+                if (EndTimeUTC.CompareTo(comCalendarRecord.EndTimeUTC) == 0 &&
+                    EqualsStringValue(Summary, comCalendarRecord.Summary) &&
+                    EqualsStringValue(Location, comCalendarRecord.Location) &&
+                    EqualsRecurrence(this, comCalendarRecord))
                 {
                     return true;
                 }
@@ -878,16 +878,16 @@ namespace SyncEngine
         /// returned; no copy is made. If any field conflicts, the result is null, but fields
         /// already filled before the conflict stay changed on the first argument.
         /// </summary>
-        public static TalvaLin Merge(TalvaLin srcTalvaLin2, TalvaLin srcTalvaLin)
+        public static CalendarRecord Merge(CalendarRecord srcCalendarRecord2, CalendarRecord srcCalendarRecord)
         {           
-            TalvaLin targetTalvaLin = srcTalvaLin2;
-            DateTime returnStartTime = targetTalvaLin.StartTimeUTC;
-            if (returnStartTime.CompareTo(srcTalvaLin.StartTimeUTC) != 0)
+            CalendarRecord targetCalendarRecord = srcCalendarRecord2;
+            DateTime returnStartTime = targetCalendarRecord.StartTimeUTC;
+            if (returnStartTime.CompareTo(srcCalendarRecord.StartTimeUTC) != 0)
             {
                 return null;
             }
-            DateTime returnEndTime = targetTalvaLin.EndTimeUTC;
-            if (returnEndTime.CompareTo(srcTalvaLin.EndTimeUTC) != 0)
+            DateTime returnEndTime = targetCalendarRecord.EndTimeUTC;
+            if (returnEndTime.CompareTo(srcCalendarRecord.EndTimeUTC) != 0)
             {
                 return null;
             }
@@ -895,23 +895,23 @@ namespace SyncEngine
             // Empty text fields on the target are filled from the source. Non-empty ones must
             // agree after spaces, tabs and line breaks are dropped, ignoring case, or the merge
             // fails.
-            if (string.IsNullOrEmpty(targetTalvaLin.Summary))
+            if (string.IsNullOrEmpty(targetCalendarRecord.Summary))
             {
-                targetTalvaLin.Summary = srcTalvaLin.Summary;
+                targetCalendarRecord.Summary = srcCalendarRecord.Summary;
             }
-            else if (!srcTalvaLin.EqualsStringValue(srcTalvaLin.Summary, targetTalvaLin.Summary))
+            else if (!srcCalendarRecord.EqualsStringValue(srcCalendarRecord.Summary, targetCalendarRecord.Summary))
             {
                 return null;
             }
 
-            if (string.IsNullOrEmpty(targetTalvaLin.Description))
+            if (string.IsNullOrEmpty(targetCalendarRecord.Description))
             {
-                targetTalvaLin.Description = srcTalvaLin.Description;
+                targetCalendarRecord.Description = srcCalendarRecord.Description;
             }
-            else if(!string.IsNullOrEmpty(srcTalvaLin.Description))
+            else if(!string.IsNullOrEmpty(srcCalendarRecord.Description))
             {
-                string str1 = DiscardSpecialCharacter(targetTalvaLin.Description);
-                string str2 = DiscardSpecialCharacter(srcTalvaLin.Description);
+                string str1 = DiscardSpecialCharacter(targetCalendarRecord.Description);
+                string str2 = DiscardSpecialCharacter(srcCalendarRecord.Description);
 
                 if (!str1.Equals(str2, StringComparison.InvariantCultureIgnoreCase))
                 {                    
@@ -921,24 +921,24 @@ namespace SyncEngine
 
             // Categories, busy status and importance are not compared. A non-empty value from the
             // source always replaces the target's value.
-            if (!string.IsNullOrEmpty(srcTalvaLin.Categories))
+            if (!string.IsNullOrEmpty(srcCalendarRecord.Categories))
             {
-                targetTalvaLin.Categories = srcTalvaLin.Categories;
+                targetCalendarRecord.Categories = srcCalendarRecord.Categories;
             }
 
-            if (string.IsNullOrEmpty(targetTalvaLin.Class))
+            if (string.IsNullOrEmpty(targetCalendarRecord.Class))
             {
-                targetTalvaLin.Class = srcTalvaLin.Class;
+                targetCalendarRecord.Class = srcCalendarRecord.Class;
             }
-            else if (!string.IsNullOrEmpty(srcTalvaLin.Class))
+            else if (!string.IsNullOrEmpty(srcCalendarRecord.Class))
             {
-                if (!targetTalvaLin.Class.Equals(srcTalvaLin.Class, StringComparison.InvariantCultureIgnoreCase))
+                if (!targetCalendarRecord.Class.Equals(srcCalendarRecord.Class, StringComparison.InvariantCultureIgnoreCase))
                 {
                     // DEFAULT and PUBLIC are treated as the same class in either direction. Any
                     // other difference in class makes the merge fail.
-                    if (!(srcTalvaLin.Class == "DEFAULT" && targetTalvaLin.Class == "PUBLIC"))//public==default for platform
+                    if (!(srcCalendarRecord.Class == "DEFAULT" && targetCalendarRecord.Class == "PUBLIC"))//public==default for platform
                     {
-                        if (!(srcTalvaLin.Class == "PUBLIC" && targetTalvaLin.Class == "DEFAULT"))//public==default for platform
+                        if (!(srcCalendarRecord.Class == "PUBLIC" && targetCalendarRecord.Class == "DEFAULT"))//public==default for platform
                         {
                             return null;
                         }
@@ -946,63 +946,63 @@ namespace SyncEngine
                 }
             }
 
-            if (string.IsNullOrEmpty(targetTalvaLin.Location))
+            if (string.IsNullOrEmpty(targetCalendarRecord.Location))
             {
-                targetTalvaLin.Location = srcTalvaLin.Location;
+                targetCalendarRecord.Location = srcCalendarRecord.Location;
             }
-            else if (!srcTalvaLin.EqualsStringValue(srcTalvaLin.Location, targetTalvaLin.Location))
+            else if (!srcCalendarRecord.EqualsStringValue(srcCalendarRecord.Location, targetCalendarRecord.Location))
             {
                 return null;
             }
 
             // A value of -1 means unset, as set by Initialize. Only an unset target value takes
             // the source value.
-            if (targetTalvaLin.Priority == -1)
+            if (targetCalendarRecord.Priority == -1)
             {
-                targetTalvaLin.Priority = srcTalvaLin.Priority;
+                targetCalendarRecord.Priority = srcCalendarRecord.Priority;
             }
 
-            if (targetTalvaLin.AllDayEvent != srcTalvaLin.AllDayEvent)
+            if (targetCalendarRecord.AllDayEvent != srcCalendarRecord.AllDayEvent)
             {
                 return null;
             }
 
             // A duration of -1 on either side means unknown, and it does not block the merge.
-            if (targetTalvaLin.Duration == -1)
+            if (targetCalendarRecord.Duration == -1)
             {
-                targetTalvaLin.Duration = srcTalvaLin.Duration;
+                targetCalendarRecord.Duration = srcCalendarRecord.Duration;
             }
-            else if (srcTalvaLin.Duration != -1)
+            else if (srcCalendarRecord.Duration != -1)
             {
-                if (targetTalvaLin.Duration != srcTalvaLin.Duration)
+                if (targetCalendarRecord.Duration != srcCalendarRecord.Duration)
                 {
                     return null;
                 }
             }
 
-            if (targetTalvaLin.IsRecurring != srcTalvaLin.IsRecurring)
+            if (targetCalendarRecord.IsRecurring != srcCalendarRecord.IsRecurring)
             {
                 return null;
             }
 
-            if (targetTalvaLin.IsRecurring)
+            if (targetCalendarRecord.IsRecurring)
             {
-                if (!targetTalvaLin.RecurrenceType.Equals(srcTalvaLin.RecurrenceType, StringComparison.InvariantCultureIgnoreCase))
+                if (!targetCalendarRecord.RecurrenceType.Equals(srcCalendarRecord.RecurrenceType, StringComparison.InvariantCultureIgnoreCase))
                 {
                     // Differing recurrence types are accepted only in the DAILY/WEEKLY case that
                     // EqualsRecurrence also allows. In that case the target keeps its own type.
                     bool bRecurrenceTypeSet = false;
-                    if (targetTalvaLin.DayOfWeekMask == srcTalvaLin.DayOfWeekMask)
+                    if (targetCalendarRecord.DayOfWeekMask == srcCalendarRecord.DayOfWeekMask)
                     {
-                        if (targetTalvaLin.RecurrenceType.Equals("DAILY", StringComparison.InvariantCultureIgnoreCase) &&
-                            srcTalvaLin.RecurrenceType.Equals("WEEKLY", StringComparison.InvariantCultureIgnoreCase) &&
-                            targetTalvaLin.FromApp == FromApplication.AlririoPIM)
+                        if (targetCalendarRecord.RecurrenceType.Equals("DAILY", StringComparison.InvariantCultureIgnoreCase) &&
+                            srcCalendarRecord.RecurrenceType.Equals("WEEKLY", StringComparison.InvariantCultureIgnoreCase) &&
+                            targetCalendarRecord.FromApp == FromApplication.AlririoPIM)
                         {
                             bRecurrenceTypeSet = true;
                         }
-                        if (srcTalvaLin.RecurrenceType.Equals("DAILY", StringComparison.InvariantCultureIgnoreCase) &&
-                            targetTalvaLin.RecurrenceType.Equals("WEEKLY", StringComparison.InvariantCultureIgnoreCase) &&
-                            srcTalvaLin.FromApp == FromApplication.AlririoPIM)
+                        if (srcCalendarRecord.RecurrenceType.Equals("DAILY", StringComparison.InvariantCultureIgnoreCase) &&
+                            targetCalendarRecord.RecurrenceType.Equals("WEEKLY", StringComparison.InvariantCultureIgnoreCase) &&
+                            srcCalendarRecord.FromApp == FromApplication.AlririoPIM)
                         {
                             bRecurrenceTypeSet = true;
                         }
@@ -1015,34 +1015,34 @@ namespace SyncEngine
                 }
                 // MonthOfYear and DayOfMonth are compared only when both are above 0. An unset
                 // value of -1 on either side is accepted.
-                if (targetTalvaLin.MonthOfYear != srcTalvaLin.MonthOfYear && (targetTalvaLin.MonthOfYear > 0 && srcTalvaLin.MonthOfYear > 0))
+                if (targetCalendarRecord.MonthOfYear != srcCalendarRecord.MonthOfYear && (targetCalendarRecord.MonthOfYear > 0 && srcCalendarRecord.MonthOfYear > 0))
                 {
                     return null;
                 }
-                if (targetTalvaLin.DayOfMonth != srcTalvaLin.DayOfMonth && (targetTalvaLin.DayOfMonth > 0 && srcTalvaLin.DayOfMonth > 0))
+                if (targetCalendarRecord.DayOfMonth != srcCalendarRecord.DayOfMonth && (targetCalendarRecord.DayOfMonth > 0 && srcCalendarRecord.DayOfMonth > 0))
                 {
                     return null;
                 }
                 // The day mask matters only for pattern types that name weekdays. DAILY and YEARLY
                 // masks may differ.
-                if (targetTalvaLin.DayOfWeekMask != srcTalvaLin.DayOfWeekMask && (targetTalvaLin.RecurrenceType.Equals("WEEKLY", StringComparison.InvariantCultureIgnoreCase) ||
-                    targetTalvaLin.RecurrenceType.Equals("MONTHNTH", StringComparison.InvariantCultureIgnoreCase) ||
-                    targetTalvaLin.RecurrenceType.Equals("YEARNTH", StringComparison.InvariantCultureIgnoreCase)))
+                if (targetCalendarRecord.DayOfWeekMask != srcCalendarRecord.DayOfWeekMask && (targetCalendarRecord.RecurrenceType.Equals("WEEKLY", StringComparison.InvariantCultureIgnoreCase) ||
+                    targetCalendarRecord.RecurrenceType.Equals("MONTHNTH", StringComparison.InvariantCultureIgnoreCase) ||
+                    targetCalendarRecord.RecurrenceType.Equals("YEARNTH", StringComparison.InvariantCultureIgnoreCase)))
                 {
                     return null;
                 }
-                if (targetTalvaLin.Interval != srcTalvaLin.Interval && (targetTalvaLin.Interval > 1 && targetTalvaLin.Interval > 1))
+                if (targetCalendarRecord.Interval != srcCalendarRecord.Interval && (targetCalendarRecord.Interval > 1 && targetCalendarRecord.Interval > 1))
                 {
                     bool bUpdateInterval = false;
                     // For a source from Outlook marked YEARLY, or a target from Outlook marked
                     // YEARNTH, a different interval is accepted.
-                    if (srcTalvaLin.FromApp == FromApplication.Outlook && 
-                        srcTalvaLin.RecurrenceType.Equals("YEARLY"))
+                    if (srcCalendarRecord.FromApp == FromApplication.Outlook && 
+                        srcCalendarRecord.RecurrenceType.Equals("YEARLY"))
                     {
                         bUpdateInterval = true;
                     }
-                    if (targetTalvaLin.FromApp == FromApplication.Outlook &&
-                        targetTalvaLin.RecurrenceType.Equals("YEARNTH"))
+                    if (targetCalendarRecord.FromApp == FromApplication.Outlook &&
+                        targetCalendarRecord.RecurrenceType.Equals("YEARNTH"))
                     {
                         bUpdateInterval = true;
                     }
@@ -1051,43 +1051,43 @@ namespace SyncEngine
                         return null;
                     }
                 }
-                else if (targetTalvaLin.Instance != srcTalvaLin.Instance && (targetTalvaLin.Instance > 1 && srcTalvaLin.Instance > 1))
+                else if (targetCalendarRecord.Instance != srcCalendarRecord.Instance && (targetCalendarRecord.Instance > 1 && srcCalendarRecord.Instance > 1))
                 {
                     return null;
                 }
                 // Different occurrence counts are accepted when both patterns end on the same
                 // date.
-                if (targetTalvaLin.Occurrences != srcTalvaLin.Occurrences)
+                if (targetCalendarRecord.Occurrences != srcCalendarRecord.Occurrences)
                 {
-                    if(targetTalvaLin.PatternEndDate.CompareTo(srcTalvaLin.PatternEndDate) != 0)
+                    if(targetCalendarRecord.PatternEndDate.CompareTo(srcCalendarRecord.PatternEndDate) != 0)
                     {
                         return null;
                     }
                 }                
-                if (targetTalvaLin.PatternStartDate.CompareTo(srcTalvaLin.PatternStartDate) != 0)
+                if (targetCalendarRecord.PatternStartDate.CompareTo(srcCalendarRecord.PatternStartDate) != 0)
                 {
                     return null;
                 }
             }
 
-            if (!string.IsNullOrEmpty(srcTalvaLin.MSOLBusyStatus))
+            if (!string.IsNullOrEmpty(srcCalendarRecord.MSOLBusyStatus))
             {
-                targetTalvaLin.MSOLBusyStatus = srcTalvaLin.MSOLBusyStatus;
+                targetCalendarRecord.MSOLBusyStatus = srcCalendarRecord.MSOLBusyStatus;
             }
-            if (!string.IsNullOrEmpty(srcTalvaLin.MSOLImportance))
+            if (!string.IsNullOrEmpty(srcCalendarRecord.MSOLImportance))
             {
-                targetTalvaLin.MSOLImportance = srcTalvaLin.MSOLImportance;
+                targetCalendarRecord.MSOLImportance = srcCalendarRecord.MSOLImportance;
             }
             // A reminder from the source turns the target's reminder on and takes the source's
             // minutes. The ReminderSet setter can switch it straight back off if the target's end
             // is older than the reminder cutoff.
-            if (srcTalvaLin.ReminderSet)
+            if (srcCalendarRecord.ReminderSet)
             {
-                targetTalvaLin.ReminderSet = true;
-                targetTalvaLin.ReminderMinutesBeforeSet = srcTalvaLin.ReminderMinutesBeforeSet;
+                targetCalendarRecord.ReminderSet = true;
+                targetCalendarRecord.ReminderMinutesBeforeSet = srcCalendarRecord.ReminderMinutesBeforeSet;
             }
 
-            return targetTalvaLin;
+            return targetCalendarRecord;
         }
 
         /// <summary>
@@ -1118,23 +1118,23 @@ namespace SyncEngine
         }
 
         //[Ctrl+Z][Redo][Manual Sync] check identical record when insert multiple entries
-        public static void GetTalvaLinDifferenceInfo(TalvaLin talvaLin1, TalvaLin talvaLin2, ref List<string> Info1, ref List<string> Info2)
+        public static void GetCalendarRecordDifferenceInfo(CalendarRecord calendarRecord1, CalendarRecord calendarRecord2, ref List<string> Info1, ref List<string> Info2)
         {
             // If either side carries only a calendar name, only the names are listed and no event
             // fields are compared.
-            if (talvaLin1.OnlyCalName || talvaLin2.onlyCalName)
+            if (calendarRecord1.OnlyCalName || calendarRecord2.onlyCalName)
             {
-                Info1.Add(talvaLin1.CalName);
-                Info2.Add(talvaLin2.CalName);
+                Info1.Add(calendarRecord1.CalName);
+                Info2.Add(calendarRecord2.CalName);
                 return;
             }
 
             // Leading spaces and line breaks are stripped, and then only the first line of each
             // text is shown.
             string trim = ' ' + "\r\n";//discard begining blanks
-            if (!string.IsNullOrEmpty(talvaLin1.Summary))
+            if (!string.IsNullOrEmpty(calendarRecord1.Summary))
             {
-                string strSplited1 = talvaLin1.Summary.TrimStart(trim.ToCharArray());
+                string strSplited1 = calendarRecord1.Summary.TrimStart(trim.ToCharArray());
                 strSplited1 = strSplited1.Replace("\r\n", "\n");
                 // IndexOf returns -1 when there is no line break, and then the whole text is used.
                 // The upper-bound test always holds.
@@ -1153,9 +1153,9 @@ namespace SyncEngine
                 Info1.Add(string.Empty);
             }
 
-            if (!string.IsNullOrEmpty(talvaLin2.Summary))
+            if (!string.IsNullOrEmpty(calendarRecord2.Summary))
             {
-                string sStoredfirstName = talvaLin2.Summary.TrimStart(trim.ToCharArray());
+                string sStoredfirstName = calendarRecord2.Summary.TrimStart(trim.ToCharArray());
                 sStoredfirstName = sStoredfirstName.Replace("\r\n", "\n");
                 int nBr2 = sStoredfirstName.IndexOf("\n");
                 if (nBr2 >= 0 && nBr2 < sStoredfirstName.Length)
@@ -1176,25 +1176,25 @@ namespace SyncEngine
                 // An all-day event shows only its local start date. Other events show local start
                 // and end joined by " ~ ".
                 StringBuilder strTimeLabel1 = new StringBuilder();
-                if (talvaLin1.allDayEvent)
-                    strTimeLabel1.Append(talvaLin1.StartTimeUTC.ToLocalTime().ToShortDateString());
+                if (calendarRecord1.allDayEvent)
+                    strTimeLabel1.Append(calendarRecord1.StartTimeUTC.ToLocalTime().ToShortDateString());
                 else
-                    strTimeLabel1.Append(talvaLin1.StartTimeUTC.ToLocalTime()).Append(" ~ ").Append(talvaLin1.EndTimeUTC.ToLocalTime());
+                    strTimeLabel1.Append(calendarRecord1.StartTimeUTC.ToLocalTime()).Append(" ~ ").Append(calendarRecord1.EndTimeUTC.ToLocalTime());
 
                 StringBuilder strTimeLabel2 = new StringBuilder();
-                if(talvaLin2.allDayEvent)
-                    strTimeLabel2.Append(talvaLin2.StartTimeUTC.ToLocalTime().ToShortDateString());
+                if(calendarRecord2.allDayEvent)
+                    strTimeLabel2.Append(calendarRecord2.StartTimeUTC.ToLocalTime().ToShortDateString());
                 else
-                    strTimeLabel2.Append(talvaLin2.StartTimeUTC.ToLocalTime()).Append(" ~ ").Append(talvaLin2.EndTimeUTC.ToLocalTime());
+                    strTimeLabel2.Append(calendarRecord2.StartTimeUTC.ToLocalTime()).Append(" ~ ").Append(calendarRecord2.EndTimeUTC.ToLocalTime());
 
                 Info1.Add(strTimeLabel1.ToString());
                 Info2.Add(strTimeLabel2.ToString());
             }
 
 
-            if (!string.IsNullOrEmpty(talvaLin1.Description))
+            if (!string.IsNullOrEmpty(calendarRecord1.Description))
             {
-                string strSplited1 = talvaLin1.Description.TrimStart(trim.ToCharArray());
+                string strSplited1 = calendarRecord1.Description.TrimStart(trim.ToCharArray());
                 strSplited1 = strSplited1.Replace("\r\n", "\n");
                 int nBr1 = strSplited1.IndexOf("\n");
                 if (nBr1 >= 0 && nBr1 < strSplited1.Length)
@@ -1211,9 +1211,9 @@ namespace SyncEngine
                 Info1.Add(string.Empty);
             }
 
-            if (!string.IsNullOrEmpty(talvaLin2.Description))
+            if (!string.IsNullOrEmpty(calendarRecord2.Description))
             {
-                string sStoredMiddleName = talvaLin2.Description.TrimStart(trim.ToCharArray());
+                string sStoredMiddleName = calendarRecord2.Description.TrimStart(trim.ToCharArray());
                 sStoredMiddleName = sStoredMiddleName.Replace("\r\n", "\n");
                 int nBr2 = sStoredMiddleName.IndexOf("\n");
                 if (nBr2 >= 0 && nBr2 < sStoredMiddleName.Length)
@@ -1230,9 +1230,9 @@ namespace SyncEngine
                 Info2.Add(string.Empty);
             }
 
-            if (!string.IsNullOrEmpty(talvaLin1.Location))
+            if (!string.IsNullOrEmpty(calendarRecord1.Location))
             {
-                string strSplited1 = talvaLin1.Location.TrimStart(trim.ToCharArray());
+                string strSplited1 = calendarRecord1.Location.TrimStart(trim.ToCharArray());
                 strSplited1 = strSplited1.Replace("\r\n", "\n");
                 int nBr1 = strSplited1.IndexOf("\n");
                 if (nBr1 >= 0 && nBr1 < strSplited1.Length)
@@ -1249,9 +1249,9 @@ namespace SyncEngine
                 Info1.Add(string.Empty);
             }
 
-            if (!string.IsNullOrEmpty(talvaLin2.Location))
+            if (!string.IsNullOrEmpty(calendarRecord2.Location))
             {
-                string sStoredLastName = talvaLin2.Location.TrimStart(trim.ToCharArray());
+                string sStoredLastName = calendarRecord2.Location.TrimStart(trim.ToCharArray());
                 sStoredLastName = sStoredLastName.Replace("\r\n", "\n");
                 int nBr2 = sStoredLastName.IndexOf("\n");
                 if (nBr2 >= 0 && nBr2 < sStoredLastName.Length)
@@ -1339,7 +1339,7 @@ namespace SyncEngine
         {
             if(tc == null)
                 return null;
-            return Merge((TalvaLin)tc, this);
+            return Merge((CalendarRecord)tc, this);
         }
 
         /// <summary>
@@ -1390,7 +1390,7 @@ namespace SyncEngine
                 }
                 // Each file gets a new GUID name, so several backups on the same day never
                 // overwrite each other.
-                iCalendarConverter.TalvaLin2iCalendarFile(this, strInternalBackupPath + @"\" + Guid.NewGuid().ToString() + ".ics");
+                iCalendarConverter.CalendarRecord2iCalendarFile(this, strInternalBackupPath + @"\" + Guid.NewGuid().ToString() + ".ics");
             }
             catch (Exception e)
             {
@@ -1402,13 +1402,13 @@ namespace SyncEngine
 
         /// <summary>
         /// One occurrence of a series that was either deleted or replaced by the event held in
-        /// ExceptionTalvaLin.
+        /// ExceptionCalendarRecord.
         /// </summary>
         public class RecurrenceException
         {
             public bool Deleted;
             public DateTime OriginalDateTime;
-            public TalvaLin ExceptionTalvaLin;
+            public CalendarRecord ExceptionCalendarRecord;
         }
     }
 }
