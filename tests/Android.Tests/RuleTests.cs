@@ -164,4 +164,32 @@ public class RuleTests
             AndroidFixture.WaitFor(() => !_Fixture.Profiles.GetProfiles().Cast<object>().Contains(profile));
         }
     }
+
+    [Fact]
+    public void AnFtpServersGreetingOverSeveralLinesIsReadOnce_AndTheLoginGoesOn()
+    {
+        TcpListener listener = new TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        Task server = Task.Run(() =>
+        {
+            using (TcpClient client = listener.AcceptTcpClient())
+            using (StreamReader reader = new StreamReader(client.GetStream(), Encoding.ASCII))
+            {
+                Stream stream = client.GetStream();
+                byte[] greeting = Encoding.ASCII.GetBytes("220-Welcome\r\n220 Ready\r\n");
+                stream.Write(greeting, 0, greeting.Length);
+                for (string line; (line = reader.ReadLine()) != null && !line.StartsWith("QUIT"); )
+                {
+                    string answer = line.StartsWith("USER") ? "331 Password please" : line.StartsWith("PASS") ? "230 Logged in" : line.StartsWith("CWD") ? "250 Done" : "200 OK";
+                    byte[] bytes = Encoding.ASCII.GetBytes(answer + "\r\n");
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+            }
+        });
+        FTPLib ftp = new FTPLib("127.0.0.1", ((System.Net.IPEndPoint)listener.LocalEndpoint).Port, "/sdcard", "evrelin", "evrelin", "");
+        ftp.login();
+        Assert.True(ftp.logined);
+        ftp.close();
+        listener.Stop();
+    }
 }
