@@ -393,7 +393,7 @@ namespace SyncEngine
                 aCalendar.PatternEndDate = DateTime.MinValue;                                
                 aCalendar.MonthOfYear = -1;
                 aCalendar.DayOfMonth = -1;
-                aCalendar.DayOfWeekMask = (int)0;
+                aCalendar.DayOfWeekMask = 0;
                 aCalendar.Instance = -1;
                 aCalendar.Interval = -1;
                 aCalendar.Occurrences = -1;

@@ -363,8 +363,7 @@ namespace Android
         /// </summary>
         public static string GetDefaultSyncFilePath(string childFolderName)
         {
-            string tempPath = Utilities.SpecialFolder.GetSpecialFolderPath(Utilities.SpecialFolder.CSIDL.MYDOCUMENTS) + "\\" + childFolderName;
-            return tempPath;
+            return Utilities.SpecialFolder.GetSpecialFolderPath(Utilities.SpecialFolder.CSIDL.MYDOCUMENTS) + "\\" + childFolderName;
         }
 
         /// <summary>
@@ -390,8 +389,7 @@ namespace Android
 
         public string GetShortContentDescription()
         {
-            string strRet = string.Empty;
-            return strRet;
+            return string.Empty;
         }
     }
 }

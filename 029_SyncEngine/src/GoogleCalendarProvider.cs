@@ -102,7 +102,7 @@ namespace SyncEngine
                 case ENUM_ALRIRIO_RETURN_CODE.RST_INVALID_PARAMETER:
                     return 16384;
                 case ENUM_ALRIRIO_RETURN_CODE.RST_GENERAL_EXCEPTION:
-                    return (int)SyncErrorCode.OperationFailure;
+                    return SyncErrorCode.OperationFailure;
                 case ENUM_ALRIRIO_RETURN_CODE.RST_WRONG_USERNAME_PASSWORD:
                     return 4;
                 case ENUM_ALRIRIO_RETURN_CODE.RST_WRONG_SOURCE_URI:
@@ -206,7 +206,7 @@ namespace SyncEngine
                         CalendarRecord calendarCal = new CalendarRecord();
                         if (!GoogleCalendarConverter.GoogleCalendar2CalendarRecord(calentry, null, ref calendarCal))
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
+                            SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
                         }
 
                         // Set PrimaryCalendar, Fake Google to let the CalendarSyncProvider has only one default calendar.
@@ -221,7 +221,7 @@ namespace SyncEngine
                         }
                         catch (Exception ex)
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, ex);
+                            SendErrorReport(this, SyncErrorCode.OperationFailure, ex);
                         }
                     }
 
@@ -261,7 +261,7 @@ namespace SyncEngine
                         CalendarRecord localCal = new CalendarRecord();
                         if (!GoogleCalendarConverter.GoogleCalendar2CalendarRecord(calentry, eventEntry, ref localCal))
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
+                            SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
                         }
 
                         // Add exception event to CalendarRecord
@@ -303,7 +303,7 @@ namespace SyncEngine
                                             }
                                             else
                                             {
-                                                SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord while handling recurrence exception!"));
+                                                SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord while handling recurrence exception!"));
                                             }
                                         }
                                     }
@@ -324,7 +324,7 @@ namespace SyncEngine
                         }
                         catch (Exception ex)
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, ex);
+                            SendErrorReport(this, SyncErrorCode.OperationFailure, ex);
                         }
                     }
                     // Only the first calendar processed is marked primary.
@@ -357,7 +357,7 @@ namespace SyncEngine
 		                    }
 		                    catch(Exception ex)    
 		                    {    
-		                        SendErrorReport(this, (int)SyncErrorCode.OperationFailure, ex);
+		                        SendErrorReport(this, SyncErrorCode.OperationFailure, ex);
 		                    }
 		                }
 		            }
@@ -377,7 +377,7 @@ namespace SyncEngine
                     List<EventEntry> entries1 = googlePimSync.GetAllCalendarEventsInCalendar(query, ref message, ref nReturnCode); ;
                     if (message.Length != 0)
                     {
-                        SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("<UpdateLocalItems> " + message));
+                        SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("<UpdateLocalItems> " + message));
                     }
 
                     object calId = null;
@@ -396,7 +396,7 @@ namespace SyncEngine
                         CalendarRecord calendarCal = new CalendarRecord();
                         if (!GoogleCalendarConverter.GoogleCalendar2CalendarRecord(calentry, null, ref calendarCal))
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
+                            SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
                         }
 
                         // Set PrimaryCalendar, Fake Google to let the CalendarSyncProvider has only one default calendar.
@@ -420,7 +420,7 @@ namespace SyncEngine
                             }
                             catch (Exception ex)
                             {
-                                SendErrorReport(this, (int)SyncErrorCode.OperationFailure, ex);
+                                SendErrorReport(this, SyncErrorCode.OperationFailure, ex);
                             }
                         }
 
@@ -461,7 +461,7 @@ namespace SyncEngine
                             }
                             else
                             {
-                                SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot get UID from exception's original event!"));
+                                SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("Cannot get UID from exception's original event!"));
                             }
                         }
                         else
@@ -505,7 +505,7 @@ namespace SyncEngine
                         CalendarRecord localCal = new CalendarRecord();
                         if (!GoogleCalendarConverter.GoogleCalendar2CalendarRecord(calentry, eventEntry, ref localCal))
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
+                            SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
                         }
 
                         // If exception event exists and event has changed, update it.
@@ -556,7 +556,7 @@ namespace SyncEngine
                                             }
                                             else
                                             {
-                                                SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord while handling recurrence exception!"));
+                                                SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord while handling recurrence exception!"));
                                             }
                                         }
                                     }
@@ -596,7 +596,7 @@ namespace SyncEngine
                             }
                             catch (Exception ex)
                             {
-                                SendErrorReport(this, (int)SyncErrorCode.OperationFailure, ex);
+                                SendErrorReport(this, SyncErrorCode.OperationFailure, ex);
                             }
                             localCal.CalMetadataId = calId;
                         }
@@ -658,7 +658,7 @@ namespace SyncEngine
         /// </summary>
         protected override CalendarRecord GetLocalItem(string itemUri, ref int errorCode)
         {
-            errorCode = (int)SyncErrorCode.Success;
+            errorCode = SyncErrorCode.Success;
             string message = "";
             int nReturnCode = 0;
             if ((localItems[itemUri] != null) && localItems[itemUri].OnlyCalName)
@@ -719,7 +719,7 @@ namespace SyncEngine
                     CalendarRecord localCal = new CalendarRecord();
                     if (!GoogleCalendarConverter.GoogleCalendar2CalendarRecord(null, eventEntry, ref localCal))
                     {
-                        SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
+                        SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
                     }
 
                     if (!OnlyDefaultFolder)
@@ -775,11 +775,11 @@ namespace SyncEngine
             // session is rescheduled at once. UpdateLocalItems clears the flag.
             if (dataRequestTimeout)
             {
-                errorCode = (int)SyncErrorCode.OperationRescheduled;
+                errorCode = SyncErrorCode.OperationRescheduled;
                 return false;
             }
 
-            errorCode = (int)SyncErrorCode.Success;
+            errorCode = SyncErrorCode.Success;
             CalendarEntry calEntry = new CalendarEntry();
             EventEntry eventEntry = new EventEntry();
             bool bNew = true;
@@ -790,7 +790,7 @@ namespace SyncEngine
 
             if (tc.IsRecurrenceExceptionInvalid)
             {
-                errorCode = (int)SyncErrorCode.UnsupportedDataOperation;
+                errorCode = SyncErrorCode.UnsupportedDataOperation;
                 return false;
             }
 
@@ -855,7 +855,7 @@ namespace SyncEngine
                     // overwrite that change.
                     if (eventEntry.Updated > localLastModificationTimesUtc[syncUri])
                     {
-                        errorCode = (int)SyncErrorCode.OperationFailure;
+                        errorCode = SyncErrorCode.OperationFailure;
                         return false;
                     }
 
@@ -864,7 +864,7 @@ namespace SyncEngine
                         CalendarRecord localCal = new CalendarRecord();
                         if (!GoogleCalendarConverter.GoogleCalendar2CalendarRecord(null, eventEntry, ref localCal))
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
+                            SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("Cannot convert the GoogleEvent to an CalendarRecord!"));
                         }
 
                         if (!OnlyDefaultFolder)
@@ -948,7 +948,7 @@ namespace SyncEngine
                         MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: "
                         + ex.Message + ", StackTrace: " + ex.StackTrace);
 
-                    errorCode = (int)SyncErrorCode.UnsupportedDataOperation;
+                    errorCode = SyncErrorCode.UnsupportedDataOperation;
                     return false;
                 }
             }
@@ -971,7 +971,7 @@ namespace SyncEngine
                         // below.
                         if (operationTime.AddMinutes(2) < DateTime.Now)
                         {
-                            errorCode = (int)SyncErrorCode.OperationRescheduled;
+                            errorCode = SyncErrorCode.OperationRescheduled;
                             dataRequestTimeout = true;
                         }
                         else
@@ -1013,7 +1013,7 @@ namespace SyncEngine
                         // event without it cannot be placed.
                         if (!metadataStore.TryGetItem((SyncId)tc.CalMetadataId, out pre))
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot find the calendar in MetaData! Dictionary sequence error?"));
+                            SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("Cannot find the calendar in MetaData! Dictionary sequence error?"));
                         }
                         calendarURI = pre.Uri;
                     }
@@ -1031,7 +1031,7 @@ namespace SyncEngine
 
                         if (operationTime.AddMinutes(2) < DateTime.Now)
                         {
-                            errorCode = (int)SyncErrorCode.OperationRescheduled;
+                            errorCode = SyncErrorCode.OperationRescheduled;
                             dataRequestTimeout = true;
                         }
                         else
@@ -1075,7 +1075,7 @@ namespace SyncEngine
                                 {
                                     Log.WriteLog("GoogleCalendarProvider", Level.Info,
                                         MethodBase.GetCurrentMethod().Name + ", Failed to get occurrence event from Google: " + exceptionEventID + ", " + message);
-                                    errorCode = (int)SyncErrorCode.OperationFailure;
+                                    errorCode = SyncErrorCode.OperationFailure;
                                     // A missing occurrence sets OperationFailure but does not stop
                                     // the loop. The check at the end then returns false even
                                     // though the other writes were made.
@@ -1128,7 +1128,7 @@ namespace SyncEngine
                                 {
                                     Log.WriteLog("GoogleCalendarProvider", Level.Info,
                                         MethodBase.GetCurrentMethod().Name + ", Failed to get occurrence event from Google: " + exceptionEventID + ", " + message);
-                                    errorCode = (int)SyncErrorCode.OperationFailure;
+                                    errorCode = SyncErrorCode.OperationFailure;
                                     continue;
                                 }
 
@@ -1150,7 +1150,7 @@ namespace SyncEngine
                                     Log.WriteLog("GoogleCalendarProvider", Level.Error,
                                         MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: "
                                         + ex.Message + ", StackTrace: " + ex.StackTrace);
-                                    errorCode = (int)SyncErrorCode.UnsupportedDataOperation;
+                                    errorCode = SyncErrorCode.UnsupportedDataOperation;
                                     return false;
                                 }
 
@@ -1163,7 +1163,7 @@ namespace SyncEngine
 
                                     if (operationTime.AddMinutes(2) < DateTime.Now)
                                     {
-                                        errorCode = (int)SyncErrorCode.OperationRescheduled;
+                                        errorCode = SyncErrorCode.OperationRescheduled;
                                         dataRequestTimeout = true;
                                     }
                                     else
@@ -1210,7 +1210,7 @@ namespace SyncEngine
                         Log.WriteLog("GoogleCalendarProvider", Level.Error, MethodBase.GetCurrentMethod().Name + ", Failed to update the calendar to Google: " + message);
                         if (operationTime.AddMinutes(2) < DateTime.Now)
                         {
-                            errorCode = (int)SyncErrorCode.OperationRescheduled;
+                            errorCode = SyncErrorCode.OperationRescheduled;
                             dataRequestTimeout = true;
                         }
                         else
@@ -1229,7 +1229,7 @@ namespace SyncEngine
                         ItemMetadata replicat;
                         if (!metadataStore.TryGetItem(calEntry.SelfUri.Content, out replicat))
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Dictionary and MetaData are mismatching! It is impossible!"));
+                            SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("Dictionary and MetaData are mismatching! It is impossible!"));
                         }
 
                         replicat.ChangeVersion = new SyncVersion(0, tickCount);
@@ -1260,7 +1260,7 @@ namespace SyncEngine
 
                             if (operationTime.AddMinutes(2) < DateTime.Now)
                             {
-                                errorCode = (int)SyncErrorCode.OperationRescheduled;
+                                errorCode = SyncErrorCode.OperationRescheduled;
                                 dataRequestTimeout = true;
                             }
                             else
@@ -1297,7 +1297,7 @@ namespace SyncEngine
                             ItemMetadata pre = null;
                             if (!metadataStore.TryGetItem((SyncId)tc.CalMetadataId, out pre))
                             {
-                                SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot find the calendar in MetaData! Dictionary sequence error?"));
+                                SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("Cannot find the calendar in MetaData! Dictionary sequence error?"));
                             }
                             calendarURI = pre.Uri;
                         }
@@ -1315,7 +1315,7 @@ namespace SyncEngine
 
                             if (operationTime.AddMinutes(2) < DateTime.Now)
                             {
-                                errorCode = (int)SyncErrorCode.OperationRescheduled;
+                                errorCode = SyncErrorCode.OperationRescheduled;
                                 dataRequestTimeout = true;
                             }
                             else
@@ -1366,7 +1366,7 @@ namespace SyncEngine
                                 {
                                     Log.WriteLog("GoogleCalendarProvider", Level.Info,
                                         MethodBase.GetCurrentMethod().Name + ", Failed to get occurrence event from Google: " + exceptionEventID + ", " + message);
-                                    errorCode = (int)SyncErrorCode.OperationFailure;
+                                    errorCode = SyncErrorCode.OperationFailure;
                                     continue;
                                 }
                                 
@@ -1414,7 +1414,7 @@ namespace SyncEngine
                                 {
                                     Log.WriteLog("GoogleCalendarProvider", Level.Info,
                                         MethodBase.GetCurrentMethod().Name + ", Failed to get occurrence event from Google: " + exceptionEventID + ", " + message);
-                                    errorCode = (int)SyncErrorCode.OperationFailure;
+                                    errorCode = SyncErrorCode.OperationFailure;
                                     continue;
                                 }
 
@@ -1437,7 +1437,7 @@ namespace SyncEngine
                                     Log.WriteLog("GoogleCalendarProvider", Level.Error, 
                                         MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: " 
                                         + ex.Message + ", StackTrace: " + ex.StackTrace);
-                                    errorCode = (int)SyncErrorCode.UnsupportedDataOperation;
+                                    errorCode = SyncErrorCode.UnsupportedDataOperation;
                                     return false;
                                 }
 
@@ -1450,7 +1450,7 @@ namespace SyncEngine
 
                                     if (operationTime.AddMinutes(2) < DateTime.Now)
                                     {
-                                        errorCode = (int)SyncErrorCode.OperationRescheduled;
+                                        errorCode = SyncErrorCode.OperationRescheduled;
                                         dataRequestTimeout = true;
                                     }
                                     else
@@ -1482,7 +1482,7 @@ namespace SyncEngine
                         ItemMetadata replicat;
                         if (!metadataStore.TryGetItem(oldEntryId, out replicat))
                         {
-                            SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Dictionary and MetaData are mismatching! It is impossible!"));
+                            SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("Dictionary and MetaData are mismatching! It is impossible!"));
                         }
                         replicat.Uri = eventEntry.SelfUri.Content;
                         replicat.ChangeVersion = new SyncVersion(0, tickCount);
@@ -1559,7 +1559,7 @@ namespace SyncEngine
             
             // Occurrence failures that were logged and skipped still make the save report failure
             // here, after all the server changes were made.
-            if (errorCode != (int)SyncErrorCode.Success)
+            if (errorCode != SyncErrorCode.Success)
             {
                 return false;
             }
@@ -1573,7 +1573,7 @@ namespace SyncEngine
         /// </summary>
         protected override bool DeleteLocalItem(string itemUri, ref int errorCode)
         {
-            errorCode = (int)SyncErrorCode.Success;
+            errorCode = SyncErrorCode.Success;
             string message = "";
             int nReturnCode = 0;
 
@@ -1617,7 +1617,7 @@ namespace SyncEngine
 
                 if (eventEntry.Updated > localLastModificationTimesUtc[itemUri])
                 {
-                    errorCode = (int)SyncErrorCode.OperationFailure;
+                    errorCode = SyncErrorCode.OperationFailure;
                     return false;
                 }
                 eventEntry.Delete();
@@ -1638,7 +1638,7 @@ namespace SyncEngine
             {
                 foreach (UpdateItem item in updateItems)
                 {
-                    item.ErrorCode = (int)SyncErrorCode.OperationRescheduled;
+                    item.ErrorCode = SyncErrorCode.OperationRescheduled;
                 }
                 return false;
             }
@@ -1670,7 +1670,7 @@ namespace SyncEngine
                 // Items with invalid recurrence exceptions are rejected before any server call.
                 if (item.Data != null && item.Data.IsRecurrenceExceptionInvalid)
                 {
-                    dicUpdateItems[syncUri].ErrorCode = (int)SyncErrorCode.UnsupportedDataOperation;
+                    dicUpdateItems[syncUri].ErrorCode = SyncErrorCode.UnsupportedDataOperation;
                     continue;
                 }
 
@@ -1715,7 +1715,7 @@ namespace SyncEngine
 
                                     if (operationTime.AddMinutes(2) < DateTime.Now)
                                     {
-                                        dicUpdateItems[syncUri].ErrorCode = (int)SyncErrorCode.OperationRescheduled;
+                                        dicUpdateItems[syncUri].ErrorCode = SyncErrorCode.OperationRescheduled;
                                         dataRequestTimeout = true;
                                     }
                                     else
@@ -1753,7 +1753,7 @@ namespace SyncEngine
                                     Log.WriteLog("GoogleCalendarProvider", Level.Error,
                                         MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: "
                                         + ex.Message + ", StackTrace: " + ex.StackTrace);
-                                    dicUpdateItems[syncUri].ErrorCode = (int)SyncErrorCode.UnsupportedDataOperation;
+                                    dicUpdateItems[syncUri].ErrorCode = SyncErrorCode.UnsupportedDataOperation;
                                 }
                             }
                         }
@@ -1823,7 +1823,7 @@ namespace SyncEngine
                                     Log.WriteLog("GoogleCalendarProvider.cs", Level.Error,
                                         MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: "
                                         + ex.Message + ", StackTrace: " + ex.StackTrace);
-                                    dicUpdateItems[syncUri].ErrorCode = (int)SyncErrorCode.UnsupportedDataOperation;
+                                    dicUpdateItems[syncUri].ErrorCode = SyncErrorCode.UnsupportedDataOperation;
                                     continue;
                                 }
                                 lstGoogleCreateOrUpdateBatch.Add(googleCalEvent);
@@ -1860,7 +1860,7 @@ namespace SyncEngine
                                         Log.WriteLog("GoogleCalendarProvider", Level.Error,
                                             MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: "
                                             + ex.Message + ", StackTrace: " + ex.StackTrace);
-                                        dicUpdateItems[syncUri].ErrorCode = (int)SyncErrorCode.UnsupportedDataOperation;
+                                        dicUpdateItems[syncUri].ErrorCode = SyncErrorCode.UnsupportedDataOperation;
                                     }
                                 }
                                 else
@@ -1880,7 +1880,7 @@ namespace SyncEngine
                     case SyncChangeKind.Delete:
                         if (!bSyncUriExisted)
                         {
-                            dicUpdateItems[syncUri].ErrorCode = (int)SyncErrorCode.UnsupportedDataOperation;
+                            dicUpdateItems[syncUri].ErrorCode = SyncErrorCode.UnsupportedDataOperation;
                         }
                         else
                         {
@@ -1913,7 +1913,7 @@ namespace SyncEngine
                 {
                     if (operationTime.AddMinutes(2) < DateTime.Now)
                     {
-                        nReturnCode = (int)SyncErrorCode.OperationRescheduled;
+                        nReturnCode = SyncErrorCode.OperationRescheduled;
                         dataRequestTimeout = true;
                     }
                     else
@@ -1972,7 +1972,7 @@ namespace SyncEngine
                             Log.WriteLog("GoogleCalendarProvider.cs", Level.Error,
                                 MethodBase.GetCurrentMethod().Name + ", Fail in CalendarRecord2GoogleCalendar, Exception: "
                                 + ex.Message + ", StackTrace: " + ex.StackTrace);
-                            dicUpdateItems[syncUri].ErrorCode = (int)SyncErrorCode.UnsupportedDataOperation;
+                            dicUpdateItems[syncUri].ErrorCode = SyncErrorCode.UnsupportedDataOperation;
                         }
                     }
                 }
@@ -1994,7 +1994,7 @@ namespace SyncEngine
                 {
                     if (operationTime.AddMinutes(2) < DateTime.Now)
                     {
-                        nReturnCode = (int)SyncErrorCode.OperationRescheduled;
+                        nReturnCode = SyncErrorCode.OperationRescheduled;
                         dataRequestTimeout = true;
                     }
                     else
@@ -2079,7 +2079,7 @@ namespace SyncEngine
                 {
                     if (operationTime.AddMinutes(2) < DateTime.Now)
                     {
-                        nReturnCode = (int)SyncErrorCode.OperationRescheduled;
+                        nReturnCode = SyncErrorCode.OperationRescheduled;
                         dataRequestTimeout = true;
                     }
                     else
@@ -2204,7 +2204,7 @@ namespace SyncEngine
                             if (!bReturn)
                             {
                                 dicUpdateItems[item.Key].ErrorCode = nReturnCode;
-                                if ((int)SyncErrorCode.OperationRescheduled == nReturnCode)
+                                if (SyncErrorCode.OperationRescheduled == nReturnCode)
                                 {
                                     return false;
                                 }
@@ -2222,7 +2222,7 @@ namespace SyncEngine
                         if (!bReturn)
                         {
                             dicUpdateItems[item.Key].ErrorCode = nReturnCode;
-                            if ((int)SyncErrorCode.OperationRescheduled == nReturnCode)
+                            if (SyncErrorCode.OperationRescheduled == nReturnCode)
                             {
                                 return false;
                             }
@@ -2278,7 +2278,7 @@ namespace SyncEngine
             {
                 if (operationTime.AddMinutes(2) < DateTime.Now)
                 {
-                    nReturnCode = (int)SyncErrorCode.OperationRescheduled;
+                    nReturnCode = SyncErrorCode.OperationRescheduled;
                     dataRequestTimeout = true;
                 }
                 else
@@ -2339,7 +2339,7 @@ namespace SyncEngine
                 {
                     if (operationTime.AddMinutes(2) < DateTime.Now)
                     {
-                        nReturnCode = (int)SyncErrorCode.OperationRescheduled;
+                        nReturnCode = SyncErrorCode.OperationRescheduled;
                         dataRequestTimeout = true;
                     }
                     else

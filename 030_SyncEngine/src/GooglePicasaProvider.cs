@@ -221,7 +221,7 @@ namespace SyncEngine
                 {
                     // local metadata version doesn't match remote version, it's modified remotely, the item should be skipped in this sync and fetched in next sync
                     // or maybe there's conflict and have to re-update application's local
-                    errorCode = (int)SyncErrorCode.ItemModifiedOutsideSync; // this modify should be found after updateing local and remote list
+                    errorCode = SyncErrorCode.ItemModifiedOutsideSync; // this modify should be found after updateing local and remote list
                     return null;
                 }
 
@@ -303,7 +303,7 @@ namespace SyncEngine
                 {
                     // local metadata version doesn't match remote version, it's modified remotely, the item should be skipped in this sync and fetched in next sync
                     // or maybe there's conflict and have to re-update application's local
-                    errorCode =(int)SyncErrorCode.ItemModifiedOutsideSync; // this modify should be found after updateing local and remote list  
+                    errorCode =SyncErrorCode.ItemModifiedOutsideSync; // this modify should be found after updateing local and remote list  
                     return false;
                 }
 
@@ -481,7 +481,7 @@ namespace SyncEngine
                 if (ENUM_ALRIRIO_RETURN_CODE.FILE_NOT_FOUND == ret)
                 {// check no sync before deletion of local if required
                     Log.WriteLog("GooglePicasaProvider", Level.Error, "File not found in GetPhoto to delete with id: " + itemUri + "DeleteLocalItem return true");
-                    errorCode = (int)SyncErrorCode.NoError;
+                    errorCode = SyncErrorCode.NoError;
                     return true;
                 }
 
@@ -499,7 +499,7 @@ namespace SyncEngine
                 if (ENUM_ALRIRIO_RETURN_CODE.ALBUM_NOT_FOUND == ret)
                 {// check no sync before deletion of local if required
                     Log.WriteLog("GooglePicasaProvider", Level.Error, "Album not found in GetAlbum to delete with id: " + itemUri + "DeleteLocalItem return true");
-                    errorCode = (int)SyncErrorCode.NoError;
+                    errorCode = SyncErrorCode.NoError;
                     return true;
                 }
 

@@ -89,7 +89,7 @@ namespace SyncEngine
             if (message.Length != 0)
             {
                 DataBaseError = true;
-                SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("<UpdateLocalItems> " + message));
+                SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("<UpdateLocalItems> " + message));
                 return;
             }
             foreach (CGoogleContact contact in contacts)
@@ -105,7 +105,7 @@ namespace SyncEngine
             BraraRo.ContactRecord tc = new BraraRo.ContactRecord();
             if (!ConvertGoogleContact.CGoogleContact2ContactRecord(contact, ref tc))
             {
-                SendErrorReport(this, (int)SyncErrorCode.OperationFailure, new Exception("Cannot convert the Google contact to an ContactRecord!"));
+                SendErrorReport(this, SyncErrorCode.OperationFailure, new Exception("Cannot convert the Google contact to an ContactRecord!"));
             }
             string id = contact.m_ContactEntry.SelfUri.Content;
             tc.ContactID = id;

@@ -1277,8 +1277,7 @@ namespace SyncEngine
                     // as SyncCancelledException.
                     if (cancelling)
                     {
-                        Exception aex = new SyncAbortedException("The sync is cancelled");
-                        throw aex;
+                        throw new SyncAbortedException("The sync is cancelled");
                     }
                     syncOrchestrator.Synchronize();
 

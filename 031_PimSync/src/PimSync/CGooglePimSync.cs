@@ -233,8 +233,7 @@ namespace PimSync
             // example, ".../calendar/feeds/default/owncalendars/full/abc" becomes
             // ".../calendar/feeds/abc/private/full". A URI without that segment only gets the
             // suffix appended.
-            string strReturn = strUri.Replace(strUnUsedCalendarToken, "") + strUsedCalendarToken;
-            return strReturn;
+            return strUri.Replace(strUnUsedCalendarToken, "") + strUsedCalendarToken;
         }
 
 

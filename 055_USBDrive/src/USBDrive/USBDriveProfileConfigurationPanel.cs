@@ -615,8 +615,8 @@ namespace USBDrive
 								"InnerException: " + ((exc.InnerException != null) ? exc.InnerException.Message : "") + "\r\n" +
 								"InnerStackTrace: " + ((exc.InnerException != null) ? exc.InnerException.StackTrace : ""));
 
-                                string messageText = string.Format((string)StringTable.USBDrive_USBDriveProfileConfigurationPanel_CannotAccessTargetFolder, Add.DeviceDir);
-                                MessageBox.Show(messageText, (string)StringTable.USBDrive_AddFolder_ChooseFolder, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                                string messageText = string.Format(StringTable.USBDrive_USBDriveProfileConfigurationPanel_CannotAccessTargetFolder, Add.DeviceDir);
+                                MessageBox.Show(messageText, StringTable.USBDrive_AddFolder_ChooseFolder, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                                 return;
                             }
                         }

@@ -238,11 +238,11 @@ namespace USBServer
             PortThreading = new Thread(new ThreadStart(DoRead));
             PortThreading.IsBackground = true;
 
-            if ((int)USBDef.osver.Version.Major <= 5)// XP
+            if (USBDef.osver.Version.Major <= 5)// XP
             {
                 RECV_PATH =  USBDef.RECV_XP_PATH;
             }
-            else if ((int)USBDef.osver.Version.Major >= 6)// Win 7/10
+            else if (USBDef.osver.Version.Major >= 6)// Win 7/10
             {
                 RECV_PATH = USBDef.RECV_NT_PATH;
             }
@@ -278,7 +278,7 @@ namespace USBServer
             //[1] Purge any information in the buffer
             UInt32 dwFlagsAndAttributes; // PURGEFLAG 
             dwFlagsAndAttributes = PURGE_TXCLEAR | PURGE_RXCLEAR;
-            bResult = PurgeComm(m_pComHandle, (uint)dwFlagsAndAttributes);
+            bResult = PurgeComm(m_pComHandle, dwFlagsAndAttributes);
             if (!bResult)
             {                
                 int iReturn = GetLastError();
@@ -383,7 +383,7 @@ namespace USBServer
             dwEvtMask = (UInt32)(EvtMask.EV_RXCHAR | EvtMask.EV_DSR | EvtMask.EV_ERR);
             IntPtr pPortName = Marshal.StringToBSTR(m_strComName);
             IntPtr ipPortName = new IntPtr(0x8000);
-            PostMessage(m_hWND, 0x0700, ipPortName, pPortName);
+            PostMessage(m_hWND, USBDef.WM_ANDROID, ipPortName, pPortName);
 
             byte[] sync_Header_Buffer = new byte[9]; 
             byte[] sync_Header_Buffer_Copy = new byte[9]; 
@@ -689,7 +689,7 @@ namespace USBServer
                             byte OPCodeTemp = OPCodeBuf[0];
 
                             m_ComRecvBox.Add(new COMMailBox(OPCodeTemp, m_strComName, FilePath, iPyloadsSize));
-                            PostMessage(m_hWND, 0x0701, hComName, FileSize);
+                            PostMessage(m_hWND, USBDef.WM_RECV, hComName, FileSize);
                         }
                     }
                     else

@@ -154,8 +154,7 @@ namespace USBServer
 
         public bool SendData(OPCode opCode, string strRequest)
         {
-            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(strRequest);
-            return SendData(opCode, bytes);
+            return SendData(opCode, System.Text.Encoding.UTF8.GetBytes(strRequest));
         }
 
         public bool SendData(OPCode opCode, byte[] bytesRequest)
