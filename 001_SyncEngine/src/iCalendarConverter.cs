@@ -1337,8 +1337,8 @@ namespace SyncEngine
                         reslst.Add(line);
                     }
                     reader.Close();
-                    CalendarRecord talvalin = new CalendarRecord();
-                    if (iCalendar2CalendarRecord(reslst.ToArray(), ref talvalin))
+                    CalendarRecord calendarRecord = new CalendarRecord();
+                    if (iCalendar2CalendarRecord(reslst.ToArray(), ref calendarRecord))
                     {   Console.WriteLine("parse successful");    }
                     else
                     {   Console.WriteLine("parse failed");    }

@@ -4143,7 +4143,7 @@ namespace BraraRo
             }
             else
             {
-                Console.WriteLine("Failed to convert brararo to google contact");
+                Console.WriteLine("Failed to convert the contact record to google contact");
             }
             Console.ReadLine();
         }

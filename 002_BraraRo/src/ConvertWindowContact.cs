@@ -2938,7 +2938,7 @@ namespace BraraRo
             }
             else
             {
-                Console.WriteLine("Failed to convert brararo to window contact");
+                Console.WriteLine("Failed to convert the contact record to window contact");
             }
 
             System.Console.ReadLine();
