@@ -186,6 +186,19 @@ public class PluginJobTests
     }
 
     [Fact]
+    public void APhoneOnAdbIsFoundAfterTheAdbServerHasEnded()
+    {
+        using (System.Diagnostics.Process kill = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("adb", "kill-server") { UseShellExecute = false }))
+        {
+            kill.WaitForExit();
+        }
+        using (Phone phone = _Fixture.StartPhone("Lateadbphone", "adb"))
+        {
+            Assert.StartsWith("ADB_127.0.0.1:", _Fixture.ProfileOf(phone).UsbPeer.ComPort);
+        }
+    }
+
+    [Fact]
     public void CancelledSyncEndsCancelled()
     {
         using (Phone phone = _Fixture.StartPhone("Cancelphone", "wifi"))
