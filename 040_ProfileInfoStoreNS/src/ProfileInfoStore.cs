@@ -5,6 +5,8 @@ using System.Collections;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace ProfileInfoStoreNS
 {   
@@ -652,6 +654,41 @@ namespace ProfileInfoStoreNS
             // Shallow copy. The strings are immutable, but the two arrays are shared with the
             // source.
             return (ProfileInfo)this.MemberwiseClone();
+        }
+
+        [NonSerialized]
+        private string plainPassword;
+
+        /// <summary>
+        /// The password goes into the file encrypted for the current Windows user, and is plain
+        /// again in memory once the save is done.
+        /// </summary>
+        [OnSerializing]
+        private void ProtectPassword(StreamingContext context)
+        {
+            plainPassword = Password;
+            if (!String.IsNullOrEmpty(Password))
+                Password = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(Password), null, DataProtectionScope.CurrentUser));
+        }
+
+        [OnSerialized]
+        private void RestorePassword(StreamingContext context)
+        {
+            Password = plainPassword;
+        }
+
+        [OnDeserialized]
+        private void UnprotectPassword(StreamingContext context)
+        {
+            try
+            {
+                Password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(Password), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception)
+            {
+                // An empty password, or a file saved before passwords were encrypted, keeps the
+                // value as it was read.
+            }
         }
     }
     #endregion SerializableClass

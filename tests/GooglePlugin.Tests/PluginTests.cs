@@ -53,6 +53,13 @@ public class PluginTests
         Assert.True(ProfileInfoStore.Instance.TryGetProfileInfo(profile.GetGUID(), out stored));
         Assert.Equal(ProfileInfo.TargetType.Google, stored.OSType);
         Assert.Equal(PluginFixture.User, stored.DeviceName);
+        // The password is in the store's file, but not as plain text.
+        ProfileInfoStore.Instance.CloseProfileInfoStore();
+        string file = Path.Combine(Environment.GetEnvironmentVariable("LOCALAPPDATA"), "Alririo", "EvreLin", "Data", ProfileInfoStore.PISFileName);
+        Assert.DoesNotContain(PluginFixture.Password, System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(file)));
+        ProfileInfoStore.Instance.OpenProfileInfoStore();
+        Assert.True(ProfileInfoStore.Instance.TryGetProfileInfo(profile.GetGUID(), out stored));
+        Assert.Equal(PluginFixture.Password, stored.Password);
         // The main window lists it through the plug-in's profile UI manager.
         Assert.Contains(GoogleProfileUIManager.GetInstance().GetProfileUIs().Cast<ProfileUI>(), ui => ui.GetProfile() == profile);
     }
