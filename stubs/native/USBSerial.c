@@ -6,7 +6,9 @@
    (default /tmp/EvreLinUSB): a phone plugged in by USB makes it and listens there, and removes
    it when unplugged. CreateFile connects to it; WaitCommEvent reports received data (EV_RXCHAR)
    or, when the phone hung up, a DSR change (EV_DSR) by signalling the OVERLAPPED's event from a
-   watcher thread; ReadFile and WriteFile move the bytes at once. Events are flags under one lock. */
+   watcher thread; ReadFile and WriteFile move the bytes at once. Events are flags under one lock.
+   A failed call leaves its Windows error code both for GetLastError and in errno, where Mono's
+   Marshal.GetLastWin32Error finds it after an import declared with SetLastError. */
 #include <dirent.h>
 #include <errno.h>
 #include <poll.h>
@@ -90,7 +92,7 @@ void *CreateFileW(const uint16_t *name, uint32_t access, uint32_t share, void *s
     int fd = socket(AF_UNIX, SOCK_STREAM, 0);
     if (fd < 0 || connect(fd, (struct sockaddr *)&addr, sizeof addr) != 0) {
         if (fd >= 0) close(fd);
-        last_error = ERROR_FILE_NOT_FOUND;
+        errno = last_error = ERROR_FILE_NOT_FOUND;
         return (void *)(intptr_t)-1;
     }
     Object *o = calloc(1, sizeof *o);
@@ -110,7 +112,7 @@ int CloseHandle(void *h)
     if (o) objects[(intptr_t)h - 1] = NULL;
     pthread_cond_broadcast(&changed);
     pthread_mutex_unlock(&lock);
-    if (!o) { last_error = ERROR_INVALID_HANDLE; return 0; }
+    if (!o) { errno = last_error = ERROR_INVALID_HANDLE; return 0; }
     if (o->is_port) close(o->fd);
     free(o);
     return 1;
@@ -148,7 +150,7 @@ uint32_t WaitForMultipleObjects(uint32_t count, void **handles, int wait_all, ui
     for (;;) {
         for (uint32_t i = 0; i < count; i++) {
             Object *o = object(handles[i]);
-            if (!o) { pthread_mutex_unlock(&lock); last_error = ERROR_INVALID_HANDLE; return WAIT_FAILED; }
+            if (!o) { pthread_mutex_unlock(&lock); errno = last_error = ERROR_INVALID_HANDLE; return WAIT_FAILED; }
             if (o->signaled) {
                 if (!o->manual) o->signaled = 0;
                 pthread_mutex_unlock(&lock);
@@ -173,7 +175,7 @@ int SetCommState(void *h, void *dcb) { return object(h) != NULL; }
 int SetCommMask(void *h, uint32_t mask)
 {
     Object *o = object(h);
-    if (!o) { last_error = ERROR_INVALID_HANDLE; return 0; }
+    if (!o) { errno = last_error = ERROR_INVALID_HANDLE; return 0; }
     o->mask = mask;
     return 1;
 }
@@ -182,7 +184,7 @@ int ClearCommError(void *h, uint32_t *errors, COMSTAT *stat)
 {
     Object *o = object(h);
     int available = 0;
-    if (!o || !o->is_port) { last_error = ERROR_INVALID_HANDLE; return 0; }
+    if (!o || !o->is_port) { errno = last_error = ERROR_INVALID_HANDLE; return 0; }
     ioctl(o->fd, FIONREAD, &available);
     if (errors) *errors = 0;
     if (stat) { stat->Flags = 0; stat->cbInQue = (uint32_t)available; stat->cbOutQue = 0; }
@@ -215,7 +217,7 @@ static void *watch(void *arg)
 
 int WaitCommEvent(void *h, uint32_t *mask, OVERLAPPED *overlapped)
 {
-    if (!object(h)) { last_error = ERROR_INVALID_HANDLE; return 0; }
+    if (!object(h)) { errno = last_error = ERROR_INVALID_HANDLE; return 0; }
     Watch *w = malloc(sizeof *w);
     w->h = h;
     w->mask = mask;
@@ -223,16 +225,16 @@ int WaitCommEvent(void *h, uint32_t *mask, OVERLAPPED *overlapped)
     pthread_t t;
     pthread_create(&t, NULL, watch, w);
     pthread_detach(t);
-    last_error = ERROR_IO_PENDING;
+    errno = last_error = ERROR_IO_PENDING;
     return 0;
 }
 
 int ReadFile(void *h, uint8_t *buffer, int count, int *read, OVERLAPPED *overlapped)
 {
     Object *o = object(h);
-    if (!o || !o->is_port) { last_error = ERROR_INVALID_HANDLE; return 0; }
+    if (!o || !o->is_port) { errno = last_error = ERROR_INVALID_HANDLE; return 0; }
     ssize_t n = count > 0 ? recv(o->fd, buffer, (size_t)count, MSG_WAITALL) : 0;
-    if (n < count) { last_error = ERROR_BROKEN_PIPE; return 0; }
+    if (n < count) { errno = last_error = ERROR_BROKEN_PIPE; return 0; }
     *read = (int)n;
     return 1;
 }
@@ -240,10 +242,10 @@ int ReadFile(void *h, uint8_t *buffer, int count, int *read, OVERLAPPED *overlap
 int WriteFile(void *h, const uint8_t *buffer, int count, int *written, OVERLAPPED *overlapped)
 {
     Object *o = object(h);
-    if (!o || !o->is_port) { last_error = ERROR_INVALID_HANDLE; return 0; }
+    if (!o || !o->is_port) { errno = last_error = ERROR_INVALID_HANDLE; return 0; }
     for (int done = 0; done < count; ) {
         ssize_t n = send(o->fd, buffer + done, (size_t)(count - done), MSG_NOSIGNAL);
-        if (n <= 0) { last_error = ERROR_BROKEN_PIPE; return 0; }
+        if (n <= 0) { errno = last_error = ERROR_BROKEN_PIPE; return 0; }
         done += (int)n;
     }
     *written = count;
@@ -268,7 +270,7 @@ uint32_t QueryDosDeviceW(const uint16_t *name, uint16_t *target, uint32_t max)
         port[n] = 0;
         char path[512], device[600];
         snprintf(path, sizeof path, "%s/%s", folder(), port);
-        if (stat(path, &st) != 0 || !S_ISSOCK(st.st_mode)) { last_error = ERROR_FILE_NOT_FOUND; return 0; }
+        if (stat(path, &st) != 0 || !S_ISSOCK(st.st_mode)) { errno = last_error = ERROR_FILE_NOT_FOUND; return 0; }
         snprintf(device, sizeof device, "\\Device\\EvreLinUSB\\%s", port);
         for (size_t i = 0; device[i] && at + 2 < max; i++) target[at++] = (uint16_t)device[i];
         target[at++] = 0;

@@ -159,7 +159,7 @@ namespace USBServer
             IntPtr hFile,
             uint dwEvtMask
             );
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", SetLastError = true)]
         public static extern bool WaitCommEvent(// https://learn.microsoft.com/en-us/windows/win32/api/winbase/nf-winbase-waitcommevent
             IntPtr hFile,
             IntPtr pEvtMask, //uint* lpdwEvtMask,
@@ -418,7 +418,7 @@ namespace USBServer
                     result = WaitCommEvent(m_pComHandle, ipEvtMask, pOverlappedRead);
                     if (!result)
                     {
-                        int iReturn = GetLastError();
+                        int iReturn = Marshal.GetLastWin32Error();
                         if (iReturn != ERROR_IO_PENDING)
                         {
                             Log.WriteLog("USBComm", Level.INFO, "WaitCommEvent error: " + iReturn);
@@ -459,7 +459,7 @@ namespace USBServer
                             result = ReadFile(m_pComHandle, sync_Header_Buffer_Copy, iBytesToRead, ref iByteReadComFinished, pOverlappedRead);
                             if (!result)
                             {
-                                int iReturn = GetLastError();
+                                int iReturn = Marshal.GetLastWin32Error();
 
                                 if (iReturn == ERROR_IO_PENDING)
                                 {
@@ -495,7 +495,8 @@ namespace USBServer
                                 else
                                 {
                                     Log.WriteLog("USBComm", Level.INFO, "ReadFile exception: " + iReturn);
-                                    continue;
+                                    m_bDoReading = false;
+                                    break;
                                 }
 
                             }
@@ -528,6 +529,10 @@ namespace USBServer
                             Log.WriteLog("USBComm", Level.INFO, "Start index = " + indexOfHeader);
                             Log.WriteLog("USBComm", Level.INFO, "After array copy to HeaderBuf = " + BitConverter.ToString(sync_Header_Buffer));
                         }
+                        else
+                        {
+                            continue;
+                        }
 
                         if ((4 - indexOfHeader) > 0)
                         {
@@ -539,7 +544,7 @@ namespace USBServer
                         if (!result)
                         {
 
-                            int iReturn = GetLastError();
+                            int iReturn = Marshal.GetLastWin32Error();
                             if (iReturn == ERROR_IO_PENDING)
                             {
                                 //[1-2-3-3]
@@ -634,10 +639,11 @@ namespace USBServer
                             }
                             if (!result)
                             {
-                                int iReturn = GetLastError();
+                                int iReturn = Marshal.GetLastWin32Error();
                                 if (iReturn != ERROR_IO_PENDING)
                                 {
                                     Log.WriteLog("USBComm", Level.INFO, "ReadFile exception: " + iReturn);
+                                    break;
                                 }
                                 else
                                 {
@@ -765,6 +771,7 @@ namespace USBServer
             if (m_pComHandle.ToInt32() <=0)
             {
                 Log.WriteLog("USBComm", Level.INFO, "WriteFile to null com port" );
+                Marshal.FreeHGlobal(pLengthWritten);
                 return iReturn;
             }
             try
@@ -777,7 +784,7 @@ namespace USBServer
                 {
                     UInt32 dwReturn;
                     int temp; 
-                    int iError = GetLastError();
+                    int iError = Marshal.GetLastWin32Error();
                     if (iError != ERROR_IO_PENDING)
                     {
                         Log.WriteLog("USBComm", Level.INFO, "WriteFile to " + m_pComHandle + " failed: " + iError);
@@ -794,7 +801,7 @@ namespace USBServer
                             }
                             else
                             { 
-                                temp = GetLastError();
+                                temp = Marshal.GetLastWin32Error();
                                 //N Failed to get overlapped result: 996
                                 if (temp == ERROR_IO_INCOMPLETE)//996 找到貌似成功得案例
                                 {  
@@ -807,11 +814,14 @@ namespace USBServer
                         {
                             Log.WriteLog("USBComm", Level.INFO, "WaitForMultipleObjects returns, stop Write");
                             iReturn = false;
+                            // The write may still be under way: its OVERLAPPED is not freed.
+                            pLengthWritten = IntPtr.Zero;
                         }
                         else
                         {
                             Log.WriteLog("USBComm", Level.INFO, "WaitForMultipleObjects returns: " + dwReturn);
                             iReturn = false;
+                            pLengthWritten = IntPtr.Zero;
                         }
                     }
                 }
@@ -819,12 +829,14 @@ namespace USBServer
                 {
                     Log.WriteLog("USBComm", Level.INFO, "WriteFile return success");
                 }
+                Marshal.FreeHGlobal(pLengthToWrite);
             }
             catch (Exception ex)
             {
                 Log.WriteLog("USBComm", Level.INFO, "WriteFile exception: " + ex.Message);
             }
             CloseHandle(olWrite.hEvent);
+            Marshal.FreeHGlobal(pLengthWritten);
             return iReturn;
         }// end of write
         //
