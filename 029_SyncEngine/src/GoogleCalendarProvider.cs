@@ -166,6 +166,9 @@ namespace SyncEngine
             if (nReturnCode != 0)
             {
                 SendErrorReport(this, GooglePimSyncErrorCodeToSyncErrorCode((ENUM_ALRIRIO_RETURN_CODE)nReturnCode), new Exception("<UpdateLocalItems> " + message));
+                // Without the calendar list the items cannot be read, and the sync ends here with
+                // the same code.
+                throw new Exception(String.Format("0x{0:X4}", GooglePimSyncErrorCodeToSyncErrorCode((ENUM_ALRIRIO_RETURN_CODE)nReturnCode)) + " <UpdateLocalItems> " + message);
             }
 
             if (!checkOnlyKnowledge)
@@ -467,7 +470,7 @@ namespace SyncEngine
                         else
                         {
                             baseEntries.Add(eeEntry);
-                            if (!exceptionBaseEventId.Contains(eeEntry.SelfUri.Content))
+                            if (exceptionBaseEventId.Contains(eeEntry.SelfUri.Content))
                             {
                                 exceptionBaseEventId.Remove(eeEntry.SelfUri.Content);
                             }
@@ -640,9 +643,10 @@ namespace SyncEngine
             }
 
             // Fetches one cached item as a probe. If that fails, the calendar is treated as gone:
-            // the recorded time is reset and the method runs again as a first sync.
+            // the recorded time is reset and the method runs again as a first sync. A first sync
+            // has just read every event, so its probe starts no further run.
             googlePimSync.GetCalendarEvent(eventURI, ref message, ref nReturnCode);
-            if (message.Length != 0)
+            if (message.Length != 0 && !bFirstSync)
             {
                 Log.WriteLog("GoogleCalendarProvider", Level.Info, 
                     MethodBase.GetCurrentMethod().Name + ", Has the calendar been deleted? Try to get all events again.");
@@ -734,7 +738,7 @@ namespace SyncEngine
                             {
                                 break;
                             }
-                            if (record.Value.OnlyCalName)
+                            if (record.Value != null && record.Value.OnlyCalName)
                             {
                                 preCal = record.Value;
                             }
@@ -1613,6 +1617,8 @@ namespace SyncEngine
                 if (nReturnCode != 0)
                 {
                     SendErrorReport(this, GooglePimSyncErrorCodeToSyncErrorCode((ENUM_ALRIRIO_RETURN_CODE)nReturnCode), new Exception("<DeleteLocalItem> Failed to Get the event from Google: " + message));
+                    errorCode = SyncErrorCode.OperationFailure;
+                    return false;
                 }
 
                 if (eventEntry.Updated > localLastModificationTimesUtc[itemUri])
