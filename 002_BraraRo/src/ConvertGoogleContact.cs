@@ -302,15 +302,15 @@ namespace BraraRo
                 string[] strArr = gcontact.m_ContactEntry.Birthday.Split('-');
                 // With four or more dash-separated parts, only the third and fourth are kept and
                 // joined with a dash. For example, parts a-b-c-d become "c-d". With three parts or
-                // fewer, the string is parsed unchanged. This rewrites the Google entry's own
-                // Birthday value as well as the local copy.
+                // fewer, the string is parsed unchanged. The Google entry keeps its own value.
+                string strBirthday = gcontact.m_ContactEntry.Birthday;
                 if (strArr.Length > 3)
                 {
-                    gcontact.m_ContactEntry.Birthday = strArr[2] + "-" + strArr[3];
+                    strBirthday = strArr[2] + "-" + strArr[3];
                 }
                 // DateTime.Parse uses the current culture and throws on text it cannot read.
                 // Nothing here catches that exception, so it ends the whole conversion.
-                DateTime dateTime = DateTime.Parse(gcontact.m_ContactEntry.Birthday);
+                DateTime dateTime = DateTime.Parse(strBirthday);
                 acontact.AddDate(labelKey, dateTime);
                 isExsit = true;
             }// Birthday
@@ -1624,6 +1624,12 @@ namespace BraraRo
                                     // EqualsStringValue, so differences only in case or
                                     // surrounding spaces do not count as a change.
                                     string strBirth = ConvertDateTimeFormat(value);
+                                    // A Google birthday without a year, "--MM-DD", stays so while
+                                    // the month and day are the same.
+                                    if (gcontact.m_ContactEntry.Birthday != null && gcontact.m_ContactEntry.Birthday.StartsWith("--") && strBirth.EndsWith(gcontact.m_ContactEntry.Birthday.Substring(1)))
+                                    {
+                                        strBirth = gcontact.m_ContactEntry.Birthday;
+                                    }
                                     if (!EqualsStringValue(gcontact.m_ContactEntry.Birthday, strBirth))
                                     {
                                         SetSame(false, ref same, "date(Birthday) not exist in m_ContactEntry.Events");

@@ -39,6 +39,15 @@ public class ConverterTests
         Assert.Equal("Ann Lee", back.DefaultName.FormattedName);
         Assert.Contains("0911 000 111", back.PhoneNumbers.Values.SelectMany(l => l.Cast<PhoneNumber>()).Select(n => n.Number));
         Assert.Contains("ann@work.example", back.EmailAddresses.Values.SelectMany(l => l.Cast<EmailAddress>()).Select(e => e.Address));
+
+        // A birthday that Google keeps without a year keeps it so both ways.
+        google.m_ContactEntry.Birthday = "--05-17";
+        back = new BraraRo.ContactRecord();
+        Assert.True(ConvertGoogleContact.CGoogleContact2ContactRecord(google, ref back));
+        Assert.Equal("--05-17", google.m_ContactEntry.Birthday);
+        local.AddDate(new LabelProperty("wab:Birthday"), back.Dates[new LabelProperty("wab:Birthday")]);
+        Assert.True(ConvertGoogleContact.ContactRecord2CGoogleContact(local, ref google, out dirty));
+        Assert.Equal("--05-17", google.m_ContactEntry.Birthday);
     }
 
     [Fact]
