@@ -976,16 +976,17 @@ namespace SyncEngine
         /// <returns></returns>
         public bool SyncPair(string pid, bool slow, ref List<ConflictDetectedEventArgs> conflictList)
         {
-            // Assigning with "=" replaces every handler the caller attached. For this run only the
-            // skip handler sees conflicts, and after the "-=" ConflictDetected is null again.
+            // For this run only the skip handler sees conflicts. The handlers the caller attached
+            // are put back after it.
             this.skipConflictThenResolveLater = true;
             this.skipConflictItems.Clear();
             this.skipConflictResolutions = null;
+            ConflictDetectedEventHandler callerHandlers = ConflictDetected;
             ConflictDetected = new ConflictDetectedEventHandler(this.skipConflictThenResolveLater_ConflictDetected);
             // Passes cleanup false, so the remote command manager stays open when conflicts were
             // recorded and the caller can resolve them later.
             bool ret = SyncPair(pid, slow, false);
-            ConflictDetected -= new ConflictDetectedEventHandler(this.skipConflictThenResolveLater_ConflictDetected);
+            ConflictDetected = callerHandlers;
             // Each conflict appears once per LocalId/RemoteId pair. Duplicates are filtered in
             // skipConflictThenResolveLater_ConflictDetected.
             conflictList.AddRange(this.skipConflictItems);
@@ -1007,11 +1008,12 @@ namespace SyncEngine
             // Conflicts that match an entry in this list by LocalId and RemoteId take its action.
             // Other conflicts are skipped and recorded.
             this.skipConflictResolutions = conflictResolutionList;
+            ConflictDetectedEventHandler callerHandlers = ConflictDetected;
             ConflictDetected = new ConflictDetectedEventHandler(this.skipConflictThenResolveLater_ConflictDetected);
             // Passes cleanup true because this run is meant to finish the conflicts recorded by an
             // earlier run.
             bool ret = SyncPair(pid, slow, true);
-            ConflictDetected -= new ConflictDetectedEventHandler(this.skipConflictThenResolveLater_ConflictDetected);
+            ConflictDetected = callerHandlers;
             this.skipConflictThenResolveLater = false;
             this.skipConflictResolutions = null;
             return ret;
@@ -1033,9 +1035,10 @@ namespace SyncEngine
             this.skipConflictThenResolveRemote = true;
             this.skipConflictItems.Clear();
             this.skipConflictResolutions = null;
+            ConflictDetectedEventHandler callerHandlers = ConflictDetected;
             ConflictDetected = new ConflictDetectedEventHandler(this.skipConflictThenResolveLater_ConflictDetected);
             bool ret = SyncPair(pid, slow, false);
-            ConflictDetected -= new ConflictDetectedEventHandler(this.skipConflictThenResolveLater_ConflictDetected);
+            ConflictDetected = callerHandlers;
             conflictList.AddRange(this.skipConflictItems);
             if (ret)
             {

@@ -34,20 +34,43 @@ public class EngineRuleTests
         pimDan.PhoneNumbers[0] = new PhoneNumber("0944 222 222");
         pimDan.CommitChanges();
 
-        List<ConflictDetectedEventArgs> conflicts = new List<ConflictDetectedEventArgs>();
-        Assert.True(engine.SyncPair(pid, false, ref conflicts));
-        ConflictDetectedEventArgs conflict = conflicts.Single();
-        Assert.Equal(SyncData.TransferObjectType.Contact, conflict.ObjectType);
-        Assert.Equal("0944 111 111", ((BraraRo.ContactRecord)conflict.LocalObject).PhoneNumbers.Values.SelectMany(l => l.Cast<PhoneNumber>()).Single().Number);
-        Assert.Equal("0944 222 222", PairSyncTests.PimContacts()["Dan Yu"].PhoneNumbers[0].Number);
-
-        // The skipped conflict comes again; the saved resolution settles it for Outlook.
-        List<ConflictResolutionSave> resolutions = new List<ConflictResolutionSave>
+        int asked = 0;
+        Engine.ConflictDetectedEventHandler answer = (sender, e) => { asked++; e.ResolutionAction = SyncConflictResolutionAction.LocalWins; };
+        engine.ConflictDetected += answer;
+        try
         {
-            new ConflictResolutionSave(conflict.LocalId, conflict.RemoteId, SyncConflictResolutionAction.LocalWins)
-        };
-        Assert.True(engine.SyncPair(pid, false, resolutions));
-        Assert.Equal("0944 111 111", PairSyncTests.PimContacts()["Dan Yu"].PhoneNumbers[0].Number);
+            List<ConflictDetectedEventArgs> conflicts = new List<ConflictDetectedEventArgs>();
+            Assert.True(engine.SyncPair(pid, false, ref conflicts));
+            ConflictDetectedEventArgs conflict = conflicts.Single();
+            Assert.Equal(SyncData.TransferObjectType.Contact, conflict.ObjectType);
+            Assert.Equal("0944 111 111", ((BraraRo.ContactRecord)conflict.LocalObject).PhoneNumbers.Values.SelectMany(l => l.Cast<PhoneNumber>()).Single().Number);
+            Assert.Equal("0944 222 222", PairSyncTests.PimContacts()["Dan Yu"].PhoneNumbers[0].Number);
+
+            // The skipped conflict comes again; the saved resolution settles it for Outlook.
+            List<ConflictResolutionSave> resolutions = new List<ConflictResolutionSave>
+            {
+                new ConflictResolutionSave(conflict.LocalId, conflict.RemoteId, SyncConflictResolutionAction.LocalWins)
+            };
+            Assert.True(engine.SyncPair(pid, false, resolutions));
+            Assert.Equal("0944 111 111", PairSyncTests.PimContacts()["Dan Yu"].PhoneNumbers[0].Number);
+            Assert.Equal(0, asked);
+
+            // The handler attached before the skipping runs answers the next conflict.
+            System.Threading.Thread.Sleep(1100);
+            dan = PairSyncTests.OutlookContact("Dan Yu");
+            dan.MobileTelephoneNumber = "0944 333 333";
+            dan.Save();
+            pimDan = PairSyncTests.PimContacts()["Dan Yu"];
+            pimDan.PhoneNumbers[0] = new PhoneNumber("0944 444 444");
+            pimDan.CommitChanges();
+            Assert.True(engine.SyncPair(pid, false));
+            Assert.Equal(1, asked);
+            Assert.Equal("0944 333 333", PairSyncTests.PimContacts()["Dan Yu"].PhoneNumbers[0].Number);
+        }
+        finally
+        {
+            engine.ConflictDetected -= answer;
+        }
     }
 
     [Fact]
