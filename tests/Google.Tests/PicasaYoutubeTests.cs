@@ -97,6 +97,11 @@ namespace Google.Tests
             youtube.GetVideos(out videos);
             Assert.Equal(videoId, videos[0].VideoId);
             Assert.Equal("Clip", videos[0].Title);
+            // A new instance picks the session up again from the saved token.
+            YoutubeAPI restored = new YoutubeAPI();
+            Assert.Equal(ENUM_ALRIRIO_RETURN_CODE.CODE_SUCCESS, restored.Connect(token));
+            restored.GetVideos(out videos);
+            Assert.Equal(videoId, videos[0].VideoId);
             string youtubeId;
             youtube.GetYoutubeID(out youtubeId);
             Assert.Equal("alice", youtubeId);

@@ -189,13 +189,13 @@ namespace YoutubeSyncApp
         }
 
         /// <summary>
-        /// Rebuilds the session from a saved token, but only when an earlier session already
-        /// exists; otherwise nothing is built and CODE_FAIL is returned.
+        /// Builds the session from a saved token when none exists yet; while a session exists,
+        /// nothing is built and CODE_FAIL is returned.
         /// </summary>
         public ENUM_ALRIRIO_RETURN_CODE Connect(string token)
         {
             ENUM_ALRIRIO_RETURN_CODE ret = ENUM_ALRIRIO_RETURN_CODE.CODE_FAIL;
-            if (youtube != null)
+            if (youtube == null)
             {
                 youtube_request_setting = new YouTubeRequestSettings(
                             APP_NAME, // Name of your application.
