@@ -1065,8 +1065,10 @@ namespace Google
                 catch (System.Threading.ThreadAbortException)
                 {
                     // An abort of this thread is reported with 0x000E, the same code CancelSync
-                    // sends.
+                    // sends. The abort is reset so that the report, the history entry and the
+                    // handlers' removal below still run.
                     strErrorCode = "0x000E";
+                    System.Threading.Thread.ResetAbort();
                 }
 
                 catch (Exception e)
