@@ -129,7 +129,7 @@ namespace ADDPServerWrapperNS
                 char* ptrGUID = (char*)Marshal.StringToHGlobalUni(StrGUID);
                 char* ptrPIN = (char*)Marshal.StringToHGlobalUni(StrPIN);
 
-                returnValue = UnsafeNativeMethods.Start_Pairing(ADDPSrv, ptrGUID, ptrPIN, 0);
+                returnValue = UnsafeNativeMethods.Start_Pairing(ADDPSrv, ptrGUID, ptrPIN, TO);
                 Marshal.FreeHGlobal((IntPtr)ptrGUID);
                 Marshal.FreeHGlobal((IntPtr)ptrPIN);
 

@@ -2260,7 +2260,7 @@ namespace RemoteSyncCommandManager
 
             StringBuilder sbRequest = new StringBuilder();
 
-            opCode = USBServer.USBServer.OPCode.TRAN_GET_ERROR_LIST;
+            opCode = USBServer.USBServer.OPCode.PrepareReadCacheList;
             sbRequest.Append(strPairID);
             sbRequest.Append(" ");
             sbRequest.Append(syncType.ToString("D"));
