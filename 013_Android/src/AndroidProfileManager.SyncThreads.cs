@@ -789,6 +789,20 @@ namespace Android
         {
             AndroidProfile androidProfile = _syncProfile as AndroidProfile;
 
+            // Detaching the handler ends this run's subscription to InitSyncDone, before the
+            // result is reported: the report can start the next sync at once, which subscribes
+            // again. A null manager only means there is nothing to detach.
+            ADDPPeerManager addpPeerManager = ADDPPeerManager.GetInstance();
+            if (addpPeerManager == null)
+            {
+                Log.WriteLog("Android", Level.INFO, MethodBase.GetCurrentMethod().Name
+                    + ", peer manager is null");
+            }
+            else
+            {
+                addpPeerManager.InitSyncDone -= _peerManager_InitSyncDone;
+            }
+
             if (_unTotalItems > 0)
             {
                 if (androidProfile.SyncStage == SyncStage.UNDEFINED)
@@ -860,17 +874,6 @@ namespace Android
 
             // Leave current sync process completely
             androidProfile.SyncStage = SyncStage.UNDEFINED;
-
-            ADDPPeerManager addpPeerManager = ADDPPeerManager.GetInstance();
-            if (addpPeerManager == null)
-            {
-                Log.WriteLog("Android", Level.INFO, MethodBase.GetCurrentMethod().Name
-                    + ", peer manager is null");
-                return;
-            }
-            // Detaching the handler ends this run's subscription to InitSyncDone; a null manager
-            // only means there is nothing to detach.
-            addpPeerManager.InitSyncDone -= _peerManager_InitSyncDone;
         }
     }
 }
