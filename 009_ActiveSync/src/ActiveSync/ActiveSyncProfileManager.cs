@@ -911,15 +911,18 @@ namespace ActiveSync
                 Thread.Sleep(500);
                 if (System.IO.File.Exists(_WiFiSyncStatePath + "\\Alririo\\EvreLin\\WiFiSync.state"))
                 {
-                    TextReader textReader = new StreamReader(_WiFiSyncStatePath + "\\Alririo\\EvreLin\\WiFiSync.state");
-                    ip = textReader.ReadLine();
-                    // The state file holds three lines in order: the IP text, then the
-                    // ConnectionStatus as an integer, then the ConnectionError as an integer. A
-                    // missing or non-numeric line throws, and the catch below resets all three to
-                    // the disconnected defaults.
-                    status = (ConnectionStatus)Int32.Parse(textReader.ReadLine());
-                    error = (ConnectionError)Int32.Parse(textReader.ReadLine());
-                    textReader.Close();
+                    // The file is closed however the read ends, so that the next write of the
+                    // state is not refused.
+                    using (TextReader textReader = new StreamReader(_WiFiSyncStatePath + "\\Alririo\\EvreLin\\WiFiSync.state"))
+                    {
+                        ip = textReader.ReadLine();
+                        // The state file holds three lines in order: the IP text, then the
+                        // ConnectionStatus as an integer, then the ConnectionError as an integer.
+                        // A missing or non-numeric line throws, and the catch below resets all
+                        // three to the disconnected defaults.
+                        status = (ConnectionStatus)Int32.Parse(textReader.ReadLine());
+                        error = (ConnectionError)Int32.Parse(textReader.ReadLine());
+                    }
                 }
                 else
                 {
