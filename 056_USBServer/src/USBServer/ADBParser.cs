@@ -358,13 +358,14 @@ namespace USBServer
                 if (TryStartServer())
                 {
                     myWriteLog(LOG_FILE_NAME, "MonitorDevices() is going to start");
+                    // The flag is set only after the server is running, and before the thread
+                    // starts: a thread that fails at once clears it again, so that its own restart
+                    // is not refused. If the server fails to start, a later call can try again.
+                    isMonitoring = true;
                     // start the thread to receive APDS events
                     Thread thread = new Thread(new ThreadStart(MonitorDevices));
                     thread.IsBackground = true;
                     thread.Start();
-                    // The flag is set only after the server is running and the thread has started.
-                    // If the server fails to start, a later call can try again.
-                    isMonitoring = true;
                 }                
             }
             else
