@@ -213,6 +213,16 @@ namespace USBServer
                                 {
                                     myWriteLog(LOG_FILE_NAME, "could not read length");
                                     isMonitoring = false;
+                                    // The server has ended, and its devices are gone with it. A
+                                    // restarted server that lists as many devices again is then
+                                    // still seen as a change.
+                                    devices.Clear();
+                                    onlineDeviceNumber = 0;
+                                    if (origin != onlineDeviceNumber && null != AdbDeviceChanged)
+                                    {
+                                        myWriteLog(LOG_FILE_NAME, "fire AdbDeviceChanged event");
+                                        AdbDeviceChanged(null, null);
+                                    }
                                     break;
                                 }
                                 response = Encoding.ASCII.GetString(receiveBuffer, 0, receive);
