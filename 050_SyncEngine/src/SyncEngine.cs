@@ -1076,11 +1076,9 @@ namespace SyncEngine
         /// <returns></returns>
         public bool SyncPair(string pid, bool slow, bool cleanup)
         {
-            syncThreadReturn = false;
-            syncThreadExcep = null;
-
             // A running sync thread is aborted before a new one starts, because only one sync can
-            // use the shared orchestrator and the shared fields at a time.
+            // use the shared orchestrator and the shared fields at a time. It is let end first,
+            // so that the result and the signal it still gives are not taken for this run's.
             if (syncThread != null
                 && (syncThread.ThreadState & ThreadState.Aborted) == 0
                 && (syncThread.ThreadState & ThreadState.AbortRequested) == 0
@@ -1090,7 +1088,11 @@ namespace SyncEngine
                 )
             {
                 syncThread.Abort();
+                syncThread.Join();
             }
+
+            syncThreadReturn = false;
+            syncThreadExcep = null;
 
             cancelling = false;
 
