@@ -1077,8 +1077,7 @@ namespace SyncEngine
         public bool SyncPair(string pid, bool slow, bool cleanup)
         {
             // A running sync thread is aborted before a new one starts, because only one sync can
-            // use the shared orchestrator and the shared fields at a time. It is let end first,
-            // so that the result and the signal it still gives are not taken for this run's.
+            // use the shared orchestrator and the shared fields at a time.
             if (syncThread != null
                 && (syncThread.ThreadState & ThreadState.Aborted) == 0
                 && (syncThread.ThreadState & ThreadState.AbortRequested) == 0
@@ -1088,6 +1087,11 @@ namespace SyncEngine
                 )
             {
                 syncThread.Abort();
+            }
+            // The previous thread, aborted here or still ending a cancel, is let end first, so
+            // that the result and the signal it still gives are not taken for this run's.
+            if (syncThread != null && syncThread.IsAlive)
+            {
                 syncThread.Join();
             }
 
