@@ -74,7 +74,15 @@ public sealed class ActiveSyncFixture : PluginHost
     {
         string lockFile = "/tmp/" + Path.GetFileName(assembly) + ".lock";
         int id;
-        return File.Exists(lockFile) && int.TryParse(File.ReadAllText(lockFile).Trim(), out id) && Directory.Exists("/proc/" + id) ? id : 0;
+        try
+        {
+            return File.Exists(lockFile) && int.TryParse(File.ReadAllText(lockFile).Trim(), out id) && Directory.Exists("/proc/" + id) ? id : 0;
+        }
+        catch (FileNotFoundException)
+        {
+            // A service that stops removes its lock file, also between the two looks above.
+            return 0;
+        }
     }
 
     /// <summary>Runs the service unless it runs, and waits for its socket: the pipe, or BraneVio's IPC port.</summary>
